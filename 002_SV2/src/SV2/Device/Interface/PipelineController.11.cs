@@ -1,0 +1,572 @@
+using Nito.AsyncEx;
+using SV2.Device.Remoting.Types.Core;
+using SV2.Types;
+using Utilities.Device.Core;
+
+namespace SV2.Device.Interface;
+
+internal partial class PipelineController
+{
+    public bool IsHDCPEnabled { get; }
+
+    /// <summary>
+    /// Handles low-level disconnection of pipeline module from processor source.
+    /// Note that this method does not catch upstream modules that might inadvertently be connected to the
+    /// FromDeviceToGraphics or FromDeviceToViewfinder streamers (see CreatePipeline() for example)
+    /// </summary>
+    /// <param name="processorSource">The processor source to disconnect - this will yield breakage of the pipeline</param>
+    private AggregateResult DisconnectProcessorSource(IModule processorSource)
+    {
+        // The casts run before the null check; with a null source they yield null and are never
+        // dereferenced because the method returns first.
+        IInModule inModule = processorSource as IInModule;
+        IOutModule outModule = processorSource as IOutModule;
+        if (processorSource == null)
+        {
+            Log.Error("processor source can't be null!");
+            return new AggregateResult((ResultValue)3, nameof(DisconnectProcessorSource));
+        }
+
+        AudioProcessorSource aec = processorSource as AudioProcessorSource;
+        VideoProcessorSource videoProcessorSource = processorSource as VideoProcessorSource;
+        if (aec == null && videoProcessorSource == null)
+        {
+            Log.Error("Module " + processorSource.ModuleID + " is a " + processorSource.GetType().Name + ", not an AudioProcessorSource or VideoProcessorSource as expected!");
+            return new AggregateResult((ResultValue)3, nameof(DisconnectProcessorSource));
+        }
+        // outModule and inModule are only dereferenced here, after the type checks, because
+        // AudioProcessorSource and VideoProcessorSource are expected to implement both IOutModule
+        // and IInModule.
+        if (outModule.Out == null)
+        {
+            string text = processorSource.GetType().Name + " #" + processorSource.ModuleID + " has no attached AVProcessor - was expecting a functional-only pipeline!";
+            Log.Error(text);
+            return new AggregateResult((ResultValue)12, nameof(DisconnectProcessorSource), text);
+        }
+        if (outModule.Out is not AVProcessor avProcessor)
+        {
+            string text2 = $"{outModule.Out.GetType().Name} #{outModule.Out.ModuleID} found downstream of VideoProcessorSource #{processorSource.ModuleID} - was expecting an AVProcessor!";
+            Log.Error(text2);
+            return new AggregateResult((ResultValue)12, nameof(DisconnectProcessorSource), text2);
+        }
+        if (inModule.In == null)
+        {
+            string text3 = $"{processorSource.GetType().Name} #{processorSource.ModuleID} has no attached Capture module - was expecting a functional-only pipeline!";
+            Log.Error(text3);
+            return new AggregateResult((ResultValue)12, nameof(DisconnectProcessorSource), text3);
+        }
+        if (!Pipeline.IsACaptureModule(inModule.In))
+        {
+            string text4 = $"{inModule.In.GetType().Name} #{inModule.In.ModuleID} found upstream of {processorSource.GetType().Name} #{processorSource.ModuleID} - was expecting a Capture module!";
+            Log.Error(text4);
+            return new AggregateResult((ResultValue)12, nameof(DisconnectProcessorSource), text4);
+        }
+        List<Result> list = new List<Result>();
+
+        // A video source that has an XMSL compositor behind its AVProcessor only has one native
+        // link to remove: video capture to compositor. Every other source, including a video
+        // source without compositor data, takes the per-encoder path below.
+        if (videoProcessorSource != null && xmslInstanceDataByModuleID.TryGetValue(avProcessor.ModuleID, out XmslModuleData compositorData))
+        {
+            // If the video capture has no XMSL instance, nothing native is disconnected and no
+            // result is added, so this case counts as success.
+            if (xmslInstanceDataByModuleID.TryGetValue(videoProcessorSource.In.ModuleID, out XmslModuleData videoCaptureXmslData))
+            {
+                // The match requires all three of pipeline module ID, source handle and
+                // destination handle. This keeps another processor source that shares the same
+                // compositor from having its link removed.
+                int num = xmslConnections.FindIndex((XConnectionData e) => e.SourcePipelineModuleID == videoProcessorSource.ModuleID && e.SourceHandle == videoCaptureXmslData.Handle && e.DestinationHandle == compositorData.Handle);
+                if (num != -1)
+                {
+                    XConnectionData xConnectionData = xmslConnections[num];
+                    LowLevelReturnCode lowLevelReturnCode = NativeMethods.Xmsl_DisconnectModule(xConnectionData.SourceHandle, xConnectionData.DestinationHandle, xConnectionData.DestinationInputIndex);
+                    if (lowLevelReturnCode == LowLevelReturnCode.XmslOk)
+                    {
+                        // The connection record is dropped only on success here. A failed native
+                        // disconnect leaves it in xmslConnections so a later teardown can retry
+                        // it.
+                        xmslConnections.RemoveAt(num);
+                        string text = $"Disconnected compositor {compositorData.Handle} input #{xConnectionData.DestinationInputIndex} from video capture {xConnectionData.SourceHandle}";
+                        Log.Info(text);
+                        list.Add(new Result((ResultValue)0, "DisconnectProcessorSource", text));
+                    }
+                    else if (lowLevelReturnCode == LowLevelReturnCode.XmslInvalidHandleParameter)
+                    {
+                        string text2 = $"Xmsl_DisconnectModule() between video capture {xConnectionData.SourceHandle} and compositor {xConnectionData.DestinationHandle} failed because a module handle was invalid!";
+                        Log.Error(text2);
+                        list.Add(new LowLevelResult(lowLevelReturnCode, "DisconnectProcessorSource", text2));
+                    }
+                    else
+                    {
+                        string text3 = $"Xmsl_DisconnectModule() between video capture and compositor failed with return code {lowLevelReturnCode}";
+                        Log.Error(text3);
+                        list.Add(new LowLevelResult(lowLevelReturnCode, "DisconnectProcessorSource", text3));
+                    }
+                }
+            }
+        }
+        else if (xmslInstanceDataByModuleID.TryGetValue(inModule.In.ModuleID, out XmslModuleData captureXMSLData))
+        {
+            // Each encoder output of the AVProcessor is walked so that every streamer or recorder
+            // fed from this capture is unlinked natively. The native connection runs straight from
+            // capture to terminal, without the encoder in between.
+            foreach (IModule output in avProcessor.Outs)
+            {
+                if (output == null)
+                {
+                    string text5 = $"null module reference found at output of AVProcessor {avProcessor.ModuleID}";
+                    Log.Error(text5);
+                    list.Add(new Result((ResultValue)12, "DisconnectProcessorSource", text5));
+                    continue;
+                }
+                if (output is not Encoder encoder)
+                {
+                    string text4 = $"{output.GetType().Name} {output.ModuleID} found at output of AVProcessor {avProcessor.ModuleID} - only encoders allowed there!";
+                    Log.Error(text4);
+                    list.Add(new Result((ResultValue)12, "DisconnectProcessorSource", text4));
+                    continue;
+                }
+
+                // Listeners are told that the encoder's audio bitrate and AAC profile overrides
+                // are cleared, whether or not the native disconnect below succeeds.
+                AudioSettingsOverridden?.Invoke(this, new AudioSettingsOverrideEventArgs(new EncoderInformation()
+                {
+                    EncoderModuleID = encoder.ModuleID,
+                    IsAudioBitrateOverridden = false,
+                    IsAudioAACProfileOverridden = false
+                }));
+
+                foreach (IModule out2 in encoder.Outs)
+                {
+                    if (xmslInstanceDataByModuleID.TryGetValue(out2.ModuleID, out XmslModuleData streamerOrRecorderXMSLData))
+                    {
+                        // The match uses only the capture and terminal handles, and only the first
+                        // matching connection is removed. A terminal with separate audio and video
+                        // links from the same capture keeps the rest.
+                        int num2 = xmslConnections.FindIndex((XConnectionData c) => c.SourceHandle == captureXMSLData.Handle && c.DestinationHandle == streamerOrRecorderXMSLData.Handle);
+                        if (num2 != -1)
+                        {
+                            XConnectionData xConnectionData2 = xmslConnections[num2];
+                            LowLevelReturnCode lowLevelReturnCode2 = NativeMethods.Xmsl_DisconnectModule(xConnectionData2.SourceHandle, xConnectionData2.DestinationHandle, xConnectionData2.DestinationInputIndex);
+                            if (lowLevelReturnCode2 == LowLevelReturnCode.XmslOk)
+                            {
+                                string text6 = $"Disconnected {((out2 is Recorder) ? "FileWriter" : "NetServer")} {xConnectionData2.DestinationHandle} from capture {xConnectionData2.SourceHandle}";
+                                Log.Info(text6);
+                                list.Add(new Result((ResultValue)0, "DisconnectProcessorSource", text6));
+                            }
+                            else if (lowLevelReturnCode2 == LowLevelReturnCode.XmslInvalidHandleParameter)
+                            {
+                                string text7 = $"Xmsl_DisconnectModule() between capture {xConnectionData2.SourceHandle} and {((out2 is Recorder) ? "FileWriter" : "NetServer")} {xConnectionData2.DestinationHandle} failed because a module handle was invalid - assuming caused by loss of input signal at the capture end";
+                                Log.Error(text7);
+                                list.Add(new LowLevelResult(lowLevelReturnCode2, "DisconnectProcessorSource", text7));
+                            }
+                            else
+                            {
+                                string text8 = $"Xmsl_DisconnectModule() of {((out2 is Recorder) ? "FileWriter" : "NetServer")} {xConnectionData2.DestinationHandle} from capture {xConnectionData2.SourceHandle} failed with return code {lowLevelReturnCode2}";
+                                Log.Error(text8);
+                                list.Add(new LowLevelResult(lowLevelReturnCode2, "DisconnectProcessorSource", text8));
+                            }
+                            // Unlike the compositor branch, the record is removed whatever the
+                            // return code. An invalid handle is treated as a capture that is
+                            // already gone, so keeping the record would leave a stale entry.
+                            xmslConnections.RemoveAt(num2);
+                        }
+                        continue;
+                    }
+                    // A stopped streamer, or any recorder, with no XMSL instance is reported as -1
+                    // (nothing to do) rather than as an error.
+                    if ((StreamerHelper.IsAStreamerModule(out2) && StreamerHelper.GetBaseSettings(out2).UserAction == UserAction.Stop) || out2 is Recorder)
+                    {
+                        string text9 = "Xmsl_DisconnectModule() of " + out2.GetType().Name + " " + out2.ModuleID + " unnecessary since it's not actually connected";
+                        Log.Info(text9);
+                        list.Add(new Result(unchecked((ResultValue)(-1)), "DisconnectProcessorSource", text9));
+                    }
+                    else if (StreamerHelper.IsAStreamerModule(out2) && IsStreamSourceAddressUnavailable(out2))
+                    {
+                        string text10 = "Xmsl_DisconnectModule() of " + out2.GetType().Name + " " + out2.ModuleID + " unnecessary since it's not actually connected";
+                        Log.Info(text10);
+                        list.Add(new Result(unchecked((ResultValue)(-1)), "DisconnectProcessorSource", text10));
+                    }
+                    else
+                    {
+                        string text11 = $"Xmsl_DisconnectModule() of {processorSource.GetType().Name} {processorSource.ModuleID} failed: unable to locate XMSL {((out2 is Recorder) ? "FileWriter" : "NetServer")} module matching {out2.GetType().Name} ID {out2.ModuleID}";
+                        Log.Error(text11);
+                        list.Add(new Result((ResultValue)12, "DisconnectProcessorSource", text11));
+                    }
+                }
+            }
+        }
+        else
+        {
+            // A missing capture instance is logged as info and reported as -1, since no signal or
+            // disabled audio means the capture was never created natively.
+            string text12 = $"Xmsl_DisconnectModule() of {processorSource.GetType().Name} {processorSource.ModuleID} failed because no capture module with ID {inModule.In.ModuleID} is found in the XMSL module list. Assuming no input signal or qaudio is disabled, thus no capture module instance";
+            Log.Info(text12);
+            list.Add(new Result(unchecked((ResultValue)(-1)), "DisconnectProcessorSource", text12));
+        }
+
+        // The in-memory model is unlinked after the native work, even when native disconnects
+        // failed. The returned result is the only place those failures show.
+        DisconnectPipelineModule(processorSource);
+        // When every result is a success, the per-step details are folded into one success result.
+        // Otherwise the full list is returned so callers can see each failure.
+        return AggregateResult.AreAllSuccess(list) ? new AggregateResult((ResultValue)0, "DisconnectProcessorSource") : new AggregateResult(list);
+    }
+
+    /// <summary>
+    /// Handles low-level disconnection of pipeline streamers or recorders.
+    /// </summary>
+    /// <param name="modules">Enumerable of modules for which to set input to null and to disconnect from all terminals</param>
+    private AggregateResult DisconnectStreamersAndRecorders(IEnumerable<IModule> modules)
+    {
+        List<Result> list = new List<Result>();
+        foreach (IModule module in modules)
+        {
+            // Each module is processed on its own and one failure does not stop the rest. This
+            // call always modifies the object model, since xmslOnly keeps its default of false.
+            list.Add(DisconnectStreamerOrRecorder(module));
+        }
+
+        return AggregateResult.AreAllSuccess(list) ? new AggregateResult((ResultValue)0, nameof(DisconnectStreamersAndRecorders)) : new AggregateResult(list);
+    }
+
+    /// <summary>
+    /// Handles low-level disconnection of a pipeline streamer or recorder.
+    /// </summary>
+    /// <param name="module">Module for which to set input to null and to disconnect from all terminals</param>
+    /// <param name="xmslOnly">Flag indicating whether pipeline object model is to stay untouched or be modified</param>
+    private Result DisconnectStreamerOrRecorder(IModule module, bool xmslOnly = false)
+    {
+        if (module == null)
+        {
+            Log.Error("Streamer/recorder can't be null!");
+            return new Result((ResultValue)3);
+        }
+
+        if (module is not Recorder && !StreamerHelper.IsAStreamerModule(module))
+        {
+            string text = $"Passed-in module is {module.GetType().Name} - neither a streamer nor a recorder!";
+            Log.Error(text);
+            return new Result((ResultValue)2, nameof(DisconnectStreamerOrRecorder), text);
+        }
+        
+        IInModule inModule = module as IInModule;
+        // The cast cannot yield null here: the check above lets through only recorders and
+        // streamer modules, which are expected to implement IInModule.
+        if (inModule.In == null)
+        {
+            string text3 = $"{((module is Recorder) ? "Recorder" : inModule.GetType().ToString())} #{inModule.ModuleID} isn't connected at its input - was expecting a functional-only pipeline!";
+            Log.Error(text3);
+            return new Result((ResultValue)12, nameof(DisconnectStreamerOrRecorder), text3);
+        }
+
+        if (inModule.In is not Encoder)
+        {
+            string text4 = $"{inModule.In.GetType().Name} #{inModule.In.ModuleID} found upstream of {inModule.GetType().Name} #{inModule.ModuleID} - was expecting an Encoder!";
+            Log.Error(text4);
+            return new Result((ResultValue)12, nameof(DisconnectStreamerOrRecorder), text4);
+        }
+
+        Result result = null;
+        if (xmslInstanceDataByModuleID.TryGetValue(module.ModuleID, out XmslModuleData terminalXMSLModuleData))
+        {
+            bool flag = false;
+            // The index is searched again on every pass because RemoveAt shifts the list. On a
+            // failed disconnect the record is not removed, so the same index comes back on the
+            // next search and the loop does not end while the native call keeps failing.
+            for (int num = xmslConnections.FindIndex((XConnectionData c) => c.DestinationHandle == terminalXMSLModuleData.Handle); num != -1; num = xmslConnections.FindIndex((XConnectionData c) => c.DestinationHandle == terminalXMSLModuleData.Handle))
+            {
+                flag = true;
+                XConnectionData xConnectionData = xmslConnections[num];
+                LowLevelReturnCode lowLevelReturnCode = NativeMethods.Xmsl_DisconnectModule(xConnectionData.SourceHandle, xConnectionData.DestinationHandle, xConnectionData.DestinationInputIndex);
+                if (lowLevelReturnCode == LowLevelReturnCode.XmslOk)
+                {
+                    // Input index 0 is logged as video and any other index as audio.
+                    string text = $"Disconnected {((inModule is Recorder) ? "FileWriter" : "NetServer")} {xConnectionData.DestinationHandle} {((xConnectionData.DestinationInputIndex == 0) ? "Video" : "Audio")} from upstream module {xConnectionData.SourceHandle}";
+                    Log.Info(text);
+                    // result holds only the outcome of the last connection handled, so an earlier
+                    // failure can be hidden by a later success.
+                    result = new Result((ResultValue)0, "DisconnectStreamerOrRecorder", text);
+                    xmslConnections.RemoveAt(num);
+                    continue;
+                }
+                string text2 = $"Xmsl_DisconnectModule() of {((inModule is Recorder) ? "FileWriter" : "NetServer")} {xConnectionData.DestinationHandle} from upstream module {xConnectionData.SourceHandle} failed with return code {lowLevelReturnCode}";
+                Log.Error(text2);
+                result = new LowLevelResult(lowLevelReturnCode, "DisconnectStreamerOrRecorder", text2);
+            }
+
+            // A known module with no connections is treated as stopped and reported as -1, not as
+            // an error.
+            if (!flag)
+            {
+                string text3 = $"Xmsl_DisconnectModule() of {inModule.GetType().Name} {inModule.ModuleID}: no connection data found - streamers might all be stopped (i.e. not connected).";
+                Log.Info(text3);
+                result = new Result(unchecked((ResultValue)(-1)), "DisconnectStreamerOrRecorder", text3);
+            }
+        }
+        else
+        {
+            bool flag2 = false;
+            Recorder recorder = module as Recorder;
+            if (recorder != null)
+            {
+                // A module with no native handle is expected when the user stopped it. A recorder
+                // with no feeding input is also expected; only other cases are reported as errors.
+                flag2 = recorder.Settings.UserAction == UserAction.Stop;
+            }
+            else
+            {
+                flag2 = StreamerHelper.GetBaseSettings(module).UserAction == UserAction.Stop;
+            }
+
+            if (flag2)
+            {
+                string text4 = $"No XMSL module handle known for pipeline {inModule.GetType().Name} #{inModule.ModuleID} because the module is stopped - this is expected";
+                Log.Info(text4);
+                result = new Result(unchecked((ResultValue)(-1)), "DisconnectStreamerOrRecorder", text4);
+            }
+            else if (recorder != null && !IsRecorderFedAtInput(recorder))
+            {
+                string text5 = $"No XMSL module handle known for pipeline recorder #{recorder.ModuleID} because the module has no input feeding it - this is expected";
+                Log.Info(text5);
+                result = new Result(unchecked((ResultValue)(-1)), "DisconnectStreamerOrRecorder", text5);
+            }
+            else
+            {
+                string text6 = $"No XMSL module handle known for pipeline {inModule.GetType().Name} #{inModule.ModuleID}";
+                Log.Error(text6);
+                result = new Result((ResultValue)12, "DisconnectStreamerOrRecorder", text6);
+            }
+        }
+
+        // With xmslOnly set, the pipeline links stay in place, so the same module can be
+        // reconnected natively later.
+        if (!xmslOnly)
+        {
+            DisconnectPipelineModule(module);
+        }
+
+        return result;
+    }
+
+    /// <summary>
+    /// Handles low-level disconnection of pipeline analog audio outputs.
+    /// </summary>
+    /// <param name="modules">Enumerable of modules for which to set input to null and to disconnect from all terminals</param>
+    private AggregateResult DisconnectAnalogAudioOutputs(IEnumerable<IModule> modules)
+    {
+        List<Result> list = new List<Result>();
+        foreach (IModule module in modules)
+        {
+            // Modules that are not AnalogAudioOutput are reported and skipped instead of stopping
+            // the loop.
+            if (module is AnalogAudioOutput audioOutput)
+            {
+                list.Add(DisconnectAnalogAudioOutput(audioOutput));
+                continue;
+            }
+            string text = $"{module.GetType().Name} #{module.ModuleID} found in module list supposed to contain only Analog Audio Output modules!";
+            Log.Error(text);
+            list.Add(new Result((ResultValue)12, nameof(DisconnectAnalogAudioOutputs), text));
+        }
+
+        return AggregateResult.AreAllSuccess(list) ? new AggregateResult((ResultValue)0, nameof(DisconnectAnalogAudioOutputs)) : new AggregateResult(list);
+    }
+
+    /// <summary>
+    /// Handles low-level disconnection of an pipeline analog audio output.
+    /// </summary>
+    /// <param name="outputModule">Output module for which to set input to null and to disconnect from all terminals</param>
+    private Result DisconnectAnalogAudioOutput(AnalogAudioOutput outputModule)
+    {
+        if (outputModule == null)
+        {
+            Log.Error("AnalogAudioOutput can't be null!");
+            return new Result((ResultValue)3);
+        }
+        if (outputModule.In == null)
+        {
+            string text = $"AnalogAudioOutput #{outputModule.ModuleID} isn't connected at its input - was expecting a functional-only pipeline!";
+            Log.Error(text);
+            return new Result((ResultValue)12, nameof(DisconnectAnalogAudioOutput), text);
+        }
+        if (!Pipeline.IsAnAudioCaptureModule(outputModule.In))
+        {
+            string text2 = $"{outputModule.In.GetType().Name} #{outputModule.In.ModuleID} found upstream of AnalogAudioOutput #{outputModule.ModuleID} - was expecting an audio capture module!";
+            Log.Error(text2);
+            return new Result((ResultValue)12, nameof(DisconnectAnalogAudioOutput), text2);
+        }
+        Result result;
+        if (xmslInstanceDataByModuleID.TryGetValue(outputModule.ModuleID, out XmslModuleData audioOutXMSLModuleData))
+        {
+            // Only the first connection whose destination is this output is removed. The
+            // destination input index is always passed as 0, whatever the recorded index is.
+            int num = xmslConnections.FindIndex((XConnectionData c) => c.DestinationHandle == audioOutXMSLModuleData.Handle);
+            if (num != -1)
+            {
+                XConnectionData xConnectionData = xmslConnections[num];
+                LowLevelReturnCode lowLevelReturnCode = NativeMethods.Xmsl_DisconnectModule(xConnectionData.SourceHandle, xConnectionData.DestinationHandle, 0u);
+                if (lowLevelReturnCode == LowLevelReturnCode.XmslOk)
+                {
+                    string text3 = $"Disconnected AnalogAudioOutput {xConnectionData.DestinationHandle} #{outputModule.ModuleID} from upstream module {xConnectionData.SourceHandle}";
+                    Log.Info(text3);
+                    result = new Result((ResultValue)0, "DisconnectAnalogAudioOutput", text3);
+                    xmslConnections.RemoveAt(num);
+                }
+                else
+                {
+                    string text4 = $"Xmsl_DisconnectModule() of AnalogAudioOutput {xConnectionData.DestinationHandle} #{outputModule.ModuleID} from upstream module {xConnectionData.SourceHandle} failed with return code {lowLevelReturnCode}";
+                    Log.Error(text4);
+                    result = new LowLevelResult(lowLevelReturnCode, "DisconnectAnalogAudioOutput", text4);
+                }
+            }
+            else
+            {
+                string text5 = $"No XMSL connection exists between pipeline AnalogAudioOutput #{outputModule.ModuleID} - likely caused by digital audio capture module not created because there is no signal.";
+                Log.Info(text5);
+                result = new Result(unchecked((ResultValue)(-1)), "DisconnectAnalogAudioOutput", text5);
+            }
+        }
+        else if (!isAudioEnabledOnDevice)
+        {
+            string text6 = $"No XMSL module handle known for pipeline AnalogAudioOutput #{outputModule.ModuleID} because all audio is disabled on the device";
+            Log.Info(text6);
+            result = new Result(unchecked((ResultValue)(-1)), "DisconnectAnalogAudioOutput", text6);
+        }
+        else
+        {
+            string text7 = $"No XMSL module handle known for pipeline AnalogAudioOutput #{outputModule.ModuleID}";
+            Log.Error(text7);
+            result = new Result((ResultValue)12, "DisconnectAnalogAudioOutput", text7);
+        }
+
+        DisconnectPipelineModule(outputModule);
+        return result;
+    }
+
+    /// <summary>
+    /// Returns a range of data useful for remote clients to decide if device specific streamer adjustments are required
+    /// before they will be able to attach to the device's transmission.
+    /// For example, the max bitrate is not known by itself on the client side but can be queried here.
+    /// </summary>
+    /// <param name="cancelToken">Support request cancellation</param>
+    internal async Task<StreamPrivateInformationList> GetStreamPrivateInformationListAsync(CancellationToken cancelToken = new CancellationToken())
+    {
+        IEnumerable<StreamPrivateInformation> streamsPrivateInformation;
+        // The pipeline lock keeps the module list from changing while it is projected. ToList runs
+        // inside the lock so deferred enumeration cannot escape it.
+        using (await pipelineChangeAsyncLock.LockAsync(cancelToken).ConfigureAwait(false))
+        {
+            // GetStreamInformation returns null for modules that are not streams; those are
+            // filtered out.
+            streamsPrivateInformation = currentFunctionalPipeline.Modules.Select(GetStreamInformation)
+                .Where(p => p != null).ToList();
+        }
+
+        return new StreamPrivateInformationList()
+        {
+            GlobalDeviceNetChannelPort = GlobalDeviceNetChannelPort,
+            StreamsPrivateInformation = streamsPrivateInformation
+        };
+    }
+    
+    /// <summary>
+    /// Clears the links in both directions: each neighbour's pointer back to this module, then this
+    /// module's own In/Ins and Out/Outs. Single-link interfaces take precedence over the list
+    /// forms.
+    /// </summary>
+    private void DisconnectPipelineModule(IModule module)
+    {
+        if (module is IInModule inMod)
+        {
+            if (inMod.In != null)
+            {
+                DisconnectPModuleFromUpstream(inMod, inMod.In);
+                inMod.In = null;
+            }
+        }
+        else if (module is IInModules inAMod && inAMod.Ins.Count > 0)
+        {
+            // The Ins list is cleared only after the loop. DisconnectPModuleFromUpstream edits the
+            // upstream module's Outs, not this list, so the enumeration stays valid.
+            foreach (IModule item in inAMod.Ins)
+            {
+                DisconnectPModuleFromUpstream(inAMod, item);
+            }
+
+            inAMod.Ins.Clear();
+        }
+
+        if (module is IOutModule outMod)
+        {
+            if (outMod.Out != null)
+            {
+                DisconnectPModuleFromDownstream(outMod, outMod.Out);
+                outMod.Out = null;
+            }
+        }
+        else if (module is IOutModules outAMod && outAMod.Outs.Count > 0)
+        {
+            foreach (IModule item2 in outAMod.Outs)
+            {
+                DisconnectPModuleFromDownstream(outAMod, item2);
+            }
+
+            outAMod.Outs.Clear();
+        }
+    }
+    
+    private void DisconnectPModuleFromDownstream(IModule module, IModule downstreamModule)
+    {
+        if (downstreamModule is IInModule inModule)
+        {
+            // The neighbour's back reference is cleared only when it points at this module, so a
+            // link to another module is left intact. A null In here throws.
+            if (inModule.In.ModuleID == module.ModuleID)
+            {
+                inModule.In = null;
+            }
+
+            return;
+        }
+
+        if (downstreamModule is not IInModules inModules) return;
+        
+        for (int i = 0; i < inModules.Ins.Count; i++)
+        {
+            if (inModules.Ins[i].ModuleID == module.ModuleID)
+            {
+                // Only the first matching entry is removed. A module linked twice to the same
+                // neighbour leaves a second entry behind.
+                inModules.Ins.RemoveAt(i);
+                break;
+            }
+        }
+    }
+
+    private void DisconnectPModuleFromUpstream(IModule module, IModule upstreamModule)
+    {
+        if (upstreamModule is IOutModule outModule)
+        {
+            // As with the downstream case, Out must not be null here, and it is cleared only if it
+            // refers to this module.
+            if (outModule.Out.ModuleID == module.ModuleID)
+            {
+                outModule.Out = null;
+            }
+
+            return;
+        }
+
+        if (upstreamModule is not IOutModules outModules) return;
+        
+        for (int i = 0; i < outModules.Outs.Count; i++)
+        {
+            if (outModules.Outs[i].ModuleID == module.ModuleID)
+            {
+                outModules.Outs.RemoveAt(i);
+                break;
+            }
+        }
+    }
+}

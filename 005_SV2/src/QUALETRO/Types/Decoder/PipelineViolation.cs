@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.Serialization;
+using System.Security.Permissions;
+using ServiceStack;
+using ServiceStack.Model;
+
+namespace QUALETRO.Types.Decoder
+{
+    [DataContract]
+    [Serializable]
+    [Api(Description = "Pipeline violation.")]
+    public class PipelineViolation
+    {
+        /// <summary>
+        /// Both attributes name Message, so API docs list this member under the Message name.
+        /// </summary>
+        [DataMember(IsRequired = true)]
+        [ApiMember(Name = nameof(Message), Description = "The collection of the modules linked to the violation.", IsRequired = true)]
+        public IEnumerable<Guid> ModuleIDs { get; set; } = new List<Guid>();
+
+        [DataMember(IsRequired = true)]
+        [ApiMember(Name = nameof(Message), Description = "The violation message.", IsRequired = true)]
+        public string Message { get; set; }
+
+        public override string ToString()
+        {
+            return Message + ": modules = {" + string.Join(", ", ModuleIDs) + "}";
+        }
+    }
+
+    [Serializable]
+    public class PipelineViolationsException : ArgumentException, IResponseStatusConvertible
+    {
+        #region ctors
+
+        public PipelineViolationsException(IEnumerable<PipelineViolation> violations)
+            : base(string.Join(Environment.NewLine, new[] { "Pipeline violations:" }.Concat(violations.Select(p => p.ToSafeJson()))))
+        {
+            this.violations = violations;
+        }
+
+        [SecurityPermission(SecurityAction.Demand, SerializationFormatter = true)]
+        protected PipelineViolationsException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+        {
+            // Fields are filled from the serialization info so a deserialized exception keeps its
+            // violations when GetObjectData restores them.
+            GetObjectData(info, context);
+        }
+
+        #endregion // ctors
+
+        #region IResponseStatusConvertible
+
+        private IEnumerable<PipelineViolation> violations = new List<PipelineViolation>();
+
+        public ResponseStatus ToResponseStatus()
+        {
+            return new ResponseStatus
+            {
+                ErrorCode = GetType().Name,
+                Message = Message,
+                Errors = violations.Select(p => new ResponseError
+                {
+                    ErrorCode = p.Message,
+                    Message = p.ToString(),
+                }).ToList(),
+            };
+        }
+
+        #endregion // IResponseStatusConvertible
+    }
+}
