@@ -1,4 +1,3 @@
-using ExtensionClassLibs;
 using System;
 using System.Drawing;
 using System.Linq;
@@ -221,7 +220,7 @@ namespace EdidParser
             public int UiDisplayType { get => (uiDisplayType & 0b00011000) >> 3; }
             public int BActiveOFF { get => (bActiveOFF & 0b00100000) >> 5; }
             public int BSuspend { get => (bSuspend & 0b01000000) >> 6; }
-            public int BStanby { get => bStanby & 0b00000001; }
+            public int BStanby { get => (bStanby & 0b10000000) >> 7; }
         }
 
         private struct SStandardTiming

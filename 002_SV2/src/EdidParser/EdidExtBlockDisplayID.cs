@@ -135,7 +135,7 @@ namespace EdidParser
             /// total.
             /// </summary>
             public byte UiHActiveHigh => (byte)(uiHActiveHigh & 1);
-            public byte UiHBlanking => (byte)((uiHBlanking & 247) >> 1);
+            public byte UiHBlanking => (byte)((uiHBlanking & 0xFE) >> 1);
             public byte UiHSyncWidth => (byte)(uiHSyncWidth & 15);
             public byte UiHSyncOffset => (byte)((uiHSyncOffset & 240) >> 4);
             public byte UiVActiveLow => uiVActiveLow;
@@ -315,7 +315,8 @@ namespace EdidParser
             // offsets index into this copy.
             m_daui8EdidExtBuffer = new List<byte>(MarshallHelper.SubArray(paui8Buffer, 0, (int)uiBufferSize));
             // The first data block header is read at offset 5, right after the section framing.
-            SDataBlockHeader oDataBlockHeader = MarshallHelper.ByteArrayToStructure<SDataBlockHeader>(MarshallHelper.SubArray(m_daui8EdidExtBuffer.ToArray(), (int)EDisplayID_Offsets.OFFSET_FIRST_DATA_BLOCK, Marshal.SizeOf<SDataBlockHeader>()));
+            int iDataBlockOffset = (int)EDisplayID_Offsets.OFFSET_FIRST_DATA_BLOCK;
+            SDataBlockHeader oDataBlockHeader = MarshallHelper.ByteArrayToStructure<SDataBlockHeader>(MarshallHelper.SubArray(m_daui8EdidExtBuffer.ToArray(), iDataBlockOffset, Marshal.SizeOf<SDataBlockHeader>()));
             // A tag of 0 ends the walk. Tags without a case here fall through the switch with no
             // effect.
             while (oDataBlockHeader.UiTag != 0)
@@ -407,12 +408,13 @@ namespace EdidParser
                     case EDisplayID_DataBlockTags.DATABLOCKTAG_CEA: break;
                 }
 
-                if (m_daui8EdidExtBuffer.ToArray().Length >= oDataBlockHeader.UiLength + Marshal.SizeOf<SDataBlockHeader>())
+                iDataBlockOffset += oDataBlockHeader.UiLength + Marshal.SizeOf<SDataBlockHeader>();
+                if (m_daui8EdidExtBuffer.Count < iDataBlockOffset + Marshal.SizeOf<SDataBlockHeader>())
                 {
                     break;
                 }
 
-                oDataBlockHeader = MarshallHelper.ByteArrayToStructure<SDataBlockHeader>(MarshallHelper.SubArray(m_daui8EdidExtBuffer.ToArray(), (int)oDataBlockHeader.UiLength + Marshal.SizeOf<SDataBlockHeader>(), Marshal.SizeOf<SDataBlockHeader>()));
+                oDataBlockHeader = MarshallHelper.ByteArrayToStructure<SDataBlockHeader>(MarshallHelper.SubArray(m_daui8EdidExtBuffer.ToArray(), iDataBlockOffset, Marshal.SizeOf<SDataBlockHeader>()));
             }
             // Runs once, after all headers are recorded, and fills both descriptor lists.
             ExtractDetailedTimings();

@@ -262,8 +262,8 @@ namespace EdidParser
             oData.uiVBlanking = (uint)((roRawData.UiVBlankingLow & 0xff) | ((uint)roRawData.UiVBlankingHigh << 8));   // Vblanking Lines Low 8 bits
             oData.uiHSyncOffset = (uint)((roRawData.UiHSyncOffsetLow & 0xff) | ((uint)roRawData.UiHSyncOffsetHigh << 8));  // Hsync Offset Pixels Low 8 bits
             oData.uiHSyncWidth = (uint)((roRawData.UiHSyncWidthLow & 0xff) | ((uint)roRawData.UiHSyncWidthHigh << 8));  // Hsync Pulse Width Pixels Low 8 bits
-            oData.uiVSyncOffset = (uint)((roRawData.UiVSyncOffsetLow & 0xff) | ((uint)roRawData.UiVSyncOffsetHigh << 8));  // Vsync Offset Lines Low 8 bits
-            oData.uiVSyncWidth = (uint)((roRawData.UiVSyncWidthLow & 0xff) | ((uint)roRawData.UiVSyncWidthHigh << 8));  // Vsync Pulse Width Lines Low 8 bits
+            oData.uiVSyncOffset = (uint)((roRawData.UiVSyncOffsetLow & 0xff) | ((uint)roRawData.UiVSyncOffsetHigh << 4));  // Vsync Offset Lines Low 8 bits
+            oData.uiVSyncWidth = (uint)((roRawData.UiVSyncWidthLow & 0xff) | ((uint)roRawData.UiVSyncWidthHigh << 4));  // Vsync Pulse Width Lines Low 8 bits
             oData.uiHImageSize = (uint)((roRawData.UiHImageSizeLow & 0xff) | ((uint)roRawData.UiHImageSizeHigh << 8));  // Horizontal size of Image in mm 8 bits Low
             oData.uiVImageSize = (uint)((roRawData.UiVImageSizeLow & 0xff) | ((uint)roRawData.UiVImageSizeHigh << 8));  // Vertical size of Image in mm 8 bits Low
             oData.uiHBorder = roRawData.UiHBorder;                                                                                          // Hor Border (Pixel)

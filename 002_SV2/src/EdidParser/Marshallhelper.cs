@@ -12,7 +12,7 @@ namespace EdidParser
         /// The array is pinned so the GC cannot move it while PtrToStructure reads from its
         /// address. The array must hold at least Marshal.SizeOf(T) bytes.
         /// </summary>
-        public static T ByteArrayToStructure<T>(byte[] bytes) where T : struct
+        public static T ByteArrayToStructure<T>(this byte[] bytes) where T : struct
         {
             GCHandle handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
             T stuff = (T)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(T));

@@ -19,6 +19,10 @@ namespace EdidParser
             VIDPARAM_ATTRIB_SPECIAL_DVI_OUTPUTFORMAT = 0x10000000
         }
 
+        public const uint AttrInterlaced = (uint)EVidParamAttribute.VIDPARAM_ATTRIB_INTERLACED_MASK;
+        public const uint AttrHSyncPos = (uint)EVidParamAttribute.VIDPARAM_ATTRIB_POSITIVE_HSYNC_MASK;
+        public const uint AttrVSyncPos = (uint)EVidParamAttribute.VIDPARAM_ATTRIB_POSITIVE_VSYNC_MASK;
+
         public enum EVidParamType
         {
             VIDPARAM_TYPE_CUSTOM,
