@@ -1,0 +1,10 @@
+namespace Garvevik.Types
+{
+    /// <summary>
+    /// State of the encoder, as reported by the unit. The values are the unit's; the client names
+    /// none of them.
+    /// </summary>
+    public enum EncoderState
+    {
+    }
+}

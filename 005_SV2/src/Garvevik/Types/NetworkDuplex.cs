@@ -1,0 +1,10 @@
+namespace Garvevik.Types
+{
+    /// <summary>
+    /// Duplex mode of a network link.
+    /// </summary>
+    public enum NetworkDuplex
+    {
+        Unknown
+    }
+}

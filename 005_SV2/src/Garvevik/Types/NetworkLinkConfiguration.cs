@@ -1,0 +1,10 @@
+namespace Garvevik.Types
+{
+    /// <summary>
+    /// How a network adapter negotiates its link.
+    /// </summary>
+    public enum NetworkLinkConfiguration
+    {
+        Automatic
+    }
+}
