@@ -49,5 +49,14 @@ namespace SV2.Tests.Garvevik
             Assert.Equal(context.Statistics, copy.Statistics);
             Assert.Equal(context.General, copy.General);
         }
+
+        [Fact]
+        public void InfosThatDifferOnlyInDeviceTypeAreNotEqual()
+        {
+            var encoder = new DeviceInfoData { DeviceType = DeviceType.Encoder, SerialNumber = "SN1" };
+            var decoder = new DeviceInfoData { DeviceType = DeviceType.Decoder, SerialNumber = "SN1" };
+
+            Assert.NotEqual(new ContextData { Info = encoder }, new ContextData { Info = decoder });
+        }
     }
 }

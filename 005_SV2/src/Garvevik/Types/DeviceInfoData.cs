@@ -108,11 +108,11 @@ namespace Garvevik.Types
             // A null firmware revision and an empty one count as equal.
             if(string.IsNullOrEmpty(this.FirmwareRevision))
             {
-                result = string.IsNullOrEmpty(other.FirmwareRevision);
+                result = result && string.IsNullOrEmpty(other.FirmwareRevision);
             }
             else
             {
-                result = this.FirmwareRevision == other.FirmwareRevision;
+                result = result && this.FirmwareRevision == other.FirmwareRevision;
             }
 
             if(result)

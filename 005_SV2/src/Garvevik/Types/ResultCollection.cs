@@ -7,7 +7,7 @@ using ProtoBuf;
 namespace Garvevik.Types
 {
   /// <summary>
-  /// No field carries a ProtoMember, so protobuf serializes none of the results.
+  /// No field carries a ProtoMember; protobuf-net writes the collection as a list of its results.
   /// </summary>
   [ProtoContract]
   public class ResultCollection : IEnumerable<Result>, IEnumerable, ICollection<Result>
