@@ -8,7 +8,7 @@ namespace SV2.Tests.Garvevik
 {
     public class ContextDataProtobufTests
     {
-        static T RoundTrip<T>(T value)
+        internal static T RoundTrip<T>(T value)
         {
             using var stream = new MemoryStream();
             Serializer.Serialize(stream, value);

@@ -1,21 +1,11 @@
-using System.IO;
 using Garvevik.Types;
 using Garvevik.WebServiceModel;
-using ProtoBuf;
 using Xunit;
 
 namespace SV2.Tests.Garvevik
 {
     public class MessagesConvertTests
     {
-        static T RoundTrip<T>(T value)
-        {
-            using var stream = new MemoryStream();
-            Serializer.Serialize(stream, value);
-            stream.Position = 0;
-            return Serializer.Deserialize<T>(stream);
-        }
-
         [Fact]
         public void UploadResultsCrossTheWireWithTheirSubtypesAndDetails()
         {
@@ -23,7 +13,7 @@ namespace SV2.Tests.Garvevik
             response.Results.Add(new DeviceResult("SN1", ResultValue.Success, ResultSource.Encoder));
             response.Results.Add(new LowLevelStreamResult("SN1", (LowLevelErrorCode)3, ResultSource.Encoder, DecodeStreamId.Stream1, "no space"));
 
-            var copy = RoundTrip(response).Results;
+            var copy = ContextDataProtobufTests.RoundTrip(response).Results;
 
             Assert.Equal(2, copy.Count);
             Assert.False(copy.IsCompleteSuccess());
@@ -44,7 +34,7 @@ namespace SV2.Tests.Garvevik
                 Result = new Result(ResultValue.Success, ResultSource.Uninitialized),
             };
 
-            var copy = RoundTrip(response);
+            var copy = ContextDataProtobufTests.RoundTrip(response);
 
             var copySettings = Assert.IsType<DecoderSettingsData>(copy.Settings);
             Assert.Equal(settings, copySettings);
