@@ -1,6 +1,6 @@
 using System;
 
-namespace QUALETRO.Types
+namespace SV2.Types
 {
     public static class AudioEncodingConstraints
     {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace QUALETRO.Types
+namespace SV2.Types
 {
     public class HLSLadderLevelsHelper
     {

@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 
-namespace QUALETRO.Types
+namespace SV2.Types
 {
     /// <summary>
     /// A local syslog configuration modified or retrieved through the XML API.

@@ -1,7 +1,7 @@
 using System.Runtime.Serialization;
 using ServiceStack;
 
-namespace QUALETRO.Types
+namespace SV2.Types
 {
     /// <summary>
     /// Defines the request to the edit a new user's information.

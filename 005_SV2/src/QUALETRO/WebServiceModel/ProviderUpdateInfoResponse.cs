@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace QUALETRO.WebServiceModel
+namespace SV2.WebServiceModel
 {
     [Serializable, DataContract]
     public class ProviderUpdateInfoResponse

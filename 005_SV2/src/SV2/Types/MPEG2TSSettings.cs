@@ -192,6 +192,11 @@ namespace SV2.Types {
 		}
 
 		/// <summary>
+		/// Pushed to its destination like RTP, so there is no stream URL to ask for.
+		/// </summary>
+		public override string GetStreamURL(string unitAddress) => throw new NotSupportedException();
+
+		/// <summary>
 		/// This overrides the base clone, so cloning through a base reference still yields an
 		/// MPEG2TSSettings.
 		/// </summary>

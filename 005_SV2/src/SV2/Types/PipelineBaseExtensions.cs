@@ -258,7 +258,7 @@ namespace SV2.Types
               );
 
         internal static void PruneModule(
-            PipelineBase pipeline
+            this PipelineBase pipeline
           , IModule module
           , Action<IModule> danglingModuleAction = null
           , Func<IModule, ModuleEndpoint, bool> pruningValidator = null

@@ -100,7 +100,7 @@ namespace SV2.Types
                 ret = Encryption == other.Encryption && Latency == other.Latency;
                 // Without encryption the passphrase is ignored, so two unencrypted settings with
                 // different passphrases are equal.
-                if (ret && this.Encryption != AES.Unencrypted)
+                if (ret && this.Encryption != AES.Off)
                 {
                     ret = Passphrase == other.Passphrase;
                 }
@@ -132,7 +132,7 @@ namespace SV2.Types
             hashCode = ((hashCode << 2) | (hashCode >> 30)) + this.Latency.GetHashCode();
             hashCode = ((hashCode << 2) | (hashCode >> 30)) + this.SrtConnectionMode.GetHashCode();
             // This matches Equals: the passphrase feeds the hash only when encryption is on.
-            if (Encryption != AES.Unencrypted)
+            if (Encryption != AES.Off)
             {
                 hashCode = ((hashCode << 2) | (hashCode >> 30)) + (Passphrase?.GetHashCode() ?? 0);
             }
@@ -160,13 +160,18 @@ namespace SV2.Types
             stringValue += ", TTL = " + TimeToLive.ToString();
             stringValue += ", AES = " + this.Encryption.ToString();
             stringValue += ", Latency = " + this.Latency.ToString();
-            if (this.Encryption != AES.Unencrypted)
+            if (this.Encryption != AES.Off)
             {
                 stringValue += ", Passphrase = " + Passphrase;
             }
             stringValue += ", ConnectionMode = " + this.SrtConnectionMode.ToString();
             return stringValue;
         }
+
+        /// <summary>
+        /// Pushed to its destination like RTP, so there is no stream URL to ask for.
+        /// </summary>
+        public override string GetStreamURL(string unitAddress) => throw new NotSupportedException();
 
         public override object DeepClone()
         {

@@ -145,7 +145,7 @@ namespace SV2.Types
     /// </summary>
     [Serializable]
     [DataContract]
-    public class VideoCaptureSettings : IEquatable<VideoCaptureSettings>
+    public class VideoCaptureSettings : IEquatable<VideoCaptureSettings>, IDeepCloneable
 
     {
         /// <summary>
@@ -161,7 +161,7 @@ namespace SV2.Types
             ActionButtonID = ActionButtonID.Invalid;
             EnablePeriodicSnapshot = false;
             SnapshotPeriod = TimeSpan.FromSeconds(2);
-            SnapshotFormat = ImageFileFormat.PNG;
+            SnapshotFormat = ImageFileFormat.Png;
             SnapshotWidth = 192;
         }
 

@@ -137,7 +137,7 @@ namespace SV2.Types
     /// </summary>
     [Serializable]
     [DataContract]
-    public class VideoProcessorSourceSettings : IEquatable<VideoProcessorSourceSettings>
+    public class VideoProcessorSourceSettings : IEquatable<VideoProcessorSourceSettings>, IDeepCloneable
     {
         /// <summary>
         /// The defaults are scale-to-fit, an automatic divider of 1 (every frame), full opacity

@@ -1,6 +1,6 @@
 using System;
 
-namespace QUALETRO.Device.Interface
+namespace SV2.Device.Interface
 {
     /// <summary>
     /// Immutable event payload: every property is set once in the constructor and has only a
@@ -14,7 +14,7 @@ namespace QUALETRO.Device.Interface
         /// </summary>
         public PassthroughEventArgs(bool isPassthroughCapable, bool monitorIsPresent,
                                     string manufacturer, string model,
-                                    QUALETRO.Types.VideoMode preferredMode, int videoInPortIndex)
+                                    SV2.Types.VideoMode preferredMode, int videoInPortIndex)
         {
             IsPassthroughCapable = isPassthroughCapable;
             MonitorIsPresent = monitorIsPresent;
@@ -27,7 +27,7 @@ namespace QUALETRO.Device.Interface
         public bool MonitorIsPresent { get; private set; }
         public string Manufacturer { get; private set; }
         public string Model { get; private set; }
-        public QUALETRO.Types.VideoMode PreferredMode { get; private set; }
+        public SV2.Types.VideoMode PreferredMode { get; private set; }
         public int VideoInPortIndex { get; private set; }
     }
 }

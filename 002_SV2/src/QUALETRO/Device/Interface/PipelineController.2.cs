@@ -1,14 +1,14 @@
 using Nito.AsyncEx;
-using QUALETRO.Types;
+using SV2.Types;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using static System.Math;
-using static QUALETRO.Device.Interface.PipelineController.XmslPreviewData;
+using static SV2.Device.Interface.PipelineController.XmslPreviewData;
 
-namespace QUALETRO.Device.Interface
+namespace SV2.Device.Interface
 {
     internal partial class PipelineController
     {

@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using QUALETRO.Types;
+using SV2.Types;
 
-namespace QUALETRO.Device.Interface;
+namespace SV2.Device.Interface;
 
 using static NativeMethods;
 

@@ -7,9 +7,9 @@ using Nito.AsyncEx;
 using NLog;
 using ServiceStack;
 using ServiceStack.Text;
-using QUALETRO.Types;
+using SV2.Types;
 
-namespace QUALETRO.Device.Interface;
+namespace SV2.Device.Interface;
 
 using static NativeMethods;
 using static SV2ClientDeviceHelper;

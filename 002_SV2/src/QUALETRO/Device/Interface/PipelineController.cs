@@ -11,14 +11,14 @@ using System.Threading;
 using System.Threading.Tasks;
 using Nito.AsyncEx;
 
-using QUALETRO.Types;
-using QUALETRO.Utils;
+using SV2.Types;
+using SV2.Utils;
 using Utilities.Device.Core;
 using ServiceStack;
 using System.Security.Cryptography;
-using QUALETRO.Device.Remoting.Types.Core;
+using SV2.Device.Remoting.Types.Core;
 
-namespace QUALETRO.Device.Interface
+namespace SV2.Device.Interface
 {
     internal partial class PipelineController
     {
@@ -671,7 +671,7 @@ namespace QUALETRO.Device.Interface
                     // A capture whose handle is already invalid is reported as automatic
                     // processing rather than an error, because signal loss can destroy it natively
                     // first.
-                    result = new Result((ResultValue)QUALETRO.Types.ResultErrorCodeRanges.AutomaticProcessing, nameof(DestroyXMSLModule), msg);        // treat is a recoverable system action rather than an error
+                    result = new Result((ResultValue)SV2.Types.ResultErrorCodeRanges.AutomaticProcessing, nameof(DestroyXMSLModule), msg);        // treat is a recoverable system action rather than an error
                 }
                 else
                 {
@@ -715,7 +715,7 @@ namespace QUALETRO.Device.Interface
                 // automatic processing rather than a failure.
                 var msg = $"No entry found for {module.GetType().Name} #{module.ModuleID} - unable to retrieve XMSL handle - nothing to destroy";
                 Log.Warn(msg);
-                result = new Result((ResultValue)QUALETRO.Types.ResultErrorCodeRanges.AutomaticProcessing, nameof(DestroyXMSLModule), msg);        // treat is a recoverable system action rather than an error
+                result = new Result((ResultValue)SV2.Types.ResultErrorCodeRanges.AutomaticProcessing, nameof(DestroyXMSLModule), msg);        // treat is a recoverable system action rather than an error
             }
             return result;
         }

@@ -2,10 +2,10 @@ using System;
 using System.Linq;
 using System.Runtime.Serialization;
 using ServiceStack;
-using QUALETRO.Types.Utilities;
-using QUALETRO.Types.Extensions;
+using SV2.Types.Utilities;
+using SV2.Types.Extensions;
 
-namespace QUALETRO.Types.Decoder
+namespace SV2.Types.Decoder
 {
     /// <summary>
     /// Device Context state.

@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using ServiceStack;
-using QUALETRO.Types.Extensions;
-using QUALETRO.Types.Decoder.Extensions;
-using QUALETRO.Types.Utilities;
+using SV2.Types.Extensions;
+using SV2.Types.Decoder.Extensions;
+using SV2.Types.Utilities;
 
-namespace QUALETRO.Types.Decoder
+namespace SV2.Types.Decoder
 {
     #region Pipeline class
 

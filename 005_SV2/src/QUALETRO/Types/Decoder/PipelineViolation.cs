@@ -6,7 +6,7 @@ using System.Security.Permissions;
 using ServiceStack;
 using ServiceStack.Model;
 
-namespace QUALETRO.Types.Decoder
+namespace SV2.Types.Decoder
 {
     [DataContract]
     [Serializable]

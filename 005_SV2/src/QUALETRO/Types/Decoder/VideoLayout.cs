@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using ServiceStack;
 
-namespace QUALETRO.Types.Decoder
+namespace SV2.Types.Decoder
 {
     [DataContract]
     [Serializable]

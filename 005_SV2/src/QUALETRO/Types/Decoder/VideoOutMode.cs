@@ -1,10 +1,10 @@
 using System;
 using System.Runtime.Serialization;
 using ServiceStack;
-using QUALETRO.Types.Extensions;
-using QUALETRO.Types.Utilities;
+using SV2.Types.Extensions;
+using SV2.Types.Utilities;
 
-namespace QUALETRO.Types.Decoder
+namespace SV2.Types.Decoder
 {
     [DataContract]
     [Serializable]

@@ -1,9 +1,9 @@
 using System;
 using System.Runtime.Serialization;
 using ServiceStack;
-using QUALETRO.Types.Utilities;
+using SV2.Types.Utilities;
 
-namespace QUALETRO.Types.Decoder
+namespace SV2.Types.Decoder
 {
     [DataContract]
     [Serializable]

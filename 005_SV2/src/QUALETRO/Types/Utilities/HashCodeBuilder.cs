@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace QUALETRO.Types.Utilities
+namespace SV2.Types.Utilities
 {
     public class HashCodeBuilder
     {

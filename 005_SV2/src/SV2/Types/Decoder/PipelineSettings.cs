@@ -6,7 +6,6 @@ using ServiceStack;
 using ServiceStack.Text;
 using SV2.Types.Extensions;
 using SV2.Types.Utilities;
-using SV2.Types.Utilities.Json;
 
 namespace SV2.Types.Decoder
 {

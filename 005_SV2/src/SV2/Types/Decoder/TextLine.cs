@@ -6,7 +6,6 @@ using System.Runtime.Serialization;
 using System.Text;
 using ServiceStack;
 using SV2.Types.Utilities;
-using SV2.Types.Utilities.Json;
 
 
 namespace SV2.Types.Decoder

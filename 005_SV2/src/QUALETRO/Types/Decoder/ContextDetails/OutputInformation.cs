@@ -1,11 +1,11 @@
 using System;
 using System.Linq;
-using QUALETRO.Types.Utilities;
+using SV2.Types.Utilities;
 using System.Collections.Generic;
-using QUALETRO.Types.Extensions;
+using SV2.Types.Extensions;
 using System.Runtime.Serialization;
 
-namespace QUALETRO.Types.Decoder.ContextDetails
+namespace SV2.Types.Decoder.ContextDetails
 {
     #region SimpleClasses
 

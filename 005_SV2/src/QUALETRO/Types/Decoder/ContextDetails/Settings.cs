@@ -1,12 +1,12 @@
 using System;
 using System.Runtime.Serialization;
 using System.Text;
-using QUALETRO.Types.Decoder;
-using QUALETRO.Types.Decoder.SettingsDetails;
-using QUALETRO.Types.Extensions;
-using QUALETRO.Types.Utilities;
+using SV2.Types.Decoder;
+using SV2.Types.Decoder.SettingsDetails;
+using SV2.Types.Extensions;
+using SV2.Types.Utilities;
 
-namespace QUALETRO.Types.Decoder.ContextDetails
+namespace SV2.Types.Decoder.ContextDetails
 {
     /// <summary>
     /// SetDecoderSettings details
@@ -100,7 +100,7 @@ namespace QUALETRO.Types.Decoder.ContextDetails
         [DataMember(IsRequired = false)]
         [ServiceStack.ApiMember(Name = "EapolVersion", Description = "Value indicating the EAP-TLS version.")]
         [ServiceStack.ApiAllowableValues("EapolVersion", typeof(EapolVersion))]
-        public EapolVersion EapolVersion { get; set; } = Types.EapolVersion.Version1;
+        public EapolVersion EapolVersion { get; set; } = SV2.Types.EapolVersion.Version1;
 
         /// <summary>
         /// Boolean value indicating indicating whether the hostname is updated with the friendly name or not.

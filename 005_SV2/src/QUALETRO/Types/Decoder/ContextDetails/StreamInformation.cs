@@ -1,12 +1,12 @@
 using System;
 using System.Linq;
 using System.Text;
-using QUALETRO.Types.Extensions;
-using QUALETRO.Types.Utilities;
+using SV2.Types.Extensions;
+using SV2.Types.Utilities;
 using System.Runtime.Serialization;
 using ServiceStack;
 
-namespace QUALETRO.Types.Decoder.ContextDetails
+namespace SV2.Types.Decoder.ContextDetails
 {
     /// <summary>
     /// Decoder device's stream information.

@@ -2,9 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using QUALETRO.Types.Extensions;
+using SV2.Types.Extensions;
 
-namespace QUALETRO.Types.Decoder.Extensions
+namespace SV2.Types.Decoder.Extensions
 {
     /// <summary>
     /// Extension methods that validate a decoder Pipeline and remove modules it does not need.

@@ -1,4 +1,4 @@
-namespace QUALETRO.Types.Decoder.Extensions
+namespace SV2.Types.Decoder.Extensions
 {
     public static class StreamContentExtensions
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace QUALETRO.Types.Decoder.Extensions
+namespace SV2.Types.Decoder.Extensions
 {
     public static class StreamingProtocolExtensions
     {

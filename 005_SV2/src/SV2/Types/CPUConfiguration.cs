@@ -1,0 +1,9 @@
+namespace SV2.Types
+{
+    /// <summary>
+    /// CPU configuration of the board.
+    /// </summary>
+    public enum CPUConfiguration
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace SV2.Types
+{
+    /// <summary>
+    /// Kind of unit.
+    /// </summary>
+    public enum DeviceType
+    {
+    }
+}

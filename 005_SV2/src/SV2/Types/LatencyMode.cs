@@ -1,0 +1,9 @@
+namespace SV2.Types
+{
+    /// <summary>
+    /// Latency mode of a decoder output.
+    /// </summary>
+    public enum LatencyMode
+    {
+    }
+}

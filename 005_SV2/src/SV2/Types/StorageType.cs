@@ -1,0 +1,11 @@
+namespace SV2.Types
+{
+    /// <summary>
+    /// Kind of storage.
+    /// </summary>
+    public enum StorageType
+    {
+        External = 0,
+        NetworkAttachedStorage = 1
+    }
+}

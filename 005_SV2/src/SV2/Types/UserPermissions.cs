@@ -1,0 +1,9 @@
+namespace SV2.Types
+{
+    /// <summary>
+    /// Permissions of a user account.
+    /// </summary>
+    public enum UserPermissions
+    {
+    }
+}
