@@ -635,7 +635,7 @@ namespace SV2.Device.Interface
                         }
 
                        // The SRT mode is compared only when this instance has a defined mode.
-                       if (isEqual && this.m_eSrtMode != Xmsl_SrtMode.XmslSrtMode_Undefined)
+                       if (isEqual && this.m_eSrtMode != Xmsl_SrtMode.XmslSrtMode_None)
                        {
                             isEqual = this.m_eSrtMode == other.m_eSrtMode;
                        }

@@ -288,6 +288,7 @@ namespace SV2.Device.Interface
     {
       XmslAudioIoType_Digital,
       XmslAudioIoType_Analog,
+      XmslAudioIoType_DisplayPort,
     }
 
     public enum Xmsl_Charmap
@@ -459,6 +460,14 @@ namespace SV2.Device.Interface
       Src_XDisplay,
       Src_ExternalAudio,
       Dst_ExternalAudio,
+    }
+
+    /// <summary>
+    /// Where Xmsl_SetMsgLogOptions sends the library's messages; File (2) logs to the file only.
+    /// </summary>
+    public enum Xmsl_MsgLogOptions
+    {
+      XmslMsgLogOpt_File = 2,
     }
 
     public enum Xmsl_NetLibrary
@@ -666,6 +675,7 @@ namespace SV2.Device.Interface
 
     public enum Xmsl_VoutType
     {
+      XmslVoutType_None = -1,
       XmslVoutType_Display,
       XmslVoutType_VinPasstrough,
       XmslVoutType_OnBoard,

@@ -12,6 +12,7 @@ namespace SV2.Device.Interface
         public const int CompositorMaxFrameSize = 8192;
         public const uint sg_uiMajorVersion = 1;
         public const uint sg_uiMinorVersion = 75;
+        public const ulong Xmsl_InvalidChannelHandle = 0;
 
         [DllImport("libxmsl", CallingConvention = CallingConvention.Cdecl)]
         public static extern Xmsl_Version Xmsl_GetVersion();
@@ -59,7 +60,7 @@ namespace SV2.Device.Interface
 
         [DllImport("libxmsl", CallingConvention = CallingConvention.Cdecl)]
         public static extern LowLevelReturnCode Xmsl_GetMonitorEdid(IntPtr hSession, 
-            ref Xmsl_VoutId poVoutId, bool bGetOverride, uint uiSizeBytes, [MarshalAs(UnmanagedType.U1)] byte[] puiEdid);
+            ref Xmsl_VoutId poVoutId, bool bGetOverride, uint uiSizeBytes, byte[] puiEdid);
 
         [DllImport("libxmsl", CallingConvention = CallingConvention.Cdecl)]
         public static extern LowLevelReturnCode Xmsl_OverrideMonitorEdid(IntPtr hSession, 
