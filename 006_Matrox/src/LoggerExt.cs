@@ -23,10 +23,10 @@ namespace Matrox
 
             try
             {
-                // Keeps only the text after the last backslash, so "C:\src\Updater.cs" gives
-                // "Updater.cs". With no backslash, LastIndexOf returns -1 and the whole path is
-                // kept.
-                callerFilename = callSiteFilepath.Substring(callSiteFilepath.LastIndexOf('\\') + 1);
+                // Keeps only the text after the last backslash or slash, so "C:\src\Updater.cs"
+                // and "/src/Updater.cs" give "Updater.cs". With neither, LastIndexOfAny returns -1
+                // and the whole path is kept.
+                callerFilename = callSiteFilepath.Substring(callSiteFilepath.LastIndexOfAny(new[] { '\\', '/' }) + 1);
             }
             catch(Exception e)
             {

@@ -188,14 +188,14 @@ static void init_volumes(void)
     int i;
     if (g_volume_initialised)
         return;
-    for (i = 0; i < AIN_COUNT; i++)
+    /* HDMI inputs have no gain control (one step, 0 dB). Analog inputs: steps 0..100 map
+     * -12.00..+12.00 dB (0 dB at 50); the microphone: 0..100 map 0..+40.00 dB (+20 dB at 50). */
+    for (i = VIN_COUNT; i < AIN_COUNT; i++)
     {
-        /* Gain steps 0..100 map -12.00..+12.00 dB (0 dB at 50). */
-        g_input_volume[i].m_uiMinVolume = 0;
         g_input_volume[i].m_uiMaxVolume = 100;
         g_input_volume[i].m_uiCurVolume = 50;
-        g_input_volume[i].m_iMinVolumeGainDb = -1200;
-        g_input_volume[i].m_iMaxVolumeGainDb = 1200;
+        g_input_volume[i].m_iMinVolumeGainDb = i == AIN_COUNT - 1 ? 0 : -1200;
+        g_input_volume[i].m_iMaxVolumeGainDb = i == AIN_COUNT - 1 ? 4000 : 1200;
     }
     for (i = 0; i < AOUT_COUNT; i++)
     {
@@ -213,7 +213,8 @@ static void update_gain_db(Xmsl_AudioVolumeInfo *v)
 {
     int32_t span = v->m_iMaxVolumeGainDb - v->m_iMinVolumeGainDb;
     uint32_t steps = v->m_uiMaxVolume - v->m_uiMinVolume;
-    v->m_iCurVolumeGainDb = v->m_iMinVolumeGainDb + (int32_t)((int64_t)span * (v->m_uiCurVolume - v->m_uiMinVolume) / steps);
+    v->m_iCurVolumeGainDb = steps == 0 ? v->m_iMinVolumeGainDb
+                                       : v->m_iMinVolumeGainDb + (int32_t)((int64_t)span * (v->m_uiCurVolume - v->m_uiMinVolume) / steps);
 }
 
 /* ---------------------------------------------------------------- events */

@@ -11,6 +11,7 @@ namespace SV2.Types
         None = 0,
         Video = 1,
         Audio = 2,
-        AudioAndVideo = 3
+        AudioAndVideo = 3,
+        HDMI = AudioAndVideo
     }
 }

@@ -8,6 +8,8 @@ namespace SV2.Types
         Manual = 0,
         RateControlLowLatency = 1,
         RateControlDesktop = 2,
-        RateControlHighQuality = 3
+        RateControlHighQuality = 3,
+        Cbr = RateControlLowLatency,
+        Vbr = RateControlDesktop
     }
 }

@@ -643,6 +643,46 @@ namespace SV2.Device.Interface
         }
 
         /// <summary>
+        /// Stops the event processing, ends the native session and releases the board library
+        /// loaded by the constructor. Managed objects are only touched when disposing; the native
+        /// teardown also runs from the finalizer.
+        /// </summary>
+        /// <param name="disposing">True from <see cref="Dispose()"/>, false from the finalizer</param>
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposed)
+            {
+                return;
+            }
+
+            if (disposing)
+            {
+                // Ends the "LowLev/ProcEvnt" thread. Events the native side still raises before the
+                // session is gone are dropped by LowLevelEventCallback.
+                cancelSource.Cancel();
+                lowLevelEventQueue.CompleteAdding();
+            }
+
+            if (SessionHandle != IntPtr.Zero)
+            {
+                LowLevelReturnCode rc = NativeMethods.Xmsl_DestroySession(SessionHandle);
+                if (LowLevelReturnCode.XMSL_RC_OK != rc)
+                {
+                    Log.Error($"{nameof(NativeMethods.Xmsl_DestroySession)} on device {DeviceIndex} returned {rc}");
+                }
+                SessionHandle = IntPtr.Zero;
+            }
+
+            if (DeviceHandle != IntPtr.Zero)
+            {
+                NativeMethods.Liberatus_UnLoad();
+                DeviceHandle = IntPtr.Zero;
+            }
+
+            disposed = true;
+        }
+
+        /// <summary>
         /// Enables or disables power-down button on the device.
         /// </summary>
         /// <param name="enable"></param>
@@ -765,8 +805,8 @@ namespace SV2.Device.Interface
         {
             bool ret = false;
 
-            // None is rejected without any native call, and the method returns false.
-            if (policy == PowerRecoveryPolicy.None)
+            // NotSet is rejected without any native call, and the method returns false.
+            if (policy == PowerRecoveryPolicy.NotSet)
             {
                 return ret;
             }
@@ -798,9 +838,9 @@ namespace SV2.Device.Interface
         /// <returns>The recovery policy for the board.</returns>
         public PowerRecoveryPolicy GetPowerRecoveryPolicy()
         {
-            // A failed native call returns None, which is also the value SetPowerRecoveryPolicy
+            // A failed native call returns NotSet, which is also the value SetPowerRecoveryPolicy
             // rejects.
-            PowerRecoveryPolicy recoveryPolicy = PowerRecoveryPolicy.None;
+            PowerRecoveryPolicy recoveryPolicy = PowerRecoveryPolicy.NotSet;
 
             NativeMethods.LBoard_CustomCall_AutoRestartBehaviorState state;
             state.m_eAutoRestartBehavior = NativeMethods.AutoRestartBehavior.GoToLastRecordedState;
@@ -850,7 +890,7 @@ namespace SV2.Device.Interface
             vOutId.m_uiVoutIndex = 0;
 
             NativeMethods.Xmsl_MonitorInfo monitorInfo = new NativeMethods.Xmsl_MonitorInfo();
-            monitorInfo.m_bAttached = false;
+            monitorInfo.m_bIsConnected = false;
             monitorInfo.m_bEdidOverrideSupported = false;
             monitorInfo.m_uiEdidSize = 0;
 
@@ -1401,7 +1441,7 @@ namespace SV2.Device.Interface
                 {
                     AnalogAudioInputPortIndices[i] = (int)(i + fixedDeviceInformation.m_uiVinCount);
                     NativeMethods.Xmsl_AudioVolumeInfo info = new NativeMethods.Xmsl_AudioVolumeInfo();
-                    LowLevelReturnCode rc = NativeMethods.Xmsl_GetAudioVolume(SessionHandle, true, (uint)i, ref info);
+                    LowLevelReturnCode rc = NativeMethods.Xmsl_GetAudioVolume(SessionHandle, true, (uint)AnalogAudioInputPortIndices[i], ref info);
                     if (LowLevelReturnCode.XMSL_RC_OK == rc)
                     {
                         // Native gain values are in hundredths of a dB, so -1250 becomes -12.5.
@@ -1552,7 +1592,7 @@ namespace SV2.Device.Interface
             // before StartSession succeeds throws InvalidOperationException naming the caller.
             if (IntPtr.Zero == SessionHandle)
             {
-                throw new InvalidOperationException(callerName + " must not be called before CreateSession()");
+                throw new InvalidOperationException(callerName + " must not be called before StartSession()");
             }
         }
 

@@ -12,20 +12,20 @@ namespace SV2.Device.Interface
     {
         #region Enum Converters
 
-        public static Types.PixelFormat ToManaged(this NativeMethods.Xmsl_PixelFormat other) => other;
-        public static NativeMethods.Xmsl_PixelFormat ToNative(this Types.PixelFormat other) => other;
-        public static Types.ScalingType ToManaged(this NativeMethods.Xmsl_ScaleType other) => other;
-        public static NativeMethods.Xmsl_ScaleType ToNative(this Types.ScalingType other) => other;
-        public static Types.Pivot ToManaged(this NativeMethods.Xmsl_Pivot other) => other;
-        public static NativeMethods.Xmsl_Pivot ToNative(this Types.Pivot other) => other;
-        public static Types.Flip ToManaged(this NativeMethods.Xmsl_Flip other) => other;
-        public static NativeMethods.Xmsl_Flip ToNative(this Types.Flip other) => other;
-        public static Types.VideoEncodingMode ToManaged(this NativeMethods.Xmsl_EncodeMode other) => other;
-        public static NativeMethods.Xmsl_EncodeMode ToNative(this Types.VideoEncodingMode other) => other;
-        public static Types.VideoEncodingProfile ToManaged(this NativeMethods.Xmsl_EncodeProfile other) => other;
-        public static NativeMethods.Xmsl_EncodeProfile ToNative(this Types.VideoEncodingProfile other) => other;
-        public static Types.StreamingProtocol ToManaged(this NativeMethods.Xmsl_NetProtocol other) => other;
-        public static NativeMethods.Xmsl_NetProtocol ToNative(this Types.StreamingProtocol other) => other;
+        public static Types.PixelFormat ToManaged(this NativeMethods.Xmsl_PixelFormat other) => (Types.PixelFormat)other;
+        public static NativeMethods.Xmsl_PixelFormat ToNative(this Types.PixelFormat other) => (NativeMethods.Xmsl_PixelFormat)other;
+        public static Types.ScalingType ToManaged(this NativeMethods.Xmsl_ScaleType other) => (Types.ScalingType)other;
+        public static NativeMethods.Xmsl_ScaleType ToNative(this Types.ScalingType other) => (NativeMethods.Xmsl_ScaleType)other;
+        public static Types.Pivot ToManaged(this NativeMethods.Xmsl_Pivot other) => (Types.Pivot)other;
+        public static NativeMethods.Xmsl_Pivot ToNative(this Types.Pivot other) => (NativeMethods.Xmsl_Pivot)other;
+        public static Types.Flip ToManaged(this NativeMethods.Xmsl_Flip other) => (Types.Flip)other;
+        public static NativeMethods.Xmsl_Flip ToNative(this Types.Flip other) => (NativeMethods.Xmsl_Flip)other;
+        public static Types.VideoEncodingMode ToManaged(this NativeMethods.Xmsl_EncodeMode other) => (Types.VideoEncodingMode)other;
+        public static NativeMethods.Xmsl_EncodeMode ToNative(this Types.VideoEncodingMode other) => (NativeMethods.Xmsl_EncodeMode)other;
+        public static Types.VideoEncodingProfile ToManaged(this NativeMethods.Xmsl_EncodeProfile other) => (Types.VideoEncodingProfile)other;
+        public static NativeMethods.Xmsl_EncodeProfile ToNative(this Types.VideoEncodingProfile other) => (NativeMethods.Xmsl_EncodeProfile)other;
+        public static Types.StreamingProtocol ToManaged(this NativeMethods.Xmsl_NetProtocol other) => (Types.StreamingProtocol)other;
+        public static NativeMethods.Xmsl_NetProtocol ToNative(this Types.StreamingProtocol other) => (NativeMethods.Xmsl_NetProtocol)other;
         public static NativeMethods.Xmsl_ImageFileFormat ToNative(this Types.ImageFileFormat other)
         {
             switch (other)
@@ -45,18 +45,18 @@ namespace SV2.Device.Interface
                 default: return Types.ImageFileFormat.Unknown;
             }
         }
-        public static Types.SubDeviceType ToManaged(this NativeMethods.Xmsl_SubDeviceType other) => other;
-        public static NativeMethods.Xmsl_SubDeviceType ToNative(this Types.SubDeviceType other) => other;
-        public static Types.DisplayPowerState ToManaged(this NativeMethods.Xmsl_PowerState other) => other;
-        public static NativeMethods.Xmsl_PowerState ToNative(this Types.DisplayPowerState other) => other;
+        public static Types.SubDeviceType ToManaged(this NativeMethods.Xmsl_SubDeviceType other) => (Types.SubDeviceType)other;
+        public static NativeMethods.Xmsl_SubDeviceType ToNative(this Types.SubDeviceType other) => (NativeMethods.Xmsl_SubDeviceType)other;
+        public static Types.DisplayPowerState ToManaged(this NativeMethods.Xmsl_PowerState other) => (Types.DisplayPowerState)other;
+        public static NativeMethods.Xmsl_PowerState ToNative(this Types.DisplayPowerState other) => (NativeMethods.Xmsl_PowerState)other;
 
-        public static NativeMethods.Xmsl_AacProfile ToNative(this Types.AACProfile other) => other;
-        public static Types.AACProfile ToManaged(this NativeMethods.Xmsl_AacProfile other) => other;
-        public static NativeMethods.Xmsl_AacQualityLevel ToNative(this Types.AACQualityLevel other) => other;
-        public static Types.AACQualityLevel ToManaged(this NativeMethods.Xmsl_AacQualityLevel other) => other;
-        public static NativeMethods.Xmsl_AacStreamFormat ToNative(this Types.AACStreamFormat other) => other;
-        public static Types.AACStreamFormat ToManaged(this NativeMethods.Xmsl_AacStreamFormat other) => other;
-        public static NativeMethods.Xmsl_AudioFormat ToNative(this Types.AudioSamplingFormat other) => other;
+        public static NativeMethods.Xmsl_AacProfile ToNative(this Types.AACProfile other) => (NativeMethods.Xmsl_AacProfile)other;
+        public static Types.AACProfile ToManaged(this NativeMethods.Xmsl_AacProfile other) => (Types.AACProfile)other;
+        public static NativeMethods.Xmsl_AacQualityLevel ToNative(this Types.AACQualityLevel other) => (NativeMethods.Xmsl_AacQualityLevel)other;
+        public static Types.AACQualityLevel ToManaged(this NativeMethods.Xmsl_AacQualityLevel other) => (Types.AACQualityLevel)other;
+        public static NativeMethods.Xmsl_AacStreamFormat ToNative(this Types.AACStreamFormat other) => (NativeMethods.Xmsl_AacStreamFormat)other;
+        public static Types.AACStreamFormat ToManaged(this NativeMethods.Xmsl_AacStreamFormat other) => (Types.AACStreamFormat)other;
+        public static NativeMethods.Xmsl_AudioFormat ToNative(this Types.AudioSamplingFormat other) => (NativeMethods.Xmsl_AudioFormat)other;
         /// <summary>
         /// Managed AudioSamplingFormat holds a single format, while the native value is a bit set.
         /// This conversion therefore accepts zero or one set bit and throws on two or more. For
@@ -81,7 +81,7 @@ namespace SV2.Device.Interface
                     }
                 }
             }
-            return other;
+            return (Types.AudioSamplingFormat)other;
         }
 
         /// <summary>
@@ -96,7 +96,7 @@ namespace SV2.Device.Interface
                 var flag = (NativeMethods.Xmsl_AudioFormat)(1 << i);
                 if (other.HasFlag(flag))
                 {
-                    list.Add(flag);
+                    list.Add((Types.AudioSamplingFormat)flag);
                 }
             }
             return list.ToArray();
@@ -424,7 +424,7 @@ namespace SV2.Device.Interface
                 output.m_uiSrtKeyLength = (uint)other.Encryption;
                 output.m_uiSrtLatencyMsec = (uint)other.Latency;
                 // When encryption is off, the passphrase field is left unset.
-                if (other.Encryption != Types.AES.AESOFF)
+                if (other.Encryption != Types.AES.Off)
                 {
                     output.m_szSrtPassphrase = other.Passphrase;
                 }
@@ -449,7 +449,7 @@ namespace SV2.Device.Interface
                 NetworkInterface = nif,
                 Protocol = Types.StreamingProtocol.SRT,
                 IsNetworkInterfaceIPv6 = other.m_bUseIPv6,
-                SrtConnectionMode = other.m_eSrtMode,
+                SrtConnectionMode = (Types.SrtConnectionMode)other.m_eSrtMode,
             };
             if (other.m_bUseIPv6)
             {
@@ -494,7 +494,7 @@ namespace SV2.Device.Interface
                 m_auiMcastAddrIPv6 = new ushort[8], // Will be populated right after this declaration
                 m_bEnableSrt = true,
                 m_bUseIPv6 = false, // Default
-                m_eSrtMode = other.SrtConnectionMode,
+                m_eSrtMode = (NativeMethods.Xmsl_SrtMode)other.SrtConnectionMode,
                 m_uiIpTos = other.IpTos,
             };
             // IpTos is always flagged active, as in the TS converter.
@@ -565,7 +565,7 @@ namespace SV2.Device.Interface
             // With encryption on, the passphrase from the settings takes priority.
             // Credentials.Password is used only when that passphrase is null or whitespace. If
             // both are absent, the native passphrase stays unset.
-            if (other.Encryption != Types.AES.AESOFF)
+            if (other.Encryption != Types.AES.Off)
             {
                 // Passphrase must only be set if the Encryption is not OFF
                 if (!string.IsNullOrWhiteSpace(other.Passphrase))
@@ -894,8 +894,8 @@ namespace SV2.Device.Interface
         }
 
         /// <summary>
-        /// A zero m_uiMaxTimeSecs means no duration limit, and MaxFileDuration is then zero. Any
-        /// file format other than MOV reads back as MPEG2TS. Fmp4Requested mirrors the
+        /// A zero m_uiMaxTimeSecs means no duration limit, and MaxFileDuration is then zero. MOV and
+        /// MP4 read back as themselves, any other file format as MPEG2TS. Fmp4Requested mirrors the
         /// fragmented-MP4 flag alone.
         /// </summary>
         public static Types.RecorderSettings ToManaged(this NativeMethods.Xmsl_WriteFileParam other)
@@ -906,7 +906,8 @@ namespace SV2.Device.Interface
                 MaxFileDuration = TimeSpan.FromSeconds(other.m_uiMaxTimeSecs),
                 RecordingPath = other.m_szDir,
                 FileFormat = other.m_eFileFormat == NativeMethods.Xmsl_VideoFileFormat.XmslVidFileFmt_MOV
-                    ? Types.RecordingFileFormat.MOV : Types.RecordingFileFormat.MPEG2TS,
+                    ? Types.RecordingFileFormat.MOV : other.m_eFileFormat == NativeMethods.Xmsl_VideoFileFormat.XmslVidFileFmt_MP4
+                    ? Types.RecordingFileFormat.MP4 : Types.RecordingFileFormat.MPEG2TS,
                 Fmp4Requested = other.m_oFlags.HasFlag(NativeMethods.WriteFileParamFlags.m_bFragmentedMP4),
             };
 
@@ -939,10 +940,10 @@ namespace SV2.Device.Interface
                 m_szBaseName = other.FileNamePrefix,
                 m_eDateFormat = (NativeMethods.Xmsl_DateFormat)(other.LimitFileDuration ? 1 : 0),
                 m_eFileFormat = other.FileFormat == Types.RecordingFileFormat.MOV
-                    ? NativeMethods.Xmsl_VideoFileFormat.XmslVidFileFmt_MOV
-                    : NativeMethods.Xmsl_VideoFileFormat.XmslVidFileFmt_MPEG2,
+                    ? NativeMethods.Xmsl_VideoFileFormat.XmslVidFileFmt_MOV : other.FileFormat == Types.RecordingFileFormat.MP4
+                    ? NativeMethods.Xmsl_VideoFileFormat.XmslVidFileFmt_MP4 : NativeMethods.Xmsl_VideoFileFormat.XmslVidFileFmt_RAW,
                 m_uiMaxTimeSecs = (uint)(other.LimitFileDuration ? other.MaxFileDuration.TotalSeconds : 0),
-                m_oFlags = other.Fmp4Requested ? NativeMethods.WriteFileParamFlags.m_bEnableFrameTimestamps | NativeMethods.WriteFileParamFlags.m_bFragmentedMP4 : 0
+                m_oFlags = other.Fmp4Requested ? NativeMethods.WriteFileParamFlags.m_bFragmentedMP4 : 0
             };
             output.m_oParamHdr.m_eType = NativeMethods.Xmsl_ModuleType.Dst_WriteFile;
             return output;
@@ -1069,10 +1070,10 @@ namespace SV2.Device.Interface
             // FpsDivisor
             switch (settings.FrameRateDividerMode)
             {
-                case Types.FrameRateDividerMode.UserDefined:
+                case Types.FrameRateDividerMode.Manual:
                     obj.m_uiFpsDivisor = (uint)settings.FrameRateDivider;
                     break;
-                case Types.FrameRateDividerMode.Auto when inputExceedRawEncodingCapacity:
+                case Types.FrameRateDividerMode.Automatic when inputExceedRawEncodingCapacity:
                     obj.m_uiFpsDivisor = 2;
                     break;
                 default:
@@ -1261,8 +1262,8 @@ namespace SV2.Device.Interface
                 m_uiSaturation = (uint)other.Saturation
             };
 
-        public static NativeMethods.Xmsl_UserIoId ToNative(this Types.InterfaceHardwareID other) => other;
-        public static Types.InterfaceHardwareID ToManaged(this NativeMethods.Xmsl_UserIoId other) => other;
+        public static NativeMethods.Xmsl_UserIoId ToNative(this Types.InterfaceHardwareID other) => (NativeMethods.Xmsl_UserIoId)other;
+        public static Types.InterfaceHardwareID ToManaged(this NativeMethods.Xmsl_UserIoId other) => (Types.InterfaceHardwareID)other;
 
         #region Helpers
 

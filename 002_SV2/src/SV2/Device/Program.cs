@@ -1,0 +1,100 @@
+using System;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading;
+
+using SV2.Device.Interface;
+using SV2.Types;
+
+using Utilities.Device.Core;
+
+namespace SV2.Device
+{
+    /// <summary>
+    /// The device program: brings up device 0 through <see cref="LowLevelFrontEnd"/> (session and
+    /// event monitoring), logs what the device is and each input signal as it is detected, and runs
+    /// until stopped (Ctrl+C or SIGTERM), then tears the device down.
+    /// </summary>
+    internal static class Program
+    {
+        private static readonly LoggerExt Log = new LoggerExt(NLog.LogManager.GetCurrentClassLogger());
+
+        private static int Main(string[] args)
+        {
+            ConfigureLogging();
+
+            using var stopRequested = new ManualResetEventSlim(false);
+            Console.CancelKeyPress += (sender, e) =>
+            {
+                e.Cancel = true;
+                stopRequested.Set();
+            };
+            using var sigterm = PosixSignalRegistration.Create(PosixSignal.SIGTERM, context =>
+            {
+                context.Cancel = true;
+                stopRequested.Set();
+            });
+
+            try
+            {
+                using (var lowLevelFrontEnd = new LowLevelFrontEnd(0))
+                {
+                    lowLevelFrontEnd.InputSignalChanged += (sender, e) => Log.Info($"Input signal detected: {e}");
+                    lowLevelFrontEnd.StartSession();
+                    lowLevelFrontEnd.StartEventsMonitoring();
+                    LogDeviceInformation(lowLevelFrontEnd);
+
+                    Log.Info("Device running; press Ctrl+C to stop");
+                    stopRequested.Wait();
+                    Log.Info("Stopping the device");
+                }
+                Log.Info("Device stopped");
+                return 0;
+            }
+            catch (Exception e) when (e is LowLevelException || e is DllNotFoundException || e is ArgumentOutOfRangeException)
+            {
+                Log.Fatal($"Device bring-up failed: {e.Message}", e);
+                return 1;
+            }
+            finally
+            {
+                NLog.LogManager.Shutdown();
+            }
+        }
+
+        /// <summary>
+        /// Logs to the console, from Info up.
+        /// </summary>
+        private static void ConfigureLogging()
+        {
+            var configuration = new NLog.Config.LoggingConfiguration();
+            var console = new NLog.Targets.ConsoleTarget("console")
+            {
+                Layout = "${time} ${level:uppercase=true:padding=-5} ${message}${onexception:${newline}${exception:format=tostring}}"
+            };
+            configuration.AddRule(NLog.LogLevel.Info, NLog.LogLevel.Fatal, console);
+            NLog.LogManager.Configuration = configuration;
+        }
+
+        private static void LogDeviceInformation(LowLevelFrontEnd lowLevelFrontEnd)
+        {
+            var info = lowLevelFrontEnd.DeviceInformation;
+            Log.Info($"Device {lowLevelFrontEnd.DeviceIndex} of {LowLevelFrontEnd.DeviceCount}: {info.m_szProductName}, serial {info.m_szSerialNumber}, firmware {info.m_szFirmwareVersion}, CPU configuration {lowLevelFrontEnd.CPUConfiguration}");
+            Log.Info($"Video inputs {info.m_uiVinCount} (pass-through {info.m_uiVinPassthroughCount}), video outputs {info.m_uiVoutCount} (on board {info.m_uiOnBoardVoutCount}), audio inputs {info.m_uiAinCount}, audio outputs {info.m_uiAoutCount}");
+            Log.Info($"Analog audio inputs [{string.Join(", ", lowLevelFrontEnd.AnalogAudioInputPortIndices)}], microphone {lowLevelFrontEnd.MicrophoneInputPortIndex}, analog audio outputs [{string.Join(", ", lowLevelFrontEnd.AnalogAudioOutputPortIndices)}], DisplayPort audio output {lowLevelFrontEnd.DisplayPortAudioPortIndex}");
+
+            for (uint port = 0; port < info.m_uiVinCount; port++)
+            {
+                lowLevelFrontEnd.GetPassthroughInformation(port, out bool isPassthroughCapable, out string modelName, out string manufacturerName, out VideoMode preferredMode);
+                if (isPassthroughCapable)
+                {
+                    Log.Info($"Pass-through of input {port}: monitor {manufacturerName} {modelName}, preferred mode {preferredMode}");
+                }
+            }
+
+            var thermometers = lowLevelFrontEnd.RetrieveThermometersAsync().GetAwaiter().GetResult();
+            Log.Info($"Temperatures: {string.Join(", ", thermometers.Item2.Select(t => $"{t.Name} {t.Temperature:0.0} C"))}");
+            Log.Info($"Board: power button {(lowLevelFrontEnd.IsPowerButtonEnabled() ? "enabled" : "disabled")}, wake on LAN {(lowLevelFrontEnd.IsWakeOnLanEnabled() ? "enabled" : "disabled")}, power recovery {lowLevelFrontEnd.GetPowerRecoveryPolicy()}");
+        }
+    }
+}
