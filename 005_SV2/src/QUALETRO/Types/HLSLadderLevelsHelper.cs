@@ -37,7 +37,7 @@ namespace SV2.Types
             presetEncodingLevels.Add(Tuple.Create(AspectRatio.Aspect16by10, 768, 480));
             presetEncodingLevels.Add(Tuple.Create(AspectRatio.Aspect16by10, 640, 400));
             presetEncodingLevels.Add(Tuple.Create(AspectRatio.Aspect16by10, 480, 300));
-            presetEncodingLevels.Add(Tuple.Create(AspectRatio.Aspect16by10, 320, 240));
+            presetEncodingLevels.Add(Tuple.Create(AspectRatio.Aspect16by10, 384, 240));
             presetEncodingLevels.Add(Tuple.Create(AspectRatio.Aspect16by10, 240, 150));
 
         }

@@ -13,11 +13,8 @@ namespace SV2.Types.Decoder
     [Api(Description = "Pipeline violation.")]
     public class PipelineViolation
     {
-        /// <summary>
-        /// Both attributes name Message, so API docs list this member under the Message name.
-        /// </summary>
         [DataMember(IsRequired = true)]
-        [ApiMember(Name = nameof(Message), Description = "The collection of the modules linked to the violation.", IsRequired = true)]
+        [ApiMember(Name = nameof(ModuleIDs), Description = "The collection of the modules linked to the violation.", IsRequired = true)]
         public IEnumerable<Guid> ModuleIDs { get; set; } = new List<Guid>();
 
         [DataMember(IsRequired = true)]
@@ -43,10 +40,17 @@ namespace SV2.Types.Decoder
 
         [SecurityPermission(SecurityAction.Demand, SerializationFormatter = true)]
         protected PipelineViolationsException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+            : base(info, context)
         {
-            // Fields are filled from the serialization info so a deserialized exception keeps its
-            // violations when GetObjectData restores them.
-            GetObjectData(info, context);
+            // The violations are read back from what GetObjectData wrote, so a deserialized
+            // exception keeps them.
+            violations = (List<PipelineViolation>)info.GetValue(nameof(violations), typeof(List<PipelineViolation>));
+        }
+
+        public override void GetObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue(nameof(violations), violations.ToList());
         }
 
         #endregion // ctors

@@ -254,7 +254,7 @@ namespace Utilities.Internal.Shared
             }
 
             // Take the last 8 bytes of the salt and put them in the beginning of the key
-            if (saltedHash.Length >= 8)
+            if (salt.Length >= 8)
             {
                 // For the 24-byte salt, key bytes 0-7 are salt bytes 16-23, so they overlap the IV
                 // by four bytes.

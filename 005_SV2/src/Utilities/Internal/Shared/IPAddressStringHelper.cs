@@ -198,8 +198,8 @@ namespace Utilities.Internal.Shared
             // After a successful parse, shorts[7] is the first group and shorts[0] is the last.
             if (TryGetIPv6AddressBytes(address, shorts))
             {
-                // If the first 8 digits are all zero and the last digit is 0 then this is the (unspecified address) address.
-                if (((shorts[0] == 0x0000 || address[0] == 0x0001) && (shorts[1] == 0x0000 && shorts[2] == 0x0000 && shorts[3] == 0x0000 && shorts[4] == 0x0000 && shorts[5] == 0x0000 && shorts[6] == 0x0000) && shorts[7] == 0x0000))
+                // If the first seven groups are zero and the last is 0 or 1, this is the unspecified (::) or loopback (::1) address.
+                if (((shorts[0] == 0x0000 || shorts[0] == 0x0001) && (shorts[1] == 0x0000 && shorts[2] == 0x0000 && shorts[3] == 0x0000 && shorts[4] == 0x0000 && shorts[5] == 0x0000 && shorts[6] == 0x0000) && shorts[7] == 0x0000))
                 {
                     return isUnicast;
                 }

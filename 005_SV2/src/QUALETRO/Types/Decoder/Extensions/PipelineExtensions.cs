@@ -463,7 +463,7 @@ namespace SV2.Types.Decoder.Extensions
                                     {
                                         violations.Add(new PipelineViolation()
                                         {
-                                            Message = "The pixel format 4:0:0 is not supported with a LocalVideoOut.",
+                                            Message = "The pixel format 4:2:0 bi-planar is not supported with a LocalVideoOut.",
                                             ModuleIDs = new List<Guid> { module.ModuleID }
                                         });
                                         break;
