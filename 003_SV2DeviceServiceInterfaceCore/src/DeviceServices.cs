@@ -181,7 +181,7 @@ namespace SV2.Device.ServiceInterface.Core
                     // is why there is no EnsureInitDone check here, even though the remoting reset
                     // and retry are kept.
                     Utilities.Device.Core.DeviceTime.SetTime(request.Time);
-                    result = new Result(ResultValue.NoError,"TimeRequest");
+                    result = new Result(ResultValue.Success,"TimeRequest");
                     retry = false;
                 }
                 catch (System.InvalidOperationException e)
@@ -562,12 +562,12 @@ namespace SV2.Device.ServiceInterface.Core
                     else
                     {
                         // Started is true only when the module's current user action is
-                        // StartProcessing. Any other value, including one read alongside an error
+                        // Start. Any other value, including one read alongside an error
                         // result, gives false.
                         var resultTuple = SV2.Device.Remoting.Utils.Core.WebServiceUtils.RemoteDevice.GetUserAction(
                             request.ModuleID);
                         response.Result = resultTuple.Item1;
-                        response.Started = resultTuple.Item2 == UserAction.StartProcessing;
+                        response.Started = resultTuple.Item2 == UserAction.Start;
                     }
                     retry = false;
                 }
@@ -616,11 +616,11 @@ namespace SV2.Device.ServiceInterface.Core
                     }
                     else
                     {
-                        // Stopped is true only when the current user action is StopProcessing.
+                        // Stopped is true only when the current user action is Stop.
                         var resultTuple = SV2.Device.Remoting.Utils.Core.WebServiceUtils.RemoteDevice.GetUserAction(
                             request.ModuleID);
                         response.Result = resultTuple.Item1;
-                        response.Stopped = resultTuple.Item2 == UserAction.StopProcessing;
+                        response.Stopped = resultTuple.Item2 == UserAction.Stop;
                     }
                     retry = false;
                 }

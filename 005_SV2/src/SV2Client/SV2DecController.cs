@@ -729,7 +729,7 @@ namespace SV2Client
             // Null credentials return InvalidParameters without contacting the unit.
             if (currentCredentials == null)
             {
-                return new Result(ResultValue.InvalidParameters);
+                return new Result(ResultValue.InvalidParameter);
             }
 
             var request = new SetUserPasswordRequest { UserName = userName, Password = newPassword, };

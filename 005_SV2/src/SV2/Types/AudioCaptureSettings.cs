@@ -16,7 +16,7 @@ namespace SV2.Types
         {
             UserAction = UserAction.Stop;
             ActionButtonID = ActionButtonID.Invalid;
-            ExpectedAudioSamplingFormat = AudioSamplingFormat.SampleAt16BitStereo44100Hz;
+            ExpectedAudioSamplingFormat = AudioSamplingFormat.AudioSampleFormat_44_1_S16_Stereo;
             FailSafeAudioEnabled = false;
         }
 

@@ -5,7 +5,9 @@ namespace SV2.Types
     /// </summary>
     public enum RoutingScheme
     {
+        Unspecified = -1,
         Unicast = 0,
-        Multicast = 1
+        Multicast = 1,
+        Switched = 2
     }
 }

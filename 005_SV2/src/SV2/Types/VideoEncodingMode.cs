@@ -1,13 +1,12 @@
 namespace SV2.Types
 {
     /// <summary>
-    /// Video rate control mode; the numbers are those of the native library's encode modes.
+    /// Video rate control mode; the numbers are those of the native library's encode modes. FixedBitrate and VQBR are its two low-latency modes.
     /// </summary>
     public enum VideoEncodingMode
     {
-        Manual = 0,
-        RateControlLowLatency = 1,
-        RateControlDesktop = 2,
+        FixedBitrate = 1,
+        VQBR = 2,
         RateControlHighQuality = 3
     }
 }

@@ -112,7 +112,7 @@ internal partial class PipelineController
                                 // The fail safe starts only for captures the user added, so the
                                 // processor keeps drawing while the capture is torn down and
                                 // rebuilt.
-                                if (vpsr.Out is AVProcessor avp && videoCaptureModule.Settings.UserAction == UserAction.Add && xmslFailSafeByAVProcessorID.TryGetValue(avp.ModuleID, out var failSafeModule))
+                                if (vpsr.Out is AVProcessor avp && videoCaptureModule.Settings.UserAction == UserAction.Start && xmslFailSafeByAVProcessorID.TryGetValue(avp.ModuleID, out var failSafeModule))
                                 {
                                     // A failed start is only logged; the capture is still
                                     // destroyed below.

@@ -88,10 +88,10 @@ internal partial class PipelineController
                                         var s = m as Streamer<SRTSettings>;
                                         // Only caller modes connect out to a host name; listener
                                         // modes have no remote address to resolve.
-                                        if ((s != null && s.Settings.SrtConnectionMode == SrtConnectionMode.CallerDuplexReceiving) ||
+                                        if ((s != null && s.Settings.SrtConnectionMode == SrtConnectionMode.Caller) ||
                                             (s != null && s.Settings.SrtConnectionMode == SrtConnectionMode.Caller))
                                         {
-                                            if (s.Settings.UserAction == UserAction.Add)
+                                            if (s.Settings.UserAction == UserAction.Start)
                                             {
                                                 bool isIPv6 = s.Settings.IsNetworkInterfaceIPv6;
 

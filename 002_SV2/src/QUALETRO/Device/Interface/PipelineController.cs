@@ -58,20 +58,20 @@ namespace SV2.Device.Interface
                 // first, then AnalogAudioCapture, then MicrophoneCapture.
                 if (avCombination.HasFlag(AVCombination.Audio))
                 {
-                    if ((audioSourceSelectionCapture != null) && (audioSourceSelectionCapture.Settings.UserAction == UserAction.Enable))
+                    if ((audioSourceSelectionCapture != null) && (audioSourceSelectionCapture.Settings.UserAction == UserAction.Start))
                     {
                         enabledAudioCaptures.Add(audioSourceSelectionCapture);
                     }
-                    else if ((audioAnalogCapture != null) && (audioAnalogCapture.Settings.UserAction == UserAction.Enable))
+                    else if ((audioAnalogCapture != null) && (audioAnalogCapture.Settings.UserAction == UserAction.Start))
                     { 
                         enabledAudioCaptures.Add(audioAnalogCapture); 
                     }
-                    else if ((audioMicCapture != null) && (audioMicCapture.Settings.UserAction == UserAction.Enable))
+                    else if ((audioMicCapture != null) && (audioMicCapture.Settings.UserAction == UserAction.Start))
                     { 
                         enabledAudioCaptures.Add(audioMicCapture); 
                     }
                 }
-                if (avCombination.HasFlag(AVCombination.Video) && (videoCapture != null) && (videoCapture.Settings.UserAction == UserAction.Enable))
+                if (avCombination.HasFlag(AVCombination.Video) && (videoCapture != null) && (videoCapture.Settings.UserAction == UserAction.Start))
                     enabledVideoCaptures.Add(videoCapture);
             }
         }
@@ -86,56 +86,56 @@ namespace SV2.Device.Interface
                 var str = dm as Streamer<RTSPSettings>;
                 if (str is not null)
                 {
-                    if (str.Settings.UserAction == UserAction.Enable)
+                    if (str.Settings.UserAction == UserAction.Start)
                         isFed = true;
                     continue;
                 }
                 var str1 = dm as Streamer<MPEG2TSSettings>;
                 if (str1 is not null)
                 {
-                    if (str1.Settings.UserAction == UserAction.Enable)
+                    if (str1.Settings.UserAction == UserAction.Start)
                         isFed = true;
                     continue;
                 }
                 var str2 = dm as Streamer<SRTSettings>;
                 if (str2 is not null)
                 {
-                    if (str2.Settings.UserAction == UserAction.Enable)
+                    if (str2.Settings.UserAction == UserAction.Start)
                         isFed = true;
                     continue;
                 }
                 var str3 = dm as Streamer<RTMPSettings>;
                 if (str3 is not null)
                 {
-                    if (str3.Settings.UserAction == UserAction.Enable)
+                    if (str3.Settings.UserAction == UserAction.Start)
                         isFed = true;
                     continue;
                 }
                 var str4 = dm as Streamer<HLSSettings>;
                 if (str4 is not null)
                 {
-                    if (str4.Settings.UserAction == UserAction.Enable)
+                    if (str4.Settings.UserAction == UserAction.Start)
                         isFed = true;
                     continue;
                 }
                 var str5 = dm as Streamer<RTPSettings>;
                 if (str5 is not null)
                 {
-                    if (str5.Settings.UserAction == UserAction.Enable)
+                    if (str5.Settings.UserAction == UserAction.Start)
                         isFed = true;
                     continue;
                 }
                 var str6 = dm as Streamer<RTSPSettings>;
                 if (str6 is not null)
                 {
-                    if (str6.Settings.UserAction == UserAction.Enable)
+                    if (str6.Settings.UserAction == UserAction.Start)
                         isFed = true;
                     continue;
                 }
                 var rec = dm as Recorder;
                 if (rec is not null)
                 {
-                    if (rec.Settings.UserAction == UserAction.Enable)
+                    if (rec.Settings.UserAction == UserAction.Start)
                         isFed = true;
                     continue;
                 }
@@ -304,16 +304,13 @@ namespace SV2.Device.Interface
                         foreach (var recorder in activeRecorders)
                         {
                             // The user action has the final say over the flag for recorders the
-                            // sources enabled. Idle and Disable both clear it.
+                            // sources enabled. Stop clears it.
                             switch (recorder.Settings.UserAction)
                             {
-                                case UserAction.Idle:
-                                    recorder.Settings.SchedulerEnabled = false;
-                                    break;
-                                case UserAction.Enable:
+                                case UserAction.Start:
                                     recorder.Settings.SchedulerEnabled = true;
                                     break;
-                                case UserAction.Disable:
+                                case UserAction.Stop:
                                     recorder.Settings.SchedulerEnabled = false;
                                     break;
                             }

@@ -47,7 +47,7 @@ namespace SV2.Device.Interface
 
 			// Only inputs flagged as combined audio/video get the capture-to-stream chain; other
 			// inputs add nothing here.
-			foreach (var inputInformation in inputInformations.Where(i => i.AVSupport.HasFlag(AVCombination.Av)))
+			foreach (var inputInformation in inputInformations.Where(i => i.AVSupport.HasFlag(AVCombination.AudioAndVideo)))
 			{
 				var portIndex = inputInformation.PortIndex;
 
@@ -55,13 +55,13 @@ namespace SV2.Device.Interface
 				{
 					PortIndex = portIndex
 				};
-				videoCapture.Settings.UserAction = UserAction.AutoDetect;
+				videoCapture.Settings.UserAction = UserAction.Start;
 
 				var audioCapture = new AudioCapture
 				{
 					PortIndex = portIndex
 				};
-				audioCapture.Settings.UserAction = UserAction.AutoDetect;
+				audioCapture.Settings.UserAction = UserAction.Start;
 
 				var videoProcessorSource = new VideoProcessorSource();
 				videoProcessorSource.Settings.SynchronizationGroupID = 0;

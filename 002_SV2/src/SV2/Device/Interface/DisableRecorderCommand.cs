@@ -27,7 +27,7 @@ internal class DisableRecorderCommand : RS232CommandBase
                 // Matching is exact and case-sensitive against the ModuleID string or the prefix.
                 if (recorderModule != null && (recorderModule.ModuleID.ToString() == Parameter || recorderModule.Settings.FileNamePrefix == Parameter))
                 {
-                    recorderModule.Settings.UserAction = UserAction.None;
+                    recorderModule.Settings.UserAction = UserAction.Stop;
                     found = true;
                 }
             }

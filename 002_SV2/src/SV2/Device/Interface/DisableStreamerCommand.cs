@@ -33,32 +33,32 @@ namespace SV2.Device.Interface
                     {
                         if (module is Streamer<RTSPSettings> streamer1)
                         {
-                            streamer1.Settings.UserAction = UserAction.Disable;
+                            streamer1.Settings.UserAction = UserAction.Stop;
                             result = true;
                         }
                         else if (module is Streamer<RTPSettings> streamer2)
                         {
-                            streamer2.Settings.UserAction = UserAction.Disable;
+                            streamer2.Settings.UserAction = UserAction.Stop;
                             result = true;
                         }
                         else if (module is Streamer<MPEG2TSSettings> streamer3)
                         {
-                            streamer3.Settings.UserAction = UserAction.Disable;
+                            streamer3.Settings.UserAction = UserAction.Stop;
                             result = true;
                         }
                         else if (module is Streamer<SRTSettings> streamer4)
                         {
-                            streamer4.Settings.UserAction = UserAction.Disable;
+                            streamer4.Settings.UserAction = UserAction.Stop;
                             result = true;
                         }
                         else if (module is Streamer<HLSSettings> streamer5)
                         {
-                            streamer5.Settings.UserAction = UserAction.Disable;
+                            streamer5.Settings.UserAction = UserAction.Stop;
                             result = true;
                         }
                         else if (module is Streamer<RTMPSettings> streamer6)
                         {
-                            streamer6.Settings.UserAction = UserAction.Disable;
+                            streamer6.Settings.UserAction = UserAction.Stop;
                             result = true;
                         }
 

@@ -27,7 +27,7 @@ internal class EnableRecorderCommand : RS232CommandBase
                 // Exact, case-sensitive comparison against the ModuleID string or the prefix.
                 if (recorderModule != null && (recorderModule.ModuleID.ToString() == Parameter || recorderModule.Settings.FileNamePrefix == Parameter))
                 {
-                    recorderModule.Settings.UserAction = UserAction.Record;
+                    recorderModule.Settings.UserAction = UserAction.Start;
                     found = true;
                 }
             }

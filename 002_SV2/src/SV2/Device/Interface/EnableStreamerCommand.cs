@@ -33,32 +33,32 @@ namespace SV2.Device.Interface
                     {
                         if (module is Streamer<RTSPSettings> streamer1)
                         {
-                            streamer1.Settings.UserAction = UserAction.Enable;
+                            streamer1.Settings.UserAction = UserAction.Start;
                             result = true;
                         }
                         else if (module is Streamer<RTPSettings> streamer2)
                         {
-                            streamer2.Settings.UserAction = UserAction.Enable;
+                            streamer2.Settings.UserAction = UserAction.Start;
                             result = true;
                         }
                         else if (module is Streamer<MPEG2TSSettings> streamer3)
                         {
-                            streamer3.Settings.UserAction = UserAction.Enable;
+                            streamer3.Settings.UserAction = UserAction.Start;
                             result = true;
                         }
                         else if (module is Streamer<SRTSettings> streamer4)
                         {
-                            streamer4.Settings.UserAction = UserAction.Enable;
+                            streamer4.Settings.UserAction = UserAction.Start;
                             result = true;
                         }
                         else if (module is Streamer<HLSSettings> streamer5)
                         {
-                            streamer5.Settings.UserAction = UserAction.Enable;
+                            streamer5.Settings.UserAction = UserAction.Start;
                             result = true;
                         }
                         else if (module is Streamer<RTMPSettings> streamer6)
                         {
-                            streamer6.Settings.UserAction = UserAction.Enable;
+                            streamer6.Settings.UserAction = UserAction.Start;
                             result = true;
                         }
 

@@ -33,7 +33,7 @@ namespace SV2.Device.Interface
                         SerialPort.Write($"GUID: {module.ModuleID}, ");
                         // The two spaces after "Enabled," make it as wide as "Disabled, ", so the
                         // columns after it line up.
-                        SerialPort.Write(module.Settings.UserAction == UserAction.Enable ? "Enabled,  " : "Disabled, ");
+                        SerialPort.Write(module.Settings.UserAction == UserAction.Start ? "Enabled,  " : "Disabled, ");
                         SerialPort.Write($"{module.Settings.RecordingPath}, {module.Settings.FileNamePrefix}");
                         SerialPort.WriteLine($", {module.Settings.FileFormat}\r");
                     }

@@ -38,7 +38,7 @@ namespace SV2.Device.Interface
                 if (module is Streamer<RTSPSettings> streamer1)
                 {
                     SerialPort.Write($"GUID: {streamer1.ModuleID}, ");
-                    SerialPort.Write(streamer1.Settings.UserAction == UserAction.Enable ? EnabledText : DisabledText);
+                    SerialPort.Write(streamer1.Settings.UserAction == UserAction.Start ? EnabledText : DisabledText);
                     SerialPort.Write($"{streamer1.Settings.FriendlyName}, rtsp://");
                     SerialPort.Write($"{unitIPAddress.GetUnitAddress(streamer1.Settings.NetworkInterface, streamer1.Settings.IsNetworkInterfaceIPv6)}");
                     SerialPort.WriteLine($":{streamer1.Settings.RTSPPort}/{streamer1.Settings.PathSuffix}\r");
@@ -46,25 +46,25 @@ namespace SV2.Device.Interface
                 else if (module is Streamer<RTPSettings> streamer2)
                 {
                     SerialPort.Write($"GUID: {streamer2.ModuleID}, ");
-                    SerialPort.Write(streamer2.Settings.UserAction == UserAction.Enable ? EnabledText : DisabledText);
+                    SerialPort.Write(streamer2.Settings.UserAction == UserAction.Start ? EnabledText : DisabledText);
                     SerialPort.WriteLine($"{streamer2.Settings.FriendlyName}\r");
                 }
                 else if (module is Streamer<MPEG2TSSettings> streamer3)
                 {
                     SerialPort.Write($"GUID: {streamer3.ModuleID}, ");
-                    SerialPort.Write(streamer3.Settings.UserAction == UserAction.Enable ? EnabledText : DisabledText);
+                    SerialPort.Write(streamer3.Settings.UserAction == UserAction.Start ? EnabledText : DisabledText);
                     SerialPort.WriteLine($"{streamer3.Settings.FriendlyName}\r");
                 }
                 else if (module is Streamer<SRTSettings> streamer4)
                 {
                     SerialPort.Write($"GUID: {streamer4.ModuleID}, ");
-                    SerialPort.Write(streamer4.Settings.UserAction == UserAction.Enable ? EnabledText : DisabledText);
+                    SerialPort.Write(streamer4.Settings.UserAction == UserAction.Start ? EnabledText : DisabledText);
                     SerialPort.WriteLine($"{streamer4.Settings.FriendlyName}\r");
                 }
                 else if (module is Streamer<HLSSettings> streamer5)
                 {
                     SerialPort.Write($"GUID: {streamer5.ModuleID}, ");
-                    SerialPort.Write(streamer5.Settings.UserAction == UserAction.Enable ? EnabledText : DisabledText);
+                    SerialPort.Write(streamer5.Settings.UserAction == UserAction.Start ? EnabledText : DisabledText);
                     SerialPort.Write($"{streamer5.Settings.FriendlyName}, http://");
                     SerialPort.Write($"{unitIPAddress.GetUnitAddress(streamer5.Settings.NetworkInterface, streamer5.Settings.IsNetworkInterfaceIPv6)}");
                     SerialPort.WriteLine($"/live/{streamer5.Settings.HlsMaster}\r");
@@ -72,7 +72,7 @@ namespace SV2.Device.Interface
                 else if (module is Streamer<RTMPSettings> streamer6)
                 {
                     SerialPort.Write($"GUID: {streamer6.ModuleID}, ");
-                    SerialPort.Write(streamer6.Settings.UserAction == UserAction.Enable ? EnabledText : DisabledText);
+                    SerialPort.Write(streamer6.Settings.UserAction == UserAction.Start ? EnabledText : DisabledText);
                     SerialPort.WriteLine($"{streamer6.Settings.FriendlyName}\r");
                 }
             }

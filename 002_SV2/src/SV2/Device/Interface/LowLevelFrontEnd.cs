@@ -766,7 +766,7 @@ namespace SV2.Device.Interface
             bool ret = false;
 
             // None is rejected without any native call, and the method returns false.
-            if (policy == PowerRecoveryPolicy.None)
+            if (policy == PowerRecoveryPolicy.NotSet)
             {
                 return ret;
             }
@@ -800,7 +800,7 @@ namespace SV2.Device.Interface
         {
             // A failed native call returns None, which is also the value SetPowerRecoveryPolicy
             // rejects.
-            PowerRecoveryPolicy recoveryPolicy = PowerRecoveryPolicy.None;
+            PowerRecoveryPolicy recoveryPolicy = PowerRecoveryPolicy.NotSet;
 
             NativeMethods.LBoard_CustomCall_AutoRestartBehaviorState state;
             state.m_eAutoRestartBehavior = NativeMethods.AutoRestartBehavior.GoToLastRecordedState;
@@ -1275,10 +1275,10 @@ namespace SV2.Device.Interface
                                         audioEventByEventPairID.Remove(eventModeChanged.m_uiEventPairUid);
                                         Log.Debug($"[XmslEvent] Dequeued Event {counterMessage}: {nameof(NativeMethods.Xmsl_VideoInModeChangedEvent)}: {eventModeChanged} (pair ##{eventModeChanged.m_uiEventPairUid} completed)");
                                         // The combined event takes its port index from the video
-                                        // half and always reports AVCombination.HDMI. Each half
+                                        // half and always reports AVCombination.AudioAndVideo. Each half
                                         // contributes parameters only when its own m_bValidSignal
                                         // is set.
-                                        InputSignalChanged?.Invoke(this, new InputSignalChangedEventArgs((int)eventModeChanged.m_uiPortIndex, AVCombination.HDMI, eventModeChanged.m_bValidSignal, eventModeChanged.m_bValidSignal ? NativeConverters.ToManaged(eventModeChanged.m_oVideoParams) : null, eventA.m_bValidSignal, eventA.m_bValidSignal ? NativeConverters.ToManaged(eventA.m_oAudioParams) : null));
+                                        InputSignalChanged?.Invoke(this, new InputSignalChangedEventArgs((int)eventModeChanged.m_uiPortIndex, AVCombination.AudioAndVideo, eventModeChanged.m_bValidSignal, eventModeChanged.m_bValidSignal ? NativeConverters.ToManaged(eventModeChanged.m_oVideoParams) : null, eventA.m_bValidSignal, eventA.m_bValidSignal ? NativeConverters.ToManaged(eventA.m_oAudioParams) : null));
                                     }
                                     else
                                     {
@@ -1309,7 +1309,7 @@ namespace SV2.Device.Interface
                                         // The port index comes from the stored video event, not
                                         // the audio one, so both pairing orders report the same
                                         // port.
-                                        InputSignalChanged?.Invoke(this, new InputSignalChangedEventArgs((int)eventV.m_uiPortIndex, AVCombination.HDMI, eventV.m_bValidSignal, eventV.m_bValidSignal ? NativeConverters.ToManaged(eventV.m_oVideoParams) : null, eventAudioChanged.m_bValidSignal, eventAudioChanged.m_bValidSignal ? NativeConverters.ToManaged(eventAudioChanged.m_oAudioParams) : null));
+                                        InputSignalChanged?.Invoke(this, new InputSignalChangedEventArgs((int)eventV.m_uiPortIndex, AVCombination.AudioAndVideo, eventV.m_bValidSignal, eventV.m_bValidSignal ? NativeConverters.ToManaged(eventV.m_oVideoParams) : null, eventAudioChanged.m_bValidSignal, eventAudioChanged.m_bValidSignal ? NativeConverters.ToManaged(eventAudioChanged.m_oAudioParams) : null));
                                     }
                                     else
                                     {

@@ -424,7 +424,7 @@ namespace SV2.Device.Interface
                 output.m_uiSrtKeyLength = (uint)other.Encryption;
                 output.m_uiSrtLatencyMsec = (uint)other.Latency;
                 // When encryption is off, the passphrase field is left unset.
-                if (other.Encryption != Types.AES.AESOFF)
+                if (other.Encryption != Types.AES.Off)
                 {
                     output.m_szSrtPassphrase = other.Passphrase;
                 }
@@ -565,7 +565,7 @@ namespace SV2.Device.Interface
             // With encryption on, the passphrase from the settings takes priority.
             // Credentials.Password is used only when that passphrase is null or whitespace. If
             // both are absent, the native passphrase stays unset.
-            if (other.Encryption != Types.AES.AESOFF)
+            if (other.Encryption != Types.AES.Off)
             {
                 // Passphrase must only be set if the Encryption is not OFF
                 if (!string.IsNullOrWhiteSpace(other.Passphrase))
@@ -1069,10 +1069,10 @@ namespace SV2.Device.Interface
             // FpsDivisor
             switch (settings.FrameRateDividerMode)
             {
-                case Types.FrameRateDividerMode.UserDefined:
+                case Types.FrameRateDividerMode.Manual:
                     obj.m_uiFpsDivisor = (uint)settings.FrameRateDivider;
                     break;
-                case Types.FrameRateDividerMode.Auto when inputExceedRawEncodingCapacity:
+                case Types.FrameRateDividerMode.Automatic when inputExceedRawEncodingCapacity:
                     obj.m_uiFpsDivisor = 2;
                     break;
                 default:
@@ -1174,7 +1174,7 @@ namespace SV2.Device.Interface
                 obj.m_eFlip = videoSettings.Flip.ToNative();
             }
 
-            // Low latency. Only enabled if mode is Vbr or Cbr
+            // Low latency. Only enabled if mode is VQBR or FixedBitrate
             obj.m_uiActiveParams |= NativeMethods.ModLinkVideoActiveParams.m_bH264Encoding;
             obj.m_oH264Encoding.m_uiActiveParams =
                   NativeMethods.VideoEncodingActiveParams.m_bTargetBitRate
@@ -1183,11 +1183,11 @@ namespace SV2.Device.Interface
                 | NativeMethods.VideoEncodingActiveParams.m_bProfile
                 | NativeMethods.VideoEncodingActiveParams.m_bMaxBitRate;
             // The low-latency link bit is only added, never cleared here. It needs both the
-            // optimal pipeline and a Cbr or Vbr mode.
+            // optimal pipeline and a FixedBitrate or VQBR mode.
             if (optimalLatencyPipeline)
             {
-                if ((videoSettings?.RateControl.Mode == Types.VideoEncodingMode.Cbr)  //Mode == Cbr - low latency
-                 || (videoSettings?.RateControl.Mode == Types.VideoEncodingMode.Vbr))  //==Vbr - low latency
+                if ((videoSettings?.RateControl.Mode == Types.VideoEncodingMode.FixedBitrate)  //Mode == FixedBitrate - low latency
+                 || (videoSettings?.RateControl.Mode == Types.VideoEncodingMode.VQBR))  //==VQBR - low latency
                 {
                     obj.m_uiActiveParams |= NativeMethods.ModLinkVideoActiveParams.m_bLowLatency;
                 }

@@ -186,7 +186,7 @@ namespace SV2.Device.Interface
 				if (mountedNetworkShareUnderLocalPath.ToUpperInvariant() == linuxNetworkPath.ToUpperInvariant())
 				{
 					Log.Debug($"[{nameof(NetworkShare)}/{nameof(MountNetworkShare)}] (SUCCESS_NO_CHANGE)\"{nameof(localPath)}\" ({localPath}) is already used to mount \"{nameof(networkPath)}\" {networkPath}.");
-					return new Result(ResultValue.SUCCESS_NO_CHANGE, "RemoteStoragePath", "Network share already mounted in local path.");
+					return new Result(ResultValue.NoActionTaken, "RemoteStoragePath", "Network share already mounted in local path.");
 				}
 
 				// Return the error only if the local path is alredy used for a network share mounting.
@@ -226,7 +226,7 @@ namespace SV2.Device.Interface
 					break;
 			}
 
-			ResultValue result        = ResultValue.SUCCESS;
+			ResultValue result        = ResultValue.Success;
 			string     operation      = "RemoteStorageCredentials";
 			string     outputErrorMsg = "Mount network share";
 
@@ -384,7 +384,7 @@ namespace SV2.Device.Interface
 				if (mountedNetworkShareUnderLocalPath.ToUpperInvariant() == linuxNetworkPath.ToUpperInvariant())
 				{
 					Log.Debug($"[{nameof(NetworkShare)}/{nameof(MountNetworkShare)}] (SUCCESS_NO_CHANGE)\"{nameof(localPath)}\" ({localPath}) is already used to mount \"{nameof(networkPath)}\" {networkPath}.");
-					return new Result(ResultValue.SUCCESS_NO_CHANGE, operation, "Same network share already mounted in same local path.");
+					return new Result(ResultValue.NoActionTaken, operation, "Same network share already mounted in same local path.");
 				}
 
 				// Return the error only if the local path is alredy used for a network share mounting.
@@ -431,7 +431,7 @@ namespace SV2.Device.Interface
 				alternativeNetworkPath = linuxNetworkPath = linuxNetworkPath.Replace(remoteHost, lookUpResults[0]);
 			}
 
-			ResultValue result        = ResultValue.SUCCESS;
+			ResultValue result        = ResultValue.Success;
 			string      outputErrorMsg = "Mount network share";
 			operation = "RemoteStorageCredentials";
 
@@ -565,7 +565,7 @@ namespace SV2.Device.Interface
 		/// <returns>A result value indicating success or not.</returns>
 		public static Result UnmountNetworkShare(string localPath)
 		{
-			ResultValue result    = ResultValue.SUCCESS;
+			ResultValue result    = ResultValue.Success;
 			string      operation = "RemoteStorageDisconnect";
 			string      errorMsg  = String.Empty;
 
@@ -582,7 +582,7 @@ namespace SV2.Device.Interface
 			if (IsLocalPathUsedByMountedNetworkShare(localPath, out networkShare) == false)
 			{
 				Log.Debug($"[{nameof(NetworkShare)}/{nameof(UnmountNetworkShare)}] \"{nameof(localPath)}\" ({localPath}) is not used to mount network share mount.");
-				return new Result(ResultValue.SUCCESS_NO_CHANGE, operation, "Path not mounted.");
+				return new Result(ResultValue.NoActionTaken, operation, "Path not mounted.");
 			}
 
 			// "-f" causes a force unmount.
@@ -610,7 +610,7 @@ namespace SV2.Device.Interface
 				}
 			}
 
-			if (result == ResultValue.SUCCESS)
+			if (result == ResultValue.Success)
 			{
 				Log.Debug($"[{nameof(NetworkShare)}/{nameof(UnmountNetworkShare)}] Unmounting \"{networkShare}\" from \"{nameof(localPath)}\" ({localPath}) succeed.");
 				return new Result(result, operation);

@@ -66,7 +66,7 @@ namespace SV2.Device.Interface
 			}
 
 			Log.Info($"PeriodicSnapshot: Start({sourceModuleHandle}, {imageFilePath}, {imageFileFormat}, {snapshotWidth}, {timePeriod}) returned {r}.");
-			return new Result((r == LowLevelReturnCode.SUCCESS) ? ResultValue.SUCCESS : ResultValue.FAILURE, "Start");
+			return new Result((r == LowLevelReturnCode.SUCCESS) ? ResultValue.Success : ResultValue.Failure, "Start");
 		}
 
 		public void Stop()

@@ -390,7 +390,7 @@ namespace SV2.Device.Interface
                 }
                 if (streamerEntry.Key != Guid.Empty)
                 {
-                    StreamingProtocol protocol = StreamingProtocol.RTSPSessionManaged;
+                    StreamingProtocol protocol = StreamingProtocol.RTSP;
                     PixelFormat pixelFormat = PixelFormat.Unknown;
                     // Default frame rate, used only when the streamer has left the pipeline before
                     // the second lookup.
@@ -409,7 +409,7 @@ namespace SV2.Device.Interface
                             if (streamer is Streamer<RTSPSettings>)
                             {
                                 var rtspStreamer = streamer as Streamer<RTSPSettings>;
-                                protocol = StreamingProtocol.RTSPSessionManaged;
+                                protocol = StreamingProtocol.RTSP;
                                 //append ip address since XMSL streaming server works with it
                                 var hostname = string.Empty;
                                 // The XMSL server URL is rebuilt from the resolved source hostname
@@ -425,7 +425,7 @@ namespace SV2.Device.Interface
                             }
                             else if (streamer is Streamer<RTPSettings>)
                             {
-                                protocol = StreamingProtocol.RTPNonSessionManaged;
+                                protocol = StreamingProtocol.RTP;
                                 //RTP does not support authentication
                             }
                             else if (streamer is Streamer<RTMPSettings>)
@@ -437,7 +437,7 @@ namespace SV2.Device.Interface
                             }
                             else if (streamer is Streamer<MPEG2TSSettings>)
                             {
-                                protocol = StreamingProtocol.MPEG2TS_UDP;
+                                protocol = StreamingProtocol.MPEG2TS;
                                 //MPEG-TS UDP does not support authentication
                             }
                             else if (streamer is Streamer<SRTSettings>)

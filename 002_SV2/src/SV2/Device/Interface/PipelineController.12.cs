@@ -78,7 +78,7 @@ namespace SV2.Device.Interface
 
                 if (module is Streamer<MPEG2TSSettings> mpegTsModule)
                 {
-                    streamingProtocol = StreamingProtocol.MPEG2TSWithUDP;
+                    streamingProtocol = StreamingProtocol.MPEG2TS;
                     if (mpegTsModule.Settings.RoutingScheme == RoutingScheme.Multicast)
                     {
                         address = GetSourceAddress(mpegTsModule.Settings.MulticastAddress, mpegTsModule.Settings.IPv6MulticastAddress, mpegTsModule.Settings.NetworkInterface, mpegTsModule.Settings.IsNetworkInterfaceIPv6);
@@ -134,7 +134,7 @@ namespace SV2.Device.Interface
                 }
                 else if (module is Streamer<HLSSettings> hlsModule)
                 {
-                    streamingProtocol = StreamingProtocol.HTTPLiveStreaming;
+                    streamingProtocol = StreamingProtocol.HLS;
                     address = this.unitIPAddress.GetUnitAddress(hlsModule.Settings.NetworkInterface, hlsModule.Settings.IsNetworkInterfaceIPv6);
                     port = hlsModule.Settings.BasePort;
                 }

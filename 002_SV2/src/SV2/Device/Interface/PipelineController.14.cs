@@ -59,7 +59,7 @@ namespace SV2.Device.Interface
                             FrameRate currentFrameRate;
                             bool isBeingRecorded = false;
                             AACProfile aacProfile = AACProfile.Unknown;
-                            StreamingProtocol protocol = StreamingProtocol.RTSP_PUSH;
+                            StreamingProtocol protocol = StreamingProtocol.RTSP;
                             bool hasCredentials = false;
                             bool isAddressUnavailable = true;
 
@@ -73,7 +73,7 @@ namespace SV2.Device.Interface
                             {
                                 if (module is Streamer<RTSPSettings>)
                                 {
-                                    protocol = StreamingProtocol.RTSP_PUSH;
+                                    protocol = StreamingProtocol.RTSP;
                                     Streamer<RTSPSettings> streamer = module as Streamer<RTSPSettings>;
                                     // RTSP credentials are keyed by path suffix, RTMP by push
                                     // location and SRT by base port as text; the other protocols
@@ -82,17 +82,17 @@ namespace SV2.Device.Interface
                                 }
                                 else if (module is Streamer<RTPSettings>)
                                 {
-                                    protocol = StreamingProtocol.RTP_PUSH;
+                                    protocol = StreamingProtocol.RTP;
                                 }
                                 else if (module is Streamer<RTMPSettings>)
                                 {
-                                    protocol = StreamingProtocol.RTMP_PUSH;
+                                    protocol = StreamingProtocol.RTMP;
                                     Streamer<RTMPSettings> streamer = module as Streamer<RTMPSettings>;
                                     hasCredentials = streamCredentials.RetrieveCredentials(streamer.Settings.PushLocation) != null;
                                 }
                                 else if (module is Streamer<MPEG2TSSettings>)
                                 {
-                                    protocol = StreamingProtocol.MPEG_TS_PLAY_ONLY;
+                                    protocol = StreamingProtocol.MPEG2TS;
                                 }
                                 else if (module is Streamer<SRTSettings>)
                                 {

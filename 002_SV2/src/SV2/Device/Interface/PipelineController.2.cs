@@ -145,7 +145,7 @@ namespace SV2.Device.Interface
                 return new Result(ResultValue.InvalidParameter, "CreateThisCaptureModule");
             }
 
-            // Audio captures are skipped with NoAction when audio is off on the device, before the
+            // Audio captures are skipped with NoActionTaken when audio is off on the device, before the
             // clone is added. This way the functional pipeline never lists a module that has no
             // native instance.
             if (module is AudioCapture && !isAudioEnabledOnDevice)
@@ -153,7 +153,7 @@ namespace SV2.Device.Interface
                 string detailString = $"Xmsl_CreateModule() bypassed because " +
                     $"audio  is disabled on device ({module.GetType().Name} {module.ModuleID})";
                 return new Result(
-                    ResultValue.NoAction,
+                    ResultValue.NoActionTaken,
                     "CreateThisRecorderModule",
                     detailString);
             }
@@ -190,11 +190,11 @@ namespace SV2.Device.Interface
                 }
             } // Loop - foreach (module in captureModules)
 
-            // An empty input list gives a single NoAction entry instead of an empty list, so the
+            // An empty input list gives a single NoActionTaken entry instead of an empty list, so the
             // aggregate does not report success for doing nothing.
             if (captureXmlModuleCreationResults.Count == 0)
             {
-                captureXmlModuleCreationResults.Add (new Result (ResultValue.NoAction, "CreateXMSLCaptureModulesIfNeeded"));
+                captureXmlModuleCreationResults.Add (new Result (ResultValue.NoActionTaken, "CreateXMSLCaptureModulesIfNeeded"));
             }
             if (AggregateResult.AreAllSuccess(captureXmlModuleCreationResults))
             {
@@ -220,7 +220,7 @@ namespace SV2.Device.Interface
                     }
                     else
                     {
-                        result = new Result(ResultValue.NoAction, "CreateXMSLCaptureModuleIfNeeded");
+                        result = new Result(ResultValue.NoActionTaken, "CreateXMSLCaptureModuleIfNeeded");
                     }
                 }
                 else
@@ -266,7 +266,7 @@ namespace SV2.Device.Interface
                 string detailString = $"Xmsl_CreateModule() bypassed because " +
                     $"audio  is disabled on device ({captureModule.GetType().Name} {captureModule.ModuleID})";
                 return new Result(
-                    ResultValue.NoAction,
+                    ResultValue.NoActionTaken,
                     "CreateThisRecorderModule",
                     detailString);
             }
@@ -311,10 +311,10 @@ namespace SV2.Device.Interface
                         moduleHandle = videoCapture.Handle;
                         xmslRetVal = LowLevelReturnCode.Success;
                         reused = true;
-                        // A Blank action on a reused capture only stops the source. The module
+                        // A Stop action on a reused capture only stops the source. The module
                         // stays alive so a later configuration can start it again without creating
                         // it anew. IsStarted is cleared whatever the stop call returns.
-                        if (videoCaptureModule.Settings.UserAction == UserAction.Blank)
+                        if (videoCaptureModule.Settings.UserAction == UserAction.Stop)
                         {
                             var returnCode = NativeMethods.Xmsl_StopSource(videoCapture.Handle);
                             videoCapture.IsStarted = false;
@@ -427,7 +427,7 @@ namespace SV2.Device.Interface
                 var savedInputUserAction = audioCapture?.Settings?.UserAction ??
                                            analogCapture?.Settings?.UserAction ??
                                            microphoneCapture?.Settings?.UserAction;
-                var maskThisInputThroughActPassMode = savedInputUserAction == UserAction.Pass;
+                var maskThisInputThroughActPassMode = savedInputUserAction == UserAction.Start;
                 if (portIndex >= 0)
                 {
                     // With failsafe audio on a stream capture, the signal checks are skipped and
@@ -513,8 +513,8 @@ namespace SV2.Device.Interface
                                 moduleHandle = xmslPreviewData.AudioCapture.Handle;
                                 xmslRetVal = LowLevelReturnCode.Success;
                                 reused = true;
-                                // Here the action that stops the source is Stop, while video uses
-                                // Blank. When none of the three capture types matches, the
+                                // The action that stops the source is Stop, as for video. When
+                                // none of the three capture types matches, the
                                 // expression falls back to Stop.
                                 if ((audioCapture != null ? audioCapture.Settings.UserAction :
                                                             analogCapture != null ? analogCapture.Settings.UserAction :
@@ -624,7 +624,7 @@ namespace SV2.Device.Interface
             {
                 // This branch covers both a missing source and a user action other than Pass. The
                 // action is read again to tell them apart: Pass means no signal was found, and
-                // anything else is reported as NoAction, not as a failure.
+                // anything else is reported as NoActionTaken, not as a failure.
                 var audioCapture = captureModule as AudioCapture;
                 var analogCapture = captureModule as AnalogAudioCapture;
                 var microphoneCapture = captureModule as MicrophoneCapture;
@@ -632,7 +632,7 @@ namespace SV2.Device.Interface
                                    ?? analogCapture?.Settings?.UserAction
                                    ?? microphoneCapture?.Settings?.UserAction
                                    ?? UserAction.Stop;
-                var audioEnabled = audioUserAction == UserAction.Pass;
+                var audioEnabled = audioUserAction == UserAction.Start;
                 string retVal;
                 if (audioEnabled)
                 {
@@ -652,7 +652,7 @@ namespace SV2.Device.Interface
                 }
 
                 Log.Warn(retVal);
-                createResult = new Result(audioEnabled ? ResultValue.NoSignalDetected : ResultValue.NoAction, "CreateThisXMSLCaptureModule", retVal);
+                createResult = new Result(audioEnabled ? ResultValue.NoSignalDetected : ResultValue.NoActionTaken, "CreateThisXMSLCaptureModule", retVal);
             }
             else if (xmslRetVal == LowLevelReturnCode.InvalidInputParameters)
             {

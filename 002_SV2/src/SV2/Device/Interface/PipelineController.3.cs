@@ -156,11 +156,11 @@ namespace SV2.Device.Interface
             streamSourceAddress = streamBaseSettings.StreamSourceAddress;
             EthernetInterfaceInformation auxInterface = null;
 
-            if (streamBaseSettings.NetworkInterface == NetworkInterfaceId.Eth0)
+            if (streamBaseSettings.NetworkInterface == NetworkInterfaceId.Lan1)
             {
                 auxInterface = ethernetInterface1;
             }
-            else if (streamBaseSettings.NetworkInterface == NetworkInterfaceId.Eth1)
+            else if (streamBaseSettings.NetworkInterface == NetworkInterfaceId.Lan2)
             {
                 auxInterface = ethernetInterface2;
             }

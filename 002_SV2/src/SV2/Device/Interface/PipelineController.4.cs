@@ -258,14 +258,14 @@ namespace SV2.Device.Interface
 		{
 			switch (audioVideoCombination)
 			{
-				case AVCombination.AudioOnly:
+				case AVCombination.Audio:
 				{
 					enableAudioSetting = isAudioEnabledOnDevice;
 					enableVideoSetting = false;
 					break;
 				}
 
-				case AVCombination.VideoOnly:
+				case AVCombination.Video:
 				{
 					enableAudioSetting = false;
 					enableVideoSetting = true;
@@ -295,11 +295,11 @@ namespace SV2.Device.Interface
 					bool isVideoDetectedFromSourceSignal = false;
 
 					// The first non-null UserAction among the capture types is used, and the
-					// default is DoNotChange. Only Enabled counts as wanting the fail-safe.
+					// default is Stop. Only Start counts as wanting the fail-safe.
 					bool shouldEnableFailsafeUserWants = (upstreamAudioCaptureModuleAsAudioCaptureModule?.Settings?.UserAction ??
 					                                     (upstreamAudioCaptureModule as AnalogAudioCapture)?.Settings?.UserAction ??
 					                                     upstreamAudioCaptureModuleAsMicrophoneCaptureModule?.Settings?.UserAction ??
-					                                     UserAction.DoNotChange) == UserAction.Enabled;
+					                                     UserAction.Stop) == UserAction.Start;
 
 					// The per-port signal map is read under inputSignalInfoAsyncLock so that it
 					// matches signal updates made under the same lock.

@@ -175,7 +175,7 @@ namespace SV2.Device.Interface
 			Size frameSize;
 			FrameRate frameRate;
 			bool isAudio = false;
-			AACProfile profile = AACProfile.Undefined;
+			AACProfile profile = AACProfile.Unknown;
 			StreamingProtocol protocol = StreamingProtocol.RTSP;
 			// Format details come from the encoder and the modules above it, and the audio details
 			// from the module's In when that is an Encoder. This method casts to IInModule, so a

@@ -24,7 +24,7 @@ namespace SV2.Device.Interface
       // *** Public methods. ***
       public SV2.Types.Result GrapVideoInputFrame(int portIndex, string filePath, ImageFileFormat imageFileFormat)
       {
-         ResultValue result = ResultValue.OK;
+         ResultValue result = ResultValue.Success;
 
          using (pipelineChangeAsyncLock.Lock())
          {
@@ -36,11 +36,11 @@ namespace SV2.Device.Interface
                {
                   if (NativeMethods.Xmsl_WriteNextFrameToImageFile(data.Handle, filePath, imageFileFormat.ToNative(), true) != LowLevelReturnCode.OK)
                   {
-                     result = ResultValue.Fail;
+                     result = ResultValue.Failure;
                   }
                   else
                   {
-                     result = ResultValue.OK;
+                     result = ResultValue.Success;
                   }
                }
                else
@@ -64,7 +64,7 @@ namespace SV2.Device.Interface
       SetUserAction(Guid moduleID, UserAction userAction)
       {
          var idFound = false;
-         var resultValue = ResultValue.OK;
+         var resultValue = ResultValue.Success;
 
          // The change is made on a deep clone of the last pipeline passed to apply, then reapplied
          // as a whole, so the stored pipeline is not mutated before ApplyChangesInternal runs.
@@ -134,7 +134,7 @@ namespace SV2.Device.Interface
       GetUserAction(Guid moduleID)
       {
          var idFound = false;
-         var resultValue = ResultValue.OK;
+         var resultValue = ResultValue.Success;
          var foundAction = UserAction.Undefined;
 
          // Reads from the pipeline currently running rather than the last one passed to apply, so

@@ -57,7 +57,7 @@ namespace SV2.Device.Interface
 
             if (pipeline == null)
             {
-                return new AggregateResult(ResultValue.Error, operationDescription);
+                return new AggregateResult(ResultValue.Failure, operationDescription);
             }
 
             Log.Info("ApplyChangesInternal Begins");

@@ -232,8 +232,8 @@ namespace SV2.Device.Interface
 
                         if (!moduleConfigChanged)
                         {
-                           if (streamer.Settings.SrtConnectionMode == SrtConnectionMode.Rendezvous ||
-                               streamer.Settings.SrtConnectionMode == SrtConnectionMode.Callback)
+                           if (streamer.Settings.SrtConnectionMode == SrtConnectionMode.RendezVous ||
+                               streamer.Settings.SrtConnectionMode == SrtConnectionMode.Caller)
                            {
                               string unicastHostName = GetUnicastHostNameFromSrtSettings(streamer);
 
@@ -328,7 +328,7 @@ namespace SV2.Device.Interface
                         if (disableRecording || !isRecordingSupported)
                         {
                             modifiedRecorderSettings.IsRecordingScheduled = false;
-                            modifiedRecorderSettings.UserAction = UserAction.StopRec;
+                            modifiedRecorderSettings.UserAction = UserAction.Stop;
 
                             Log.Info($"Recording settings ignored for module {modifiedModule.ModuleID}. " +
                                 $"Recording not {(isRecordingSupported ? "supported" : "allowed")}");
@@ -348,7 +348,7 @@ namespace SV2.Device.Interface
                                 Log.Debug($"[PipelineController/MatchPipelineModules](FAIL) Start time ({startTime.ToString("yyyy-MM-dd HH:mm:ss")}) is " +
                                     $"after stop time ({stopTime.ToString("yyyy-MM-dd HH:mm:ss")}). Stopping scheduled recording " +
                                     $"for {modifiedModule.ModuleID}.");
-                                modifiedRecorderSettings.UserAction = UserAction.StopRec;
+                                modifiedRecorderSettings.UserAction = UserAction.Stop;
                                 modifiedRecorderSettings.IsRecordingScheduled = false;
                             }
                             else
@@ -361,7 +361,7 @@ namespace SV2.Device.Interface
                                     Log.Debug($"[PipelineController/MatchPipelineModules] Current time ({timeNow.ToString("yyyy-MM-dd HH:mm:ss")}) " +
                                         $"is before start time ({startTime.ToString("yyyy-MM-dd HH:mm:ss")}). Stopping recording and wait for " +
                                         $"scheduled recording for recorder {modifiedModule.ModuleID}.");
-                                    modifiedRecorderSettings.UserAction = UserAction.StopRec;
+                                    modifiedRecorderSettings.UserAction = UserAction.Stop;
                                 }
                                 else if (startTime < timeNow && stopTime > timeNow)
                                 {
@@ -369,14 +369,14 @@ namespace SV2.Device.Interface
                                         $"between start time({startTime.ToString("yyyy-MM-dd HH:mm:ss")}) and " +
                                         $"stop time({stopTime.ToString("yyyy-MM-dd HH:mm:ss")}). Starting scheduled recording " +
                                         $"for recorder {modifiedModule.ModuleID}.");
-                                    modifiedRecorderSettings.UserAction = UserAction.StartRec;
+                                    modifiedRecorderSettings.UserAction = UserAction.Start;
                                 }
                                 else if (stopTime < timeNow)
                                 {
                                     Log.Debug($"[PipelineController/MatchPipelineModules] Current time ({timeNow.ToString("yyyy-MM-dd HH:mm:ss")}) is " +
                                         $"after Stop time({stopTime.ToString("yyyy-MM-dd HH:mm:ss")}). Stopping scheduled recording for " +
                                         $"recorder {modifiedModule.ModuleID}.");
-                                    modifiedRecorderSettings.UserAction = UserAction.StopRec;
+                                    modifiedRecorderSettings.UserAction = UserAction.Stop;
                                     modifiedRecorderSettings.IsRecordingScheduled = false;
                                 }
                             }

@@ -90,7 +90,7 @@ namespace SV2.Device.Interface
                {
                   var message = $"{nameof(NativeMethods.Xmsl_ConnectModule)} succeeded to connect {capture.GetType().Name} {captureXMSLData.Handle} #{capture.ModuleID} -> {"AnalogAudioOutput"} {moduleData.Handle} #{analogAudioOut.ModuleID} with link parameters [{audioLinkParameters.ToString()}]";
                   Log.Info(message);
-                  connectionResult = new Result(ResultValue.NONE, nameof(ConnectXMSLCaptureToAnalogAudioOutput), message);
+                  connectionResult = new Result(ResultValue.NoActionTaken, nameof(ConnectXMSLCaptureToAnalogAudioOutput), message);
                   // Successful links are recorded so later calls detect the existing connection
                   // instead of linking twice.
                   xmslConnections.Add(new XConnectionData()
@@ -383,7 +383,7 @@ namespace SV2.Device.Interface
                                     string message = $"{nameof(NativeMethods.Xmsl_ConnectModule)} succeeded to connect {sourcePipelineModule.GetType().Name} {linkSourceHandle} #{sourcePipelineModule.ModuleID} -> {consumer.GetType().Name} {consumerXMSLData.Handle} #{consumer.ModuleID}" +
                                        $" on port {destinationInputIndex} with link parameters [{(Pipeline.IsAnAudioCaptureModule(sourcePipelineModule) ? audioLinkParameters.ToString() : videoLinkParameters.ToString())}]";
                                     Log.Info(message);
-                                    connectionResults.Add(new Result(ResultValue.NONE, nameof(ConnectDownstreamXMSLModules), message));
+                                    connectionResults.Add(new Result(ResultValue.NoActionTaken, nameof(ConnectDownstreamXMSLModules), message));
                                     xmslConnections.Add(new XConnectionData()
                                     {
                                        SourcePipelineModuleID = sourcePipelineModule.ModuleID,
@@ -470,11 +470,11 @@ namespace SV2.Device.Interface
             }
          }
 
-         // An all-success run collapses to a single NONE result. Otherwise every individual
+         // An all-success run collapses to a single NoActionTaken result. Otherwise every individual
          // result, including informational skips, is returned. Skips are recorded as
          // PIPELINE_ERROR, so they keep the aggregate from counting as success.
          return AggregateResult.AreAllSuccess(connectionResults) ?
-            new AggregateResult(ResultValue.NONE, nameof(ConnectDownstreamXMSLModules)) :
+            new AggregateResult(ResultValue.NoActionTaken, nameof(ConnectDownstreamXMSLModules)) :
             new AggregateResult(connectionResults);
       }
 

@@ -373,7 +373,7 @@ namespace SV2.Device.Interface
                 // Only an unfiltered frame rate divider can exceed the cap; any other divider
                 // mode, or a source whose input is not a VideoCapture, is reported as within
                 // capacity without querying the front end.
-                if (videoCapture != null && frameRateDividerMode == FrameRateDividerMode.Unfiltered)
+                if (videoCapture != null && frameRateDividerMode == FrameRateDividerMode.Automatic)
                 {
                     // Query the current video parameters for the port number we're connecting:
                     var videoParameters = lowLevelFrontEnd.GetVideoInputSignalParametersAsync(videoCapture.PortIndex).Result;
@@ -434,7 +434,7 @@ namespace SV2.Device.Interface
                     continue;
                 }
 
-                if (!capture.CanConnect(ModuleEndpoint.Output, o.GetType()))
+                if (!capture.CanConnect(ModuleEndpoint.Out, o.GetType()))
                 {
                     string errMsg = $"{o.GetType().Name} #{o.ModuleID} found in Capture outputs - this is not supported!";
                     Log.Error(errMsg);

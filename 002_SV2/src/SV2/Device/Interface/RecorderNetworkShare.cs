@@ -258,7 +258,7 @@ namespace SV2.Device.Interface
                 else
                 {
                     // invalid input, do nothing
-                    return new AggregateResult(ResultValue.Failed, nameof(UpdateCredentials), "Credentials are null.");
+                    return new AggregateResult(ResultValue.Failure, nameof(UpdateCredentials), "Credentials are null.");
                 }
             }
         }
@@ -437,7 +437,7 @@ namespace SV2.Device.Interface
                     else if (localPathFromNetworkShare[networkSharePathNix].ToUpperInvariant() == IPfolderBeingUsed.ToUpperInvariant())
                     {
                         // Mounted by other NetShare management object, consider as success to share network share between different sources
-                        resultValue = ResultValue.Failed;
+                        resultValue = ResultValue.Failure;
                         doAction = true;
                     }
                     else // Local path no longer matching folder mounted
@@ -546,7 +546,7 @@ namespace SV2.Device.Interface
                     networkShareToken[networkSharePath] = tokensForNetworkShare;
                     // Not an error: the share stays mounted for the tokens that remain, and this
                     // value tells the caller that no unmount took place.
-                    resultValue = ResultValue.Failed;
+                    resultValue = ResultValue.Failure;
                     details = "Network Share still in use.";
                 }
 
