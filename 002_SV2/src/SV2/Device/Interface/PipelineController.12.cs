@@ -228,11 +228,11 @@ namespace SV2.Device.Interface
         {
             var overallResults = new List<Result>();
 
-            // A null setting is reported with code -1 rather than treated as a request to disable
+            // A null setting is reported as NoActionTaken rather than treated as a request to disable
             // the preview, so nothing is torn down.
             if (localPreview == null)
             {
-                return new AggregateResult(-1, "PerformLocalPreviewPostApplyProcessing", "Encoder local preview setting is null. Legacy caller - nothing to do");
+                return new AggregateResult(ResultValue.NoActionTaken, "PerformLocalPreviewPostApplyProcessing", "Encoder local preview setting is null. Legacy caller - nothing to do");
             }
 
             // A disabled preview or an unplugged display tears everything down, sources first and
@@ -414,7 +414,7 @@ namespace SV2.Device.Interface
             // individual result is returned so that callers can see which step failed.
             if (AggregateResult.AreAllSuccess(overallResults))
             {
-                return new AggregateResult(0, "PerformLocalPreviewPostApplyProcessing");
+                return new AggregateResult(ResultValue.Success, "PerformLocalPreviewPostApplyProcessing");
             }
             return new AggregateResult(overallResults);
         }
@@ -423,7 +423,7 @@ namespace SV2.Device.Interface
         {
             if (!isAudioEnabledOnDevice)
             {
-                return new Result(-1, "LocalPreview_StartAudioCapture", "Audio is disabled across device");
+                return new Result(ResultValue.NoActionTaken, "LocalPreview_StartAudioCapture", "Audio is disabled across device");
             }
 
             Result result;
@@ -447,7 +447,7 @@ namespace SV2.Device.Interface
 
 
             // The native source is only started when the user has the capture set to Start.
-            // Otherwise code -1 is returned and IsStarted stays false, so the next apply tries
+            // Otherwise NoActionTaken is returned and IsStarted stays false, so the next apply tries
             // again.
             if (action == UserAction.Start)
             {
@@ -470,7 +470,7 @@ namespace SV2.Device.Interface
             {
                 var message = $"User set audio capture {xmslPreviewData.AudioCapture.Handle} on input port {xmslPreviewData.AudioCapture.Parameters.m_uiPortIndex} to Stop - not started for Local Preview";
                 Log.Info(message);
-                result = new Result(-1, "LocalPreview_StartAudioCapture", message);
+                result = new Result(ResultValue.NoActionTaken, "LocalPreview_StartAudioCapture", message);
             }
             return result;
         }
@@ -479,7 +479,7 @@ namespace SV2.Device.Interface
         {
             if (!isAudioEnabledOnDevice)
             {
-                return new Result(-1, "LocalPreview_ConnectAudioCaptureToAudioPlayback", "Audio is disabled across device");
+                return new Result(ResultValue.NoActionTaken, "LocalPreview_ConnectAudioCaptureToAudioPlayback", "Audio is disabled across device");
             }
 
             var linkParams = new NativeMethods.Xmsl_ModLinkAudioParam();
@@ -508,14 +508,14 @@ namespace SV2.Device.Interface
         {
             if (!isAudioEnabledOnDevice)
             {
-                return new Result(-1, "LocalPreview_CreateAudioCaptureIfNeeded", "Audio is disabled across device");
+                return new Result(ResultValue.NoActionTaken, "LocalPreview_CreateAudioCaptureIfNeeded", "Audio is disabled across device");
             }
 
-            // Code 12 is the initial value and is replaced on every path that does anything. It
+            // PIPELINE_ERROR is the initial value and is replaced on every path that does anything. It
             // only survives if audioCapturePipelineModule is set but has no native instance data
             // and no new module is created, which cannot happen because that case falls through to
             // creation.
-            var result = new Result(12, "LocalPreview_CreateAudioCaptureIfNeeded");
+            var result = new Result(ResultValue.PIPELINE_ERROR, "LocalPreview_CreateAudioCaptureIfNeeded");
 
 
             bool usingExistingAudioCapture = false;
@@ -529,7 +529,7 @@ namespace SV2.Device.Interface
                     this.xmslPreviewData.AudioCapture.Handle = moduleData.Handle;
                     this.xmslPreviewData.AudioCapture.Parameters.m_uiPortIndex = (uint)SV2.Types.Pipeline.GetCapturePortIndex(audioCapturePipelineModule);
                     usingExistingAudioCapture = true;
-                    result = new Result(-1, "LocalPreview_CreateAudioCaptureIfNeeded", "Local preview uses existing audio capture on port " + localPreview.AudioInputPortIndex);
+                    result = new Result(ResultValue.NoActionTaken, "LocalPreview_CreateAudioCaptureIfNeeded", "Local preview uses existing audio capture on port " + localPreview.AudioInputPortIndex);
                 }
             }
 
@@ -602,7 +602,7 @@ namespace SV2.Device.Interface
                     xmslPreviewData.AudioCapture.IsStarted = false;
                     statusMessage = $"Xmsl_CreateModule of AudioCapture on input port {xmslPreviewData.AudioCapture.Parameters.m_uiPortIndex} failed with {lowLevelResult} - nothing to do";
                     Log.Info(statusMessage);
-                    result = new Result(-2, "LocalPreview_CreateAudioCaptureIfNeeded", statusMessage);
+                    result = new Result(ResultValue.WarningNotApplied, "LocalPreview_CreateAudioCaptureIfNeeded", statusMessage);
                 }
                 else
                 {
