@@ -117,6 +117,9 @@ namespace SV2.Tests.Types
             frozen.FreezeForSerialization();
 
             var back = frozen.ToJson().FromJson<Pipeline>();
+            // A copy of a frozen pipeline keeps the linked modules' type names.
+            var copy = (Pipeline)frozen.DeepClone();
+            Assert.Equal(nameof(AVProcessor), ((ModuleMarker)Module<Encoder>(copy).In).ModuleType);
 
             Assert.True(back.IsFrozen);
             Assert.IsType<ModuleMarker>(Module<Encoder>(back).In);

@@ -33,7 +33,7 @@ namespace SV2.WebServiceModel
         }
         public override int GetHashCode()
         {
-            var hash = base.GetHashCode();
+            var hash = 0;
             hash = (hash << 2 | hash >> 30) + (Status?.GetHashCode() ?? 0);
             hash = (hash << 2 | hash >> 30) + (Version?.GetHashCode() ?? 0);
             hash = (hash << 2 | hash >> 30) + ID.GetHashCode();

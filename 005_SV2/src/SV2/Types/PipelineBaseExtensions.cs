@@ -112,7 +112,7 @@ namespace SV2.Types
                 inModule_.In = new ModuleMarker
                 {
                     ModuleID = inModule_.In.ModuleID,
-                    ModuleType = inModule_.In.GetType().Name
+                    ModuleType = (inModule_.In as ModuleMarker)?.ModuleType ?? inModule_.In.GetType().Name
                 };
             }
             else if (module is IInModules inModules_)
@@ -124,7 +124,7 @@ namespace SV2.Types
                 {
                     if (moduleIn != null)
                     {
-                        moduleInTypes.Add(moduleIn.ModuleID, moduleIn.GetType().Name);
+                        moduleInTypes.Add(moduleIn.ModuleID, (moduleIn as ModuleMarker)?.ModuleType ?? moduleIn.GetType().Name);
                     }
                 }
                 // A fresh list is assigned rather than clearing Ins in place, leaving any list
@@ -144,7 +144,7 @@ namespace SV2.Types
                 outModule_.Out = new ModuleMarker
                 {
                     ModuleID = outModule_.Out.ModuleID,
-                    ModuleType = outModule_.Out.GetType().Name
+                    ModuleType = (outModule_.Out as ModuleMarker)?.ModuleType ?? outModule_.Out.GetType().Name
                 };
             }
             else if (module is IOutModules outModules_)
@@ -155,7 +155,7 @@ namespace SV2.Types
                 {
                     if (moduleOut != null)
                     {
-                        moduleOutTypes.Add(moduleOut.ModuleID, moduleOut.GetType().Name);
+                        moduleOutTypes.Add(moduleOut.ModuleID, (moduleOut as ModuleMarker)?.ModuleType ?? moduleOut.GetType().Name);
                     }
                 }
                 outModules_.Outs = new List<IModule>();
