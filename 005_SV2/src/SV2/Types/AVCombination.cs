@@ -11,7 +11,6 @@ namespace SV2.Types
         None = 0,
         Video = 1,
         Audio = 2,
-        AudioAndVideo = 3,
-        HDMI = AudioAndVideo
+        AudioAndVideo = 3
     }
 }

@@ -1175,7 +1175,7 @@ namespace SV2.Device.Interface
                 obj.m_eFlip = videoSettings.Flip.ToNative();
             }
 
-            // Low latency. Only enabled if mode is Vbr or Cbr
+            // Low latency. Only enabled if mode is VQBR or FixedBitrate
             obj.m_uiActiveParams |= NativeMethods.ModLinkVideoActiveParams.m_bH264Encoding;
             obj.m_oH264Encoding.m_uiActiveParams =
                   NativeMethods.VideoEncodingActiveParams.m_bTargetBitRate
@@ -1184,11 +1184,11 @@ namespace SV2.Device.Interface
                 | NativeMethods.VideoEncodingActiveParams.m_bProfile
                 | NativeMethods.VideoEncodingActiveParams.m_bMaxBitRate;
             // The low-latency link bit is only added, never cleared here. It needs both the
-            // optimal pipeline and a Cbr or Vbr mode.
+            // optimal pipeline and a FixedBitrate or VQBR mode.
             if (optimalLatencyPipeline)
             {
-                if ((videoSettings?.RateControl.Mode == Types.VideoEncodingMode.Cbr)  //Mode == Cbr - low latency
-                 || (videoSettings?.RateControl.Mode == Types.VideoEncodingMode.Vbr))  //==Vbr - low latency
+                if ((videoSettings?.RateControl.Mode == Types.VideoEncodingMode.FixedBitrate)  //Mode == FixedBitrate - low latency
+                 || (videoSettings?.RateControl.Mode == Types.VideoEncodingMode.VQBR))  //==VQBR - low latency
                 {
                     obj.m_uiActiveParams |= NativeMethods.ModLinkVideoActiveParams.m_bLowLatency;
                 }
