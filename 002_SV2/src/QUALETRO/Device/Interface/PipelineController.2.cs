@@ -45,7 +45,7 @@ namespace SV2.Device.Interface
                 results.Add(new LowLevelResult(returnCode, "LocalPreview_CreateDrawingModules",
                     message));
             }
-            else if (localPreview.PreviewMode == EncoderLocalPreview.Mode.CycleInputs ||
+            else if (localPreview.PreviewMode == EncoderLocalPreview.Mode.Cycle ||
                 (localPreviewPassedToApply?.IsEnabled == true &&
                 localPreview.PreviewMode != localPreviewPassedToApply.PreviewMode))
             {
@@ -61,7 +61,7 @@ namespace SV2.Device.Interface
                     var videoDrawing = xmslPreviewData.VideoDrawings[i];
                     if (videoDrawing.Handle == 0UL &&
                         localPreview.VideoInputLegendPosition !=
-                        EncoderLocalPreview.TextPosition.Disable)
+                        EncoderLocalPreview.TextPosition.Hidden)
                     {
                         // Legend strips are sized per tile: width is the background width divided
                         // by the larger of the column and row counts, so a 1920x1080 background in
@@ -103,7 +103,7 @@ namespace SV2.Device.Interface
             if (AggregateResult.AreAllSuccess(results) &&
                 xmslPreviewData.TitleDrawing.Handle == 0UL &&
                 !string.IsNullOrWhiteSpace(localPreview.Title) &&
-                localPreview.TitlePosition != EncoderLocalPreview.TextPosition.Disable)
+                localPreview.TitlePosition != EncoderLocalPreview.TextPosition.Hidden)
             {
                 xmslPreviewData.TitleDrawing.Parameters.m_oFrameSize.m_uiWidth =
                     backgroundDrawingSize.m_uiWidth;
@@ -147,7 +147,7 @@ namespace SV2.Device.Interface
                 NativeMethods.Xmsl_EnumerateFontFaces(drawingData.Handle, faceIndex, ref fontProps) ==
                 (0); ++faceIndex)
             {
-                if (fontProps.m_eStyle == NativeMethods.Xmsl_FontStyle.XmslFontStyle_Regular)
+                if (fontProps.m_eStyle == NativeMethods.Xmsl_FontStyle.Regular)
                 {
                     NativeMethods.Xmsl_SelectFontFace(drawingData.Handle, ref fontProps);
                     break;
@@ -159,7 +159,7 @@ namespace SV2.Device.Interface
         {
             int numInputs = xmslPreviewData.VideoCaptures.Length;
 
-            if (localPreview.PreviewMode == EncoderLocalPreview.Mode.Quad)
+            if (localPreview.PreviewMode == EncoderLocalPreview.Mode.Tile)
             {
                 if (numInputs > 2)
                 {
@@ -204,7 +204,7 @@ namespace SV2.Device.Interface
                 // In single-input modes, the mode's numeric value doubles as the input index to
                 // show full-frame.
                 int inputIndex = (int)localPreview.PreviewMode;
-                if (localPreview.PreviewMode == EncoderLocalPreview.Mode.CycleInputs)
+                if (localPreview.PreviewMode == EncoderLocalPreview.Mode.Cycle)
                 {
                     // The cycle index advances on every call, so each recomputation in CycleInputs
                     // mode moves to the next input and wraps at numInputs. When numInputs is zero

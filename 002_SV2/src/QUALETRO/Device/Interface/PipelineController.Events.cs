@@ -13,7 +13,7 @@ internal partial class PipelineController
     /// Runs as async void, so an exception thrown after the first await is not observed by the
     /// caller that raised the event.
     /// </summary>
-    async void InputSignalChangedHandlerAsync(InputSignalChangedEventArgs e)
+    async void InputSignalChangedHandlerAsync(object sender, InputSignalChangedEventArgs e)
     {
         Log.Info($"Input signal changed: {e}");
 
@@ -97,9 +97,8 @@ internal partial class PipelineController
                     // This must be deleted since in order for us to adapt to the detected video signal, the live pipeline must have it destroyed.
                     // Then create it once again with the detected signal parameters on the next pipeline application.
                     // At the end of the pipeline master configuration application process our fail safe streaming state is re-set.
-                    var videoCaptureModule = currentFunctionalPipeline.Modules.FirstOrDefault(m => m is VideoCapture) as VideoCapture;
-                    // The preview capture is matched by port index, while the functional pipeline
-                    // takes the first VideoCapture regardless of port.
+                    var videoCaptureModule = currentFunctionalPipeline.Modules.FirstOrDefault(m => m is VideoCapture vc && vc.PortIndex == e.InputPortIndex) as VideoCapture;
+                    // The preview capture is matched by port index, as the functional pipeline's.
                     var videoCaptureData = xmslPreviewData?.VideoCaptures.FirstOrDefault(d => d.Parameters.m_uiPortIndex == e.InputPortIndex);
                     if (videoCaptureModule != null)
                     {
@@ -151,7 +150,7 @@ internal partial class PipelineController
                     #region Handle Audio Signal Change From Here
                     // If audio is not present and this input has audio capture module, destroy it because
                     // we don't need to work with the signal at the moment for the encoder.
-                    var audioCaptureModule = currentFunctionalPipeline.Modules.FirstOrDefault(m => m is AudioCapture);
+                    var audioCaptureModule = currentFunctionalPipeline.Modules.FirstOrDefault(m => m is AudioCapture ac && ac.PortIndex == e.InputPortIndex);
                     // The preview audio capture is a single module, not one per port.
                     var audioCaptureData = xmslPreviewData?.AudioCapture;
 
@@ -232,70 +231,6 @@ internal partial class PipelineController
                         ethernetInterface1,
                         ethernetInterface2
                     );
-            }
-        }
-    }
-
-    /// <summary>
-    /// Keeps the per-port signal record current from periodic detection results, with no pipeline
-    /// rebuild.
-    /// </summary>
-    async void XmslModuleReturnCodeHandlerAsync(XMSLModuleReturnCodeEventArgs e)
-    {
-        // Only input-detection callbacks carry signal state; other topics are ignored.
-        if (e.CallbackTopic == (uint)Callback_Topics.DEVICE_INPUT_SIGNAL_DETECTION)
-        {
-            using (await inputSignalInfoAsyncLock.LockAsync().ConfigureAwait(false))
-            {
-                // A callback with this topic that is not an InputSignalChangedEventArgs is dropped
-                // without logging.
-                var signalQueryEventArgs = e as InputSignalChangedEventArgs;
-                if (signalQueryEventArgs != null)
-                {
-                    var hasAudio = signalQueryEventArgs.DetectionPerformed.HasFlag(AVCombination.Audio);
-                    var hasVideo = signalQueryEventArgs.DetectionPerformed.HasFlag(AVCombination.Video);
-
-                    if (!inputSignalInfoByPortIndex.TryGetValue(signalQueryEventArgs.InputPortIndex, out var sourceInputSignalInfo))
-                    {
-                        // Created here as well so a port first seen through a query still gets a
-                        // record.
-                        inputSignalInfoByPortIndex[signalQueryEventArgs.InputPortIndex] = sourceInputSignalInfo = new InputSignalInfo();
-                        sourceInputSignalInfo.InputPortIndex = signalQueryEventArgs.InputPortIndex;
-                    }
-
-                    // Update specified fields of the continuously monitored input signal info.
-                    if (signalQueryEventArgs.TimedOut)
-                    {
-                        // We have a time out, which means that there is no AV signal presence on
-                        // the supposed HDMI input source.
-                        // Therefore, we want to reset the source's detected video and audio signal
-                        // presence to false, indicating that no signal is actually present.
-                        if (hasAudio)
-                            sourceInputSignalInfo.IsAudioPresent = false;
-                        // On timeout only presence is cleared; the last known parameters stay in
-                        // the record.
-                        if (hasVideo)
-                            sourceInputSignalInfo.IsVideoPresent = false;
-                    }
-                    else
-                    {
-                        // A proper input signal status is returned from the device.
-                        if (hasAudio)
-                        {
-                            // Audio presence and parameters are taken from the same event, so they
-                            // stay consistent.
-                            sourceInputSignalInfo.IsAudioPresent = signalQueryEventArgs.IsAudioSignalPresent;
-                            sourceInputSignalInfo.AudioParameters = signalQueryEventArgs.AudioParameters;
-                        }
-
-                        if (hasVideo)
-                        {
-                            // Video presence and parameters are updated together in the same way.
-                            sourceInputSignalInfo.IsVideoPresent = signalQueryEventArgs.IsVideoSignalPresent;
-                            sourceInputSignalInfo.VideoParameters = signalQueryEventArgs.VideoParameters;
-                        }
-                    }
-                }
             }
         }
     }

@@ -12,8 +12,6 @@ using SV2.Types;
 namespace SV2.Device.Interface;
 
 using static NativeMethods;
-using static SV2ClientDeviceHelper;
-using static ReturnCodeHelper;
 
 internal partial class PipelineController
 {
@@ -23,7 +21,7 @@ internal partial class PipelineController
     /// Awaits the monitor task, so the returned task finishes when Task.Run finishes scheduling the
     /// loop, not when the loop stops, because the loop is async void.
     /// </summary>
-    public async Task StartSrtUnicastIPChangeMonitorThread()
+    public async Task StartSrtUnicastIPChangeMonitorThread(CancellationToken cancelToken)
     {
         async void MonitorSrtUnicast()
         {

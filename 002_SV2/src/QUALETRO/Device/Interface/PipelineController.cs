@@ -12,7 +12,7 @@ using System.Threading.Tasks;
 using Nito.AsyncEx;
 
 using SV2.Types;
-using SV2.Utils;
+using Encoder = SV2.Types.Encoder;
 using Utilities.Device.Core;
 using ServiceStack;
 using System.Security.Cryptography;
@@ -261,82 +261,6 @@ namespace SV2.Device.Interface
             }
         }
 
-        private void StartRecordingSchedulerThread(CancellationToken cancelToken)
-        {
-            new Thread(() =>
-            {
-                try
-                {
-                    while (true)
-                    {
-                        if (cancelToken.IsCancellationRequested)
-                            break;
-                        // The low-level recorder lock is held for the whole cycle, and Wait blocks
-                        // this dedicated thread until it is acquired.
-                        PipelineChangeAsyncLock.LowLevelRecorder.LockAsync().Wait();
-
-                        // Every recorder's scheduler flag is reset each cycle, then rebuilt from
-                        // the sources. Removing a source's alarm therefore turns its recorders off
-                        // on the next pass.
-                        foreach (var recorder
-                            in currentFunctionalPipeline.Modules.OfType<Recorder>())
-                            recorder.Settings.SchedulerEnabled = false;
-
-                        foreach (var recorderSource in currentFunctionalPipeline.Modules.Where(m => m is ProcessorSourceBase))
-                        {
-                            List<IModule> downstreamModules = new List<IModule>();
-
-                            GetDownstreamDependentModules(recorderSource, downstreamModules);
-                            foreach (var dsm in downstreamModules)
-                            {
-                                var recMod = (dsm as Recorder);
-                                if ((recMod != null) && (recorderSource is ProcessorSourceBase))
-                                    recMod.Settings.SchedulerEnabled |= (recorderSource as ProcessorSourceBase).Settings.NominalInputAlarmEnabled;
-                            }
-                        }
-
-                        var activeRecorders
-                            = currentFunctionalPipeline.Modules
-                                .OfType<Recorder>().Where(r =>
-                                    (r.Settings.SchedulerEnabled.HasValue) && (r.Settings.SchedulerEnabled.Value))
-                                .ToList();
-
-                        foreach (var recorder in activeRecorders)
-                        {
-                            // The user action has the final say over the flag for recorders the
-                            // sources enabled. Stop clears it.
-                            switch (recorder.Settings.UserAction)
-                            {
-                                case UserAction.Start:
-                                    recorder.Settings.SchedulerEnabled = true;
-                                    break;
-                                case UserAction.Stop:
-                                    recorder.Settings.SchedulerEnabled = false;
-                                    break;
-                            }
-                        }
-                        PipelineChangeAsyncLock.LowLevelRecorder.Release();
-                        // The scheduler re-evaluates about once per second, after releasing the
-                        // lock.
-                        Thread.Sleep(1000);
-                    }
-                }
-                catch (OperationCanceledException)
-                {
-                    Log.Error("[PipelineController] Monitoring ended gracefully.", exception: null);
-                }
-                catch (Exception ex)
-                {
-                    Log.Error("[PipelineController] Exception ouccrued!", exception: ex);
-                }
-                finally
-                {
-                    Log.Info("[PipelineController] Monitoring task exiting...");
-                }
-
-            }) { Name = "PipeCtl/RecSchd" }.Start();
-        }
-
         private void GetDriveInfoUsingExternalProcess(
             Dictionary<string, DriveUtils.DriveInformation> driveInfoByPaths,
             string localRecordingPath)
@@ -375,7 +299,7 @@ namespace SV2.Device.Interface
                                     // Post-apply processing runs only in Mode5 with cycling
                                     // enabled. Other modes just wait out the default one-second
                                     // period.
-                                    if (localPreviewPassedToApply.PreviewMode == EncoderLocalPreview.Mode.Mode5)
+                                    if (localPreviewPassedToApply.PreviewMode == EncoderLocalPreview.Mode.Cycle)
                                     {
                                         if(localPreviewPassedToApply.IsEnabled)     // and cycle mode is enabled
                                         {
@@ -396,7 +320,7 @@ namespace SV2.Device.Interface
                             // In Mode5 the loop period follows the configured CycleDuration
                             // instead of the fixed one second.
                             if((localPreviewPassedToApply is not null) && 
-                               (localPreviewPassedToApply.PreviewMode == EncoderLocalPreview.Mode.Mode5))
+                               (localPreviewPassedToApply.PreviewMode == EncoderLocalPreview.Mode.Cycle))
                                     await Task.Delay(localPreviewPassedToApply.CycleDuration);
                             else
                                 await Task.Delay(1000);
@@ -416,106 +340,6 @@ namespace SV2.Device.Interface
             { Name = "PipeCtl/LocPrev" }.Start();
         }
         
-        private void StartSrtUnicastIPChangeMonitorThread(CancellationToken cancelToken)
-        {
-            new Thread(() =>
-            {
-                try
-                {
-                    while (true)
-                    {
-                        if (cancelToken.IsCancellationRequested)
-                            break;
-                        // This uses the same lock as the recording scheduler, so the two loops
-                        // never inspect the pipeline at the same time.
-                        PipelineChangeAsyncLock.LowLevelRecorder.LockAsync().Wait();
-
-                        foreach (var mod in currentFunctionalPipeline.Modules)
-                        {
-                            if (mod is Streamer<SRTSettings>)
-                            {
-                                var streamer = mod as Streamer<SRTSettings>;
-                                var srtSettings = streamer.Settings;
-                                var protocol = srtSettings.Protocol;
-                                var streamerType = srtSettings.StreamerType;
-                                if ((protocol == StreamingProtocol.SRT))
-                                {
-                                    // Only client modes are requeried. They connect out from the
-                                    // local address, which can change.
-                                    if ((streamerType == SRTSettings.Mode.ContinuousClient) ||
-                                        (streamerType == SRTSettings.Mode.TriggeredClient))
-                                    {
-                                        // This part is specific to SRT Unicast Triggered client:
-                                        // we have to release and reestablish SRT connection if we have IP address change
-                                        var ipObtainedState = NetUtils.GetIpAddressObtainedState(mod.ModuleID.ToString());
-                                        // This comparison always has a value, so GetValueOrDefault
-                                        // just reads it. It is true for every state except
-                                        // NotObtained.
-                                        bool? ipObtained = (ipObtainedState != NetUtils.IpAdressObtainedState.NotObtained);
-                                        if (ipObtained.GetValueOrDefault())
-                                        {
-                                            try
-                                            {
-                                                var streamProperties = streamer.Properties;
-                                                var ipAddr = NetUtils.EthernetInterface.IPAddress;
-                                                var mediaSockAddr = NetUtils.EthernetInterface.MediaIPAddress;
-                                                // The destination is rebuilt from the streamer's
-                                                // current properties on every cycle, so a changed
-                                                // host or port is picked up on the next pass.
-                                                var newStreamingDestination = $"srt://{streamProperties.HostName}:{streamProperties.Port}";
-                                                // The indexer throws if the module has no native
-                                                // instance yet. The catch below swallows that and
-                                                // the streamer is retried on the next cycle.
-                                                var instance = this.xmslInstanceDataByModuleID[mod.ModuleID];
-                                                // The access point name ends with an extra "." only
-                                                // when the ModuleID hash is odd. A negative odd hash
-                                                // gives a remainder of -1, which is non-zero, so it
-                                                // also gets the dot.
-                                                var apNameNa = $"{StreamingProtocol.SRT}.{mod.ModuleID}.streamer{(((mod.ModuleID.GetHashCode() % 2) == 0) ? "" : ".")}";
-                                                var arNetworkAPName = (mediaSockAddr != null)
-                                                    ? $"{mediaSockAddr.ToString().Replace('.', '_')}/{apNameNa}"
-                                                    : $"0_0_0_0/{apNameNa}";
-                                                StartQueryStreamProperties(
-                                                    mod.ModuleID,
-                                                    instance.Handle,
-                                                    arNetworkAPName,
-                                                    false,
-                                                    newStreamingDestination);
-                                            }
-                                            catch
-                                            {
-                                                // mediaSockAddr is not obtained yet; ignore
-                                            }
-                                        }
-                                    }
-                                }
-                            }
-                        }
-
-                        PipelineChangeAsyncLock.LowLevelRecorder.Release();
-                        // The 1.5 s pause gives SRT and IP registration time to complete and lets
-                        // the property query finish.
-                        Thread.Sleep(1500);
-                        // Let SRT/IP registration complete and wait for  SRT property querying.
-                    }
-                }
-                catch (OperationCanceledException)
-                {
-                    Log.Error("[PipelineController] Monitoring ended gracefully.", exception: null);
-                }
-                catch (Exception ex)
-                {
-                    Log.Error("[PipelineController] Exception ouccrued!", exception: ex);
-                }
-                finally
-                {
-                    Log.Info("[PipelineController] Monitoring task exiting...");
-                }
-
-            })
-            { Name = "PipeCtl/SrtMonitoring" }.Start();
-        }
-
         private AggregateResult AnalyzeRecoderChanges(
             Pipeline originalPipeline,
             Pipeline modifiedPipeline,

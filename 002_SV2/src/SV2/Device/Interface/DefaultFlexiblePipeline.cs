@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using AppShared;
 using SV2.Types;
+using Encoder = SV2.Types.Encoder;
 using Utilities.Device.Core;
 using Utilities.Internal.Shared;
 

@@ -285,17 +285,17 @@ namespace SV2.Device.Interface
 
 			Log.Debug($"[{nameof(NetworkShare)}/{nameof(MountNetworkShare)}] Starting process to mount network folder \"{nameof(networkPath)}\" ({networkPath}) inside local folder \"{nameof(localPath)}\" ({localPath})...");
 
-			if (DeviceHelper.ExecuteProcess("mount", arguments.ToString(), ProcessStartType.WAIT_FOR_EXIT, out _, true, out string errorMessage, TimeSpan.FromSeconds(15), out int exitCode) == true)
+			if (DeviceHelper.ExecuteProcess("mount", arguments.ToString(), ProcessStartType.Wait, out _, true, out string errorMessage, TimeSpan.FromSeconds(15), out int exitCode) == true)
 			{
 				// Mount command falis, the client may not have supplied the version for Linux. Retry with version 2.
 				if (exitCode != 0)
 				{
-					if (DeviceHelper.ExecuteProcess("mount", arguments.ToString() + ",vers=2.0", ProcessStartType.WAIT_FOR_EXIT, out _, true, out _, TimeSpan.FromSeconds(15), out exitCode))
+					if (DeviceHelper.ExecuteProcess("mount", arguments.ToString() + ",vers=2.0", ProcessStartType.Wait, out _, true, out _, TimeSpan.FromSeconds(15), out exitCode))
 					{
 						// If not successful, retry with version 3.
 						if (exitCode != 0)
 						{
-							if (DeviceHelper.ExecuteProcess("mount", arguments.ToString() + ",vers=3.0", ProcessStartType.WAIT_FOR_EXIT, out _, true, out _, TimeSpan.FromSeconds(15), out exitCode) == true)
+							if (DeviceHelper.ExecuteProcess("mount", arguments.ToString() + ",vers=3.0", ProcessStartType.Wait, out _, true, out _, TimeSpan.FromSeconds(15), out exitCode) == true)
 							{
 								if (exitCode != 0)
 								{
@@ -410,7 +410,7 @@ namespace SV2.Device.Interface
 			}
 
 			int exitCodeForNmbLookup = 0;
-			DeviceHelper.ExecuteProcess("/usr/bin/nmblookup", remoteHost, ProcessStartType.WAIT_FOR_EXIT, out string processStdOut, true, out string errorMessage, TimeSpan.FromSeconds(15), out exitCodeForNmbLookup);
+			DeviceHelper.ExecuteProcess("/usr/bin/nmblookup", remoteHost, ProcessStartType.Wait, out string processStdOut, true, out string errorMessage, TimeSpan.FromSeconds(15), out exitCodeForNmbLookup);
 			if (exitCodeForNmbLookup != 0)
 			{
 				operation = "RemoteStorageHost";
@@ -499,17 +499,17 @@ namespace SV2.Device.Interface
 
 			Log.Debug($"[{nameof(NetworkShare)}/{nameof(MountNetworkShare)}] Starting process to mount network folder \"{nameof(networkPath)}\" ({networkPath}) inside local folder \"{nameof(localPath)}\" ({localPath})...");
 
-			if (DeviceHelper.ExecuteProcess("mount", arguments.ToString(), ProcessStartType.WAIT_FOR_EXIT, out _, true, out errorMessage, TimeSpan.FromSeconds(15), out int exitCode) == true)
+			if (DeviceHelper.ExecuteProcess("mount", arguments.ToString(), ProcessStartType.Wait, out _, true, out errorMessage, TimeSpan.FromSeconds(15), out int exitCode) == true)
 			{
 				// Mount command failed. Perhaps the client version has not been supplied. Retry with version 2.
 				if (exitCode != 0)
 				{
-					if (DeviceHelper.ExecuteProcess("mount", arguments.ToString() + ",vers=2.0", ProcessStartType.WAIT_FOR_EXIT, out _, true, out _, TimeSpan.FromSeconds(15), out exitCode))
+					if (DeviceHelper.ExecuteProcess("mount", arguments.ToString() + ",vers=2.0", ProcessStartType.Wait, out _, true, out _, TimeSpan.FromSeconds(15), out exitCode))
 					{
 						// If not successful, retry with version 3.
 						if (exitCode != 0)
 						{
-							if (DeviceHelper.ExecuteProcess("mount", arguments.ToString() + ",vers=3.0", ProcessStartType.WAIT_FOR_EXIT, out _, true, out _, TimeSpan.FromSeconds(15), out exitCode) == true)
+							if (DeviceHelper.ExecuteProcess("mount", arguments.ToString() + ",vers=3.0", ProcessStartType.Wait, out _, true, out _, TimeSpan.FromSeconds(15), out exitCode) == true)
 							{
 								if (exitCode != 0)
 								{
@@ -589,7 +589,7 @@ namespace SV2.Device.Interface
 			// "-l" do "lazy" unmount. detach the filesystem from the directory hierarchy now, and clean up all references to this filesystem as soon as it is not busy anymore.
 			// Sometimes need to set a higher timeout for the unmount process. The mount command always succeeds regardless of server connectivity,
 			// so if a network connectivity failure causes unmount to hang, the timeout is a failsafe.
-			if (DeviceHelper.ExecuteProcess("umount", $"-f -l '{EscapeSingleQuotes(localPath)}'", ProcessStartType.WAIT_FOR_EXIT, out _, true, out string errorMessage, TimeSpan.FromMilliseconds(500), out int exitCode) == true)
+			if (DeviceHelper.ExecuteProcess("umount", $"-f -l '{EscapeSingleQuotes(localPath)}'", ProcessStartType.Wait, out _, true, out string errorMessage, TimeSpan.FromMilliseconds(500), out int exitCode) == true)
 			{
 				if (exitCode != 0)
 				{

@@ -61,7 +61,7 @@ namespace SV2.Device.Interface
 						m_uiFpsDivisor = Math.Max(1, (uint)framePeriod)
 					};
 
-					r = NativeMethods.Xmsl_ConnectModule(sourceModuleHandle, externalModuleHandle, 0, ref linkParam);
+					r = NativeMethods.Xmsl_ConnectModule(sourceModuleHandle, externalModuleHandle, 0, ref linkParam, IntPtr.Zero);
 				}
 			}
 

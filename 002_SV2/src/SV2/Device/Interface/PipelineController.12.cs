@@ -1,19 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SV2.Device.Remoting;
-using SV2.Device.Remoting.Server.Exceptions;
 using SV2.Types;
-using SV2Client.Device.Core.Drawing;
 using System.Runtime.InteropServices;
 using System.Threading;
 using static SV2.Device.Interface.NativeMethods;
 using Utilities.Device.Core;
 using SV2.Device.Remoting.Types.Core;
-using SV2Client.Device.Core;
-using SV2.Device.Remoting.TypeConverters;
 using SV2.Types.Decoder;
 using SV2.Types.Decoder.Extensions;
+using Pipeline = SV2.Types.Pipeline;
 using static SV2.Device.Interface.LowLevelFrontEnd;
 
 namespace SV2.Device.Interface
@@ -258,12 +254,12 @@ namespace SV2.Device.Interface
                     var nextMode = (int)localPreview.PreviewMode + 1;
                     if (nextMode == 2 && xmslPreviewData.VideoCaptures.Length <= 2)
                     {
-                        nextMode = (int)EncoderLocalPreview.Mode.Debug4;
+                        nextMode = (int)EncoderLocalPreview.Mode.Tile;
                     }
                     // Preview modes advance by one and wrap modulo Mode.Last, so with Last at 5,
                     // stepping from mode 4 gives 5 % 5 = 0. Mode 2 is skipped in favour of Debug4
                     // when two or fewer video captures exist.
-                    localPreview.PreviewMode = (EncoderLocalPreview.Mode)(nextMode % ((int)EncoderLocalPreview.Mode.Last));
+                    localPreview.PreviewMode = (EncoderLocalPreview.Mode)(nextMode % ((int)EncoderLocalPreview.Mode.Cycle + 1));
                 }
 
                 var xwindowScreenSize = new NativeMethods.Xmsl_Size();
@@ -324,7 +320,7 @@ namespace SV2.Device.Interface
                 // Debug mode, or any mode change while the preview was already enabled, releases
                 // every video capture. The loop below then recreates, reconnects and restarts them
                 // from scratch against the new layout.
-                if (localPreview.PreviewMode == EncoderLocalPreview.Mode.Debug || localPreviewPassedToApply?.IsEnabled == true && localPreview.PreviewMode != localPreviewPassedToApply.PreviewMode)
+                if (localPreview.PreviewMode == EncoderLocalPreview.Mode.Cycle || localPreviewPassedToApply?.IsEnabled == true && localPreview.PreviewMode != localPreviewPassedToApply.PreviewMode)
                 {
                     foreach (var xmslVideoCapture in xmslPreviewData.VideoCaptures)
                     {

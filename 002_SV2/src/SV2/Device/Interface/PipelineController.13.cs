@@ -89,7 +89,7 @@ namespace SV2.Device.Interface
             public AudioParameters AudioParameters { get; set; }
         }
 
-        private class XmslPreviewData
+        internal class XmslPreviewData
         {
             public const UInt32 SynchronizationID = 42;
 
@@ -115,7 +115,7 @@ namespace SV2.Device.Interface
                 {
                     m_oFrameRate = new NativeMethods.Xmsl_FrameRate() { m_uiNumerator = 60, m_uiDenominator = 1 },
                     m_oPixFmt = NativeMethods.Xmsl_PixelFormat.XmslPixFmt_YUV420_8,
-                    m_oBkColor = new NativeMethods.Xmsl_ArgbPixel() { m_ucA = 0, m_ucR = 0, m_ucG = 0, m_ucB = 0 },
+                    m_oBkColor = new NativeMethods.Xmsl_ArgbPixel() { Alpha = 0, Red = 0, Green = 0, Blue = 0 },
                     m_oFrameSize = new NativeMethods.Xmsl_Size(1920, 1080)
                 };
                 public Boolean IsConnectedToXWindow = false;
@@ -307,7 +307,7 @@ namespace SV2.Device.Interface
                 if (videoDrawingModule.Handle != 0 &&
                     (localPreview.VideoInputLegendPosition != localPreviewPassedToApply.VideoInputLegendPosition ||
                     destroyAll || localPreview.PreviewMode != localPreviewPassedToApply.PreviewMode ||
-                    localPreview.PreviewMode == EncoderLocalPreview.Mode.AutoLayout))
+                    localPreview.PreviewMode == EncoderLocalPreview.Mode.Tile))
                 {
                     UInt64 handle = videoDrawingModule.Handle;
                     LowLevelReturnCode xmslReturnCode = NativeMethods.Xmsl_DestroyModule(handle);
@@ -683,9 +683,9 @@ namespace SV2.Device.Interface
                 // Only ports in the local NetChannel window are recorded in the bitmap. A port
                 // outside it is ignored because it cannot collide with an allocated index, and
                 // skipping it also keeps Set inside the BitArray bounds.
-                if (port >= 8100 && port < 8199)
+                if (port >= BasePerStreamNetChannelPort && port <= MaxPerStreamNetChannelPort)
                 {
-                    allocatedPortIndexes.Set(port - 8100, true);
+                    allocatedPortIndexes.Set(port - BasePerStreamNetChannelPort, true);
                 }
             }
             // Picks the lowest port index still clear and maps it back to a port. For example, if

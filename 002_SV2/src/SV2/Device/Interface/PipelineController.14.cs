@@ -1,6 +1,6 @@
 using SV2.Device.Remoting.Types.Core;
-using SV2.Device.Settings;
 using SV2.Types;
+using Encoder = SV2.Types.Encoder;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Immutable;
@@ -13,10 +13,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using Utilities.Device.Core;
-using Utilities.Device.Core.BookmarkDependent;
-using Utilities.Device.Net;
-using Utilities.Device.Net.Helpers;
-using Utilities.Sys.Standalone;
 using Nito.AsyncEx;
 
 namespace SV2.Device.Interface
@@ -35,7 +31,7 @@ namespace SV2.Device.Interface
             {
                 // FirstOrDefault on a dictionary yields a default pair when nothing matches, so an
                 // empty Guid key means the module handle is unknown and nothing is done.
-                var entry = xmslInstanceDataByModuleID.FirstOrDefault(m => m.Key.Equals(e.ModuleHandle.m_getXmslModuleID()));
+                var entry = xmslInstanceDataByModuleID.FirstOrDefault(m => m.Value.Handle == e.ModuleHandle);
                 if (entry.Key != Guid.Empty)
                 {
                     // A module in the instance data but absent from the current functional
@@ -118,7 +114,7 @@ namespace SV2.Device.Interface
                                 // stored pipeline rebuilds whatever is missing, with cached
                                 // recording options reused.
                                 DestroyModule(module);
-                                ApplyChangesInternal(pipelinePassedToApply, localPreviewPassedToApply, null, null, applyCachedRecordingOption: true,
+                                ApplyChangesInternal(pipelinePassedToApply, localPreviewPassedToApply, null, null, localChanges: true,
                                     isRecordingSupported, disableRecording, ethernetInterface1, ethernetInterface2);
                                 destroyAndReplaceWholePipeline = false;
                             }
@@ -127,10 +123,10 @@ namespace SV2.Device.Interface
                         {
                             // The scheduled flag goes out with the stop event so listeners can
                             // tell a scheduled recording from a manual one.
-                            RecorderStateChanged?.Invoke(this, new RecorderEventArgs(module.ModuleID, false, (module as Recorder).Settings.IsRecordingScheduled));
+                            RecorderStateChanged?.Invoke(this, new RecorderEventArgs(module.ModuleID, false, (module as Recorder).Settings.IsRecordingScheduled, null));
 
                             DestroyModule(module);
-                            ApplyChangesInternal(pipelinePassedToApply, localPreviewPassedToApply, null, null, applyCachedRecordingOption: true,
+                            ApplyChangesInternal(pipelinePassedToApply, localPreviewPassedToApply, null, null, localChanges: true,
                                 isRecordingSupported, disableRecording, ethernetInterface1, ethernetInterface2);
                             destroyAndReplaceWholePipeline = false;
                         }
@@ -165,7 +161,7 @@ namespace SV2.Device.Interface
                             // re-applying the configured pipeline.
                             DestroyXMSLModule(module);
 
-                            ApplyChangesInternal(pipelinePassedToApply, localPreviewPassedToApply, null, null, applyCachedRecordingOption: true,
+                            ApplyChangesInternal(pipelinePassedToApply, localPreviewPassedToApply, null, null, localChanges: true,
                                 isRecordingSupported, disableRecording, ethernetInterface1, ethernetInterface2);
                         }
                     }

@@ -3,8 +3,6 @@ namespace SV2.Device.Interface
     using Microsoft.Win32.SafeHandles;
     using Nito.AsyncEx;
     using Nito.AsyncEx.Synchronous;
-    using SV2.Device.Interface.Extensions;
-    using SV2.Device.Interface.Internal;
     using SV2.Types;
     using System;
     using System.Collections.Concurrent;
@@ -18,7 +16,6 @@ namespace SV2.Device.Interface
     using System.Threading;
     using Utilities.Device.Core;
     using Utilities.Internal.Shared;
-    using static SV2.Types.InputRoutingSettings;
 
     #region Pipeline related methods
 
@@ -550,8 +547,8 @@ namespace SV2.Device.Interface
                                     xmslPreviewData.AudioCapture.IsStarted = false;
                                     xmslPreviewData.AudioCapture.Parameters.m_eFormat =
                                         isACaptureForAnAudioStream ?
-                                            NativeMethods.Xmsl_AudioFormat.Stereo_16bit :
-                                            NativeMethods.Xmsl_AudioFormat.MultiChannel_X;
+                                            NativeMethods.Xmsl_AudioFormat.XmslAudioFormat_16BitStereo48000Hz :
+                                            NativeMethods.Xmsl_AudioFormat.XmslAudioFormat_16BitStereo48000Hz;
                                 }
                                 else
                                 {

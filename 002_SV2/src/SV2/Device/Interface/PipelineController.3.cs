@@ -8,6 +8,7 @@ using SV2.Types;
 using Utilities.Device.Core;
 using static SV2.Device.Interface.NativeMethods;
 using Utilities.Internal.Shared;
+using Encoder = SV2.Types.Encoder;
 
 namespace SV2.Device.Interface
 {
@@ -558,7 +559,7 @@ namespace SV2.Device.Interface
                         // Free space is counted in bytes, so recording does not start with less
                         // than 18,750,000 bytes free; on that failure the LCD shows the error and
                         // no native module is created.
-                        if (driveInfo.AvailableFreeSpace < 18750000UL)
+                        if (driveInfo.AvailableFreeSpace < 18750000L)
                         {
                             LCDController.ForceTextToLCD(this.lowLevelFrontEnd.SessionHandle, "Error on recorder", "Disk full");
                             return new LowLevelResult(LowLevelReturnCode.NoMemory, nameof(CreateThisXMSLRecorderModule), $"Xmsl_CreateModule() not called because the storage does not have enough space to record.");

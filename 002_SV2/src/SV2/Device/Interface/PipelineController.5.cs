@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using Utilities.Device.Core;
 using Nito.AsyncEx;
 using SV2.Types;
+using Encoder = SV2.Types.Encoder;
 
 namespace SV2.Device.Interface
 {
@@ -25,17 +26,6 @@ namespace SV2.Device.Interface
 		private Pipeline pipelinePassedToApply = new Pipeline();
 		private AsyncLock pipelineChangeAsyncLock = new AsyncLock();
 
-		// XMSL module instance data tracking
-		private class XmslModuleData
-		{
-			public ulong Handle { get; set; }
-
-			public XmslModuleData()
-			{
-				this.Handle = XMSL_HANDLE_INVALID;
-			}
-		};
-
 		/// <summary>
 		/// Zero marks a module with no XMSL instance. A new XmslModuleData starts with this value
 		/// until a created handle is stored in it.
@@ -44,13 +34,6 @@ namespace SV2.Device.Interface
 
 		// Pipeline module ID to XMSL instance handle, preview window coordinates.
 		private Dictionary<Guid, XmslModuleData> xmslInstanceDataByModuleID = new Dictionary<Guid, XmslModuleData>();
-
-		private class XConnectionData
-		{
-			public ulong SourceModuleHandle { get; set; }
-			public ulong DestinationModuleHandle { get; set; }
-			public NativeMethods.XmslLinkParamHeader LinkParam { get; set; }
-		};
 
 		private List<XConnectionData> xmslConnections = new List<XConnectionData>();
 		
@@ -83,12 +66,6 @@ namespace SV2.Device.Interface
 		private Dictionary<ulong, PeriodicSnapshot> periodicSnapshotByModuleHandle = new Dictionary<ulong, PeriodicSnapshot>();
 		private Dictionary<string, UnicastHostNameToIPInfo> ipInfoByHostName = new Dictionary<string, UnicastHostNameToIPInfo>();
 		private object ipInfoByHostNameLock = new object();
-
-		private struct InputDrawLocation
-		{
-			public int XPosition { get; set; }
-			public int YPosition { get; set; }
-		}
 
 		// Input port index to screen location, for drawing.
 		private Dictionary<int, InputDrawLocation> drawLocationsByInputPortIndex = new Dictionary<int, InputDrawLocation>();
@@ -130,12 +107,11 @@ namespace SV2.Device.Interface
 			this.lowLevelFrontEnd.NetServerIsReady += NetServerIsReadyHandlerAsync;
 			this.lowLevelFrontEnd.FileWriteOpenClosed += FileWriteOpenClosedHandlerAsync;
 			this.lowLevelFrontEnd.StoppedOnEndOfStream += StoppedOnEndOfStreamHandlerAsync;
-			this.lowLevelFrontEnd.StoppedOnFailure += StoppedOnFailureHandlerAsync;
+			this.lowLevelFrontEnd.StoppedOnFailure += OnXMSLModuleReturnCodeEvtProc;
 			this.lowLevelFrontEnd.MonitorHotPlugDetected += MonitorHotPlugDetectedHandlerAsync;
 
 			// The background threads start from the constructor. Each takes the token of its own
 			// cancellation source so it can be stopped on its own.
-			StartRecordingSchedulerThread(recordingSchedulerCancelTokenSource.Token);
 			StartLocalPreviewThread(localPreviewCancelTokenSource.Token);
 			StartSrtUnicastIPChangeMonitorThread(srtUnicastIPChangeMonitorCancelTokenSource.Token);
 			SetupDeviceNetChannel();

@@ -1,9 +1,6 @@
 using Nito.AsyncEx;
 using Nito.Disposables;
 using ServiceStack;
-using SV2.AV.NDI;
-using SV2.Device.Core;
-using SV2.Device.Remoting.Types;
 using SV2.Types;
 using System;
 using System.Collections.Concurrent;
@@ -459,7 +456,7 @@ namespace SV2.Device.Interface
 
             foreach(var module in pipelinePassedToApply.Modules.Where(m => Pipeline.IsAStreamerModule(m)))
             {
-               if (module.GetBaseSettings().NetworkInterface == netInterface)
+               if (StreamerHelper.GetBaseSettings(module).NetworkInterface == netInterface)
                {
                   this.DisconnectStreamerOrRecorder(module, true);
                }

@@ -6,6 +6,7 @@ using System.Net.NetworkInformation;
 using System.Text;
 using Nito.AsyncEx;
 using SV2.Types;
+using Encoder = SV2.Types.Encoder;
 using Utilities.Device.Core;
 using Utilities.Internal.Shared;
 
@@ -184,6 +185,7 @@ namespace SV2.Device.Interface
             // Update cached values
             this.streamCredentials.UpdateCredentials(streamCredentials);
             this.disableRecording = disableRecording;
+            this.isRecordingSupported = isRecordingSupported;
 
             // Recorder analysis adds to the same sets filled above, so it must run before any
             // disconnect or destroy step reads them.
@@ -361,7 +363,7 @@ namespace SV2.Device.Interface
             foreach (var module in recordersWithoutPipelineInput)
             {
                 // No final flag is passed here, unlike the destroy step above.
-                RecorderStateChanged?.Invoke(this, new RecorderEventArgs(module.ModuleID, false, ((Recorder)module).Settings.IsRecordingScheduled));
+                RecorderStateChanged?.Invoke(this, new RecorderEventArgs(module.ModuleID, false, ((Recorder)module).Settings.IsRecordingScheduled, null));
             }
 
             // Update recording state for static recorders

@@ -10,23 +10,15 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
 using System.Xml.Serialization;
-using SV2.Events;
 using SV2.Types;
 using SV2.Device.Interface;
-using SV2.Device.Remoting.Types;
-using SV2.SharedMemory;
-using CmdLine = SV2.Types.CmdLine;
 using Encoder = SV2.Types.Encoder;
 using Utilities.Device.Core;
-using SV2RemotingServerThread;
-using ConfigFilePathEnum = SV2.Types.ConfigFilePathEnum;
 using System.Globalization;
 using System.Collections.Concurrent;
 using Description = System.ComponentModel.DescriptionAttribute;
 using System.ComponentModel;
-using SV2.Log;
 using NLog.Targets.Wrappers;
-using static SV2.Types.SystemInfo;
 
 namespace SV2.Device.Interface
 {
@@ -202,7 +194,7 @@ namespace SV2.Device.Interface
                     {
                         moduleConfigChanged =
                             ((Streamer<MPEG2TSSettings>)originalModule).Settings != ((Streamer<MPEG2TSSettings>)modifiedModule).Settings ||
-                            !IsStreamerOrRecorderAVSettingCompatibleWithCurrentInputSignals(modifiedModule) ||
+                            !IsStreamerOrRecorderAVSettingCompatibleWithCurrentInputSignals(modifiedModule, true) ||
                             ethernetInterfaceChanged;
 
                         moduleInputConnectionChanged = true;
@@ -212,7 +204,7 @@ namespace SV2.Device.Interface
                     {
                         moduleConfigChanged =
                             ((Streamer<SRTSettings>)originalModule).Settings != ((Streamer<SRTSettings>)modifiedModule).Settings ||
-                            !IsStreamerOrRecorderAVSettingCompatibleWithCurrentInputSignals(modifiedModule) ||
+                            !IsStreamerOrRecorderAVSettingCompatibleWithCurrentInputSignals(modifiedModule, true) ||
                             ethernetInterfaceChanged;
 
                         var streamer = originalModule as Streamer<SRTSettings>;
@@ -258,7 +250,7 @@ namespace SV2.Device.Interface
                     {
                         moduleConfigChanged =
                             ((Streamer<RTMPSettings>)originalModule).Settings != ((Streamer<RTMPSettings>)modifiedModule).Settings ||
-                            !IsStreamerOrRecorderAVSettingCompatibleWithCurrentInputSignals(modifiedModule) ||
+                            !IsStreamerOrRecorderAVSettingCompatibleWithCurrentInputSignals(modifiedModule, true) ||
                             ethernetInterfaceChanged;
 
                         if (!moduleConfigChanged)
@@ -280,7 +272,7 @@ namespace SV2.Device.Interface
                     {
                         moduleConfigChanged =
                             ((Streamer<RTPSettings>)originalModule).Settings != ((Streamer<RTPSettings>)modifiedModule).Settings ||
-                            !IsStreamerOrRecorderAVSettingCompatibleWithCurrentInputSignals(modifiedModule) ||
+                            !IsStreamerOrRecorderAVSettingCompatibleWithCurrentInputSignals(modifiedModule, true) ||
                             ethernetInterfaceChanged;
 
                         moduleInputConnectionChanged = true;
@@ -290,7 +282,7 @@ namespace SV2.Device.Interface
                     {
                         moduleConfigChanged =
                             ((Streamer<RTSPSettings>)originalModule).Settings != ((Streamer<RTSPSettings>)modifiedModule).Settings ||
-                            !IsStreamerOrRecorderAVSettingCompatibleWithCurrentInputSignals(modifiedModule) ||
+                            !IsStreamerOrRecorderAVSettingCompatibleWithCurrentInputSignals(modifiedModule, true) ||
                             ethernetInterfaceChanged;
 
                         if (!moduleConfigChanged)
@@ -312,7 +304,7 @@ namespace SV2.Device.Interface
                     {
                         moduleConfigChanged =
                            ((Streamer<HLSSettings>)originalModule).Settings != ((Streamer<HLSSettings>)modifiedModule).Settings ||
-                           !IsStreamerOrRecorderAVSettingCompatibleWithCurrentInputSignals(modifiedModule) ||
+                           !IsStreamerOrRecorderAVSettingCompatibleWithCurrentInputSignals(modifiedModule, true) ||
                            ethernetInterfaceChanged;
 
                         moduleInputConnectionChanged = true;
@@ -393,7 +385,7 @@ namespace SV2.Device.Interface
 
                         if (!moduleConfigChanged)
                         {
-                            moduleConfigChanged = !IsStreamerOrRecorderAVSettingCompatibleWithCurrentInputSignals(modifiedModule);
+                            moduleConfigChanged = !IsStreamerOrRecorderAVSettingCompatibleWithCurrentInputSignals(modifiedModule, true);
                         }
 
                         if (!moduleConfigChanged && modifiedRecorderSettings.LimitFileDuration)

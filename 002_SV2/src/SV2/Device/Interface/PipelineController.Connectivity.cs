@@ -4,9 +4,6 @@ using System.Linq;
 using System.Threading;
 
 using SV2.Types;
-using SV2.Types.HardwareReportingAndFeatures;
-using SV2.Types.Quad;
-using SV2.Types.Stream;
 
 namespace SV2.Device.Interface
 {

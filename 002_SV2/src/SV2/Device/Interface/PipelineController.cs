@@ -9,7 +9,6 @@ using System.Runtime.Loader;
 using System.Text.RegularExpressions;
 
 using SV2.Types;
-using SV2.Device.Remoting.Types.Data.FileManager;
 
 namespace SV2.Device.Interface
 {

@@ -52,7 +52,7 @@ internal partial class PipelineController
 
 		// A null pipeline module counts as Start, so inputs without a pipeline capture are always
 		// started for preview.
-		if ((pipelineCaptureModule?.Settings.UserAction ?? StreamModuleUserAction.Start) == StreamModuleUserAction.Start)
+		if ((pipelineCaptureModule?.Settings.UserAction ?? UserAction.Start) == UserAction.Start)
 		{
 			var returnCode = NativeMethods.Xmsl_StartSource(currentVideoCaptureEntry.Handle);
 			string description;
@@ -315,7 +315,7 @@ internal partial class PipelineController
 
 		// With no legend position, legend drawings are not linked at all, and nothing here unlinks
 		// ones connected earlier.
-		if (localPreview.VideoInputLegendPosition != EncoderLocalPreview.TextPosition.None)
+		if (localPreview.VideoInputLegendPosition != EncoderLocalPreview.TextPosition.Hidden)
 		{
 			foreach (var currentVideoDrawing in xmslPreviewData.VideoDrawings)
 			{
@@ -358,7 +358,7 @@ internal partial class PipelineController
 								// top 0 with a 40-high legend gives Y = 0 + (1080 - 40) / 2 = 520.
 								// A legend taller than the area gives a Y above the top.
 								videoParameters.m_oDstRect.m_oPos.m_iY = (int)drawLocation.VideoBounds.Top
-									+ (drawLocation.VideoBounds.GetHeight() - (int)currentVideoDrawing.Parameters.m_oFrameSize.m_uiHeight) / 2;
+									+ (drawLocation.VideoBounds.GetSize().Height - (int)currentVideoDrawing.Parameters.m_oFrameSize.m_uiHeight) / 2;
 								break;
 							case EncoderLocalPreview.TextPosition.BottomLeft:
 							case EncoderLocalPreview.TextPosition.BottomCenter:
@@ -382,7 +382,7 @@ internal partial class PipelineController
 							case EncoderLocalPreview.TextPosition.BottomCenter:
 								// Horizontal centring, e.g. left 960, width 960, legend width 200
 								// gives X = 960 + (960 - 200) / 2 = 1340.
-								videoParameters.m_oDstRect.m_oPos.m_iX = (int)drawLocation.VideoBounds.Left + (drawLocation.VideoBounds.GetWidth() - (int)currentVideoDrawing.Parameters.m_oFrameSize.m_uiWidth) / 2;
+								videoParameters.m_oDstRect.m_oPos.m_iX = (int)drawLocation.VideoBounds.Left + (drawLocation.VideoBounds.GetSize().Width - (int)currentVideoDrawing.Parameters.m_oFrameSize.m_uiWidth) / 2;
 								break;
 							case EncoderLocalPreview.TextPosition.TopRight:
 							case EncoderLocalPreview.TextPosition.MiddleRight:
@@ -429,7 +429,7 @@ internal partial class PipelineController
 			}
 		}
 
-		if (localPreview.TitlePosition != EncoderLocalPreview.TextPosition.None)
+		if (localPreview.TitlePosition != EncoderLocalPreview.TextPosition.Hidden)
 		{
 			// Same change detection as the legends: reconnect only on first link or when the
 			// title's parameters differ from the last linked ones.

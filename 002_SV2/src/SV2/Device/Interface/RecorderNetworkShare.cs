@@ -5,6 +5,7 @@ using System.Linq;
 using SV2.Types;
 
 using Log = Utilities.Device.Core.LoggerExt;
+using Utilities.Device.Core;
 using NLog;
 
 
