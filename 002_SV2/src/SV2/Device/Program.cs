@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -41,8 +42,12 @@ namespace SV2.Device
                 {
                     lowLevelFrontEnd.InputSignalChanged += (sender, e) => Log.Info($"Input signal detected: {e}");
                     lowLevelFrontEnd.StartSession();
+                    // The controller subscribes to the device events before they are forwarded,
+                    // so it sees the first input detection.
+                    var pipelineController = CreatePipelineController(lowLevelFrontEnd);
                     lowLevelFrontEnd.StartEventsMonitoring();
                     LogDeviceInformation(lowLevelFrontEnd);
+                    ApplyDefaultPipeline(lowLevelFrontEnd, pipelineController);
 
                     Log.Info("Device running; press Ctrl+C to stop");
                     stopRequested.Wait();
@@ -60,6 +65,47 @@ namespace SV2.Device
             {
                 NLog.LogManager.Shutdown();
             }
+        }
+
+        /// <summary>
+        /// The pipeline controller of the device's session, with HDCP off, and its events logged.
+        /// </summary>
+        private static readonly UnitNetwork UnitNetwork = new UnitNetwork();
+
+        internal static PipelineController CreatePipelineController(LowLevelFrontEnd lowLevelFrontEnd)
+        {
+            var pipelineController = new PipelineController(lowLevelFrontEnd, new RecorderNetworkShare(), new ExternalStorage(),
+                new StreamCredentials(), UnitNetwork, false);
+            pipelineController.NetServerStateChanged += (sender, e) => Log.Info($"Stream {e.ModuleID}: {e.FriendlyName} {e.ServerURL}");
+            pipelineController.StreamActionChanged += (sender, e) => Log.Info($"Stream {e.ModuleID} active: {e.IsActive}");
+            pipelineController.RecorderStateChanged += (sender, e) => Log.Info($"Recorder {e.ModuleID}: recording {e.IsRecording}");
+            pipelineController.AudioSettingsOverridden += (sender, e) => Log.Info($"Audio settings of encoder {e.EncoderInfo.EncoderModuleID} overridden");
+            pipelineController.UpdateSettingsChangedAutonomously += (sender, e) => Log.Info("Pipeline changed by the device");
+            pipelineController.PassthroughChanged += (sender, e) => Log.Info($"Pass-through of input {e.VideoInPortIndex}: monitor present {e.MonitorIsPresent}");
+            return pipelineController;
+        }
+
+        /// <summary>
+        /// Applies the factory-default pipeline: its inputs are the device's video inputs (audio
+        /// and video), its outputs the analog audio outputs. Returns the pipeline and the result.
+        /// </summary>
+        internal static Tuple<Pipeline, AggregateResult> ApplyDefaultPipeline(LowLevelFrontEnd lowLevelFrontEnd, PipelineController pipelineController)
+        {
+            var inputs = Enumerable.Range(0, (int)lowLevelFrontEnd.DeviceInformation.m_uiVinCount)
+                .Select(port => new InputInformation { PortIndex = port, AVSupport = AVCombination.AudioAndVideo }).ToArray();
+            var outputs = lowLevelFrontEnd.AnalogAudioOutputPortIndices
+                .Select(port => new OutputInformation { PortIndex = port, AVSupport = AVCombination.Audio, AudioOutputType = AudioSignalType.Analog }).ToArray();
+            var pipeline = DefaultFlexiblePipeline.Create(inputs, outputs, lowLevelFrontEnd);
+
+            var result = pipelineController.ApplyChangesAsync(pipeline, new EncoderLocalPreview(), new Dictionary<string, Credentials>(),
+                new Dictionary<string, Credentials>(), true, false, UnitNetwork.GetEthernetInterfaceInformation(NetworkInterfaceId.Lan1),
+                UnitNetwork.GetEthernetInterfaceInformation(NetworkInterfaceId.Lan2), false).GetAwaiter().GetResult();
+            Log.Info($"Default pipeline applied: {string.Join(", ", pipeline.Modules.Select(m => m.GetType().Name))}");
+            foreach (var moduleResult in result.Results.DefaultIfEmpty(result))
+            {
+                Log.Info($"  {moduleResult}");
+            }
+            return Tuple.Create(pipeline, result);
         }
 
         /// <summary>

@@ -10,23 +10,24 @@ namespace SV2.Device.Interface
 {
     /// <summary>
     /// The unit's network read from the operating system. Lan1 is the first Ethernet interface
-    /// (by name), Lan2 the second, and Default is Lan1. An interface without an address of the
-    /// asked family gives the loopback address.
+    /// (by name), Lan2 the second, and Default is Lan1; a unit without Ethernet interfaces has its
+    /// loopback interface as Lan1. An interface without an address of the asked family gives the
+    /// loopback address.
     /// </summary>
     internal class UnitNetwork : IUnitNetwork
     {
         public Dictionary<NetworkInterfaceId, string> GetNetworkInterfaceId()
         {
-            var ethernetInterfaces = GetEthernetInterfaces();
+            var unitInterfaces = GetUnitInterfaces();
             var names = new Dictionary<NetworkInterfaceId, string>();
-            if (ethernetInterfaces.Count > 0)
+            if (unitInterfaces.Count > 0)
             {
-                names[NetworkInterfaceId.Default] = ethernetInterfaces[0].Name;
-                names[NetworkInterfaceId.Lan1] = ethernetInterfaces[0].Name;
+                names[NetworkInterfaceId.Default] = unitInterfaces[0].Name;
+                names[NetworkInterfaceId.Lan1] = unitInterfaces[0].Name;
             }
-            if (ethernetInterfaces.Count > 1)
+            if (unitInterfaces.Count > 1)
             {
-                names[NetworkInterfaceId.Lan2] = ethernetInterfaces[1].Name;
+                names[NetworkInterfaceId.Lan2] = unitInterfaces[1].Name;
             }
             return names;
         }
@@ -34,13 +35,7 @@ namespace SV2.Device.Interface
         public string GetUnitAddress(NetworkInterfaceId networkInterface, bool isIPv6)
         {
             AddressFamily family = isIPv6 ? AddressFamily.InterNetworkV6 : AddressFamily.InterNetwork;
-            IPAddress address = null;
-            if (GetNetworkInterfaceId().TryGetValue(networkInterface, out string name))
-            {
-                address = NetworkInterface.GetAllNetworkInterfaces().First(n => n.Name == name)
-                    .GetIPProperties().UnicastAddresses.Select(u => u.Address)
-                    .FirstOrDefault(a => a.AddressFamily == family && !a.IsIPv6LinkLocal);
-            }
+            IPAddress address = GetAddresses(networkInterface).FirstOrDefault(a => a.AddressFamily == family && !a.IsIPv6LinkLocal);
             address ??= isIPv6 ? IPAddress.IPv6Loopback : IPAddress.Loopback;
             return address.ToString();
         }
@@ -52,11 +47,46 @@ namespace SV2.Device.Interface
             return string.IsNullOrEmpty(domainName) ? hostName : $"{hostName}.{domainName}";
         }
 
-        private static List<NetworkInterface> GetEthernetInterfaces()
+        /// <summary>
+        /// The state and addresses of an interface, as the pipeline is given them when a pipeline
+        /// is applied; null when the unit has no such interface.
+        /// </summary>
+        public EthernetInterfaceInformation GetEthernetInterfaceInformation(NetworkInterfaceId networkInterface)
         {
-            return NetworkInterface.GetAllNetworkInterfaces()
-                .Where(n => n.NetworkInterfaceType == NetworkInterfaceType.Ethernet)
-                .OrderBy(n => n.Name, StringComparer.Ordinal).ToList();
+            NetworkInterface unitInterface = GetUnitInterface(networkInterface);
+            if (unitInterface == null)
+            {
+                return null;
+            }
+            var addresses = unitInterface.GetIPProperties().UnicastAddresses.Select(u => u.Address).ToList();
+            return new EthernetInterfaceInformation
+            {
+                Ipv4Address = addresses.FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork)?.ToString() ?? string.Empty,
+                Ipv6Addresses = addresses.Where(a => a.AddressFamily == AddressFamily.InterNetworkV6).Select(a => a.ToString()).ToList(),
+            };
+        }
+
+        private IEnumerable<IPAddress> GetAddresses(NetworkInterfaceId networkInterface)
+        {
+            return GetUnitInterface(networkInterface)?.GetIPProperties().UnicastAddresses.Select(u => u.Address) ?? Enumerable.Empty<IPAddress>();
+        }
+
+        private NetworkInterface GetUnitInterface(NetworkInterfaceId networkInterface)
+        {
+            return GetNetworkInterfaceId().TryGetValue(networkInterface, out string name)
+                ? NetworkInterface.GetAllNetworkInterfaces().FirstOrDefault(n => n.Name == name)
+                : null;
+        }
+
+        private static List<NetworkInterface> GetUnitInterfaces()
+        {
+            var all = NetworkInterface.GetAllNetworkInterfaces();
+            var ethernet = all.Where(n => n.NetworkInterfaceType == NetworkInterfaceType.Ethernet);
+            if (!ethernet.Any())
+            {
+                ethernet = all.Where(n => n.NetworkInterfaceType == NetworkInterfaceType.Loopback);
+            }
+            return ethernet.OrderBy(n => n.Name, StringComparer.Ordinal).ToList();
         }
     }
 }
