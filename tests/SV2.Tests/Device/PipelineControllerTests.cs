@@ -60,11 +60,9 @@ namespace SV2.Tests.Device
             Guid capture0 = Module<VideoCapture>(0).ModuleID, capture1 = Module<VideoCapture>(1).ModuleID;
             await Task.Delay(600);
 
-            // The device reports a new mode on input 1, as its event thread would.
-            var inputSignalChanged = (EventHandler<InputSignalChangedEventArgs>)typeof(LowLevelFrontEnd)
-                .GetField(nameof(LowLevelFrontEnd.InputSignalChanged), BindingFlags.Instance | BindingFlags.NonPublic).GetValue(lowLevelFrontEnd);
+            // The device reports a new mode on input 1.
             var mode = new VideoParameters { Mode = new VideoMode { FrameSize = new Size { Width = 1920, Height = 1080 }, FrameRate = new FrameRate { Numerator = 30, Denominator = 1 } } };
-            inputSignalChanged(lowLevelFrontEnd, new InputSignalChangedEventArgs(1, true, mode));
+            RaiseDeviceEvent(nameof(LowLevelFrontEnd.InputSignalChanged), new InputSignalChangedEventArgs(1, true, mode));
 
             ModuleStatistics[] statistics = null;
             for (int i = 0; i < 50; i++)
@@ -80,6 +78,48 @@ namespace SV2.Tests.Device
             var time = statistics.ToDictionary(s => s.ModuleID, s => s.TimeSinceModuleStart);
             Assert.True(time[capture0] - time[capture1] > 400_000, $"capture 0 ran {time[capture0]} us, capture 1 {time[capture1]} us");
             Assert.Equal(30, (await controller.GetVideoInputInfo(1, CancellationToken.None)).VideoMode.FrameRate.Numerator);
+        }
+
+        /// <summary>
+        /// Raises one of the front end's events as its event thread would.
+        /// </summary>
+        private void RaiseDeviceEvent<T>(string eventName, T e) where T : EventArgs =>
+            ((EventHandler<T>)typeof(LowLevelFrontEnd).GetField(eventName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(lowLevelFrontEnd))(lowLevelFrontEnd, e);
+
+        private ulong NativeHandleOf(Guid moduleID)
+        {
+            var instances = (System.Collections.IDictionary)typeof(PipelineController)
+                .GetField("xmslInstanceDataByModuleID", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller);
+            lock (instances)
+            {
+                var data = instances[moduleID];
+                return data == null ? 0 : (ulong)data.GetType().GetProperty("Handle").GetValue(data);
+            }
+        }
+
+        [Fact]
+        public async Task FailedStreamerIsReportedStoppedAndRecreated()
+        {
+            var streamer = StreamerOf(0);
+            ulong failedHandle = NativeHandleOf(streamer.ModuleID);
+            var stopped = new TaskCompletionSource<StreamerEventArgs>(TaskCreationOptions.RunContinuationsAsynchronously);
+            controller.NetServerStateChanged += (sender, e) =>
+            {
+                if (e.ModuleID == streamer.ModuleID && !e.IsActive && string.IsNullOrEmpty(e.ServerURL))
+                {
+                    stopped.TrySetResult(e);
+                }
+            };
+
+            RaiseDeviceEvent(nameof(LowLevelFrontEnd.StoppedOnFailure), new XMSLModuleReturnCodeEventArgs(failedHandle, LowLevelReturnCode.Fail));
+
+            await stopped.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            for (int i = 0; i < 50 && NativeHandleOf(streamer.ModuleID) is var handle && (handle == 0 || handle == failedHandle); i++)
+            {
+                await Task.Delay(100);
+            }
+            Assert.NotEqual(failedHandle, NativeHandleOf(streamer.ModuleID));
+            Assert.NotEqual(0ul, NativeHandleOf(streamer.ModuleID));
         }
 
         [Fact]
