@@ -18,6 +18,15 @@ namespace SV2.Tests.Utilities
             Assert.Equal(unicast, IPAddressStringHelper.IsIPv6UnicastAddress(address));
         }
 
+        [Theory]
+        [InlineData("fe80--210-5ff-fe92-d923.ipv6-literal.net", "fe80::210:5ff:fe92:d923")]
+        [InlineData("fe80--1s4.ipv6-literal.net", "fe80::1%4")]
+        [InlineData("server", "server")]
+        public void Ipv6LiteralHostNamesTurnBackIntoAddresses(string hostName, string expected)
+        {
+            Assert.Equal(expected, UncPathHelper.ConvertWindowsHostnameToSambaHostName(hostName));
+        }
+
         [Fact]
         public void GroupKeyFromAShortSaltStartsWithTheWholeSalt()
         {

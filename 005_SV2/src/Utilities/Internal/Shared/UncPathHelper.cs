@@ -66,9 +66,9 @@ namespace Utilities.Internal.Shared
             // Turns fe80--210-5ff-fe92-d923 into fe80::210:5ff:fe92:d923
             if (hostName.Contains(".ipv6-literal.net"))
             {
-                // In this literal form, '-' stands for ':' and 's' stands for '%'; here '%' is
-                // turned into 's' and '-' into ':'.
-                hostName = hostName.Replace(".ipv6-literal.net", string.Empty).Replace("-", ":").Replace("%", "s");
+                // In this literal form, '-' stands for ':' and 's' stands for '%'; both are
+                // turned back.
+                hostName = hostName.Replace(".ipv6-literal.net", string.Empty).Replace("-", ":").Replace("s", "%");
             }
 
             return hostName;
