@@ -51,6 +51,6 @@ namespace SV2.Types
 
         public static AggregateResult Failure(ResultValue value, string source) => new AggregateResult(value, source);
 
-        public static AggregateResult Failure(ResultValue value, string source, string details) => new AggregateResult(value, source, details);
+        public static new AggregateResult Failure(ResultValue value, string source, string details) => new AggregateResult(value, source, details);
     }
 }

@@ -5,5 +5,8 @@ namespace SV2.Types
     /// </summary>
     public enum CPUConfiguration
     {
+        SingleNoInternal,
+        SingleWithInternal,
+        Stacked
     }
 }

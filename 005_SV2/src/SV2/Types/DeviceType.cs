@@ -5,5 +5,7 @@ namespace SV2.Types
     /// </summary>
     public enum DeviceType
     {
+        Encoder,
+        Decoder
     }
 }

@@ -63,6 +63,12 @@ namespace SV2.Types
         [DataMember]
         public string Details { get; protected set; }
 
+        public static Result Success(string source, string details = null) => new Result(ResultValue.Success, source, details);
+
+        public static Result Warning(string source, string details = null) => new Result(ResultValue.Warning, source, details);
+
+        public static Result Failure(ResultValue value, string source, string details = null) => new Result(value, source, details);
+
         public static implicit operator bool(Result result)
         {
             return result.IsSuccess;

@@ -14,6 +14,8 @@ namespace SV2.Types
         public string FriendlyName { get; set; }
         [DataMember]
         public Pipeline Pipeline { get; set; }
+        [DataMember]
+        public EthernetInterface EthernetInterface1 { get; set; }
 
         public static bool operator ==(Settings left, Settings right) => left?.Equals(right) ?? right is null;
 
@@ -21,10 +23,15 @@ namespace SV2.Types
 
         public override bool Equals(object obj) => Equals(obj as Settings);
 
-        public bool Equals(Settings other) => other is not null && FriendlyName == other.FriendlyName && Pipeline == other.Pipeline;
+        public bool Equals(Settings other) => other is not null && FriendlyName == other.FriendlyName && Pipeline == other.Pipeline && EthernetInterface1 == other.EthernetInterface1;
 
-        public override int GetHashCode() => HashCode.Combine(FriendlyName, Pipeline);
+        public override int GetHashCode() => HashCode.Combine(FriendlyName, Pipeline, EthernetInterface1);
 
-        public object DeepClone() => new Settings { FriendlyName = FriendlyName, Pipeline = Pipeline?.DeepClone() as Pipeline };
+        public object DeepClone() => new Settings
+        {
+            FriendlyName = FriendlyName,
+            Pipeline = Pipeline?.DeepClone() as Pipeline,
+            EthernetInterface1 = EthernetInterface1?.DeepClone() as EthernetInterface,
+        };
     }
 }
