@@ -5,8 +5,8 @@ namespace SV2.Types
     /// </summary>
     public enum CPUConfiguration
     {
-        SingleNoInternal = 0,
-        SingleWithInternal = 1,
-        Stacked = 2
+        SingleNoInternal,
+        SingleWithInternal,
+        Stacked
     }
 }
