@@ -29,11 +29,6 @@ namespace SV2.Types
         {
         }
 
-        public AggregateResult(int value, string source, string details = null)
-            : base(value, source, details)
-        {
-        }
-
         public AggregateResult(Result result)
             : base(result)
         {

@@ -31,20 +31,6 @@ namespace SV2.Types
         }
 
         /// <summary>
-        /// A value given as its number, e.g. -1 for "nothing to do".
-        /// </summary>
-        public Result(int value, string source, string details = null)
-            : this((ResultValue)value, source, details)
-        {
-        }
-
-        public static Result Success(string source, string details = null) => new Result(ResultValue.Success, source, details);
-
-        public static Result Failure(ResultValue value, string source, string details = null) => new Result(value, source, details);
-
-        public static Result Warning(string source, string details) => new Result(ResultValue.Warning, source, details);
-
-        /// <summary>
         /// Copy constructor.
         /// </summary>
         public Result(Result result)
