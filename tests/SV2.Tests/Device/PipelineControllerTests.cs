@@ -141,6 +141,22 @@ namespace SV2.Tests.Device
         }
 
         [Fact]
+        public async Task RecorderStaysStoppedByUserActionWhileRecordingIsUnsupported()
+        {
+            var withRecorder = (Pipeline)pipeline.DeepClone();
+            var recorder = new Recorder();
+            recorder.Settings.RecordingPath = "msd0";
+            withRecorder.Modules.Add(recorder);
+            withRecorder.Connect(withRecorder.Modules.OfType<Encoder>().First(), recorder);
+            await controller.ApplyChangesAsync(withRecorder, new EncoderLocalPreview(), new Dictionary<string, Credentials>(),
+                new Dictionary<string, Credentials>(), false, false, null, null, false);
+
+            Assert.True(controller.SetUserAction(recorder.ModuleID, UserAction.Start).IsSuccess);
+
+            Assert.Equal(UserAction.Stop, controller.GetUserAction(recorder.ModuleID).Item2);
+        }
+
+        [Fact]
         public void UserActionOnAModuleThatIsNoStreamerOrRecorderIsRefused()
         {
             Assert.Equal(ResultValue.ParameterOutOfAllowableRange, controller.SetUserAction(Guid.NewGuid(), UserAction.Stop).Value);
