@@ -296,7 +296,7 @@ namespace SV2.Device.Interface
                                     // The pipeline may change between cycles, so cancellation is
                                     // checked again after the lock is taken.
                                     cancelToken.ThrowIfCancellationRequested(); // check for cancellation of the task - pipeline change may occur at any time, leaving the current cycle obsolete
-                                    // Post-apply processing runs only in Mode5 with cycling
+                                    // Post-apply processing runs only in Cycle mode with cycling
                                     // enabled. Other modes just wait out the default one-second
                                     // period.
                                     if (localPreviewPassedToApply.PreviewMode == EncoderLocalPreview.Mode.Cycle)
@@ -317,7 +317,7 @@ namespace SV2.Device.Interface
                         }
                         if (!cancelToken.IsCancellationRequested)
                         {
-                            // In Mode5 the loop period follows the configured CycleDuration
+                            // In Cycle mode the loop period follows the configured CycleDuration
                             // instead of the fixed one second.
                             if((localPreviewPassedToApply is not null) && 
                                (localPreviewPassedToApply.PreviewMode == EncoderLocalPreview.Mode.Cycle))

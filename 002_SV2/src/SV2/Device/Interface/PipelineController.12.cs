@@ -256,9 +256,9 @@ namespace SV2.Device.Interface
                     {
                         nextMode = (int)EncoderLocalPreview.Mode.Tile;
                     }
-                    // Preview modes advance by one and wrap modulo Mode.Last, so with Last at 5,
-                    // stepping from mode 4 gives 5 % 5 = 0. Mode 2 is skipped in favour of Debug4
-                    // when two or fewer video captures exist.
+                    // Preview modes advance by one and wrap after the last one (Cycle), back to
+                    // HDMI1. Mode 2 (HDMI3) is skipped in favour of Tile when two or fewer video
+                    // captures exist.
                     localPreview.PreviewMode = (EncoderLocalPreview.Mode)(nextMode % ((int)EncoderLocalPreview.Mode.Cycle + 1));
                 }
 
@@ -317,7 +317,7 @@ namespace SV2.Device.Interface
                 }
 
 
-                // Debug mode, or any mode change while the preview was already enabled, releases
+                // Cycle mode, or any mode change while the preview was already enabled, releases
                 // every video capture. The loop below then recreates, reconnects and restarts them
                 // from scratch against the new layout.
                 if (localPreview.PreviewMode == EncoderLocalPreview.Mode.Cycle || localPreviewPassedToApply?.IsEnabled == true && localPreview.PreviewMode != localPreviewPassedToApply.PreviewMode)

@@ -301,7 +301,7 @@ namespace SV2.Device.Interface
 
             foreach (var videoDrawingModule in xmslPreviewData.VideoDrawings)
             {
-                // In AutoLayout mode the video drawings are always destroyed, because the layout
+                // In Tile mode the video drawings are always destroyed, because the layout
                 // may move them. In the other modes they are destroyed only when the legend
                 // position or the preview mode changes, or when everything is being destroyed.
                 if (videoDrawingModule.Handle != 0 &&
