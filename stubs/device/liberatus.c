@@ -52,8 +52,8 @@ int32_t LBoard_GetBoardInformation(void *hDevice, LBoard_Info *poBoardInfo)
         return LStatus_INVALID_PARAM;
     memset(poBoardInfo, 0, sizeof(*poBoardInfo));
     poBoardInfo->uiSize = sizeof(LBoard_Info);
-    poBoardInfo->ui16DevID = 0x5632;
-    poBoardInfo->ui16VendorID = 0x102B;
+    poBoardInfo->ui16DevID = 0x0001;
+    poBoardInfo->ui16VendorID = 0x0001;
     poBoardInfo->uiSubSystemID = 0x0001;
     poBoardInfo->uiAsicRev = 2;
     poBoardInfo->uiPcbRev = 1;

@@ -85,8 +85,8 @@ uint64_t Xmsl_GetMonotonicTimeUsec(void)
 static void fill_device_info(Xmsl_DeviceInfo *info)
 {
     memset(info, 0, sizeof(*info));
-    info->m_uiDeviceId = 0x5632;
-    info->m_uiVendorId = 0x102B;
+    info->m_uiDeviceId = 0x0001;
+    info->m_uiVendorId = 0x0001;
     info->m_uiSubSystemId = 0x0001;
     info->m_uiAsicRev = 2;
     info->m_uiPcbRev = 1;
