@@ -13,8 +13,9 @@ namespace SV2.Device
 {
     /// <summary>
     /// The device program: brings up device 0 through <see cref="LowLevelFrontEnd"/> (session and
-    /// event monitoring), logs what the device is and each input signal as it is detected, and runs
-    /// until stopped (Ctrl+C or SIGTERM), then tears the device down.
+    /// event monitoring), logs what the device is and each input signal as it is detected, applies
+    /// the factory-default pipeline through the pipeline controller, and runs until stopped
+    /// (Ctrl+C or SIGTERM), then tears the device down.
     /// </summary>
     internal static class Program
     {
@@ -67,11 +68,11 @@ namespace SV2.Device
             }
         }
 
+        private static readonly UnitNetwork UnitNetwork = new UnitNetwork();
+
         /// <summary>
         /// The pipeline controller of the device's session, with HDCP off, and its events logged.
         /// </summary>
-        private static readonly UnitNetwork UnitNetwork = new UnitNetwork();
-
         internal static PipelineController CreatePipelineController(LowLevelFrontEnd lowLevelFrontEnd)
         {
             var pipelineController = new PipelineController(lowLevelFrontEnd, new RecorderNetworkShare(), new ExternalStorage(),
