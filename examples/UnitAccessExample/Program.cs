@@ -1,0 +1,2 @@
+// Example of the PC client library: UnitAccess finds, monitors and controls units.
+Console.WriteLine("UnitAccessExample");

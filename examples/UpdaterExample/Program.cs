@@ -1,0 +1,2 @@
+// Example of the firmware updater client: WebUpdaterClient against a unit's updater service.
+Console.WriteLine("UpdaterExample");

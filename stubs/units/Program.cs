@@ -1,0 +1,23 @@
+// Stand-ins of the units and services outside the tree (README, "Stand-ins"): one console program,
+// each unit a small class of it on its own loopback address, running until Ctrl+C.
+namespace Units
+{
+    internal static class Program
+    {
+        private static async Task Main(string[] args)
+        {
+            using var stop = new CancellationTokenSource();
+            Console.CancelKeyPress += (sender, e) =>
+            {
+                e.Cancel = true;
+                stop.Cancel();
+            };
+
+            var running = new List<Task>();
+            // One line a unit.
+
+            Console.WriteLine("Units running; press Ctrl+C to stop");
+            await Task.WhenAll(running);
+        }
+    }
+}
