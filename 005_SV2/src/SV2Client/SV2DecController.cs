@@ -13,6 +13,8 @@ using SV2.Types.Decoder.Extensions;
 using SV2.WebServiceModel;
 using SV2.WebServiceModel.Decoder;
 using SV2.WebServiceModel.LocalStorage;
+using SetSettingsRequest = SV2.WebServiceModel.Decoder.SetSettingsRequest;
+using GetDefaultSettingsRequest = SV2.WebServiceModel.Decoder.GetDefaultSettingsRequest;
 using SV2Client.Shared;
 using System;
 using System.Collections.Generic;
@@ -1050,7 +1052,7 @@ namespace SV2Client
                 Log.Debug($@"{Log.GetCallSite(nameof(DownloadLogFilesAsync))}{Log.Separator}[Unit-control]{Log.Separator}{uuid ?? UnknownUuid}{Log.Separator}Calling PostAsync", nameof(DownloadLogFilesAsync));
                 // The device first builds a log package and answers with its Uuid, a DownloadPath
                 // and the file list. The files are then fetched one by one.
-                var response = await this.SendRequestAsync(new CreateLogPackageRequest { Type = logType, }, Methods.POST, uri, credentials, cancelToken).ConfigureAwait(false);
+                var response = await this.SendRequestAsync(new CreateLogPackageRequest { PackageType = logType, }, Methods.POST, uri, credentials, cancelToken).ConfigureAwait(false);
                 Log.Debug($@"{Log.GetCallSite(nameof(DownloadLogFilesAsync))}{Log.Separator}[Unit-control]{Log.Separator}{uuid ?? UnknownUuid}{Log.Separator}PostAsync completed", nameof(DownloadLogFilesAsync));
 
                 if (response != null)

@@ -1,5 +1,6 @@
 using ServiceStack;
 using SV2.Types;
+using System;
 using System.Collections.Generic;
 
 namespace SV2.WebServiceModel
@@ -17,6 +18,18 @@ namespace SV2.WebServiceModel
         {
             PackagesDetails = new List<PackageDetails>();
         }
+
+        /// <summary>
+        ///     Identifies the package; DeleteLogFilesRequest names it in PackageUuids.
+        /// </summary>
+        [ApiMember(Name = "Uuid", IsRequired = true, Description = "Identifier of the package created.")]
+        public Guid Uuid { get; set; }
+
+        /// <summary>
+        ///     Path, relative to the unit's address, under which each package file is read with GET.
+        /// </summary>
+        [ApiMember(Name = "DownloadPath", IsRequired = true, Description = "Path under which the package files are read.")]
+        public string DownloadPath { get; set; }
 
         [ApiMember(Name = "PackagesDetails", IsRequired = true, AllowMultiple = true, Description = "List containing the details of the package created. Each package's detail contains the relative URL where the package can be retrieved via a GET request.")]
         public List<PackageDetails> PackagesDetails { get; set; }

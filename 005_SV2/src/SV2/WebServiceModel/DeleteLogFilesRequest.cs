@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using ServiceStack;
 using SV2.Types;
 
@@ -11,5 +13,9 @@ namespace SV2.WebServiceModel
             Description = "Indicates how deletion is to occur and what gets deleted.")]
         [ApiAllowableValues("Criteria", typeof(LogDeletionCriteria))]
         public LogDeletionCriteria Criteria { get; set; }
+
+        [ApiMember(Name = "PackageUuids", AllowMultiple = true,
+            Description = "The packages to delete when Criteria is Delete.")]
+        public List<Guid> PackageUuids { get; set; }
     }
 }
