@@ -48,7 +48,7 @@ namespace ServiceStack
 
         /// <summary>
         /// A value as text: null for none and for a value type's default; lists comma-separated;
-        /// objects as JSON.
+        /// dictionaries and objects as JSON.
         /// </summary>
         private static string FormatValue(object value)
         {
@@ -68,6 +68,8 @@ namespace ServiceStack
                     return time.ToString("o", CultureInfo.InvariantCulture);
                 case IFormattable formattable:
                     return formattable.ToString(null, CultureInfo.InvariantCulture);
+                case IDictionary:
+                    return JsonSerializer.SerializeToString(value, value.GetType());
                 case IEnumerable items:
                     return string.Join(",", items.Cast<object>().Select(FormatValue));
                 default:

@@ -10,6 +10,7 @@ using Autofac;
 using Garvevik.Types;
 using Garvevik.WebServiceModel;
 using IComponentContext = Autofac.IComponentContext;
+using SystemTime = Garvevik.Types.SystemTime;
 
 namespace SV2Client
 {
@@ -167,7 +168,7 @@ namespace SV2Client
         {
           // Any settings object that is not DecoderSettingsData is treated as an encoder, so a new
           // settings type lands in the Encoder branch unless this test is extended.
-          UnitCapabilities unitCapability = settings is DecoderSettingsData ? UnitCapabilities.Decoder : UnitCapabilities.Encoder;
+          UnitCapabilities unitCapability = settings is DecoderSettingsData ? UnitCapabilities.CanDecode : UnitCapabilities.CanEncode;
 
           Log.DebugFormat("{0}{1}[Unit-control]{1}{2}{1}Sending context",
                           Log.GetCallSite("SetSettingsAsync"),

@@ -32,7 +32,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using static Utilities.Internal.Shared.Logging.Sanitizer;
 using SV2Client.Internal;
-using ILogger = Utilities.ILogger;
+using ILogger = SV2Client.ILogger;
+using Settings = SV2.Types.Decoder.ContextDetails.Settings;
+using SystemTime = SV2.Types.SystemTime;
 
 namespace SV2Client
 {
@@ -1085,16 +1087,16 @@ namespace SV2Client
                             IProgress<long> downloadProgress = new Progress<long>(currentFileBytesReceived =>
                             {
                                 progress?.Report(new DownloadFileProgressInfo(
-                                    filePath: localFolder,
-                                    fileName: downloadUri.ToString(),
-                                    fileSize: response.PackagesDetails[index].Size,
-                                    fileTotalBytesSent: currentFileBytesReceived,
+                                    localFilePath: localFolder,
+                                    remoteFilePath: downloadUri.ToString(),
+                                    fileTotalBytesToReceive: response.PackagesDetails[index].Size,
+                                    fileBytesReceived: currentFileBytesReceived,
                                     fileProgressPercentage: (Int32)(100 * currentFileBytesReceived / response.PackagesDetails[index].Size),
-                                    totalBytesToSend: totalBytesForAllFiles,
-                                    totalBytesSent: currentFileBytesReceived + currentBytesForCompletedFiles,
+                                    totalBytesToReceive: totalBytesForAllFiles,
+                                    totalBytesReceived: currentFileBytesReceived + currentBytesForCompletedFiles,
                                     totalProgressPercentage: (Int32)(50 + 50 * (currentBytesForCompletedFiles + currentFileBytesReceived) / totalBytesForAllFiles),
-                                    currentFileIndex: index,
-                                    totalFileCount: fileCount));
+                                    index: index,
+                                    count: fileCount));
                                 // Completed bytes are added only when a report equals the file
                                 // size exactly. CopyStreamAsync's last report is the full written
                                 // length, which triggers this once per file.
@@ -1638,16 +1640,16 @@ namespace SV2Client
                                         fileProgressPercentage = (int)((fileTotalBytesSent * 100) / fileSize);
 
                                         progress?.Report(new DownloadFileProgressInfo(
-                                            filePath: files[fileIndex].FullName,
-                                            fileName: filename,
-                                            fileSize: fileSize,
-                                            fileTotalBytesSent: fileTotalBytesSent,
+                                            localFilePath: files[fileIndex].FullName,
+                                            remoteFilePath: filename,
+                                            fileTotalBytesToReceive: fileSize,
+                                            fileBytesReceived: fileTotalBytesSent,
                                             fileProgressPercentage: fileProgressPercentage,
-                                            totalBytesToSend: totalBytesToSend,
-                                            totalBytesSent: totalBytesSent,
+                                            totalBytesToReceive: totalBytesToSend,
+                                            totalBytesReceived: totalBytesSent,
                                             totalProgressPercentage: totalProgressPercentage,
-                                            currentFileIndex: fileIndex,
-                                            totalFileCount: files.Count));
+                                            index: fileIndex,
+                                            count: files.Count));
                                         #endregion
                                     }
 
@@ -1829,16 +1831,16 @@ namespace SV2Client
                             totalProgressPercentage = (int)((totalBytesSent * 100) / totalBytesToSend);
 
                             progress?.Report(new DownloadFileProgressInfo(
-                                filePath: localFilePath,
-                                fileName: filename,
-                                fileSize: fileSize,
-                                fileTotalBytesSent: fileTotalBytesSent,
+                                localFilePath: localFilePath,
+                                remoteFilePath: filename,
+                                fileTotalBytesToReceive: fileSize,
+                                fileBytesReceived: fileTotalBytesSent,
                                 fileProgressPercentage: fileProgressPercentage,
-                                totalBytesToSend: totalBytesToSend,
-                                totalBytesSent: totalBytesSent,
+                                totalBytesToReceive: totalBytesToSend,
+                                totalBytesReceived: totalBytesSent,
                                 totalProgressPercentage: totalProgressPercentage,
-                                currentFileIndex: fileIndex,
-                                totalFileCount: files.Count));
+                                index: fileIndex,
+                                count: files.Count));
 
                             #endregion
 

@@ -225,7 +225,7 @@ namespace SV2Client
             }
         }
 
-        public Credentials SV2Credentials
+        public SV2.Types.Credentials SV2Credentials
         {
             set
             {
@@ -388,7 +388,7 @@ namespace SV2Client
                         var background = IoCContainer.Instance.Resolve<IBackgroundUnitDiscoveryProvider>() as IDisposable;
                         background?.Dispose();
 
-                        Monitor?.Dispose();
+                        (Monitor as IDisposable)?.Dispose();
 
                         IoCContainer.Dispose();
                         // The next Instance access builds a fresh UnitAccess and a new container.

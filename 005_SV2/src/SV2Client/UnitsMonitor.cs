@@ -1163,8 +1163,9 @@ namespace SV2Client
                     {
                         if (snapshot.Context != null)
                         {
-                            if (monitoringProgressInfo.Context is SV2.Types.Context && snapshot.Context is SV2.Types.Context snapshotContext && snapshotContext.General != null)
+                            if (monitoringProgressInfo.Context is SV2.Types.Context && (snapshot.Context as SV2.Types.Context)?.General != null)
                             {
+                                var snapshotContext = (SV2.Types.Context)snapshot.Context;
                                 var snapshotGeneral = snapshotContext.General;
                                 var sv2Context = monitoringProgressInfo.Context as SV2.Types.Context;
                                 // Check and update

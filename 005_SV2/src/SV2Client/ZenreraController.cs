@@ -2,15 +2,12 @@ using System;
 using System.Net;
 using System.Text;
 using System.Net.Http;
-using SV2Client.WebServiceModel;
 using System.Threading.Tasks;
 using Autofac;
 using System.Threading;
 using ServiceStack;
 using SV2.Types;
 using SV2Client.Internal;
-using static SV2Client.Types.Constants;
-using SV2Uuid = SV2.Types.Uuid;
 
 namespace SV2Client
 {

@@ -37,9 +37,8 @@ namespace SV2Client.Internal
             IProgress<UnitDiscoveryEntry> discoveryProgress,
             IProgress<UnitIPProgressInfo> scanProgress)
         {
-            DebugCounters.IncrementCount("New ScanAsync");
             // Determine how many IP's will be scanned
-            int ipCountToScan = CountIPs(addressRange);
+            int ipCountToScan = addressRange.Count();
 
             // Start Time of Scan
             var scanStart = DateTime.UtcNow;
@@ -52,17 +51,15 @@ namespace SV2Client.Internal
             var queuedTasks = new List<Task<UnitPresenceEntry>>();
 
             // Create the first contact client factory
-            var utiProvider = ContainerManager.Container.ResolveOptional<Owned<Func<Owned<IUnitFirstContactClient>>>>();
+            var utiProvider = IoCContainer.Instance.BeginLifetimeScope();
 
-            DebugCounters.IncrementCount("ScanAsync Starting");
 
-            ILifetimeScope rootScopeForAll = ContainerManager.Container.Resolve<ExecutionScope>().RootScope;
+            ILifetimeScope rootScopeForAll = utiProvider;
             try
             {
                 // The assertion runs only in debug builds. The null check below still guards
                 // release builds.
                 Debug.Assert(scanProgress != null);
-                DebugCounters.IncrementCount("ScanAsync Started");
                 // Do through the list and create requests for every request
                 // Keep an instance of all open tasks in the taskInWork so we can do cleanup
                 foreach (var currentlyScannedAddress in addressRange)
@@ -88,13 +85,11 @@ namespace SV2Client.Internal
                                 timeoutTokenSource.Token);
 
                         // Create a client, mark it as created new - it will release the lock automatically on timeout
-                        var currentUnitFirstContactClientOwned = utiProvider.Value();
+                        var currentUnitFirstContactClientOwned = rootScopeForAll.Resolve<Owned<IUnitFirstContactClient>>(new NamedParameter("urn", unitTypeUrn));
 
 
                         // Examine the currentl IPAddress - see if it has a response that can be construed as a unittype in our universal list
-                        var task = currentUnitFirstContactClientOwned.Value.GetAsync(currentlyScannedAddress, unitTypeUrn,
-                            rootScopeForAll,
-                            linkedTokenSource.Token);
+                        var task = currentUnitFirstContactClientOwned.Value.ContactUnitAsync(unitTypeUrn, currentlyScannedAddress, linkedTokenSource.Token);
 
                         // Compose a list of all tasks(processing entries) pointing to the unit - the owned pointer to close and destorye the UnitFirstContactCleint
                         queuedTasks.Add(task);
@@ -114,13 +109,13 @@ namespace SV2Client.Internal
                     }
                 }
 
-                var retValue = await ContainerManager.ProcessTaskQueue(tasksInWork, queuedTasks, async currentCompleteTask =>
+                var retValue = 0;
+                Func<Task<UnitPresenceEntry>, Task> processCompletedTask = async currentCompleteTask =>
                 {
                     // Cleanup - release the cleint so it can be re-used and dispose IDisposable members from previous invocation
                     var entry = tasksInWork[currentCompleteTask];
                     foreach (var processingEntry in entry)
                     {
-                        processingEntry.FirstContactClient.Value.ProcessingCompleted();
                         processingEntry.FirstContactClient.Dispose();
                         // The timeout is cancelled before disposal so its timer stops at once. The
                         // linked source is disposed too, which drops its registration on the
@@ -143,16 +138,10 @@ namespace SV2Client.Internal
                         {
                             // Got result
                             var responseUnit = currentCompleteTask.Result;
-                            DebugCounters.IncrementCount("Response from Unit");
-                            if (responseUnit.PresenceStatus == PresenceStatus.DeviceFound)
+                            if (responseUnit.PresentOnNetwork && !string.IsNullOrWhiteSpace(responseUnit.Uuid))
                             {
-                                var urnString = responseUnit.UnitID;
-                                DebugCounters.IncrementCount("Response from Valid Unit 2");
-                                // The unit id is parsed so the discovery report can carry its type
-                                // and container IP address.
-                                var urnMatch = UnitUrn.Parse(urnString);
-                                discoveryProgress.Report(UnitDiscoveryEntry.CreateDiscoveryHit(urnMatch.ToString(),
-                                    urnMatch.UnitType, urnMatch.Container.IPAddress));
+                                discoveryProgress.Report(new UnitDiscoveryEntry(responseUnit.UnitTypeUrn, responseUnit.Uuid, responseUnit.Uri));
+                                retValue++;
                             }
                             else
                             {
@@ -181,32 +170,35 @@ namespace SV2Client.Internal
                             IPCountToScan = ipCountToScan,
                             IPCountScanned = scannedIPsWithNoUnit,
                             ScanningIp = currentCompleteTask.Status == TaskStatus.RanToCompletion
-                                ? currentCompleteTask.Result?.ContactedUnit
+                                ? currentCompleteTask.Result?.Uri?.Primary?.Host
                                 : null
                         });
                     }
-                }, async t => await Task.Delay(10).ConfigureAwait(false));
+                };
+                // Each probe is processed as it completes; the value returned is the number of units found.
+                while (queuedTasks.Count > 0)
+                {
+                    var completedTask = await Task.WhenAny(queuedTasks).ConfigureAwait(false);
+                    queuedTasks.Remove(completedTask);
+                    await processCompletedTask(completedTask).ConfigureAwait(false);
+                }
 
-                DebugCounters.IncrementCount("ScanAsync Completed 1");
                 // Entries still in tasksInWork here were never passed to the completion callback.
                 // They get the same release and disposal, so no first-contact client or token
                 // source outlives the scan.
                 var allLeftOver = tasksInWork.Values.SelectMany(s => s);
                 foreach (var processingEntry in allLeftOver)
                 {
-                    processingEntry.FirstContactClient.Value.ProcessingCompleted();
                     processingEntry.FirstContactClient.Dispose();
                     processingEntry.TimeoutTokenSource.Cancel();
                     processingEntry.TimeoutTokenSource.Dispose();
                     processingEntry.LinkedTokenSource.Dispose();
                 }
 
-                DebugCounters.IncrementCount("ScanAsync Completed 2");
                 return retValue;
             }
             finally
             {
-                DebugCounters.IncrementCount("ScanAsync finally");
                 // Disposing the owned factory ends its lifetime scope. This happens after every
                 // client it produced has been disposed above or in the callback.
                 utiProvider?.Dispose();
@@ -214,7 +206,7 @@ namespace SV2Client.Internal
                 // This is double division, so a zero elapsed time gives infinity, and zero IPs
                 // over zero seconds gives NaN. Neither throws.
                 double scansPerSecond = (double)ipCountToScan / scanTime.TotalSeconds;
-                DebugCounters.IncrementCount($"Scan of {ipCountToScan} IPs, in {scanTime.TotalMilliseconds} ms {scansPerSecond} IP's / es");
+                Log.DebugFormat("Scan of {0} IPs, in {1} ms {2} IP's / es", ipCountToScan, scanTime.TotalMilliseconds, scansPerSecond);
             }
         }
 

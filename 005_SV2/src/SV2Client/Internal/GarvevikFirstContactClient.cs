@@ -23,7 +23,7 @@ namespace SV2Client.Internal
 				IRestWebServiceClient client;
 				try
 				{
-					client = ExecutionContext.CreateRestWebServiceClient(uri, ExecutionContext.TimeoutLong);
+					client = IoCContainer.Instance.Resolve<IRestWebServiceClient>(new NamedParameter("urn", unitTypeUrn), new NamedParameter("uri", uri));
 				}
 				catch (Exception ex)
 				{
@@ -37,7 +37,7 @@ namespace SV2Client.Internal
 					
 					var exceptions = default(Queue<Exception>);
 
-					if(result.GeneralDeviceInfo.TryAs<AggregateException>(out var aggregateException))
+					if(result.GeneralDeviceInfo is AggregateException aggregateException)
 					{
 						exceptions = new Queue<Exception>(aggregateException.Flatten().InnerExceptions);
 					}
@@ -79,7 +79,7 @@ namespace SV2Client.Internal
 					continue;
 				}
 
-				var minimalRequestTimeout = ExecutionContext.TimeoutShort;
+				var minimalRequestTimeout = TimeSpan.FromSeconds(5);
 
 				InfoRequestResponse genericInfo;
 				try
@@ -91,7 +91,6 @@ namespace SV2Client.Internal
 				catch(Exception ex)
 				{
 					Log.WarnFormat("{0}{1}ExecutionContext.RestWebServiceClient GetAsync(InfoRequest()) Exception: unit URI {2} resulted in {3} exception ({4})", Log.GetCallSite("ContactUnitAsync"), Log.Separator, uri, ex.GetType().Name, ex.Message);
-					uri = uri.WithDifferentHostname(Guid.Empty.ToString());
 					passCounter++;
 					continue;
 				}
@@ -102,8 +101,7 @@ namespace SV2Client.Internal
 
 					if(!parseExpression.IsMatch(unitTypeUrn))
 					{
-						Log.WarnFormat("{0}{1}UpnP service \"{2}\" matched an endpoint that has a different UnitTypeUrn \"{3}\" (expected \"{4}\")", Log.GetCallSite("ContactUnitAsync"), Log.Separator, ExecutionContext.ServiceType, genericInfo.UnitTypeUrn, unitTypeUrn);
-						uri = uri.WithDifferentHostname(ExecutionContext.NilUuidText);
+						Log.WarnFormat("{0}{1}UpnP service \"{2}\" matched an endpoint that has a different UnitTypeUrn \"{3}\" (expected \"{4}\")", Log.GetCallSite("ContactUnitAsync"), Log.Separator, unitTypeUrn, genericInfo.UnitTypeUrn, unitTypeUrn);
 						continue;
 					}
 
@@ -111,7 +109,6 @@ namespace SV2Client.Internal
 					if(!parsedDetails.Groups["base"].Success)
 					{
 						Log.WarnFormat("{0}{1}Could not parse unitTypeUrn \"{2}\"", Log.GetCallSite("ContactUnitAsync"), Log.Separator, unitTypeUrn);
-						uri = uri.WithDifferentHostname(ExecutionContext.NilUuidText);
 						continue;
 					}
 
@@ -119,24 +116,21 @@ namespace SV2Client.Internal
 					if(!otherParsedDetails.Groups["base"].Success)
 					{
 						Log.InfoFormat("{0}{1}Could not parse unitTypeUrn \"{2}\"", Log.GetCallSite("ContactUnitAsync"), Log.Separator, unitTypeUrn);
-						uri = uri.WithDifferentHostname(ExecutionContext.NilUuidText);
 						continue;
 					}
 
 					if(parsedDetails.Groups["base"].Value != otherParsedDetails.Groups["base"].Value)
 					{
-						Log.WarnFormat("{0}{1}UpnP service \"{2}\" matched an endpoint that has a different base UnitTypeUrn \"{3}\" (expected \"{4}\")", Log.GetCallSite("ContactUnitAsync"), Log.Separator, ExecutionContext.ServiceType, parsedDetails.Groups["base"].Value, otherParsedDetails.Groups["base"].Value);
-						uri = uri.WithDifferentHostname(ExecutionContext.NilUuidText);
+						Log.WarnFormat("{0}{1}UpnP service \"{2}\" matched an endpoint that has a different base UnitTypeUrn \"{3}\" (expected \"{4}\")", Log.GetCallSite("ContactUnitAsync"), Log.Separator, unitTypeUrn, parsedDetails.Groups["base"].Value, otherParsedDetails.Groups["base"].Value);
 						continue;
 					}
 
-					Log.InfoFormat("{0}{1}UpnP service \"{2}\" matched an endpoint that has a different topology UnitTypeUrn \"{3}\" (expected \"{4}\")", Log.GetCallSite("ContactUnitAsync"), Log.Separator, ExecutionContext.ServiceType, genericInfo.UnitTypeUrn, unitTypeUrn);
+					Log.InfoFormat("{0}{1}UpnP service \"{2}\" matched an endpoint that has a different topology UnitTypeUrn \"{3}\" (expected \"{4}\")", Log.GetCallSite("ContactUnitAsync"), Log.Separator, unitTypeUrn, genericInfo.UnitTypeUrn, unitTypeUrn);
 				}
 
-				if(genericInfo.ProductUuid.Equals(ExecutionContext.NilUuidText))
+				if(genericInfo.ProductUuid.Equals(Guid.Empty.ToString()))
 				{
-					Log.WarnFormat("{0}{1}UpnP service \"{2}\" matched an endpoint that has a nil UUID", Log.GetCallSite("ContactUnitAsync"), Log.Separator, ExecutionContext.ServiceType);
-					uri = uri.WithDifferentHostname(ExecutionContext.NilUuidText);
+					Log.WarnFormat("{0}{1}UpnP service \"{2}\" matched an endpoint that has a nil UUID", Log.GetCallSite("ContactUnitAsync"), Log.Separator, unitTypeUrn);
 					continue;
 				}
 				
@@ -149,7 +143,7 @@ namespace SV2Client.Internal
 			} while(passCounter < 3);
 
 			Log.ErrorFormat("{0}{1}Unable to retrieve device informations using all methods, giving up", Log.GetCallSite("ContactUnitAsync"), Log.Separator);
-			return null;
+			return new UnitPresenceEntry(unitTypeUrn, false, uri, string.Empty);
 		}
 
 		#endregion

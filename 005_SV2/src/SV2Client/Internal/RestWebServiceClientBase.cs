@@ -84,17 +84,17 @@ namespace SV2Client.Internal
 			return Send<TResponse>("GET", requestDto, timeout);
 		}
 
-		public async Task<TResponse> PutAsync<TResponse>(IReturn<TResponse> requestDto, CancellationToken cancellationToken, TimeSpan? timeout)
+		public async Task<TResponse> PutAsync<TResponse>(IReturn<TResponse> requestDto, CancellationToken cancellationToken, TimeSpan? timeout = null, bool harnessRequest = true)
 		{
 			return await SendAsync<TResponse>("PUT", requestDto, cancellationToken, timeout).ConfigureAwait(continueOnCapturedContext: false);
 		}
 
-		public async Task<TResponse> PostAsync<TResponse>(IReturn<TResponse> requestDto, CancellationToken cancellationToken, TimeSpan? timeout)
+		public async Task<TResponse> PostAsync<TResponse>(IReturn<TResponse> requestDto, CancellationToken cancellationToken, TimeSpan? timeout = null, bool harnessRequest = true)
 		{
 			return await SendAsync<TResponse>("POST", requestDto, cancellationToken, timeout).ConfigureAwait(continueOnCapturedContext: false);
 		}
 
-		public async Task<TResponse> PatchAsync<TResponse>(IReturn<TResponse> requestDto, CancellationToken cancellationToken, TimeSpan? timeout)
+		public async Task<TResponse> PatchAsync<TResponse>(IReturn<TResponse> requestDto, CancellationToken cancellationToken, TimeSpan? timeout = null, bool harnessRequest = true)
 		{
 			return await SendAsync<TResponse>("PATCH", requestDto, cancellationToken, timeout).ConfigureAwait(continueOnCapturedContext: false);
 		}
@@ -104,12 +104,12 @@ namespace SV2Client.Internal
 			return await UploadFile<TResponse>(requestDto, cancellationToken, timeout).ConfigureAwait(continueOnCapturedContext: false);
 		}
 
-		public async Task<TResponse> DeleteAsync<TResponse>(IReturn<TResponse> requestDto, CancellationToken cancellationToken, TimeSpan? timeout)
+		public async Task<TResponse> DeleteAsync<TResponse>(IReturn<TResponse> requestDto, CancellationToken cancellationToken, TimeSpan? timeout = null, bool harnessRequest = true)
 		{
 			return await SendAsync<TResponse>("DELETE", requestDto, cancellationToken, timeout).ConfigureAwait(continueOnCapturedContext: false);
 		}
 
-		public async Task<TResponse> GetAsync<TResponse>(IReturn<TResponse> requestDto, CancellationToken cancellationToken, TimeSpan? timeout)
+		public async Task<TResponse> GetAsync<TResponse>(IReturn<TResponse> requestDto, CancellationToken cancellationToken, TimeSpan? timeout = null, bool harnessRequest = true)
 		{
 			return await SendAsync<TResponse>("GET", requestDto, cancellationToken, timeout).ConfigureAwait(continueOnCapturedContext: false);
 		}

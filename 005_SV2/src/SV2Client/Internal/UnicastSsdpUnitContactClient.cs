@@ -53,7 +53,7 @@ namespace SV2Client.Internal
                                             if (result.Buffer != null)
                                             {
                                                 var discoveryEntry = SsdpUtils.ParseSsdpResponse(unitTypeUrn, result.Buffer);
-                                                return new UnitPresenceEntry(unitTypeUrn, true, discoveryEntry.Uri, discoveryEntry.Uuid);
+                                                return new UnitPresenceEntry(unitTypeUrn, true, discoveryEntry?.Uri ?? uri.DeepClone(), discoveryEntry?.Uuid ?? string.Empty);
                                             }
                                         }
                                     }
