@@ -47,6 +47,7 @@ namespace SV2.Device.ServiceInterface.Core
         private long userAccountMark = 1;
         private long logsMark;
         private bool initDone;
+        private bool initLogsLoaded;
 
         private Timer statisticsReceivedTimer;
         private bool serverEventAttached;
@@ -401,6 +402,8 @@ namespace SV2.Device.ServiceInterface.Core
                 {
                     this.statisticsReceivedTimer.Dispose();
                 }
+
+                Interlocked.CompareExchange(ref instance, null, this);
             }
         }
 
@@ -477,14 +480,14 @@ namespace SV2.Device.ServiceInterface.Core
                     // latest mark from the last sample in the ring.
                     newStat.Mark = this.statisticsMark;
                     this.statsDataRing.InsertData(this.statisticsMark, newStat);
-                   // Passing zero for every mark makes the boot marks differ, since the loaded
-                   // boot mark is at least 1 or -1, so the published context carries the full
-                   // info, settings and recent statistics and logs. This runs inside the
-                   // statistics lock; GetStatistics takes the same lock again, which works because
-                   // Monitor locks are reentrant on the same thread.
-                   var context= GenerateContext(0,0,0,0,0);
-                    WriterAccess.Instance.AddOrUpdate("Context Api", context.ToJson<Context>());
                 }
+                // Passing zero for every mark makes the boot marks differ, since the loaded boot
+                // mark is at least 1 or -1, so the published context carries the full info,
+                // settings and recent statistics and logs. It is built outside the statistics
+                // lock: GenerateContext takes the log lock, and the log handler holds that one
+                // while it builds its own context, which takes the statistics lock.
+                var context = GenerateContext(0, 0, 0, 0, 0);
+                WriterAccess.Instance.AddOrUpdate("Context Api", context.ToJson<Context>());
             }
         }
 
@@ -504,12 +507,10 @@ namespace SV2.Device.ServiceInterface.Core
                     this.logsMark++;
                     var log = logEventArgs.Value;
                     this.logsDataRing.InsertData(this.logsMark, log);
-                    // Same full republish as for statistics, done while holding the log lock,
-                    // which GetLog takes again on this thread.
-                    var context = GenerateContext(0, 0, 0, 0, 0);
-                    WriterAccess.Instance.AddOrUpdate("Context Api", context.ToJson<Context>());
-
                 }
+                // Same full republish as for statistics, outside the log lock.
+                var context = GenerateContext(0, 0, 0, 0, 0);
+                WriterAccess.Instance.AddOrUpdate("Context Api", context.ToJson<Context>());
             }
         }
 
@@ -625,6 +626,12 @@ namespace SV2.Device.ServiceInterface.Core
 
             lock (this.syncLogs)
             {
+                // Only on the first load: a reload after a new attach would repeat them.
+                if (this.initLogsLoaded)
+                {
+                    return;
+                }
+                this.initLogsLoaded = true;
                 foreach (var log in initLogs)
                 {
                     // Pre-increment so the first log entry gets mark 1; a caller holding mark 0

@@ -6,7 +6,6 @@ using ServiceStack.Auth;
 
 using Utilities.Device.Core;
 using SV2.Types;
-using SV2.WebServiceHost.Utils.Core;
 using SV2.WebServiceModel;
 using SV2.WebServiceModel.Private;
 
@@ -237,7 +236,7 @@ namespace SV2.Device.ServiceInterface.Core
                     if (!SV2.Device.Remoting.Utils.Core.WebServiceUtils.EnsureInitDone())
                     {
                         Log.Error("EnsureInitDone() failed while handling SetInputGainRequest.");
-                        response.Result = new Result(ResultValue.Error_InternalRemoting, "SetInputGainRequest");
+                        result = new Result(ResultValue.Error_InternalRemoting, "SetInputGainRequest");
                     }
                     else
                     {
@@ -309,7 +308,7 @@ namespace SV2.Device.ServiceInterface.Core
                     if (!SV2.Device.Remoting.Utils.Core.WebServiceUtils.EnsureInitDone())
                     {
                         Log.Error("EnsureInitDone() failed while handling SetInputMuteRequest.");
-                        response.Result = new Result(ResultValue.Error_InternalRemoting, "SetInputMuteRequest");
+                        result = new Result(ResultValue.Error_InternalRemoting, "SetInputMuteRequest");
                     }
                     else
                     {
@@ -373,7 +372,7 @@ namespace SV2.Device.ServiceInterface.Core
                     if (!SV2.Device.Remoting.Utils.Core.WebServiceUtils.EnsureInitDone())
                     {
                         Log.Error("EnsureInitDone() failed while handling SetOutputVolumeRequest.");
-                        response.Result = new Result(ResultValue.Error_InternalRemoting, "SetOutputVolumeRequest");
+                        result = new Result(ResultValue.Error_InternalRemoting, "SetOutputVolumeRequest");
                     }
                     else
                     {
@@ -438,7 +437,7 @@ namespace SV2.Device.ServiceInterface.Core
                     if (!SV2.Device.Remoting.Utils.Core.WebServiceUtils.EnsureInitDone())
                     {
                         Log.Error("EnsureInitDone() failed while handling SetOutputMuteRequest.");
-                        response.Result = new Result(ResultValue.Error_InternalRemoting, "SetOutputMuteRequest");
+                        result = new Result(ResultValue.Error_InternalRemoting, "SetOutputMuteRequest");
                     }
                     else
                     {

@@ -1,10 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
+using System.Threading.Tasks;
 
+using ServiceStack;
+using ServiceStack.Auth;
 using SV2.Device.Interface;
+using SV2.Device.Remoting.Utils.Core;
+using SV2.Device.ServiceInterface.Core;
 using SV2.Types;
 
 using Utilities.Device.Core;
@@ -15,7 +23,8 @@ namespace SV2.Device
     /// The device program: brings up device 0 through <see cref="LowLevelFrontEnd"/> (session and
     /// event monitoring), logs what the device is and each input signal as it is detected, applies
     /// the factory-default pipeline through the pipeline controller, and runs until stopped
-    /// (Ctrl+C or SIGTERM), then tears the device down.
+    /// (Ctrl+C or SIGTERM), then tears the device down. With a REST address setting it serves the
+    /// device's REST service there over HTTPS.
     /// </summary>
     internal static class Program
     {
@@ -24,6 +33,10 @@ namespace SV2.Device
         private static int Main(string[] args)
         {
             ConfigureLogging();
+            var settings = ReadSettings(args);
+            settings.TryGetValue("rest-address", out var restAddresses);
+            settings.TryGetValue("user", out var userName);
+            settings.TryGetValue("password", out var password);
 
             using var stopRequested = new ManualResetEventSlim(false);
             Console.CancelKeyPress += (sender, e) =>
@@ -48,11 +61,15 @@ namespace SV2.Device
                     var pipelineController = CreatePipelineController(lowLevelFrontEnd);
                     lowLevelFrontEnd.StartEventsMonitoring();
                     LogDeviceInformation(lowLevelFrontEnd);
-                    ApplyDefaultPipeline(lowLevelFrontEnd, pipelineController);
+                    var (pipeline, result) = ApplyDefaultPipeline(lowLevelFrontEnd, pipelineController);
+                    using var remoteDevice = CreateRemoteDevice(lowLevelFrontEnd, pipelineController, pipeline, result);
+                    using var deviceContext = DeviceContextHelper.Instance;
+                    var restService = restAddresses == null ? null : HostRestServiceAsync(restAddresses, userName, password).GetAwaiter().GetResult();
 
                     Log.Info("Device running; press Ctrl+C to stop");
                     stopRequested.Wait();
                     Log.Info("Stopping the device");
+                    restService?.DisposeAsync().AsTask().GetAwaiter().GetResult();
                 }
                 Log.Info("Device stopped");
                 return 0;
@@ -70,12 +87,33 @@ namespace SV2.Device
 
         private static readonly UnitNetwork UnitNetwork = new UnitNetwork();
 
+        private static readonly ExternalStorage ExternalStorage = new ExternalStorage();
+
+        /// <summary>
+        /// The certificate the REST service presents when the device has one (PKCS #12, no
+        /// password); else one is made at start.
+        /// </summary>
+        private const string CertificateFile = "/rw/config/https.pfx";
+
+        /// <summary>
+        /// The command-line settings, given as <c>--name value</c>.
+        /// </summary>
+        internal static Dictionary<string, string> ReadSettings(string[] args)
+        {
+            var settings = new Dictionary<string, string>();
+            for (int i = 0; i + 1 < args.Length; i += 2)
+            {
+                settings[args[i].TrimStart('-')] = args[i + 1];
+            }
+            return settings;
+        }
+
         /// <summary>
         /// The pipeline controller of the device's session, with HDCP off, and its events logged.
         /// </summary>
         internal static PipelineController CreatePipelineController(LowLevelFrontEnd lowLevelFrontEnd)
         {
-            var pipelineController = new PipelineController(lowLevelFrontEnd, new RecorderNetworkShare(), new ExternalStorage(),
+            var pipelineController = new PipelineController(lowLevelFrontEnd, new RecorderNetworkShare(), ExternalStorage,
                 new StreamCredentials(), UnitNetwork, false);
             pipelineController.NetServerStateChanged += (sender, e) => Log.Info($"Stream {e.ModuleID}: {e.FriendlyName} {e.ServerURL}");
             pipelineController.StreamActionChanged += (sender, e) => Log.Info($"Stream {e.ModuleID} active: {e.IsActive}");
@@ -107,6 +145,65 @@ namespace SV2.Device
                 Log.Info($"  {moduleResult}");
             }
             return Tuple.Create(pipeline, result);
+        }
+
+        /// <summary>
+        /// The device object the REST service calls, over the device and the pipeline applied at
+        /// start, handed to the service; the service's context cache starts from it.
+        /// </summary>
+        internal static RemoteDevice CreateRemoteDevice(LowLevelFrontEnd lowLevelFrontEnd, PipelineController pipelineController, Pipeline pipeline, AggregateResult result)
+        {
+            var remoteDevice = new RemoteDevice(lowLevelFrontEnd, pipelineController, ExternalStorage, UnitNetwork, pipeline, result);
+            WebServiceUtils.RemoteDevice = remoteDevice;
+            DeviceContextHelper.Instance.Init();
+            return remoteDevice;
+        }
+
+        /// <summary>
+        /// Serves the REST service over HTTPS on the addresses given (comma-separated, each
+        /// <c>address[:port]</c>, port 443 when none is given), with one user who may apply
+        /// settings when a user name and password are given.
+        /// </summary>
+        internal static async Task<AppHost> HostRestServiceAsync(string addresses, string userName, string password)
+        {
+            var endPoints = addresses.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Select(address =>
+            {
+                var endPoint = IPEndPoint.Parse(address);
+                if (endPoint.Port == 0 && !address.EndsWith(":0"))
+                {
+                    endPoint.Port = 443;
+                }
+                return endPoint;
+            }).ToList();
+            if (string.IsNullOrEmpty(userName) || string.IsNullOrEmpty(password))
+            {
+                Log.Warn("No user and password given: nobody can sign in to the REST service");
+            }
+            var host = new AppHost(new SingleUserAuthProvider(userName, password, "CanApply"), typeof(DeviceServices));
+            await host.StartAsync(endPoints, LoadOrMakeCertificate(endPoints.Select(e => e.Address)));
+            Log.Info($"REST service on {string.Join(", ", host.BaseUris)}");
+            return host;
+        }
+
+        /// <summary>
+        /// The device's certificate, or a self-signed one for the addresses served.
+        /// </summary>
+        private static X509Certificate2 LoadOrMakeCertificate(IEnumerable<IPAddress> addresses)
+        {
+            if (System.IO.File.Exists(CertificateFile))
+            {
+                return X509CertificateLoader.LoadPkcs12FromFile(CertificateFile, null);
+            }
+            using var key = RSA.Create(2048);
+            var request = new CertificateRequest("CN=SV2 encoder", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            var names = new SubjectAlternativeNameBuilder();
+            foreach (var address in addresses)
+            {
+                names.AddIpAddress(address);
+            }
+            request.CertificateExtensions.Add(names.Build());
+            using var certificate = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1));
+            return X509CertificateLoader.LoadPkcs12(certificate.Export(X509ContentType.Pfx), null);
         }
 
         /// <summary>

@@ -9,5 +9,7 @@ namespace SV2.Device.Remoting.Types.Core
     {
         public Guid ModuleId { get; set; }
         public int PortIndex { get; set; }
+        public string HDCPVersion { get; set; }
+        public PrivateHDCPStreamIDType StreamIDType { get; set; }
     }
 }
