@@ -188,7 +188,7 @@ namespace SV2.Device
         /// <summary>
         /// The device's certificate, or a self-signed one for the addresses served.
         /// </summary>
-        private static X509Certificate2 LoadOrMakeCertificate(IEnumerable<IPAddress> addresses)
+        internal static X509Certificate2 LoadOrMakeCertificate(IEnumerable<IPAddress> addresses)
         {
             if (System.IO.File.Exists(CertificateFile))
             {
