@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Ports;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -49,15 +51,20 @@ namespace SV2.Device
                     lowLevelFrontEnd.StartEventsMonitoring();
                     LogDeviceInformation(lowLevelFrontEnd);
                     ApplyDefaultPipeline(lowLevelFrontEnd, pipelineController);
+                    using var serialPort = OpenSerialPort(args);
+                    using var consoleStop = new CancellationTokenSource();
+                    var console = serialPort == null ? null : pipelineController.StartRS232Thread(consoleStop.Token, serialPort);
 
                     Log.Info("Device running; press Ctrl+C to stop");
                     stopRequested.Wait();
                     Log.Info("Stopping the device");
+                    consoleStop.Cancel();
+                    console?.Join();
                 }
                 Log.Info("Device stopped");
                 return 0;
             }
-            catch (Exception e) when (e is LowLevelException || e is DllNotFoundException || e is ArgumentOutOfRangeException)
+            catch (Exception e) when (e is LowLevelException || e is DllNotFoundException || e is ArgumentOutOfRangeException || e is IOException || e is UnauthorizedAccessException)
             {
                 Log.Fatal($"Device bring-up failed: {e.Message}", e);
                 return 1;
@@ -107,6 +114,24 @@ namespace SV2.Device
                 Log.Info($"  {moduleResult}");
             }
             return Tuple.Create(pipeline, result);
+        }
+
+        /// <summary>
+        /// The RS232 console's port, named on the command line by "--serial PORT", opened as the
+        /// unit's RS232 settings default to (115200 baud, 8N1, no flow control); null when no port
+        /// is named.
+        /// </summary>
+        internal static SerialPort OpenSerialPort(string[] args)
+        {
+            int index = Array.IndexOf(args, "--serial");
+            if (index < 0 || index + 1 >= args.Length)
+            {
+                return null;
+            }
+            var serialPort = new SerialPort(args[index + 1], 115200, Parity.None, 8, StopBits.One) { Handshake = Handshake.None };
+            serialPort.Open();
+            Log.Info($"RS232 console on {serialPort.PortName}");
+            return serialPort;
         }
 
         /// <summary>

@@ -21,8 +21,7 @@ internal class HelpCommand : RS232CommandBase
         SerialPort.WriteLine($"Echo (or E) [On/Off]\r");
         SerialPort.WriteLine($"    Echo the passed-in content written to the port back to the sender\r");
         SerialPort.WriteLine($"    ex: Echo On\r");
-        // The listed streamer, recorder-listing and Reboot commands are not implemented in these
-        // files; keep this text in line with the registered commands.
+        // Keep this text in line with the commands StartRS232Thread registers.
         SerialPort.WriteLine($"List Streamers (or LS)\r");
         SerialPort.WriteLine($"    List each streamer module's GUID, enabled state, friendly name, and URL.\r");
         SerialPort.WriteLine($"Enable Streamer (or ES) [streamer module GUID]\r");

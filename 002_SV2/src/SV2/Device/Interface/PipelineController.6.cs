@@ -381,6 +381,9 @@ namespace SV2.Device.Interface
 
       internal Thread StartRS232Thread(CancellationToken cancelToken, SerialPort serialPort)
       {
+         RS232CommandBase[] commands = { new HelpCommand(), new EchoCommand(), new ListStreamersCommand(), new EnableStreamerCommand(),
+            new DisableStreamerCommand(), new ListRecordersCommand(), new EnableRecorderCommand(), new DisableRecorderCommand(), new RebootCommand() };
+         bool echo = false;
          Thread thread = new Thread(() =>
          {
             // The outer loop restarts the reader after any exception; it exits only through the
@@ -419,16 +422,36 @@ namespace SV2.Device.Interface
                            serialPort.WriteLine(">");
                            break;
                         }
-                        // Every character is echoed as it arrives, then the whole line is written
-                        // back after Enter.
-                        serialPort.Write(ch.ToString());
+                        // With echo on, every character is echoed as it arrives; the whole line
+                        // goes to the commands after Enter.
+                        if (echo)
+                        {
+                           serialPort.Write(ch.ToString());
+                        }
                         line += ch;
                      }
                      if (cancelToken.IsCancellationRequested)
                      {
                         break;
                      }
-                     serialPort.WriteLine(line);
+                     // A command works on a copy of the pipeline now applied; when it changed the
+                     // copy, the copy is applied as SetUserAction applies its own.
+                     Pipeline pipeline = pipelinePassedToApply.DeepClone() as Pipeline;
+                     RS232CommandBase command = commands.FirstOrDefault(c => { c.Text = line; return c.IsAMatch(); });
+                     if (command == null)
+                     {
+                        serialPort.WriteLine("Error: Unknown command\r");
+                        continue;
+                     }
+                     command.SerialPort = serialPort;
+                     if (command.Process(pipeline, unitIPAddress, ref echo))
+                     {
+                        using (pipelineChangeAsyncLock.Lock())
+                        {
+                           ApplyChangesInternal(pipeline, localPreviewPassedToApply, null, null, true, isRecordingSupported, disableRecording, ethernetInterface1, ethernetInterface2);
+                        }
+                        this.UpdateSettingsChangedAutonomously?.Invoke(this, new UpdatePipelineEventArgs(pipeline));
+                     }
                   }
                   break;
                }

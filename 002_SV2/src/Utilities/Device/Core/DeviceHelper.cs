@@ -9,6 +9,8 @@ namespace Utilities.Device.Core
     /// </summary>
     public static class DeviceHelper
     {
+        private static readonly LoggerExt Log = new LoggerExt(NLog.LogManager.GetCurrentClassLogger());
+
         private static readonly TimeSpan DefaultTimeout = TimeSpan.FromSeconds(30);
 
         /// <summary>
@@ -75,6 +77,23 @@ namespace Utilities.Device.Core
         public static int ExecuteProcess(string fileName, string arguments = "", ProcessStartType startType = ProcessStartType.Wait)
         {
             return ExecuteProcess(fileName, arguments, startType, out _, false, out _);
+        }
+
+        /// <summary>
+        /// Starts a process without waiting for it and returns it; null, with the failure logged,
+        /// when it could not start.
+        /// </summary>
+        public static Process ExecuteProcess(string fileName, string arguments)
+        {
+            try
+            {
+                return Process.Start(new ProcessStartInfo(fileName, arguments ?? string.Empty) { UseShellExecute = false });
+            }
+            catch (Exception e)
+            {
+                Log.Error($"{fileName} could not start: {e.Message}");
+                return null;
+            }
         }
     }
 }
