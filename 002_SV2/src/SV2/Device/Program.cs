@@ -16,8 +16,9 @@ namespace SV2.Device
     /// <summary>
     /// The device program: brings up device 0 through <see cref="LowLevelFrontEnd"/> (session and
     /// event monitoring), logs what the device is and each input signal as it is detected, applies
-    /// the factory-default pipeline through the pipeline controller, and runs until stopped
-    /// (Ctrl+C or SIGTERM), then tears the device down.
+    /// the factory-default pipeline through the pipeline controller, runs the RS232 console on the
+    /// serial port named by --serial, and runs until stopped (Ctrl+C or SIGTERM), then tears the
+    /// device down.
     /// </summary>
     internal static class Program
     {
