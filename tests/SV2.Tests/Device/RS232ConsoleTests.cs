@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
@@ -120,6 +121,26 @@ namespace SV2.Tests.Device
             Assert.StartsWith("LS>", listing);
             Assert.Contains("Listing Streamers:", listing);
             Assert.Contains($"GUID: {streamer.ModuleID}, Disabled, {streamer.Settings.FriendlyName}, rtsp://", listing);
+        }
+
+        [Fact]
+        public async Task EnableRecorderByPrefixStartsItAndListsItEnabled()
+        {
+            var withRecorder = (Pipeline)pipeline.DeepClone();
+            var recorder = new Recorder();
+            recorder.Settings.RecordingPath = "msd0";
+            recorder.Settings.FileNamePrefix = "rec1";
+            recorder.Settings.UserAction = UserAction.Stop;
+            withRecorder.Modules.Add(recorder);
+            withRecorder.Connect(withRecorder.Modules.OfType<SV2.Types.Encoder>().First(), recorder);
+            await controller.ApplyChangesAsync(withRecorder, new EncoderLocalPreview(), new Dictionary<string, Credentials>(),
+                new Dictionary<string, Credentials>(), true, false, null, null, false);
+
+            Type("ER rec1", "Enabling Recorder: rec1\r");
+            string listing = Type("LR", "\r\n");
+
+            Assert.Equal($"GUID: {recorder.ModuleID}, Enabled,  msd0, rec1, {recorder.Settings.FileFormat}\r", listing.Split('\n')[1]);
+            Assert.Equal(UserAction.Start, controller.GetUserAction(recorder.ModuleID).Item2);
         }
 
         [Fact]
