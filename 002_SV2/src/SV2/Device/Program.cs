@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Ports;
 using System.Linq;
 using System.Net;
 using System.Runtime.InteropServices;
@@ -22,9 +24,10 @@ namespace SV2.Device
     /// <summary>
     /// The device program: brings up device 0 through <see cref="LowLevelFrontEnd"/> (session and
     /// event monitoring), logs what the device is and each input signal as it is detected, applies
-    /// the factory-default pipeline through the pipeline controller, and runs until stopped
-    /// (Ctrl+C or SIGTERM), then tears the device down. With a REST address setting it serves the
-    /// device's REST service there over HTTPS.
+    /// the factory-default pipeline through the pipeline controller, runs the RS232 console on the
+    /// serial port named by --serial, and runs until stopped (Ctrl+C or SIGTERM), then tears the
+    /// device down. With a REST address setting it serves the device's REST service there over
+    /// HTTPS.
     /// </summary>
     internal static class Program
     {
@@ -62,6 +65,9 @@ namespace SV2.Device
                     lowLevelFrontEnd.StartEventsMonitoring();
                     LogDeviceInformation(lowLevelFrontEnd);
                     var (pipeline, result) = ApplyDefaultPipeline(lowLevelFrontEnd, pipelineController);
+                    using var serialPort = OpenSerialPort(args);
+                    using var consoleStop = new CancellationTokenSource();
+                    var console = serialPort == null ? null : pipelineController.StartRS232Thread(consoleStop.Token, serialPort);
                     using var remoteDevice = CreateRemoteDevice(lowLevelFrontEnd, pipelineController, pipeline, result);
                     using var deviceContext = DeviceContextHelper.Instance;
                     var restService = restAddresses == null ? null : HostRestServiceAsync(restAddresses, userName, password).GetAwaiter().GetResult();
@@ -70,11 +76,13 @@ namespace SV2.Device
                     stopRequested.Wait();
                     Log.Info("Stopping the device");
                     restService?.DisposeAsync().AsTask().GetAwaiter().GetResult();
+                    consoleStop.Cancel();
+                    console?.Join();
                 }
                 Log.Info("Device stopped");
                 return 0;
             }
-            catch (Exception e) when (e is LowLevelException || e is DllNotFoundException || e is ArgumentOutOfRangeException)
+            catch (Exception e) when (e is LowLevelException || e is DllNotFoundException || e is ArgumentOutOfRangeException || e is IOException || e is UnauthorizedAccessException)
             {
                 Log.Fatal($"Device bring-up failed: {e.Message}", e);
                 return 1;
@@ -145,6 +153,24 @@ namespace SV2.Device
                 Log.Info($"  {moduleResult}");
             }
             return Tuple.Create(pipeline, result);
+        }
+
+        /// <summary>
+        /// The RS232 console's port, named on the command line by "--serial PORT", opened as the
+        /// unit's RS232 settings default to (115200 baud, 8N1, no flow control); null when no port
+        /// is named.
+        /// </summary>
+        internal static SerialPort OpenSerialPort(string[] args)
+        {
+            int index = Array.IndexOf(args, "--serial");
+            if (index < 0 || index + 1 >= args.Length)
+            {
+                return null;
+            }
+            var serialPort = new SerialPort(args[index + 1], 115200, Parity.None, 8, StopBits.One) { Handshake = Handshake.None };
+            serialPort.Open();
+            Log.Info($"RS232 console on {serialPort.PortName}");
+            return serialPort;
         }
 
         /// <summary>
