@@ -37,8 +37,8 @@ namespace SV2Client.Internal
             IProgress<UnitDiscoveryEntry> discoveryProgress,
             IProgress<UnitIPProgressInfo> scanProgress)
         {
-            // Determine how many IP's will be scanned
-            int ipCountToScan = addressRange.Count();
+            // Determine how many contacts will be made: each address once per unit type
+            int ipCountToScan = addressRange.Count() * unitTypeUrns.Count;
 
             // Start Time of Scan
             var scanStart = DateTime.UtcNow;

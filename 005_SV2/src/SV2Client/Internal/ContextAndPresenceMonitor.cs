@@ -30,8 +30,6 @@ namespace SV2Client.Internal
 
 		private sealed class UnitMonitoring
 		{
-			public UnitUri Uri;
-			public string Urn;
 			public CancellationTokenSource CancelSource;
 			public Task Loop;
 		}
@@ -42,19 +40,11 @@ namespace SV2Client.Internal
 		}
 
 		/// <summary>
-		/// Starts monitoring a unit. A unit already monitored at the same URI with the same URN is
-		/// left as it is; at another URI its monitoring is restarted there.
+		/// Starts monitoring a unit. A unit already monitored is left as it is (discovery adds known
+		/// units again); the units monitor removes a unit before it monitors it at another URI.
 		/// </summary>
-		public async Task AddUnitAsync(string uuid, UnitUri uri, string urn)
+		public Task AddUnitAsync(string uuid, UnitUri uri, string urn)
 		{
-			lock (syncLock)
-			{
-				if (units.TryGetValue(uuid, out var existing) && existing.Uri == uri && existing.Urn == urn)
-				{
-					return;
-				}
-			}
-			await RemoveUnitAsync(uuid).ConfigureAwait(false);
 			lock (syncLock)
 			{
 				if (!units.ContainsKey(uuid))
@@ -62,13 +52,12 @@ namespace SV2Client.Internal
 					var cancelSource = new CancellationTokenSource();
 					units[uuid] = new UnitMonitoring
 					{
-						Uri = uri,
-						Urn = urn,
 						CancelSource = cancelSource,
 						Loop = Task.Run(() => MonitorUnitAsync(uuid, uri, urn, cancelSource.Token))
 					};
 				}
 			}
+			return Task.CompletedTask;
 		}
 
 		/// <summary>
