@@ -29,32 +29,34 @@ namespace Units
 
         private readonly IReadOnlyList<IPAddress> unicastAddresses;
         private readonly string uuid;
+        private readonly IPAddress multicastInterface;
 
         /// <param name="unicastAddresses">The device's addresses, where it answers the unicast first contact.</param>
-        public Sv2EncoderSsdp(IEnumerable<IPAddress> unicastAddresses, string uuid)
+        /// <param name="multicastInterface">The address of the interface whose multicast M-SEARCHes it answers; none when null.</param>
+        public Sv2EncoderSsdp(IEnumerable<IPAddress> unicastAddresses, string uuid, IPAddress multicastInterface)
         {
             this.unicastAddresses = unicastAddresses.ToList();
             this.uuid = uuid;
+            this.multicastInterface = multicastInterface;
         }
 
         /// <summary>The device program's stand-in line: its loopback address and the machine's interface address.</summary>
         public static Task RunAsync(string[] args, CancellationToken stop)
         {
-            var addresses = new List<IPAddress> { IPAddress.Loopback };
-            if (InterfaceAddress() is IPAddress interfaceAddress)
-            {
-                addresses.Add(interfaceAddress);
-            }
+            var interfaceAddress = InterfaceAddress();
+            var addresses = new[] { IPAddress.Loopback, interfaceAddress }.Where(a => a != null).ToList();
             Console.WriteLine($"SV2 encoder SSDP answers ({DeviceUuid}) on {string.Join(", ", addresses)}");
-            return new Sv2EncoderSsdp(addresses, DeviceUuid).RunAsync(stop);
+            return new Sv2EncoderSsdp(addresses, DeviceUuid, interfaceAddress).RunAsync(stop);
         }
 
         public Task RunAsync(CancellationToken stop)
         {
             var loops = unicastAddresses.Select(address => AnswerUnicastAsync(address, stop)).ToList();
-            if (InterfaceAddress() is IPAddress interfaceAddress)
+            if (multicastInterface != null)
             {
-                loops.Add(Task.Run(() => AnswerMulticast(interfaceAddress, stop)));
+                // The tap is open before this returns, so no search sent afterwards is missed.
+                var tap = new Socket(AddressFamily.Packet, SocketType.Dgram, (ProtocolType)IPAddress.HostToNetworkOrder((short)0x0003));
+                loops.Add(Task.Run(() => AnswerMulticast(tap, multicastInterface, stop)));
             }
             return Task.WhenAll(loops);
         }
@@ -103,9 +105,9 @@ namespace Units
         /// at its IP header) and answers the M-SEARCHes sent to the SSDP group, from the interface
         /// address.
         /// </summary>
-        private void AnswerMulticast(IPAddress interfaceAddress, CancellationToken stop)
+        private void AnswerMulticast(Socket tap, IPAddress interfaceAddress, CancellationToken stop)
         {
-            using var tap = new Socket(AddressFamily.Packet, SocketType.Dgram, (ProtocolType)IPAddress.HostToNetworkOrder((short)0x0003));
+            using var closeTap = tap;
             using var sender = new UdpClient(new IPEndPoint(interfaceAddress, 0));
             using var closeOnStop = stop.Register(tap.Close);
             var frame = new byte[65536];

@@ -3,9 +3,9 @@ using System;
 namespace SV2Client
 {
 	/// <summary>
-	/// Finds units in the background and reports each one it hears from.
+	/// Finds units in the background and reports each one it hears from; disposing it stops it.
 	/// </summary>
-	internal interface IBackgroundUnitDiscoveryProvider
+	internal interface IBackgroundUnitDiscoveryProvider : IDisposable
 	{
 		void ActivateBackgroundMonitoring(IProgress<UnitDiscoveryEntry> progress);
 		void DeactivateBackgroundMonitoring();
