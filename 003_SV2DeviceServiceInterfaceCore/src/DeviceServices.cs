@@ -185,6 +185,8 @@ namespace SV2.Device.ServiceInterface.Core
                 }
                 catch (System.InvalidOperationException e)
                 {
+                    // Not retried: a remoting failure before it may have left retry set.
+                    retry = false;
                     // DeviceTime.SetTime reports a rejected time value with
                     // InvalidOperationException. It is passed back to the client as an
                     // out-of-range result and is not retried.
@@ -192,6 +194,7 @@ namespace SV2.Device.ServiceInterface.Core
                 }
                 catch (ExternalProcessException e)
                 {
+                    retry = false;
                     result = new Result(ResultValue.Error_Generic,"TimeRequest", e.ToString());
                 }
                 catch (Exception e)
@@ -263,6 +266,7 @@ namespace SV2.Device.ServiceInterface.Core
                 }
                 catch (System.InvalidOperationException e)
                 {
+                    retry = false;
                     // InvalidOperationException from the remote call is read as a value the device
                     // rejected and is reported as out of range.
                     result = new Result(ResultValue.Error_SetValueOutOfRange,
@@ -270,6 +274,7 @@ namespace SV2.Device.ServiceInterface.Core
                 }
                 catch (ExternalProcessException e)
                 {
+                    retry = false;
                     result = new Result(ResultValue.Error_Generic,
                         "SetInputGainRequest", e.ToString());
                 }
@@ -329,11 +334,13 @@ namespace SV2.Device.ServiceInterface.Core
                 }
                 catch (System.InvalidOperationException e)
                 {
+                    retry = false;
                     result = new Result(ResultValue.Error_SetValueOutOfRange,
                         "SetInputMuteRequest", e.ToString());
                 }
                 catch (ExternalProcessException e)
                 {
+                    retry = false;
                     result = new Result(ResultValue.Error_Generic,
                         "SetInputMuteRequest", e.ToString());
                 }
@@ -397,10 +404,12 @@ namespace SV2.Device.ServiceInterface.Core
                 }
                 catch (System.InvalidOperationException e)
                 {
+                    retry = false;
                     result = new Result(ResultValue.Error_SetValueOutOfRange, "SetOutputVolumeRequest", e.ToString());
                 }
                 catch (ExternalProcessException e)
                 {
+                    retry = false;
                     result = new Result(ResultValue.Error_Generic, "SetOutputVolumeRequest", e.ToString());
                 }
                 catch (Exception e)
@@ -458,11 +467,13 @@ namespace SV2.Device.ServiceInterface.Core
                 }
                 catch (System.InvalidOperationException e)
                 {
+                    retry = false;
                     result = new Result(ResultValue.Error_SetValueOutOfRange,
                         "SetOutputMuteRequest", e.ToString());
                 }
                 catch (ExternalProcessException e)
                 {
+                    retry = false;
                     result = new Result(ResultValue.Error_Generic,
                         "SetOutputMuteRequest", e.ToString());
                 }
@@ -517,11 +528,13 @@ namespace SV2.Device.ServiceInterface.Core
                 }
                 catch (System.InvalidOperationException e)
                 {
+                    retry = false;
                     response.Result = new Result(ResultValue.Error_SetValueOutOfRange,
                         "SetUserActionRequest", e.ToString());
                 }
                 catch (ExternalProcessException e)
                 {
+                    retry = false;
                     response.Result = new Result(ResultValue.Error_Generic,
                         "SetUserActionRequest", e.ToString());
                 }
@@ -572,11 +585,13 @@ namespace SV2.Device.ServiceInterface.Core
                 }
                 catch (System.InvalidOperationException e)
                 {
+                    retry = false;
                     response.Result = new Result(ResultValue.Error_SetValueOutOfRange,
                         "GetUserActionStartedRequest", e.ToString());
                 }
                 catch (ExternalProcessException e)
                 {
+                    retry = false;
                     response.Result = new Result(ResultValue.Error_Generic,
                         "GetUserActionStartedRequest", e.ToString());
                 }
@@ -625,11 +640,13 @@ namespace SV2.Device.ServiceInterface.Core
                 }
                 catch (System.InvalidOperationException e)
                 {
+                    retry = false;
                     response.Result = new Result(ResultValue.Error_SetValueOutOfRange,
                         "GetUserActionStoppedRequest", e.ToString());
                 }
                 catch (ExternalProcessException e)
                 {
+                    retry = false;
                     response.Result = new Result(ResultValue.Error_Generic,
                         "GetUserActionStoppedRequest", e.ToString());
                 }
@@ -678,11 +695,13 @@ namespace SV2.Device.ServiceInterface.Core
                 }
                 catch (System.InvalidOperationException e)
                 {
+                    retry = false;
                     response.Result = new Result(ResultValue.Error_SetValueOutOfRange,
                         "GetUserActionModuleIDRequest", e.ToString());
                 }
                 catch (ExternalProcessException e)
                 {
+                    retry = false;
                     response.Result = new Result(ResultValue.Error_Generic,
                         "GetUserActionModuleIDRequest", e.ToString());
                 }
@@ -731,10 +750,12 @@ namespace SV2.Device.ServiceInterface.Core
                 }
                 catch (System.InvalidOperationException e)
                 {
+                    retry = false;
                     Log.Error("Invalid Operation Exception occured while handling GetStartableModulesInfoRequest", e);
                 }
                 catch (ExternalProcessException e)
                 {
+                    retry = false;
                     Log.Error("External Process Exception occured while handling GetStartableModulesInfoRequest", e);
                 }
                 catch (Exception e)
@@ -794,11 +815,13 @@ namespace SV2.Device.ServiceInterface.Core
                 }
                 catch (System.InvalidOperationException e)
                 {
+                    retry = false;
                     result = new Result(ResultValue.Error_SetValueOutOfRange,
                         "EjectRequest", e.ToString());
                 }
                 catch (ExternalProcessException e)
                 {
+                    retry = false;
                     result = new Result(ResultValue.Error_Generic,
                         "EjectRequest", e.ToString());
                 }
