@@ -6,7 +6,10 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using ServiceStack;
 using ServiceStack.Auth;
+using SV2.Device.Remoting.Utils.Core;
 using SV2.Device.ServiceInterface.Core;
+using SV2.Types;
+using SV2.WebServiceModel;
 using Xunit;
 
 namespace SV2.Tests.DeviceServiceInterface
@@ -183,6 +186,23 @@ namespace SV2.Tests.DeviceServiceInterface
 
             Assert.Equal(HttpStatusCode.Forbidden, gain.StatusCode);
             Assert.Equal(HttpStatusCode.OK, eject.StatusCode);
+        }
+
+        [Fact]
+        public void WithoutTheDeviceObjectAnAudioLevelChangeReportsAnInternalError()
+        {
+            var remoteDevice = WebServiceUtils.RemoteDevice;
+            WebServiceUtils.RemoteDevice = null;
+            try
+            {
+                var response = (SetInputGainResponse)new DeviceServices().Put(new SetInputGainRequest { PortIndex = 2, Gain = 50 });
+
+                Assert.Equal(ResultValue.Error_InternalRemoting, response.Result.Value);
+            }
+            finally
+            {
+                WebServiceUtils.RemoteDevice = remoteDevice;
+            }
         }
     }
 }

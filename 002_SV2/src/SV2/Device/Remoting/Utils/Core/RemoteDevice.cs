@@ -75,7 +75,7 @@ namespace SV2.Device.Remoting.Utils.Core
             };
             lowLevelFrontEnd.StoppedOnFailure += (sender, e) =>
             {
-                Log($"Module stopped on failure, pipeline re-applied: {e}");
+                Log($"Module {e.ModuleHandle} stopped on failure ({e.ReturnCode}), pipeline re-applied");
                 SettingsChangedAutonomously.Raise(this, new SettingsChangedEventArgs(GetSettings()));
             };
             NetworkChange.NetworkAddressChanged += OnNetworkAddressChanged;
