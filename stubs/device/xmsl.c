@@ -6,8 +6,10 @@
  * EDID, an on-board DisplayPort output, and audio outputs (HDMI, DisplayPort, analog). It keeps
  * sessions, module handles and links, raises the device's events on its own thread through the
  * session's callback (an input-signal event for each input once a session starts), counts
- * statistics from the time a module runs, reports temperatures, and writes a small blank image
- * where a frame grab asks for one. It does no media work: nothing is captured, encoded or sent.
+ * statistics from the time a module runs, reports temperatures, writes a small blank image
+ * where a frame grab asks for one, and hands an external (tap) module one blank ARGB frame through
+ * its buffer callback, on the event thread, once a source is linked to it. It does no media
+ * work: nothing is captured, encoded or sent.
  * Entry points and struct layouts follow NativeMethods*.cs; return codes follow
  * SV2.Types.LowLevelReturnCode.
  */
@@ -38,6 +40,8 @@ typedef struct
     Xmsl_FrameRate rate;
     int started;
     uint64_t run_since_usec;
+    Xmsl_NextBufferCb next_buffer;
+    void *next_buffer_user;
 } module_t;
 
 typedef struct { int in_use; uint64_t src, dst; uint32_t input; } link_t;
@@ -236,6 +240,30 @@ static void post_event(session_t *s, int32_t id, const void *data, size_t size)
     pthread_mutex_unlock(&s->lock);
 }
 
+/* Not a device event: a frame for the external module whose handle is the event's data. */
+#define FRAME_EVENT (-1)
+
+static module_t *find_module(uint64_t hModule);
+
+/* A black ARGB buffer of the external module's size, handed to its buffer callback. */
+static void deliver_frame(uint64_t hModule)
+{
+    pthread_mutex_lock(&g_lock);
+    module_t *m = find_module(hModule);
+    Xmsl_NextBufferCb cb = m ? m->next_buffer : NULL;
+    void *user = m ? m->next_buffer_user : NULL;
+    Xmsl_Size size = m ? m->size : (Xmsl_Size){ 0, 0 };
+    pthread_mutex_unlock(&g_lock);
+    if (cb == NULL)
+        return;
+    void *frame = calloc((size_t)size.m_uiWidth * size.m_uiHeight + 1, 4);
+    uint64_t ts = Xmsl_GetMonotonicTimeUsec();
+    if (frame == NULL)
+        return;
+    cb(user, frame, &ts, 0);
+    free(frame);
+}
+
 static void *event_thread(void *arg)
 {
     session_t *s = arg;
@@ -251,7 +279,9 @@ static void *event_thread(void *arg)
         if (s->head == NULL)
             s->tail = NULL;
         pthread_mutex_unlock(&s->lock);
-        if (s->callback)
+        if (e->id == FRAME_EVENT)
+            deliver_frame(*(uint64_t *)e->data);
+        else if (s->callback)
             s->callback(s, e->id, e->data, s->user_data);
         free(e);
         pthread_mutex_lock(&s->lock);
@@ -643,6 +673,8 @@ int32_t Xmsl_CreateModule(void *hSession, const void *poParam, uint64_t *phModul
         m.size = p->m_oFrameSize;
         if (p->m_oFrameRate.m_uiDenominator != 0)
             m.rate = p->m_oFrameRate;
+        m.next_buffer = (Xmsl_NextBufferCb)p->m_pfnNextBufferCb;
+        m.next_buffer_user = p->m_pvUserDataCb;
         break;
     }
     case Dst_NetServer:
@@ -755,6 +787,8 @@ int32_t Xmsl_ConnectModule(uint64_t hSrcModule, uint64_t hDstModule, uint32_t ui
         snprintf(e.m_szUrl, sizeof(e.m_szUrl), "rtsp://127.0.0.1:%u/", dst->port);
         post_event(dst->session, XmslEvent_NetServerReady, &e, sizeof(e));
     }
+    if (dst->type == Dst_External && dst->next_buffer != NULL)
+        post_event(dst->session, FRAME_EVENT, &hDstModule, sizeof(hDstModule));
     pthread_mutex_unlock(&g_lock);
     return XmslRc_Success;
 }

@@ -115,6 +115,7 @@ typedef struct { uint64_t m_hNetServerModule; XBOOL m_bIsReady; char m_szUrl[128
 typedef struct { Xmsl_VoutId m_oVoutId; XBOOL m_bPlugged; } Xmsl_MonitorHotPlugDetectedEvent;
 
 typedef void (*Xmsl_EventNotifyCb)(void *hSession, int32_t eEventID, void *poEventData, void *pvUserData);
+typedef void *(*Xmsl_NextBufferCb)(void *pvUserData, void *hBuffer, void *puiTsUsec, XBOOL bEos);
 
 /* libLiberatus */
 enum { LStatus_INVALID_PARAM = -2, LStatus_FAIL = -1, LStatus_OK = 0 };

@@ -71,12 +71,19 @@ namespace SV2.Device
         private static readonly UnitNetwork UnitNetwork = new UnitNetwork();
 
         /// <summary>
-        /// The pipeline controller of the device's session, with HDCP off, and its events logged.
+        /// The pipeline controller of the device's session, with HDCP off, and its events logged. It
+        /// works from the stored state: network-share and stream credentials loaded, USB storage listed.
         /// </summary>
         internal static PipelineController CreatePipelineController(LowLevelFrontEnd lowLevelFrontEnd)
         {
-            var pipelineController = new PipelineController(lowLevelFrontEnd, new RecorderNetworkShare(), new ExternalStorage(),
-                new StreamCredentials(), UnitNetwork, false);
+            var recorderNetworkShare = new RecorderNetworkShare();
+            recorderNetworkShare.Init();
+            var externalStorage = new ExternalStorage();
+            externalStorage.Refresh();
+            var streamCredentials = new StreamCredentials();
+            streamCredentials.Init();
+            var pipelineController = new PipelineController(lowLevelFrontEnd, recorderNetworkShare, externalStorage,
+                streamCredentials, UnitNetwork, false);
             pipelineController.NetServerStateChanged += (sender, e) => Log.Info($"Stream {e.ModuleID}: {e.FriendlyName} {e.ServerURL}");
             pipelineController.StreamActionChanged += (sender, e) => Log.Info($"Stream {e.ModuleID} active: {e.IsActive}");
             pipelineController.RecorderStateChanged += (sender, e) => Log.Info($"Recorder {e.ModuleID}: recording {e.IsRecording}");

@@ -485,14 +485,14 @@ namespace SV2.Device.Interface
         }
 
         /// <summary>
-        /// A missing or unreadable file gives an empty map, so every partition then gets a fresh
-        /// id. Errors from the JSON parser are not caught here.
+        /// A missing, unreadable or empty file gives an empty map, so every partition then gets a
+        /// fresh id. Errors from the JSON parser are not caught here.
         /// </summary>
         private static Dictionary<string, string> Load()
         {
             try
             {
-                return File.ReadAllText(UuidToIdMappingFile).FromJson<Dictionary<string, string>>();
+                return File.ReadAllText(UuidToIdMappingFile).FromJson<Dictionary<string, string>>() ?? new Dictionary<string, string>();
             }
             catch (ArgumentException) // Path is a zero-length string
             {

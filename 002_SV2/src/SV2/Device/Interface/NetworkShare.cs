@@ -285,60 +285,60 @@ namespace SV2.Device.Interface
 
 			Log.Debug($"[{nameof(NetworkShare)}/{nameof(MountNetworkShare)}] Starting process to mount network folder \"{nameof(networkPath)}\" ({networkPath}) inside local folder \"{nameof(localPath)}\" ({localPath})...");
 
-			if (DeviceHelper.ExecuteProcess("mount", arguments.ToString(), ProcessStartType.Wait, out _, true, out string errorMessage, TimeSpan.FromSeconds(15), out int exitCode) == true)
+			bool ended = DeviceHelper.ExecuteProcess("mount", arguments.ToString(), ProcessStartType.Wait, out _, true, out string errorMessage, TimeSpan.FromSeconds(15), out int exitCode);
+			// Mount command falis, the client may not have supplied the version for Linux. Retry with version 2.
+			if (ended && exitCode != 0)
 			{
-				// Mount command falis, the client may not have supplied the version for Linux. Retry with version 2.
+				ended = DeviceHelper.ExecuteProcess("mount", arguments.ToString() + ",vers=2.0", ProcessStartType.Wait, out _, true, out errorMessage, TimeSpan.FromSeconds(15), out exitCode);
+			}
+			// If not successful, retry with version 3.
+			if (ended && exitCode != 0)
+			{
+				ended = DeviceHelper.ExecuteProcess("mount", arguments.ToString() + ",vers=3.0", ProcessStartType.Wait, out _, true, out errorMessage, TimeSpan.FromSeconds(15), out exitCode);
+			}
+
+			// The result comes from the attempt that ended the sequence: a timeout, a success, or
+			// the failure of the last version tried.
+			if (ended)
+			{
 				if (exitCode != 0)
 				{
-					if (DeviceHelper.ExecuteProcess("mount", arguments.ToString() + ",vers=2.0", ProcessStartType.Wait, out _, true, out _, TimeSpan.FromSeconds(15), out exitCode))
+					if (errorMessage.Contains("mount error(2)"))
 					{
-						// If not successful, retry with version 3.
-						if (exitCode != 0)
-						{
-							if (DeviceHelper.ExecuteProcess("mount", arguments.ToString() + ",vers=3.0", ProcessStartType.Wait, out _, true, out _, TimeSpan.FromSeconds(15), out exitCode) == true)
-							{
-								if (exitCode != 0)
-								{
-									if (errorMessage.Contains("mount error(2)"))
-									{
-										result              = ResultValue.PATH_DOES_NOT_EXIST;
-										operation           = "RemoteStoragePath";
-									}
-									else if (errorMessage.Contains("mount error(13)"))
-									{
-										result              = ResultValue.ACCESS_DENIED;
-										operation           = "RemoteStoragePermission";
-									}
-									else
-									{
-										result = ResultValue.MOUNT_ERROR;
-									}
-
-									if (!string.IsNullOrWhiteSpace(errorMessage))
-									{
-										outputErrorMsg = errorMessage;
-									}
-									else
-									{
-										outputErrorMsg = $"error code {exitCode}";
-									}
-
-									Log.Error($"[{nameof(NetworkShare)}/{nameof(MountNetworkShare)}] Mounting \"{nameof(networkPath)}\" ({networkPath}) inside \"{nameof(localPath)}\" ({localPath}) failed ({result.ToString()}). Details : {outputErrorMsg}");
-								}
-								else
-								{
-									Log.Debug($"[{nameof(NetworkShare)}/{nameof(MountNetworkShare)}] Mounting \"{nameof(networkPath)}\" ({networkPath}) inside \"{nameof(localPath)}\" ({localPath}) successful.");
-								}
-							}
-							else
-							{
-								Log.Error($"[{nameof(NetworkShare)}/{nameof(MountNetworkShare)}] Mounting process timeout (\"{nameof(networkPath)}\" ({networkPath}) inside \"{nameof(localPath)}\" ({localPath})).");
-								result         = ResultValue.IO_ERROR;
-								outputErrorMsg = "Timeout";
-							}
-						}
+						result              = ResultValue.PATH_DOES_NOT_EXIST;
+						operation           = "RemoteStoragePath";
 					}
+					else if (errorMessage.Contains("mount error(13)"))
+					{
+						result              = ResultValue.ACCESS_DENIED;
+						operation           = "RemoteStoragePermission";
+					}
+					else
+					{
+						result = ResultValue.MOUNT_ERROR;
+					}
+
+					if (!string.IsNullOrWhiteSpace(errorMessage))
+					{
+						outputErrorMsg = errorMessage;
+					}
+					else
+					{
+						outputErrorMsg = $"error code {exitCode}";
+					}
+
+					Log.Error($"[{nameof(NetworkShare)}/{nameof(MountNetworkShare)}] Mounting \"{nameof(networkPath)}\" ({networkPath}) inside \"{nameof(localPath)}\" ({localPath}) failed ({result.ToString()}). Details : {outputErrorMsg}");
 				}
+				else
+				{
+					Log.Debug($"[{nameof(NetworkShare)}/{nameof(MountNetworkShare)}] Mounting \"{nameof(networkPath)}\" ({networkPath}) inside \"{nameof(localPath)}\" ({localPath}) successful.");
+				}
+			}
+			else
+			{
+				Log.Error($"[{nameof(NetworkShare)}/{nameof(MountNetworkShare)}] Mounting process timeout (\"{nameof(networkPath)}\" ({networkPath}) inside \"{nameof(localPath)}\" ({localPath})).");
+				result         = ResultValue.IO_ERROR;
+				outputErrorMsg = "Timeout";
 			}
 
 			return new Result(result, operation, outputErrorMsg);
@@ -499,60 +499,60 @@ namespace SV2.Device.Interface
 
 			Log.Debug($"[{nameof(NetworkShare)}/{nameof(MountNetworkShare)}] Starting process to mount network folder \"{nameof(networkPath)}\" ({networkPath}) inside local folder \"{nameof(localPath)}\" ({localPath})...");
 
-			if (DeviceHelper.ExecuteProcess("mount", arguments.ToString(), ProcessStartType.Wait, out _, true, out errorMessage, TimeSpan.FromSeconds(15), out int exitCode) == true)
+			bool ended = DeviceHelper.ExecuteProcess("mount", arguments.ToString(), ProcessStartType.Wait, out _, true, out errorMessage, TimeSpan.FromSeconds(15), out int exitCode);
+			// Mount command failed. Perhaps the client version has not been supplied. Retry with version 2.
+			if (ended && exitCode != 0)
 			{
-				// Mount command failed. Perhaps the client version has not been supplied. Retry with version 2.
+				ended = DeviceHelper.ExecuteProcess("mount", arguments.ToString() + ",vers=2.0", ProcessStartType.Wait, out _, true, out errorMessage, TimeSpan.FromSeconds(15), out exitCode);
+			}
+			// If not successful, retry with version 3.
+			if (ended && exitCode != 0)
+			{
+				ended = DeviceHelper.ExecuteProcess("mount", arguments.ToString() + ",vers=3.0", ProcessStartType.Wait, out _, true, out errorMessage, TimeSpan.FromSeconds(15), out exitCode);
+			}
+
+			// The result comes from the attempt that ended the sequence: a timeout, a success, or
+			// the failure of the last version tried.
+			if (ended)
+			{
 				if (exitCode != 0)
 				{
-					if (DeviceHelper.ExecuteProcess("mount", arguments.ToString() + ",vers=2.0", ProcessStartType.Wait, out _, true, out _, TimeSpan.FromSeconds(15), out exitCode))
+					if (errorMessage.Contains("mount error(2)"))
 					{
-						// If not successful, retry with version 3.
-						if (exitCode != 0)
-						{
-							if (DeviceHelper.ExecuteProcess("mount", arguments.ToString() + ",vers=3.0", ProcessStartType.Wait, out _, true, out _, TimeSpan.FromSeconds(15), out exitCode) == true)
-							{
-								if (exitCode != 0)
-								{
-									if (errorMessage.Contains("mount error(2)"))
-									{
-										result              = ResultValue.PATH_DOES_NOT_EXIST;
-										operation           = "RemoteStoragePath";
-									}
-									else if (errorMessage.Contains("mount error(13)"))
-									{
-										result              = ResultValue.ACCESS_DENIED;
-										operation           = "RemoteStoragePermission";
-									}
-									else
-									{
-										result = ResultValue.MOUNT_ERROR;
-									}
-
-									if (!string.IsNullOrWhiteSpace(errorMessage))
-									{
-										outputErrorMsg = errorMessage;
-									}
-									else
-									{
-										outputErrorMsg = $"error code {exitCode}";
-									}
-
-									Log.Error($"[{nameof(NetworkShare)}/{nameof(MountNetworkShare)}] Mounting \"{nameof(networkPath)}\" ({networkPath}) inside \"{nameof(localPath)}\" ({localPath}) failed ({result.ToString()}). Details : {outputErrorMsg}");
-								}
-								else
-								{
-									Log.Debug($"[{nameof(NetworkShare)}/{nameof(MountNetworkShare)}] Mounting \"{nameof(networkPath)}\" ({networkPath}) inside \"{nameof(localPath)}\" ({localPath}) successful.");
-								}
-							}
-							else
-							{
-								Log.Error($"[{nameof(NetworkShare)}/{nameof(MountNetworkShare)}] Mounting process timeout (\"{nameof(networkPath)}\" ({networkPath}) inside \"{nameof(localPath)}\" ({localPath})).");
-								result         = ResultValue.IO_ERROR;
-								outputErrorMsg = "Timeout";
-							}
-						}
+						result              = ResultValue.PATH_DOES_NOT_EXIST;
+						operation           = "RemoteStoragePath";
 					}
+					else if (errorMessage.Contains("mount error(13)"))
+					{
+						result              = ResultValue.ACCESS_DENIED;
+						operation           = "RemoteStoragePermission";
+					}
+					else
+					{
+						result = ResultValue.MOUNT_ERROR;
+					}
+
+					if (!string.IsNullOrWhiteSpace(errorMessage))
+					{
+						outputErrorMsg = errorMessage;
+					}
+					else
+					{
+						outputErrorMsg = $"error code {exitCode}";
+					}
+
+					Log.Error($"[{nameof(NetworkShare)}/{nameof(MountNetworkShare)}] Mounting \"{nameof(networkPath)}\" ({networkPath}) inside \"{nameof(localPath)}\" ({localPath}) failed ({result.ToString()}). Details : {outputErrorMsg}");
 				}
+				else
+				{
+					Log.Debug($"[{nameof(NetworkShare)}/{nameof(MountNetworkShare)}] Mounting \"{nameof(networkPath)}\" ({networkPath}) inside \"{nameof(localPath)}\" ({localPath}) successful.");
+				}
+			}
+			else
+			{
+				Log.Error($"[{nameof(NetworkShare)}/{nameof(MountNetworkShare)}] Mounting process timeout (\"{nameof(networkPath)}\" ({networkPath}) inside \"{nameof(localPath)}\" ({localPath})).");
+				result         = ResultValue.IO_ERROR;
+				outputErrorMsg = "Timeout";
 			}
 
 			return new Result(result, operation, outputErrorMsg);

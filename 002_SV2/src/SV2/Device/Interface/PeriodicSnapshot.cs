@@ -15,9 +15,9 @@ namespace SV2.Device.Interface
 
 			bool valid = (sessionHandle != IntPtr.Zero) &&
 			             (sourceModuleHandle != 0) &&
-			             ((imageFileFormat == ImageFileFormat.Bitmap) || (imageFileFormat == ImageFileFormat.Jpeg)) &&
+			             ((imageFileFormat == ImageFileFormat.Png) || (imageFileFormat == ImageFileFormat.Jpeg)) &&
 			             (snapshotWidth > 0) &&
-			             (timePeriod.Milliseconds >= 0);
+			             (timePeriod.TotalMilliseconds >= 0);
 
 			if (!valid)
 			{

@@ -112,14 +112,14 @@ namespace SV2.Device.Interface
                 // If something is already mounted on the validation folder, no mount or write test
                 // is done. The result stays FailedNetworkShareAccess, and the unmount below is
                 // skipped.
-                if (!NetworkShare.IsNetworkShareMounted(ValidationFolderLocalPath, out validationFolderBeingUsed ))
+                if (!NetworkShare.IsLocalPathUsedByMountedNetworkShare(ValidationFolderLocalPath, out validationFolderBeingUsed))
                 {
                     try
                     {
                         Result validationResult = NetworkShare.MountNetworkShare(networkSharePathNix, networkCredentialsToUse, ValidationFolderLocalPath, string.Empty);
                         Log.Debug("\n\t[Recorder] Mounting network share:\n\t unixPath= " + networkSharePathNix + "networkCredentialsToUse= " + networkCredentialsToUse + "ValidationFolderLocalPath= "+ ValidationFolderLocalPath + " result = " + validationResult);
                         // FSC-6692 Capability of mounting network share with different IP/Credential, will be done after base SV2 validate call
-                        if (validationResult == ResultValue.Success)
+                        if (validationResult.IsSuccess)
                         {
                             // Network share is mounted, does we can write in?
                             // Try to write a file to be sure we've got the rights
@@ -148,19 +148,20 @@ namespace SV2.Device.Interface
                             string mountFailureMessage = $"An unexpected reason caused the recorder network share to be unreachable.";
                             switch (validationResult.Value)
                             {
-                                case ResultValue.NoDevice:
+                                case ResultValue.PATH_DOES_NOT_EXIST:
                                     mountFailureMessage = $"There is no network share available.";
                                     Log.Warn(mountFailureMessage);
-                                    // A missing device is reported as RequestCancelled rather than
-                                    // as a mount failure.
+                                    // A share that does not exist is reported as RequestCancelled
+                                    // rather than as a mount failure.
                                     return new Result(ResultValue.RequestCancelled, nameof(Validate), mountFailureMessage);
-                                case ResultValue.FailedNetworkShareMount:
+                                case ResultValue.NETWORK_ERROR:
+                                case ResultValue.MOUNT_ERROR:
                                     mountFailureMessage = $"The recording network share is invalid or unreachable.";
                                     break;
                                 case ResultValue.FailedNetworkShareWrite:
                                     mountFailureMessage = $"Writing to the recording network share is not permitted.";
                                     break;
-                                case ResultValue.FailedNetworkShareAccess:
+                                case ResultValue.ACCESS_DENIED:
                                     mountFailureMessage = $"Accessing to recorder network share has failed.";
                                     break;
                             }
@@ -184,7 +185,7 @@ namespace SV2.Device.Interface
                 {
                     Result validationResult = NetworkShare.UnmountNetworkShare(ValidationFolderLocalPath);
                     Log.Debug("[Recorder] UnmountNetworkShare network share:\n\t ValidationFolderLocalPath= /media/net/validation");
-                    if (validationResult != ResultValue.Success)
+                    if (!validationResult.IsSuccess)
                     {
                         Log.Error($"[{nameof(RecorderNetworkShare)}/{nameof(Validate)}] Unmount Failed ({validationResult.ToString()}) : \"{ValidationFolderLocalPath}\" is not unmounted.");
                     }
@@ -438,7 +439,7 @@ namespace SV2.Device.Interface
                     else if (localPathFromNetworkShare[networkSharePathNix].ToUpperInvariant() == IPfolderBeingUsed.ToUpperInvariant())
                     {
                         // Mounted by other NetShare management object, consider as success to share network share between different sources
-                        resultValue = ResultValue.Failure;
+                        resultValue = ResultValue.Success;
                         doAction = true;
                     }
                     else // Local path no longer matching folder mounted

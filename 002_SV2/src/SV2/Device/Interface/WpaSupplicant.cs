@@ -66,7 +66,7 @@ namespace SV2.Device.Interface
 
                 // Only exit code 0 is accepted. The exit status of an sh pipeline is that of its
                 // last command, the final cut.
-                if (DeviceHelper.ExecuteProcess("/bin/sh", string.Format("-c \"{0}\"", encodedCmdString), ProcessStartType.WaitForExit, out output, false, out error) == 0)
+                if (DeviceHelper.ExecuteProcess("/bin/sh", string.Format("-c \"{0}\"", encodedCmdString), ProcessStartType.Wait, out output, false, out error) == 0)
                 {
                     return output?.Trim();
                 }

@@ -12,7 +12,8 @@ namespace Utilities.Device.Core
         private static readonly TimeSpan DefaultTimeout = TimeSpan.FromSeconds(30);
 
         /// <summary>
-        /// Starts a process and, with ProcessStartType.Wait, waits for it at most timeout.
+        /// Starts a command line (fileName and its arguments, run by /bin/sh, so that quoted
+        /// arguments keep their spaces) and, with ProcessStartType.Wait, waits for it at most timeout.
         /// Returns true when the process ran and ended in time; its exit code, standard output and
         /// (when readErrorOutput) standard error are handed back. A process still running at the
         /// timeout is killed.
@@ -23,8 +24,9 @@ namespace Utilities.Device.Core
             output = string.Empty;
             errorMessage = string.Empty;
             exitCode = -1;
-            var startInfo = new ProcessStartInfo(fileName, arguments ?? string.Empty)
+            var startInfo = new ProcessStartInfo("/bin/sh")
             {
+                ArgumentList = { "-c", $"{fileName} {arguments}" },
                 UseShellExecute = false,
                 RedirectStandardOutput = startType == ProcessStartType.Wait,
                 RedirectStandardError = startType == ProcessStartType.Wait && readErrorOutput,
