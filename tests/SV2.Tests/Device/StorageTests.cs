@@ -28,10 +28,19 @@ namespace SV2.Tests.Device
         private static (LowLevelFrontEnd, PipelineController) Start()
         {
             var lowLevelFrontEnd = new LowLevelFrontEnd(0);
-            lowLevelFrontEnd.StartSession();
-            var controller = Program.CreatePipelineController(lowLevelFrontEnd);
-            lowLevelFrontEnd.StartEventsMonitoring();
-            return (lowLevelFrontEnd, controller);
+            try
+            {
+                lowLevelFrontEnd.StartSession();
+                var controller = Program.CreatePipelineController(lowLevelFrontEnd);
+                lowLevelFrontEnd.StartEventsMonitoring();
+                return (lowLevelFrontEnd, controller);
+            }
+            catch
+            {
+                // The device has one session: a failed start must not hold it from the next test.
+                lowLevelFrontEnd.Dispose();
+                throw;
+            }
         }
 
         private static T Field<T>(PipelineController controller, string name) =>
