@@ -152,6 +152,9 @@ namespace SV2.Tests.Device
             bool hadMapping = File.Exists(mappingFile);
             string mapping = hadMapping ? File.ReadAllText(mappingFile) : null;
             File.WriteAllText(mappingFile, string.Empty);
+            // A mount folder whose device udevadm knows nothing of (there is no USB drive here).
+            const string mediaFolder = "/media/sdz9";
+            Directory.CreateDirectory(mediaFolder);
             try
             {
                 var (lowLevelFrontEnd, controller) = Start();
@@ -165,6 +168,7 @@ namespace SV2.Tests.Device
             }
             finally
             {
+                Directory.Delete(mediaFolder);
                 if (hadMapping)
                 {
                     File.WriteAllText(mappingFile, mapping);
