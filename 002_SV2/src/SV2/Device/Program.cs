@@ -117,12 +117,18 @@ namespace SV2.Device
         }
 
         /// <summary>
-        /// The pipeline controller of the device's session, with HDCP off, and its events logged.
+        /// The pipeline controller of the device's session, with HDCP off, and its events logged. It
+        /// works from the stored state: network-share and stream credentials loaded, USB storage listed.
         /// </summary>
         internal static PipelineController CreatePipelineController(LowLevelFrontEnd lowLevelFrontEnd)
         {
-            var pipelineController = new PipelineController(lowLevelFrontEnd, new RecorderNetworkShare(), ExternalStorage,
-                new StreamCredentials(), UnitNetwork, false);
+            var recorderNetworkShare = new RecorderNetworkShare();
+            recorderNetworkShare.Init();
+            ExternalStorage.Refresh();
+            var streamCredentials = new StreamCredentials();
+            streamCredentials.Init();
+            var pipelineController = new PipelineController(lowLevelFrontEnd, recorderNetworkShare, ExternalStorage,
+                streamCredentials, UnitNetwork, false);
             pipelineController.NetServerStateChanged += (sender, e) => Log.Info($"Stream {e.ModuleID}: {e.FriendlyName} {e.ServerURL}");
             pipelineController.StreamActionChanged += (sender, e) => Log.Info($"Stream {e.ModuleID} active: {e.IsActive}");
             pipelineController.RecorderStateChanged += (sender, e) => Log.Info($"Recorder {e.ModuleID}: recording {e.IsRecording}");
