@@ -15,13 +15,23 @@ namespace SV2.Tests.DeviceServiceInterface
 {
     /// <summary>
     /// The device program over the device stand-in, joined as its start joins it, with its REST
-    /// service on 127.0.0.1 (a free port) and one user, and an HTTPS client that accepts the
-    /// self-signed certificate. Ready once the first statistics are in the context (the context
+    /// service on 127.0.0.1 (a free port; a derived fixture names another address) and one user,
+    /// and an HTTPS client that accepts the self-signed certificate. Ready once the first statistics are in the context (the context
     /// cache has attached to the device for good).
     /// </summary>
-    public sealed class DeviceProgram : IAsyncLifetime
+    public class DeviceProgram : IAsyncLifetime
     {
+        private readonly string restAddress;
         private RemoteDevice remoteDevice;
+
+        public DeviceProgram() : this("127.0.0.1:0")
+        {
+        }
+
+        protected DeviceProgram(string restAddress)
+        {
+            this.restAddress = restAddress;
+        }
 
         public string UserName { get; } = "admin";
 
@@ -41,7 +51,7 @@ namespace SV2.Tests.DeviceServiceInterface
             LowLevelFrontEnd.StartEventsMonitoring();
             var (pipeline, result) = Program.ApplyDefaultPipeline(LowLevelFrontEnd, controller);
             remoteDevice = Program.CreateRemoteDevice(LowLevelFrontEnd, controller, pipeline, result);
-            Host = await Program.HostRestServiceAsync("127.0.0.1:0", UserName, Password);
+            Host = await Program.HostRestServiceAsync(restAddress, UserName, Password);
             Client = CreateClient(Host);
             for (int i = 0; i < 100 && (await GetAsync("/api/context")).GetProperty("Context").GetProperty("General").GetProperty("StatisticsMark").GetInt64() == 0; i++)
             {
