@@ -73,7 +73,8 @@ namespace Garvevik.Types
                 return ReferenceEquals(right, null);
             }
 
-            return left.Equals(right);
+            // Through Equals(object), so an encoder's or decoder's own fields are compared too.
+            return left.Equals((object)right);
         }
 
         public static bool operator !=(DeviceInfoData left, DeviceInfoData right)
@@ -145,10 +146,12 @@ namespace Garvevik.Types
                 result = false;
             }
 
+            // Both maps hold the same ports, and each port's status is equal under NetworkStatus's
+            // == operator.
+            result = result && this.NetworkStatusByPort.Count == other.NetworkStatusByPort.Count;
+
             if(result)
             {
-                // Each port in this map must be present in other's map with a status that is equal
-                // under NetworkStatus's == operator.
                 foreach (var networkStatus in this.NetworkStatusByPort)
                 {
                     NetworkStatus targetValue;

@@ -52,6 +52,10 @@ namespace Garvevik.Types
         [ProtoBuf.ProtoMember(2)]
         public string SerialNumber { get; set; }
 
+        public override bool Equals(object obj) => base.Equals(obj) && SerialNumber == ((DeviceResult)obj).SerialNumber;
+
+        public override int GetHashCode() => HashCode.Combine(base.GetHashCode(), SerialNumber);
+
         public override object DeepClone()
         {
             return DeepClone(new DeviceResult());

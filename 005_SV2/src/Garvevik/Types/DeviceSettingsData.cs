@@ -71,7 +71,8 @@ namespace Garvevik.Types
                 return ReferenceEquals(right, null);
             }
 
-            return left.Equals(right);
+            // Through Equals(object), so an encoder's or decoder's own fields are compared too.
+            return left.Equals((object)right);
         }
 
         public static bool operator !=(DeviceSettingsData left, DeviceSettingsData right)
@@ -120,14 +121,14 @@ namespace Garvevik.Types
                 }
                 else
                 {
-                    if (other.AllNetworkData == null)
+                    // Both maps hold the same network names, and each name's value is equal
+                    // under NetworkConfigData's == operator.
+                    if (other.AllNetworkData == null || other.AllNetworkData.Count != AllNetworkData.Count)
                     {
                         result = false;
                     }
                     else
                     {
-                        // Each network name here must be present in other's map with a value that
-                        // is equal under NetworkConfigData's == operator.
                         foreach (var networkSetting in AllNetworkData)
                         {
                             NetworkConfigData targetValue;

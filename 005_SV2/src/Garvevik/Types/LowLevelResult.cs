@@ -90,6 +90,10 @@ public class LowLevelResult : DeviceResult
     [ProtoMember(2)]
     public LowLevelErrorCode Error { get; set; }
 
+    public override bool Equals(object obj) => base.Equals(obj) && Error == ((LowLevelResult)obj).Error;
+
+    public override int GetHashCode() => HashCode.Combine(base.GetHashCode(), Error);
+
     /// <inheritdoc />
     public override object DeepClone()
     {

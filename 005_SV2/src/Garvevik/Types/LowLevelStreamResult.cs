@@ -86,6 +86,10 @@ public class LowLevelStreamResult : LowLevelResult
     [ProtoMember(1)]
     public DecodeStreamId StreamId { get; set; }
 
+    public override bool Equals(object obj) => base.Equals(obj) && StreamId == ((LowLevelStreamResult)obj).StreamId;
+
+    public override int GetHashCode() => HashCode.Combine(base.GetHashCode(), StreamId);
+
     /// <inheritdoc />
     public override object DeepClone()
     {

@@ -88,6 +88,18 @@ namespace Garvevik.Types
 
     public static implicit operator ResultValue(Result result) => result.Value;
 
+    public static bool operator ==(Result left, Result right) => left?.Equals(right) ?? right is null;
+
+    public static bool operator !=(Result left, Result right) => !(left == right);
+
+    /// <summary>
+    /// Results are equal by value: same type, value, source, details and cause chain.
+    /// </summary>
+    public override bool Equals(object obj) => obj is Result other && GetType() == other.GetType() &&
+      Value == other.Value && Source == other.Source && Details == other.Details && InnerResult == other.InnerResult;
+
+    public override int GetHashCode() => HashCode.Combine(Value, Source, Details, InnerResult);
+
     public override string ToString()
     {
       StringBuilder builder = new StringBuilder();
