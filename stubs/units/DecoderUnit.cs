@@ -94,7 +94,8 @@ namespace Units
 
         private void MapRoutes()
         {
-            //CTX host.Map<DecoderContextRequest>(HttpMethods.Get, (r, c) => Locked(c, false, user => new DecoderContextResponse { Context = ContextFor(r.MarkMap) }));
+            // The context is read without signing in, as the monitor does.
+            //CTX host.Map<DecoderContextRequest>(HttpMethods.Get, (r, c) => { lock (gate) { return new DecoderContextResponse { Context = ContextFor(r.MarkMap) }; } });
             host.Map<UserAccessRequest>(HttpMethods.Get, (r, c) => Locked(c, false, user => new UserAccessResponse { IsAdmin = user.IsAdmin, IsDefaultAdmin = user.IsDefaultAdmin, Permissions = user.Permissions }));
             host.Map<GetDefaultSettingsRequest>(HttpMethods.Get, (r, c) => Locked(c, false, user => new GetDefaultSettingsResponse { Settings = DefaultSettings() }));
             host.Map<SetSettingsRequest>(HttpMethods.Put, (r, c) => Locked(c, true, user =>

@@ -16,6 +16,7 @@ namespace Units
             var running = new List<Task>();
             // One line a unit.
             running.Add(DecoderUnit.RunAsync(args, stop.Token));
+            running.Add(GarvevikUnit.RunAsync(args, stop.Token));
 
             Console.WriteLine("Units running; press Ctrl+C to stop");
             await Task.WhenAll(running);

@@ -13,6 +13,8 @@ using System.Text;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using ServiceStack;
 using ServiceStack.Text;
@@ -81,6 +83,7 @@ namespace Units
         {
             var builder = WebApplication.CreateSlimBuilder();
             builder.Logging.ClearProviders();
+            builder.Services.AddSingleton<IHostLifetime, ProgramLifetime>();
             var certificate = CreateCertificate(address);
             builder.WebHost.ConfigureKestrel(options => options.Listen(address, port, listen => listen.UseHttps(certificate)));
             app = builder.Build();
@@ -211,6 +214,14 @@ namespace Units
             }
             http.Response.ContentLength = buffer.Length;
             await http.Response.Body.WriteAsync(buffer.ToArray());
+        }
+
+        /// <summary>The program (or test) that holds the unit stops it; the host takes no signals.</summary>
+        private sealed class ProgramLifetime : IHostLifetime
+        {
+            public Task WaitForStartAsync(CancellationToken cancellationToken) => Task.CompletedTask;
+
+            public Task StopAsync(CancellationToken cancellationToken) => Task.CompletedTask;
         }
 
         /// <summary>A self-signed certificate (subject = issuer) for the unit's address.</summary>
