@@ -17,6 +17,7 @@ namespace Units
             // One line a unit.
             running.Add(DecoderUnit.RunAsync(args, stop.Token));
             running.Add(GarvevikUnit.RunAsync(args, stop.Token));
+            running.Add(ZenreraUnit.RunAsync(args, stop.Token));
 
             Console.WriteLine("Units running; press Ctrl+C to stop");
             await Task.WhenAll(running);
