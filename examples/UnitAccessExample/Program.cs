@@ -1,2 +1,3 @@
 // Example of the PC client library: UnitAccess finds, monitors and controls units.
 Console.WriteLine("UnitAccessExample");
+await UnitFamilies.RunAsync(args);

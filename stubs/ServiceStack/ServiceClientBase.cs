@@ -60,7 +60,7 @@ namespace ServiceStack
         /// <summary>
         /// Sends the DTO (as the body for POST, PUT and PATCH; a byte[] goes as it is) and reads the
         /// response as TResponse: an HttpWebResponse is handed over open, a string or byte[] is the
-        /// body as it is, an empty body gives default.
+        /// body as it is, an empty body gives default (JSON).
         /// </summary>
         public async Task<TResponse> SendAsync<TResponse>(string httpMethod, string relativeOrAbsoluteUrl, object requestDto, CancellationToken token = default)
         {
@@ -166,7 +166,8 @@ namespace ServiceStack
                 {
                     return (TResponse)(object)Encoding.UTF8.GetString(body.ToArray());
                 }
-                return body.Length == 0 ? default : (TResponse)Deserialize(typeof(TResponse), body);
+                // An empty protobuf body is a message whose fields all hold their defaults.
+                return body.Length == 0 && !(this is ProtoBufServiceClient) ? default : (TResponse)Deserialize(typeof(TResponse), body);
             }
         }
 

@@ -71,7 +71,7 @@ namespace Units
                 Console.WriteLine("SV2 decoder not started: no --decoder-password");
                 return Task.CompletedTask;
             }
-            var unit = new DecoderUnit(IPAddress.Parse("127.0.0.2"), "urn:schemas-upnp-org:device:SV2Dec-UpnpDevice:1", user, password);
+            var unit = new DecoderUnit(IPAddress.Parse("127.0.0.2"), SV2Client.UnitURN.SV2Dec, user, password);
             return UnitArgs.RunAsync($"SV2 decoder {unit.Uuid} at https://127.0.0.2/ (user {user})", unit.StartAsync, unit, stop);
         }
 
@@ -95,7 +95,7 @@ namespace Units
         private void MapRoutes()
         {
             // The context is read without signing in, as the monitor does.
-            //CTX host.Map<DecoderContextRequest>(HttpMethods.Get, (r, c) => { lock (gate) { return new DecoderContextResponse { Context = ContextFor(r.MarkMap) }; } });
+            host.Map<DecoderContextRequest>(HttpMethods.Get, (r, c) => { lock (gate) { return new DecoderContextResponse { Context = ContextFor(r.MarkMap) }; } });
             host.Map<UserAccessRequest>(HttpMethods.Get, (r, c) => Locked(c, false, user => new UserAccessResponse { IsAdmin = user.IsAdmin, IsDefaultAdmin = user.IsDefaultAdmin, Permissions = user.Permissions }));
             host.Map<GetDefaultSettingsRequest>(HttpMethods.Get, (r, c) => Locked(c, false, user => new GetDefaultSettingsResponse { Settings = DefaultSettings() }));
             host.Map<SetSettingsRequest>(HttpMethods.Put, (r, c) => Locked(c, true, user =>

@@ -52,7 +52,7 @@ namespace Units
                 Console.WriteLine("Garvevik not started: no --garvevik-password");
                 return Task.CompletedTask;
             }
-            var unit = new GarvevikUnit(IPAddress.Parse("127.0.0.3"), "urn:schemas-upnp-org:device:Garvevik-UpnpDevice:1", password);
+            var unit = new GarvevikUnit(IPAddress.Parse("127.0.0.3"), SV2Client.UnitURN.Garvevik1, password);
             return UnitArgs.RunAsync($"Garvevik {unit.Uuid} at https://127.0.0.3/ and ftp://127.0.0.3/", unit.StartAsync, unit, stop);
         }
 

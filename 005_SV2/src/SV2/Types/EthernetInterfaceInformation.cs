@@ -21,6 +21,10 @@ namespace SV2.Types
         [DataMember]
         public List<string> Ipv6Addresses { get; set; } = new List<string>();
 
+        public static bool operator ==(EthernetInterfaceInformation left, EthernetInterfaceInformation right) => left?.Equals(right) ?? right is null;
+
+        public static bool operator !=(EthernetInterfaceInformation left, EthernetInterfaceInformation right) => !(left == right);
+
         public override bool Equals(object obj) => Equals(obj as EthernetInterfaceInformation);
 
         public bool Equals(EthernetInterfaceInformation other)

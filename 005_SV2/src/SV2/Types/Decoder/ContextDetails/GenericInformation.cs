@@ -74,8 +74,7 @@ namespace SV2.Types.Decoder.ContextDetails
                 return true;
             }
 
-            // EthernetInterface1 is compared with ==. Unless its type overloads ==, this is a
-            // reference check, so a deep clone would not compare equal to its source.
+            // EthernetInterface1 compares by value through its == operator.
             return
                 CPUConfiguration == other.CPUConfiguration
                 && MaximumApertureSize == other.MaximumApertureSize

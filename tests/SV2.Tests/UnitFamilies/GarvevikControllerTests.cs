@@ -1,0 +1,32 @@
+using Garvevik.Types;
+using SV2Client;
+using Xunit;
+
+namespace SV2.Tests.UnitFamilies
+{
+    [Collection("UnitAccess")]
+    public class GarvevikControllerTests
+    {
+        private readonly UnitFamiliesFixture units;
+
+        public GarvevikControllerTests(UnitFamiliesFixture units)
+        {
+            this.units = units;
+            units.SignIn();
+        }
+
+        [Fact]
+        public async Task SettingsAppliedComeBackInTheMonitoredContext()
+        {
+            var unit = units.Garvevik;
+            var settings = (DeviceSettingsData)((ContextData)unit.Context).Settings.DeepClone();
+            settings.FriendlyName = "Garvevik " + Guid.NewGuid().ToString("N");
+
+            var (results, snapshot) = await UnitAccess.Instance.GarvevikController.SetSettingsAsync(unit.Uuid, unit.UnitUri, settings, CancellationToken.None);
+
+            Assert.True(results.IsCompleteSuccess());
+            Assert.Equal(settings.FriendlyName, ((ContextData)snapshot.Context).Settings.FriendlyName);
+            await UnitFamiliesFixture.SnapshotAsync(unit.Uuid, u => u.LastKnownFriendlyName == settings.FriendlyName);
+        }
+    }
+}
