@@ -15,6 +15,7 @@ namespace Units
 
             var running = new List<Task>();
             // One line a unit.
+            running.Add(Sv2EncoderSsdp.RunAsync(args, stop.Token));
             running.Add(DecoderUnit.RunAsync(args, stop.Token));
             running.Add(GarvevikUnit.RunAsync(args, stop.Token));
             running.Add(ZenreraUnit.RunAsync(args, stop.Token));
