@@ -20,6 +20,9 @@ var password = Setting("password", null);
 using var timeout = new CancellationTokenSource(TimeSpan.FromMinutes(2));
 var token = timeout.Token;
 
+// The SV2 decoder, Garvevik and ZenreRa units first (UnitFamilies.cs), when their passwords are given.
+await UnitFamilies.RunAsync(args);
+
 var access = UnitAccess.Instance;
 access.SV2Credentials = new Credentials { UserName = user, Password = password };
 var monitor = access.Monitor;
