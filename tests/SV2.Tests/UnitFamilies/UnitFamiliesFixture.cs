@@ -8,7 +8,8 @@ namespace SV2.Tests.UnitFamilies
     /// <summary>
     /// The decoder, Garvevik and ZenreRa stand-ins on their addresses, each added to UnitAccess's
     /// monitor and monitored until its context and privileges are in. UnitAccess is one per
-    /// process: tests that use it share the "UnitAccess" collection.
+    /// process: tests that use it share the "Device" collection (the SV2 encoder's tests open the
+    /// device), each class with this fixture of its own.
     /// </summary>
     public sealed class UnitFamiliesFixture : IAsyncLifetime
     {
@@ -75,10 +76,5 @@ namespace SV2.Tests.UnitFamilies
             }
             await Task.WhenAll(new IAsyncDisposable[] { decoderUnit, garvevikUnit, zenreraUnit }.Where(u => u != null).Select(u => u.DisposeAsync().AsTask()));
         }
-    }
-
-    [CollectionDefinition("UnitAccess")]
-    public class UnitAccessCollection : ICollectionFixture<UnitFamiliesFixture>
-    {
     }
 }
