@@ -664,13 +664,15 @@ namespace Sv2Updater
             {
                 bool found = false;
                 int count = 0;
+                int waits = 0;
 
-                while (!found && count < 3)
+                while (!found && count < 3 && waits < 12)
                 {
                     string bootPath = this.GetBootPath();
                     if (string.IsNullOrWhiteSpace(bootPath))
                     {
-                        // Maybe boot path is not available yet.
+                        // Maybe boot path is not available yet: wait for it a minute at most.
+                        waits++;
                         Thread.Sleep(5000);
                     }
                     else if (bootPath.EndsWith("1"))
@@ -693,13 +695,15 @@ namespace Sv2Updater
             {
                 bool found = false;
                 int count = 0;
+                int waits = 0;
 
-                while (!found && count < 3)
+                while (!found && count < 3 && waits < 12)
                 {
                     string bootPath = this.GetBootPath();
                     if (string.IsNullOrWhiteSpace(bootPath))
                     {
-                        // Maybe boot path is not available yet.
+                        // Maybe boot path is not available yet: wait for it a minute at most.
+                        waits++;
                         Thread.Sleep(5000); 
                     }
                     else if (bootPath.EndsWith("3"))
@@ -813,10 +817,7 @@ namespace Sv2Updater
                             {
                                 if (originalAddress != Address)
                                 {
-                                    // Abort copy file thread
-                                    copyFileThread.Abort();
-
-                                    // Wait for copy file thread to complete
+                                    // Wait for the copy to the old address to end (a thread cannot be aborted)
                                     while (copyFileThread.IsAlive)
                                     {
                                         Thread.Sleep(1);
@@ -881,6 +882,7 @@ namespace Sv2Updater
                         {
                             Console.WriteLine($@"Could not copy file {thisPackageFile}. It doesn't exist in {this.sourceFolder}.");
                             copy = false;
+                            longerRetry = true;
                             break;
                         }
                     }
@@ -1131,7 +1133,9 @@ namespace Sv2Updater
 
         public bool IsUpdateRunning()
         {
-            return WebServiceGet("https://" + this.Address + "/api/updater/running").Contains("false") == false;
+            // No answer (an unreachable unit) means no update is running.
+            string running = WebServiceGet("https://" + this.Address + "/api/updater/running");
+            return running.Length > 0 && !running.Contains("false");
         }
 
         public async System.Threading.Tasks.Task<Tuple<Status, string>> GetDebugLogsAsync(string folderPath)
@@ -1398,10 +1402,7 @@ namespace Sv2Updater
                         }
                     }
                     Thread.Sleep(1);
-                    if (!useHttp)
-                    {
-                        transferRetries++;
-                    }
+                    transferRetries++;
                 }
             }
             return checkMd5;
@@ -1695,7 +1696,7 @@ namespace Sv2Updater
 
                                 // Write data to the requestStream that comes from the webresponse
                                 requestStream = request.GetRequestStream();
-                                requestStream.Write(byteArray, offset, byteArray.Length);
+                                requestStream.Write(byteArray, 0, byteArray.Length);
 
                                 requestStream.Close();
 
@@ -1740,7 +1741,7 @@ namespace Sv2Updater
                                     chunkLength = (int)(bytesCopied + chunkSize > totalFileBytes ? totalFileBytes - bytesCopied : chunkSize)  - offset;
                                     sourceStream.Position = size;
                                     chunk = new byte[chunkLength];
-                                    sourceStream.Read(chunk, offset, chunk.Length);
+                                    sourceStream.Read(chunk, 0, chunk.Length);
                                     proceed = true;
                                     count = 0;
 
@@ -1757,7 +1758,7 @@ namespace Sv2Updater
 
                         }
 
-                        bytesCopied += chunkLength;
+                        bytesCopied = sourceStream.Position;
                     } while (bytesCopied < totalFileBytes);
 
                     bool attempToGetResponse = false;
@@ -1914,7 +1915,7 @@ namespace Sv2Updater
                                     chunkLength = (int)(bytesCopied + chunkSize > totalFileBytes ? totalFileBytes - bytesCopied : chunkSize) - offset;
                                     sourceStream.Position = size;
                                     chunk = new byte[chunkLength];
-                                    sourceStream.Read(chunk, offset, chunk.Length);
+                                    sourceStream.Read(chunk, 0, chunk.Length);
                                     proceed = true;
                                     count = 0;
 
@@ -1931,7 +1932,7 @@ namespace Sv2Updater
 
                         }
 
-                        bytesCopied += chunkLength;
+                        bytesCopied = sourceStream.Position;
                     } while (bytesCopied < totalFileBytes);
 
                     bool attempToGetResponse = false;
