@@ -15,6 +15,7 @@ namespace Units
 
             var running = new List<Task>();
             // One line a unit.
+            running.Add(UpdaterService.RunAsync(args, stop.Token));
 
             Console.WriteLine("Units running; press Ctrl+C to stop");
             await Task.WhenAll(running);
