@@ -9,10 +9,13 @@ namespace Utilities.Device.Core
     /// </summary>
     public static class DeviceHelper
     {
+        private static readonly LoggerExt Log = new LoggerExt(NLog.LogManager.GetCurrentClassLogger());
+
         private static readonly TimeSpan DefaultTimeout = TimeSpan.FromSeconds(30);
 
         /// <summary>
-        /// Starts a process and, with ProcessStartType.Wait, waits for it at most timeout.
+        /// Starts a command line (fileName and its arguments, run by /bin/sh, so that quoted
+        /// arguments keep their spaces) and, with ProcessStartType.Wait, waits for it at most timeout.
         /// Returns true when the process ran and ended in time; its exit code, standard output and
         /// (when readErrorOutput) standard error are handed back. A process still running at the
         /// timeout is killed.
@@ -23,8 +26,9 @@ namespace Utilities.Device.Core
             output = string.Empty;
             errorMessage = string.Empty;
             exitCode = -1;
-            var startInfo = new ProcessStartInfo(fileName, arguments ?? string.Empty)
+            var startInfo = new ProcessStartInfo("/bin/sh")
             {
+                ArgumentList = { "-c", $"{fileName} {arguments}" },
                 UseShellExecute = false,
                 RedirectStandardOutput = startType == ProcessStartType.Wait,
                 RedirectStandardError = startType == ProcessStartType.Wait && readErrorOutput,
@@ -75,6 +79,23 @@ namespace Utilities.Device.Core
         public static int ExecuteProcess(string fileName, string arguments = "", ProcessStartType startType = ProcessStartType.Wait)
         {
             return ExecuteProcess(fileName, arguments, startType, out _, false, out _);
+        }
+
+        /// <summary>
+        /// Starts a process without waiting for it and returns it; null, with the failure logged,
+        /// when it could not start.
+        /// </summary>
+        public static Process ExecuteProcess(string fileName, string arguments)
+        {
+            try
+            {
+                return Process.Start(new ProcessStartInfo(fileName, arguments ?? string.Empty) { UseShellExecute = false });
+            }
+            catch (Exception e)
+            {
+                Log.Error($"{fileName} could not start: {e.Message}");
+                return null;
+            }
         }
     }
 }
