@@ -15,7 +15,7 @@ if (args.Length < 3)
 string address = args[0], user = args[1];
 // WebUpdaterClient takes passwords in their "secure string" (Base64) form.
 string password = MatroxCommon.GetSecureString(args[2]);
-Console.WriteLine($"Password handed over as {password}, read back as {MatroxCommon.GetString(password)}");
+Console.WriteLine($"Password handed over in its secure-string form ({password.Length} characters), read back the same: {MatroxCommon.GetString(password) == args[2]}");
 string packageFolder = Path.Combine(AppContext.BaseDirectory, "package") + Path.DirectorySeparatorChar;
 string otherProductFolder = Path.Combine(AppContext.BaseDirectory, "otherproduct") + Path.DirectorySeparatorChar;
 
