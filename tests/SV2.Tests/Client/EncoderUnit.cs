@@ -5,10 +5,7 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using ServiceStack;
-using SV2.Device;
-using SV2.Device.Interface;
-using SV2.Device.Remoting.Utils.Core;
-using SV2.Device.ServiceInterface.Core;
+using SV2.Tests.DeviceServiceInterface;
 using SV2Client;
 using Units;
 using Xunit;
@@ -16,52 +13,40 @@ using Xunit;
 namespace SV2.Tests.Client
 {
     /// <summary>
-    /// The SV2 encoder the client library finds and monitors: the device program over the device
-    /// stand-in, joined as its start joins it, with its REST service on 127.0.0.6:443 and one user,
-    /// and its unit-side SSDP answers (unicast first contact) at the same address.
+    /// The SV2 encoder the client library finds and monitors: the device program (its tests'
+    /// fixture) with its REST service on 127.0.0.6:443, and its unit-side SSDP answers (unicast
+    /// first contact) at the same address.
     /// </summary>
-    public sealed class EncoderUnit : IAsyncLifetime
+    public sealed class EncoderUnit : DeviceProgram, IAsyncLifetime
     {
         public const string Address = "127.0.0.6";
 
         private readonly CancellationTokenSource stopSsdp = new CancellationTokenSource();
-        private RemoteDevice remoteDevice;
-        private LowLevelFrontEnd lowLevelFrontEnd;
-        private AppHost host;
         private Task ssdp;
+
+        public EncoderUnit() : base(Address + ":443")
+        {
+        }
 
         public string Uuid { get; } = Guid.NewGuid().ToString();
 
-        public string UserName { get; } = "admin";
-
-        public string Password { get; } = Guid.NewGuid().ToString("N");
-
         public UnitUri Uri { get; } = new UnitUri("https://" + Address);
 
-        public async Task InitializeAsync()
+        async Task IAsyncLifetime.InitializeAsync()
         {
-            lowLevelFrontEnd = new LowLevelFrontEnd(0);
-            lowLevelFrontEnd.StartSession();
-            var controller = Program.CreatePipelineController(lowLevelFrontEnd);
-            lowLevelFrontEnd.StartEventsMonitoring();
-            var (pipeline, result) = Program.ApplyDefaultPipeline(lowLevelFrontEnd, controller);
-            remoteDevice = Program.CreateRemoteDevice(lowLevelFrontEnd, controller, pipeline, result);
-            host = await Program.HostRestServiceAsync(Address + ":443", UserName, Password);
+            await InitializeAsync();
             ssdp = new Sv2EncoderSsdp(new[] { IPAddress.Parse(Address) }, Uuid, null).RunAsync(stopSsdp.Token);
         }
 
-        public async Task DisposeAsync()
+        async Task IAsyncLifetime.DisposeAsync()
         {
             stopSsdp.Cancel();
             await ssdp;
-            await host.DisposeAsync();
-            DeviceContextHelper.Instance.Dispose();
-            remoteDevice.Dispose();
-            lowLevelFrontEnd.Dispose();
+            await DisposeAsync();
         }
 
         /// <summary>A client of the unit's REST service, signed in as its user.</summary>
-        public JsonServiceClient CreateClient() =>
+        public JsonServiceClient CreateServiceClient() =>
             new JsonServiceClient(Uri.Primary.AbsoluteUri) { UserName = UserName, Password = Password, AlwaysSendBasicAuthHeader = true };
 
         /// <summary>The first monitored unit that meets the condition, within 15 s; null if none.</summary>

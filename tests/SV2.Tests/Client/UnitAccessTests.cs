@@ -49,7 +49,7 @@ namespace SV2.Tests.Client
             Assert.Equal(UnitCapabilities.CanEncode, monitored.Capabilities);
             Assert.Equal(((Settings)monitored.DefaultSettings).FriendlyName, monitored.LastKnownFriendlyName);
 
-            var client = unit.CreateClient();
+            var client = unit.CreateServiceClient();
             var settings = client.Get(new ContextRequest()).Context.Settings;
             settings.FriendlyName = "Renamed " + Guid.NewGuid().ToString("N");
             client.Put(new SetSettingsRequest { Settings = settings });
