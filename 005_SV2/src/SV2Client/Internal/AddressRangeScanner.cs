@@ -28,9 +28,9 @@ namespace SV2Client.Internal
         }
 
         /// <summary>
-        /// Starts one contact task per address and unit type before any result is processed. Three
-        /// addresses and two URNs give six tasks, each with its own client, timeout and linked
-        /// token. Returns the value produced by ContainerManager.ProcessTaskQueue.
+        /// Starts one contact task per address and unit type, at most maxConcurrentContactAttempts
+        /// at a time. Three addresses and two URNs give six tasks, each with its own client,
+        /// timeout and linked token. Returns the number of units found.
         /// </summary>
         public static async Task<int> ScanAsync(List<string> unitTypeUrns, IEnumerable<UnitUri> addressRange, CancellationToken cancellationToken,
             TimeSpan unitContactMaxWait, int maxConcurrentContactAttempts,
@@ -55,6 +55,9 @@ namespace SV2Client.Internal
 
 
             ILifetimeScope rootScopeForAll = utiProvider;
+            // At most maxConcurrentContactAttempts contacts run at once: the next one starts when
+            // one of them completes.
+            var contactSlots = new SemaphoreSlim(Math.Max(1, maxConcurrentContactAttempts));
             try
             {
                 // The assertion runs only in debug builds. The null check below still guards
@@ -76,6 +79,7 @@ namespace SV2Client.Internal
                     // Examine the currentl IPAddress - see if it has a response that can be construed as a unittype in our universal list
                     foreach (var unitTypeUrn in unitTypeUrns)
                     {
+                        await contactSlots.WaitAsync(cancellationToken).ConfigureAwait(false);
                         // Create a timeout token - any calls made with this token will timeout after a certain amount of time and generate a call exception
                         var timeoutTokenSource = new CancellationTokenSource(unitContactMaxWait);
 
@@ -90,6 +94,7 @@ namespace SV2Client.Internal
 
                         // Examine the currentl IPAddress - see if it has a response that can be construed as a unittype in our universal list
                         var task = currentUnitFirstContactClientOwned.Value.ContactUnitAsync(unitTypeUrn, currentlyScannedAddress, linkedTokenSource.Token);
+                        _ = task.ContinueWith(completed => contactSlots.Release(), TaskScheduler.Default);
 
                         // Compose a list of all tasks(processing entries) pointing to the unit - the owned pointer to close and destorye the UnitFirstContactCleint
                         queuedTasks.Add(task);
