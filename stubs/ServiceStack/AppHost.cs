@@ -4,7 +4,7 @@
 // from the JSON body, then the query string, then the path variables. [Authenticate] asks for HTTP
 // Basic sign-in (401), [RequiredPermission] for the signed-in user's permissions (403),
 // [CompressResponse] gzips the answer when the caller accepts it. An exception is answered with a
-// status code and a ResponseStatus body.
+// status code and a ResponseStatus body. The framework's sign-in service (/auth) is served beside them.
 using System.IO.Compression;
 using System.Net;
 using System.Reflection;
@@ -33,7 +33,7 @@ namespace ServiceStack
         public AppHost(SingleUserAuthProvider authProvider, params Type[] serviceTypes)
         {
             this.authProvider = authProvider;
-            operations = (from serviceType in serviceTypes
+            operations = (from serviceType in serviceTypes.Append(typeof(AuthenticateService))
                           from method in serviceType.GetMethods(BindingFlags.Public | BindingFlags.Instance)
                           let verb = method.Name.ToUpperInvariant()
                           where MethodVerbs.Contains(verb) && method.GetParameters().Length == 1

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
@@ -6,7 +7,6 @@ using Autofac;
 using ServiceStack;
 using SV2.Types;
 using SV2Client.Internal;
-using UserAccessRequest = SV2.WebServiceModel.Decoder.UserAccessRequest;
 
 namespace SV2Client
 {
@@ -47,8 +47,9 @@ namespace SV2Client
         }
 
         /// <summary>
-        /// The privileges of the signed-in user on the unit: those the unit tells, none (not
-        /// authorized) when it refuses the credentials, null without credentials or an answer.
+        /// The privileges of the signed-in user on the unit: those of the session its sign-in
+        /// service answers, none (not authorized) when it refuses the credentials, null without
+        /// credentials or an answer.
         /// </summary>
         public async Task<SV2UserPrivileges> GetUserPrivilegesAsync(string uuid, UnitUri uri, CancellationToken cancelToken)
         {
@@ -59,13 +60,11 @@ namespace SV2Client
             }
             try
             {
-                var response = await SendRequestAsync(new UserAccessRequest(), uri, cancelToken).ConfigureAwait(false);
+                var response = await SendRequestAsync(new Authenticate(), uri, cancelToken).ConfigureAwait(false);
                 return response == null ? null : new SV2UserPrivileges(new User
                 {
                     Name = credentials.UserName,
-                    IsAdmin = response.IsAdmin,
-                    IsDefaultAdmin = response.IsDefaultAdmin,
-                    Permissions = response.Permissions
+                    Permissions = response.Permissions?.Where(p => Enum.IsDefined(typeof(UserPermissions), p)).Select(Enum.Parse<UserPermissions>).ToList()
                 });
             }
             catch (WebServiceException e) when (e.StatusCode == 401 || e.StatusCode == 403)

@@ -37,13 +37,15 @@ namespace SV2.Tests.Client
         }
 
         [Fact]
-        public async Task AddedUnitIsMonitoredWithItsDefaultsAndSeesASettingsChange()
+        public async Task AddedUnitIsMonitoredWithItsPrivilegesAndDefaultsAndSeesASettingsChange()
         {
             var reports = new ReportList<UnitProgressSnapshot>();
             using var access = await AddUnitAsync(reports);
 
-            var monitored = await EncoderUnit.WaitForAsync(access.Monitor, u => u.Context is Context && u.DefaultSettings is Settings);
+            var monitored = await EncoderUnit.WaitForAsync(access.Monitor, u => u.Context is Context && u.DefaultSettings is Settings && u.UserPrivileges != null);
             Assert.Equal(unit.Uuid, monitored.Uuid);
+            // The device's one user holds CanApply: signed in, may edit, no administrator.
+            Assert.Equal((true, true, false), (((SV2UserPrivileges)monitored.UserPrivileges).IsAuthorized, monitored.UserPrivileges.CanDoBasicEdit, monitored.UserPrivileges.IsAdmin));
             Assert.True(monitored.IsPresent);
             Assert.Equal(UnitResponsiveness.Responsive, monitored.Responsiveness);
             Assert.Equal(UnitCapabilities.CanEncode, monitored.Capabilities);

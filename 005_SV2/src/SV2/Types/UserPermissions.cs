@@ -5,5 +5,7 @@ namespace SV2.Types
     /// </summary>
     public enum UserPermissions
     {
+        /// <summary>May apply changes (the encoder's REST service asks it of each change).</summary>
+        CanApply,
     }
 }
