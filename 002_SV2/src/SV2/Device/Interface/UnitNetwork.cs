@@ -61,6 +61,7 @@ namespace SV2.Device.Interface
             var addresses = unitInterface.GetIPProperties().UnicastAddresses.Select(u => u.Address).ToList();
             return new EthernetInterfaceInformation
             {
+                PhysicalAddress = unitInterface.GetPhysicalAddress().ToString(),
                 Ipv4Address = addresses.FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork)?.ToString() ?? string.Empty,
                 Ipv6Addresses = addresses.Where(a => a.AddressFamily == AddressFamily.InterNetworkV6).Select(a => a.ToString()).ToList(),
             };

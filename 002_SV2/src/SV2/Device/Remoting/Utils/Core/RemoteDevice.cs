@@ -98,13 +98,19 @@ namespace SV2.Device.Remoting.Utils.Core
         }
 
         /// <summary>
-        /// The friendly name and the pipeline now applied (frozen).
+        /// The friendly name, the pipeline now applied (frozen) and the first interface's network
+        /// settings.
         /// </summary>
         public Settings GetSettings()
         {
+            var ethernetInterface1 = new EthernetInterface
+            {
+                Ipv4Address = unitNetwork.GetEthernetInterfaceInformation(NetworkInterfaceId.Lan1)?.Ipv4Address,
+                DnsDomain = IPGlobalProperties.GetIPGlobalProperties().DomainName,
+            };
             lock (sync)
             {
-                return new Settings { FriendlyName = friendlyName, Pipeline = Frozen(appliedPipeline) };
+                return new Settings { FriendlyName = friendlyName, Pipeline = Frozen(appliedPipeline), EthernetInterface1 = ethernetInterface1 };
             }
         }
 
