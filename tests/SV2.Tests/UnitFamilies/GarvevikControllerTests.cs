@@ -4,8 +4,8 @@ using Xunit;
 
 namespace SV2.Tests.UnitFamilies
 {
-    [Collection("UnitAccess")]
-    public class GarvevikControllerTests
+    [Collection("Device")]
+    public class GarvevikControllerTests : IClassFixture<UnitFamiliesFixture>
     {
         private readonly UnitFamiliesFixture units;
 

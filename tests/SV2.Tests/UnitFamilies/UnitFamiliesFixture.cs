@@ -8,7 +8,8 @@ namespace SV2.Tests.UnitFamilies
     /// <summary>
     /// The decoder, Garvevik and ZenreRa stand-ins on their addresses, each added to UnitAccess's
     /// monitor and monitored until its context and privileges are in. UnitAccess is one per
-    /// process: tests that use it share the "UnitAccess" collection.
+    /// process, and the other tests that use it (the SV2 encoder's) are in the "Device"
+    /// collection, so these are too.
     /// </summary>
     public sealed class UnitFamiliesFixture : IAsyncLifetime
     {
@@ -31,9 +32,8 @@ namespace SV2.Tests.UnitFamilies
             zenreraUnit = new ZenreraUnit(IPAddress.Parse("127.0.0.4"), User, ZenreraPassword);
             await Task.WhenAll(decoderUnit.StartAsync(), garvevikUnit.StartAsync(), zenreraUnit.StartAsync());
             SignIn();
-            Decoder = await AddAsync(UnitURN.SV2Dec, "https://127.0.0.2/");
-            Garvevik = await AddAsync(UnitURN.Garvevik1, "https://127.0.0.3/");
-            Zenrera = await AddAsync(UnitURN.ZenreRaEn, "https://127.0.0.4/");
+            var added = await Task.WhenAll(AddAsync(UnitURN.SV2Dec, "https://127.0.0.2/"), AddAsync(UnitURN.Garvevik1, "https://127.0.0.3/"), AddAsync(UnitURN.ZenreRaEn, "https://127.0.0.4/"));
+            (Decoder, Garvevik, Zenrera) = (added[0], added[1], added[2]);
         }
 
         /// <summary>Gives UnitAccess the stand-ins' credentials (other tests may have set others).</summary>
@@ -75,10 +75,5 @@ namespace SV2.Tests.UnitFamilies
             }
             await Task.WhenAll(new IAsyncDisposable[] { decoderUnit, garvevikUnit, zenreraUnit }.Where(u => u != null).Select(u => u.DisposeAsync().AsTask()));
         }
-    }
-
-    [CollectionDefinition("UnitAccess")]
-    public class UnitAccessCollection : ICollectionFixture<UnitFamiliesFixture>
-    {
     }
 }
