@@ -464,7 +464,7 @@ namespace SV2Client
                         // built from the returned context, marked unlocked and responsive, with
                         // unknown capabilities.
                         var editableSnapshot = new EditableUnitSnapshot(
-                            UnitURN.SV2,
+                            UnitURN.SV2Dec,
                             uuid, // UUID
                             false,                   // Not locked
                             uri,
@@ -484,7 +484,7 @@ namespace SV2Client
                     // Success is still reported when the device returns no Context; the snapshot
                     // then carries no settings.
                     var editableSnapshot = new EditableUnitSnapshot(
-                            UnitURN.SV2,
+                            UnitURN.SV2Dec,
                             uuid, // UUID
                             false,                   // Not locked
                             uri,
@@ -1685,7 +1685,7 @@ namespace SV2Client
 
                         // Cancellation returns immediately, and errors already collected for
                         // earlier files are dropped.
-                        return new Result(ResultValue.OperationCanceled, nameof(DownloadLocalFilesAsync),
+                        return new Result(ResultValue.OperationCanceled, nameof(UploadLocalFilesAsync),
                             "The upload was cancelled sucessfully.");
 
                     }
@@ -1707,7 +1707,7 @@ namespace SV2Client
                 );
             }
 
-            return new Result(ResultValue.Success, nameof(DownloadLocalFilesAsync),
+            return new Result(ResultValue.Success, nameof(UploadLocalFilesAsync),
                 "The files where uploaded sucessfully.");
         }
 
@@ -1866,7 +1866,7 @@ namespace SV2Client
                     }
 
                     return Task.FromResult(new Result(ResultValue.OperationCanceled, nameof(DownloadLocalFilesAsync),
-                        "The upload was cancelled sucessfully."));
+                        "The download was cancelled sucessfully."));
                 }
                 catch (Exception ex)
                 {
@@ -1884,8 +1884,8 @@ namespace SV2Client
                 );
             }
 
-            return Task.FromResult(new Result(ResultValue.Success, nameof(UploadLocalFilesAsync),
-                "The files where uploaded sucessfully."));
+            return Task.FromResult(new Result(ResultValue.Success, nameof(DownloadLocalFilesAsync),
+                "The files where downloaded sucessfully."));
 
         }
 
