@@ -1,14 +1,11 @@
 // Stand-in (README, "Stand-ins"): a Garvevik decoder unit, outside the tree. HTTPS on its address,
 // port 443, answering GarvevikController's and the Garvevik context retriever's routes in protobuf
 // from the state it keeps (the admin password, settings, clock, marks, the failsafe file), the
-// first-contact info request, and an FTP server on port 21 (FubarDev.FtpServer, anonymous, a
+// first-contact info request, and an FTP server on port 21 (UnitFtpServer, anonymous, a
 // temporary folder) into which an upload session's files go before the session ends.
 using System.Net;
-using FubarDev.FtpServer;
-using FubarDev.FtpServer.FileSystem.DotNet;
 using Garvevik.Types;
 using Garvevik.WebServiceModel;
-using Microsoft.Extensions.DependencyInjection;
 using HttpMethods = ServiceStack.HttpMethods;
 
 namespace Units
@@ -23,7 +20,7 @@ namespace Units
         private readonly UnitWebHost host;
         private readonly string ftpRoot = Path.Combine(Path.GetTempPath(), "garvevik-" + Guid.NewGuid().ToString("N"));
         private readonly HashSet<string> uploadSessions = new();
-        private ServiceProvider ftpServices;
+        private UnitFtpServer ftp;
         private string password;
         private DeviceSettingsData settings;
         private DecoderFailsafeInfo failsafe = new DecoderFailsafeInfo { TotalSize = Capacity, FreeSpaceSize = Capacity };
@@ -59,26 +56,16 @@ namespace Units
         public async Task StartAsync()
         {
             Directory.CreateDirectory(ftpRoot);
-            var services = new ServiceCollection();
-            services.Configure<DotNetFileSystemOptions>(options => options.RootPath = ftpRoot);
-            services.Configure<FtpServerOptions>(options =>
-            {
-                options.ServerAddress = address.ToString();
-                options.Port = 21;
-            });
-            services.AddFtpServer(builder => builder.UseDotNetFileSystem().EnableAnonymousAuthentication());
-            ftpServices = services.BuildServiceProvider();
-            await ftpServices.GetRequiredService<IFtpServerHost>().StartAsync(CancellationToken.None);
+            ftp = await UnitFtpServer.StartAsync(address, ftpRoot);
             await host.StartAsync();
         }
 
         public async ValueTask DisposeAsync()
         {
             await host.DisposeAsync();
-            if (ftpServices != null)
+            if (ftp != null)
             {
-                await ftpServices.GetRequiredService<IFtpServerHost>().StopAsync(CancellationToken.None);
-                await ftpServices.DisposeAsync();
+                await ftp.DisposeAsync();
             }
             if (Directory.Exists(ftpRoot))
             {

@@ -1,17 +1,14 @@
 // Stand-in for a unit's updater service (README, "Stand-ins"): the /api/updater and /api/shared
 // routes that Sv2Updater.WebUpdaterClient calls, over HTTPS with a self-signed certificate made at
 // start and Basic sign-in with the user it is given, and the FTP copy into the same folder through
-// FubarDev.FtpServer. It answers from the state it keeps: version and device information, the lock
-// (one host), the files received (MD5, size), the boot path the reboots switch, logs, time,
-// network interfaces, Docker images, Panopto configuration. An update installs the component
-// versions of the received manifest whose files were received.
+// UnitFtpServer (FubarDev.FtpServer). It answers from the state it keeps: version and device
+// information, the lock (one host), the files received (MD5, size), the boot path the reboots
+// switch, logs, time, network interfaces, Docker images, Panopto configuration. An update installs
+// the component versions of the received manifest whose files were received.
 using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
-using FubarDev.FtpServer;
-using FubarDev.FtpServer.AccountManagement.Anonymous;
-using FubarDev.FtpServer.FileSystem.DotNet;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
@@ -47,7 +44,7 @@ namespace Units
         private string updateGroup;
         private bool updateRunning;
         private WebApplication web;
-        private ServiceProvider ftpServices;
+        private UnitFtpServer ftp;
 
         public UpdaterService(IPAddress address, string userName, string password)
         {
@@ -112,13 +109,7 @@ namespace Units
 
         public async Task StartAsync()
         {
-            ServiceCollection services = new ServiceCollection();
-            services.Configure<DotNetFileSystemOptions>(options => options.RootPath = Folder);
-            services.Configure<FtpServerOptions>(options => { options.ServerAddress = address.ToString(); options.Port = 21; });
-            services.AddFtpServer(builder => builder.UseDotNetFileSystem().EnableAnonymousAuthentication());
-            services.AddSingleton<IAnonymousPasswordValidator, NoValidation>();
-            ftpServices = services.BuildServiceProvider();
-            await ftpServices.GetRequiredService<IFtpServerHost>().StartAsync(CancellationToken.None);
+            ftp = await UnitFtpServer.StartAsync(address, Folder);
 
             WebApplicationBuilder builder = WebApplication.CreateSlimBuilder();
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
@@ -150,10 +141,9 @@ namespace Units
                 await web.StopAsync();
                 await web.DisposeAsync();
             }
-            if (ftpServices != null)
+            if (ftp != null)
             {
-                await ftpServices.GetRequiredService<IFtpServerHost>().StopAsync(CancellationToken.None);
-                await ftpServices.DisposeAsync();
+                await ftp.DisposeAsync();
             }
             Directory.Delete(Folder, true);
         }
