@@ -8,8 +8,8 @@ namespace SV2.Tests.UnitFamilies
     /// <summary>
     /// The decoder, Garvevik and ZenreRa stand-ins on their addresses, each added to UnitAccess's
     /// monitor and monitored until its context and privileges are in. UnitAccess is one per
-    /// process, and the other tests that use it (the SV2 encoder's) are in the "Device"
-    /// collection, so these are too.
+    /// process: tests that use it share the "Device" collection (the SV2 encoder's tests open the
+    /// device), each class with this fixture of its own.
     /// </summary>
     public sealed class UnitFamiliesFixture : IAsyncLifetime
     {
