@@ -192,7 +192,7 @@ namespace Units
             host.Map<GetListFilesRequest>(HttpMethods.Get, (r, c) => Locked(c, false, user => new GetListFilesResponse
             {
                 Files = storedFiles.Keys.Select(Describe).ToList(),
-                TotalSizeAvailable = Capacity - (ulong)storedFiles.Values.Concat(uploads.Values.Select(u => u.Parts.Values.ToList())).Sum(p => p.Sum(b => (long)b.Length)),
+                TotalSizeAvailable = Free(),
             }));
             host.Map<GetFileRequest>(HttpMethods.Get, (r, c) => Locked(c, false, user => new GetFileResponse { File = Describe(StoredName(r.Filename)) }));
             host.Map<DeleteFileRequest>(HttpMethods.Delete, (r, c) => Locked(c, true, user =>
@@ -230,6 +230,10 @@ namespace Units
                     if (c.Http.Request.Headers["Content-MD5"].ToString() != BitConverter.ToString(MD5.HashData(part)))
                     {
                         throw new UnitError(400, "The part's checksum does not match its Content-MD5.");
+                    }
+                    if ((ulong)part.Length > Free())
+                    {
+                        throw new UnitError(507, "Not enough space in local storage.");
                     }
                     upload.Parts[int.Parse(v["Part"])] = part;
                     return new PutNewUploadPartResponse { Result = new Result(ResultValue.Success, "PutNewUploadPart") };
@@ -325,6 +329,9 @@ namespace Units
             IsComplete = true,
         };
 
+        /// <summary>The room left in local storage: parts of files and of uploads take it.</summary>
+        private ulong Free() => Capacity - (ulong)storedFiles.Values.Concat(uploads.Values.Select(u => u.Parts.Values.ToList())).Sum(p => p.Sum(b => (long)b.Length));
+
         private void Log(string line) => log.Add($"{DateTime.UtcNow:O} {line}");
 
         /// <summary>The context parts newer than the marks the caller has, with the unit's marks.</summary>
@@ -338,7 +345,7 @@ namespace Units
                     GenericInformation = new GenericInformation { EthernetInterface1 = new EthernetInterfaceInformation { OperationalStatus = OperationalStatus.Up, Ipv4Address = address.ToString() } },
                 },
                 Settings = settings,
-                Statistics = new Statistics { UtcTime = clock, FreeBytesOnDisk = Capacity - (ulong)storedFiles.Values.Sum(p => p.Sum(b => (long)b.Length)) },
+                Statistics = new Statistics { UtcTime = clock, FreeBytesOnDisk = Free() },
             };
             return cache.UpdateFromAndFillResponse(source, callerMarks ?? new MarkMap());
         }
