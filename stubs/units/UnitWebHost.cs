@@ -217,7 +217,8 @@ namespace Units
         }
 
         /// <summary>The program (or test) that holds the unit stops it; the host takes no signals.</summary>
-        private sealed class ProgramLifetime : IHostLifetime
+        /// <summary>Started and stopped by its owner, not by Ctrl+C (the program's own handler stops it).</summary>
+        internal sealed class ProgramLifetime : IHostLifetime
         {
             public Task WaitForStartAsync(CancellationToken cancellationToken) => Task.CompletedTask;
 
@@ -225,7 +226,7 @@ namespace Units
         }
 
         /// <summary>A self-signed certificate (subject = issuer) for the unit's address.</summary>
-        private static X509Certificate2 CreateCertificate(IPAddress address)
+        internal static X509Certificate2 CreateCertificate(IPAddress address)
         {
             using var key = RSA.Create(2048);
             var request = new CertificateRequest($"CN={address}", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);

@@ -87,24 +87,16 @@ namespace Units
         /// Runs the stand-in on 127.0.0.5 when the command line gives --updater-user and
         /// --updater-password, until stopped.
         /// </summary>
-        public static async Task RunAsync(string[] args, CancellationToken stop)
+        public static Task RunAsync(string[] args, CancellationToken stop)
         {
-            string user = Option(args, "--updater-user"), password = Option(args, "--updater-password");
+            string user = UnitArgs.Value(args, "updater-user"), password = UnitArgs.Value(args, "updater-password");
             if (user == null || password == null)
             {
                 Console.WriteLine("Updater service not started: give --updater-user NAME --updater-password PASSWORD");
-                return;
+                return Task.CompletedTask;
             }
-            await using UpdaterService service = new UpdaterService(IPAddress.Parse("127.0.0.5"), user, password);
-            await service.StartAsync();
-            Console.WriteLine("Updater service on https://127.0.0.5/ and ftp://127.0.0.5/ (user " + user + ")");
-            await Task.Delay(Timeout.Infinite, stop).ContinueWith(_ => { });
-        }
-
-        private static string Option(string[] args, string name)
-        {
-            int index = Array.IndexOf(args, name);
-            return index >= 0 && index + 1 < args.Length ? args[index + 1] : null;
+            UpdaterService service = new UpdaterService(IPAddress.Parse("127.0.0.5"), user, password);
+            return UnitArgs.RunAsync("Updater service on https://127.0.0.5/ and ftp://127.0.0.5/ (user " + user + ")", service.StartAsync, service, stop);
         }
 
         public async Task StartAsync()
@@ -114,8 +106,8 @@ namespace Units
             WebApplicationBuilder builder = WebApplication.CreateSlimBuilder();
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
             // Started and stopped by its owner, not by Ctrl+C (the program's own handler stops it).
-            builder.Services.AddSingleton<IHostLifetime, OwnerLifetime>();
-            X509Certificate2 certificate = CreateCertificate();
+            builder.Services.AddSingleton<IHostLifetime, UnitWebHost.ProgramLifetime>();
+            X509Certificate2 certificate = UnitWebHost.CreateCertificate(address);
             builder.WebHost.ConfigureKestrel(options =>
             {
                 options.Limits.MaxRequestBodySize = null;
@@ -404,30 +396,8 @@ namespace Units
             }
         }
 
-        private sealed class OwnerLifetime : IHostLifetime
-        {
-            public Task WaitForStartAsync(CancellationToken cancellationToken) => Task.CompletedTask;
-
-            public Task StopAsync(CancellationToken cancellationToken) => Task.CompletedTask;
-        }
-
         private static long Size(string path) => File.Exists(path) ? new FileInfo(path).Length : 0;
 
         private string Now() => (DateTime.Now + timeOffset).ToString("yyyy-MM-dd HH:mm:ss");
-
-        private X509Certificate2 CreateCertificate()
-        {
-            using (RSA rsa = RSA.Create(2048))
-            {
-                CertificateRequest request = new CertificateRequest("CN=" + address + ", O=Updater stand-in", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-                SubjectAlternativeNameBuilder alternativeNames = new SubjectAlternativeNameBuilder();
-                alternativeNames.AddIpAddress(address);
-                request.CertificateExtensions.Add(alternativeNames.Build());
-                using (X509Certificate2 certificate = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1)))
-                {
-                    return X509CertificateLoader.LoadPkcs12(certificate.Export(X509ContentType.Pfx), null);
-                }
-            }
-        }
     }
 }
