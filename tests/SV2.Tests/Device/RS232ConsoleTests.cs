@@ -53,7 +53,7 @@ namespace SV2.Tests.Device
             {
                 Thread.Sleep(50);
             }
-            serialPort = Program.OpenSerialPort(new[] { "--serial", link });
+            serialPort = Program.OpenSerialPort(link);
             console = controller.StartRS232Thread(consoleStop.Token, serialPort);
         }
 

@@ -40,6 +40,7 @@ namespace SV2.Device
             settings.TryGetValue("rest-address", out var restAddresses);
             settings.TryGetValue("user", out var userName);
             settings.TryGetValue("password", out var password);
+            settings.TryGetValue("serial", out var serialPortName);
 
             using var stopRequested = new ManualResetEventSlim(false);
             Console.CancelKeyPress += (sender, e) =>
@@ -65,7 +66,7 @@ namespace SV2.Device
                     lowLevelFrontEnd.StartEventsMonitoring();
                     LogDeviceInformation(lowLevelFrontEnd);
                     var (pipeline, result) = ApplyDefaultPipeline(lowLevelFrontEnd, pipelineController);
-                    using var serialPort = OpenSerialPort(args);
+                    using var serialPort = OpenSerialPort(serialPortName);
                     using var consoleStop = new CancellationTokenSource();
                     var console = serialPort == null ? null : pipelineController.StartRS232Thread(consoleStop.Token, serialPort);
                     using var remoteDevice = CreateRemoteDevice(lowLevelFrontEnd, pipelineController, pipeline, result);
@@ -166,14 +167,13 @@ namespace SV2.Device
         /// unit's RS232 settings default to (115200 baud, 8N1, no flow control); null when no port
         /// is named.
         /// </summary>
-        internal static SerialPort OpenSerialPort(string[] args)
+        internal static SerialPort OpenSerialPort(string portName)
         {
-            int index = Array.IndexOf(args, "--serial");
-            if (index < 0 || index + 1 >= args.Length)
+            if (portName == null)
             {
                 return null;
             }
-            var serialPort = new SerialPort(args[index + 1], 115200, Parity.None, 8, StopBits.One) { Handshake = Handshake.None };
+            var serialPort = new SerialPort(portName, 115200, Parity.None, 8, StopBits.One) { Handshake = Handshake.None };
             serialPort.Open();
             Log.Info($"RS232 console on {serialPort.PortName}");
             return serialPort;
