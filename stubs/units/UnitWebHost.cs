@@ -217,7 +217,6 @@ namespace Units
         }
 
         /// <summary>The program (or test) that holds the unit stops it; the host takes no signals.</summary>
-        /// <summary>Started and stopped by its owner, not by Ctrl+C (the program's own handler stops it).</summary>
         internal sealed class ProgramLifetime : IHostLifetime
         {
             public Task WaitForStartAsync(CancellationToken cancellationToken) => Task.CompletedTask;
