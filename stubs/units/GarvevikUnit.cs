@@ -1,5 +1,6 @@
 // Stand-in (README, "Stand-ins"): a Garvevik decoder unit, outside the tree. HTTPS on its address,
-// port 443, answering GarvevikController's and the Garvevik context retriever's routes in protobuf
+// port 443, and the same routes over plain HTTP on port 80 (where a range scan's first contact
+// comes), answering GarvevikController's and the Garvevik context retriever's routes in protobuf
 // from the state it keeps (the admin password, settings, clock, marks, the failsafe file), the
 // first-contact info request, and an FTP server on port 21 (UnitFtpServer, anonymous, a
 // temporary folder) into which an upload session's files go before the session ends.
@@ -34,7 +35,7 @@ namespace Units
             this.urn = urn;
             this.password = password;
             settings = DefaultSettings();
-            host = new UnitWebHost(address, 443);
+            host = new UnitWebHost(address, 443, plainPort: 80);
             MapRoutes();
         }
 
@@ -50,7 +51,7 @@ namespace Units
                 return Task.CompletedTask;
             }
             var unit = new GarvevikUnit(IPAddress.Parse("127.0.0.3"), SV2Client.UnitURN.Garvevik1, password);
-            return UnitArgs.RunAsync($"Garvevik {unit.Uuid} at https://127.0.0.3/ and ftp://127.0.0.3/", unit.StartAsync, unit, stop);
+            return UnitArgs.RunAsync($"Garvevik {unit.Uuid} at https://127.0.0.3/, http://127.0.0.3/ and ftp://127.0.0.3/", unit.StartAsync, unit, stop);
         }
 
         public async Task StartAsync()

@@ -1,8 +1,9 @@
 // Stand-in part (README, "Stand-ins"): the HTTPS service of a unit stand-in, on Kestrel with a
-// self-signed certificate made at start. It answers request DTOs as the units' services do: a DTO
-// is matched by the [Route] of its type (or /json/reply/{Name}, /x-protobuf/reply/{Name}), filled
-// from the body (JSON or protobuf), the path and the query string, and its answer goes back in the
-// format the client asks for. A refusal is a UnitError, sent as an HTTP error with a ResponseStatus.
+// self-signed certificate made at start (and, where asked, over plain HTTP on a port of its own).
+// It answers request DTOs as the units' services do: a DTO is matched by the [Route] of its type
+// (or /json/reply/{Name}, /x-protobuf/reply/{Name}), filled from the body (JSON or protobuf), the
+// path and the query string, and its answer goes back in the format the client asks for. A
+// refusal is a UnitError, sent as an HTTP error with a ResponseStatus.
 using System.Collections;
 using System.ComponentModel;
 using System.Net;
@@ -48,12 +49,15 @@ namespace Units
         private readonly List<(string Verb, Type Dto, RouteTemplate Route, Func<object, UnitCall, Task<object>> Handler)> routes = new();
         private readonly IPAddress address;
         private readonly int port;
+        private readonly int? plainPort;
         private WebApplication app;
 
-        public UnitWebHost(IPAddress address, int port)
+        /// <summary>HTTPS on port; with plainPort, the same routes over plain HTTP there too.</summary>
+        public UnitWebHost(IPAddress address, int port, int? plainPort = null)
         {
             this.address = address;
             this.port = port;
+            this.plainPort = plainPort;
         }
 
         /// <summary>Answers TRequest on its routes for the verb; the handler's result is the body.</summary>
@@ -85,7 +89,14 @@ namespace Units
             builder.Logging.ClearProviders();
             builder.Services.AddSingleton<IHostLifetime, ProgramLifetime>();
             var certificate = CreateCertificate(address);
-            builder.WebHost.ConfigureKestrel(options => options.Listen(address, port, listen => listen.UseHttps(certificate)));
+            builder.WebHost.ConfigureKestrel(options =>
+            {
+                options.Listen(address, port, listen => listen.UseHttps(certificate));
+                if (plainPort is int plain)
+                {
+                    options.Listen(address, plain);
+                }
+            });
             app = builder.Build();
             app.Run(HandleAsync);
             await app.StartAsync();
