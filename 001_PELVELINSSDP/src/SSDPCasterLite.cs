@@ -219,6 +219,7 @@ namespace PELVELIN.SSDP
                 {
                     var nicIdx = nic.GetIPProperties().GetIPv6Properties().Index;
                     sendClient.JoinMulticastGroup(nicIdx, baseIP);
+                    sendClient.Client.SetSocketOption(SocketOptionLevel.IPv6, SocketOptionName.MulticastInterface, nicIdx);
                 }
                 else
                 {
@@ -456,6 +457,10 @@ namespace PELVELIN.SSDP
 
         private void SendMSearch(Client client)
         {
+            if (client.SendClient == null)
+            {
+                return;
+            }
             foreach (var urn in urns)
             {
                 string body = MakeMSearchBody(client, port, urn);
@@ -478,7 +483,14 @@ namespace PELVELIN.SSDP
                         remoteEP = new IPEndPoint(client.BaseRemoteEP.Address, 0);
                         // The receive is re-armed inside the lock, before parsing, so the next
                         // datagram can arrive while this one is processed.
-                        recvBytes = (byte[])client.ReceiveClient.EndReceive(ar, ref remoteEP).Clone();
+                        try
+                        {
+                            recvBytes = (byte[])client.ReceiveClient.EndReceive(ar, ref remoteEP).Clone();
+                        }
+                        catch (SocketException)
+                        {
+                            recvBytes = null;
+                        }
                         if (client?.ReceiveClient?.Client != null)
                         {
                             client.ReceiveClient.BeginReceive(ReceiveAsyncCb, client);
