@@ -755,8 +755,8 @@ namespace EdidParser
                 }
                 else if (uiSvdCode >= 0xC1 && uiSvdCode <= 0xFD)
                 {
-                    uiVicFounded = (uiSvdCode & 0x7F);
-                    bNativeFlagFounded = true;
+                    uiVicFounded = uiSvdCode;
+                    bNativeFlagFounded = false;
 
                     bFound = true;
                 }
