@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace EdidParser
 {
@@ -24,12 +25,12 @@ namespace EdidParser
 
         public static bool operator ==(Edid first, Edid second)
         {
-            return first.edidData == second.edidData;
+            return ReferenceEquals(first, second) || (!ReferenceEquals(first, null) && first.Equals(second));
         }
 
         public static bool operator !=(Edid first, Edid second)
         {
-            return first.edidData != second.edidData;
+            return !(first == second);
         }
 
         public override bool Equals(Object? obj)
@@ -42,7 +43,7 @@ namespace EdidParser
 
             Edid? other = obj as Edid;
 
-            return this.edidData == other.edidData;
+            return this.edidData == other.edidData || (this.edidData != null && other.edidData != null && this.edidData.SequenceEqual(other.edidData));
         }
 
         public override int GetHashCode()
