@@ -836,7 +836,6 @@ namespace EdidParser
         public bool GetExtraStdTiming(uint uiIndex, VidParamTiming roVidParam)
         {
             uint uiTmpIndex;
-            SStandardTiming? oStandardTiming;
 
             // Each extra-standard-timing descriptor holds 6 entries. So uiIndex / 6 picks the
             // descriptor and uiIndex % 6 picks the entry; for example, index 8 gives descriptor 1,
@@ -855,8 +854,9 @@ namespace EdidParser
                 return false;
             }
 
-            oStandardTiming = m_oEdidData.ucDetailedTiming.SubArray((int)offset, Marshal.SizeOf<SStandardTiming>()).ByteArrayToStructure<SStandardTiming>();
-            return GetStandardTiming(ref oStandardTiming.Value.aoStandard[uiTmpIndex], roVidParam);
+            var aoStandard = ByteArrayToStandardArray(m_oEdidData.ucDetailedTiming.SubArray((int)offset + Marshal.SizeOf<DetailedDescHeader>(), SStandard.STANDARD_DESCRIPTOR_SIZE * DetailedDescriptorExtraStdTimingMaxNumber));
+            var oStandard = aoStandard[uiTmpIndex];
+            return GetStandardTiming(ref oStandard, roVidParam);
         }
 
         private bool GetStandardTiming(ref SStandard? poStandard, VidParamTiming poVidParam)
