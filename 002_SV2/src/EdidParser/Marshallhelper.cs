@@ -23,8 +23,10 @@ namespace EdidParser
         public static T[] ByteArrayToStructureArray<T>(byte[] bytes) where T : struct
         {
             GCHandle handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
-            // typeof(T[]) is an array type, not a blittable struct layout.
-            T[] stuff = (T[])Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(T[]));
+            int size = Marshal.SizeOf(typeof(T));
+            T[] stuff = new T[bytes.Length / size];
+            for (int i = 0; i < stuff.Length; i++)
+                stuff[i] = (T)Marshal.PtrToStructure(IntPtr.Add(handle.AddrOfPinnedObject(), i * size), typeof(T));
             handle.Free();
             return stuff;
         }
@@ -35,9 +37,9 @@ namespace EdidParser
             byte[] bytes = new byte[size];
 
             IntPtr ptr = Marshal.AllocHGlobal(size);
-            // Passing true frees any old content at ptr first. That memory comes fresh from
+            // Passing false skips freeing old content at ptr, as that memory comes fresh from
             // AllocHGlobal here.
-            Marshal.StructureToPtr(tObj, ptr, true);
+            Marshal.StructureToPtr(tObj, ptr, false);
             Marshal.Copy(ptr, bytes, 0, size);
             Marshal.FreeHGlobal(ptr);
 
