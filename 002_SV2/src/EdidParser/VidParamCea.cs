@@ -194,8 +194,8 @@ namespace EdidParser
             new SCeaVidParam(1002,   720,     480,        59,      27000,16,    62,  60,  9,    6,   30,                              0), /* Instance 1 */
             new SCeaVidParam(1004,  1280,     720,        59,      74175,110,   40, 220,  5,    5,   20,   VidParamTiming.AttrHSyncPos | VidParamTiming.AttrVSyncPos), /* Instance 1 */
             new SCeaVidParam(1005,  1920,    1080,        29,      74175,88,    44, 148,  2,    5,   15,   VidParamTiming.AttrInterlaced | VidParamTiming.AttrHSyncPos | VidParamTiming.AttrVSyncPos), /* Instance 1 */
-            new SCeaVidParam(1014,  1440,     480,        59,      53946,32,   124, 120,  9,    6,   30,                              0), /* Instance 1 */
-            new SCeaVidParam(1015,  1440,     480,        59,      53946,32,   124, 120,  9,    6,   30,                              0), /* Instance 1 */
+            new SCeaVidParam(1014,  1440,     480,        59,      54000,32,   124, 120,  9,    6,   30,                              0), /* Instance 1 */
+            new SCeaVidParam(1015,  1440,     480,        59,      54000,32,   124, 120,  9,    6,   30,                              0), /* Instance 1 */
             new SCeaVidParam(1016,  1920,    1080,        59,     148351,88,    44, 148,  4,    5,   36,   VidParamTiming.AttrHSyncPos | VidParamTiming.AttrVSyncPos), /* Instance 1 */
             new SCeaVidParam(1032,  1920,    1080,        23,      74175,638,    44, 148,  4,    5,   36,   VidParamTiming.AttrHSyncPos | VidParamTiming.AttrVSyncPos), /* Instance 1 */
             new SCeaVidParam(1034,  1920,    1080,        29,      74175,88,    44, 148,  4,    5,   36,   VidParamTiming.AttrHSyncPos | VidParamTiming.AttrVSyncPos), /* Instance 1 */
