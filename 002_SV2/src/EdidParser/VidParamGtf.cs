@@ -137,8 +137,7 @@ namespace EdidParser
             uint uiVActiveAndFrontPorch = uiTotalVLines - uiVSyncBPorchInLines;
             uint uiVActiveFrontPorchAndSync = uiTotalVLines - uiVerticalBackPorch;
 
-            // Both branches set the result to true, so parameters are always written whatever this
-            // check gives.
+            // Parameters are written only when this consistency check passes.
             if ((uiHActiveAndFrontPorch < uiHActiveFrontPorchAndSync) &&
                 (uiVActiveAndFrontPorch < uiVActiveFrontPorchAndSync) &&
                 (uiHActiveAndFrontPorch >= uiHActive) &&
@@ -148,7 +147,7 @@ namespace EdidParser
             }
             else
             {
-                bResult = true;
+                bResult = false;
             }
 
             if (bResult == true && poVidParam != null)
