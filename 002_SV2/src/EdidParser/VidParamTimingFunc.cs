@@ -1,4 +1,5 @@
 using System;
+using SV2.Device.Core;
 
 namespace EdidParser
 {
@@ -19,10 +20,8 @@ namespace EdidParser
             UInt32 uiVActive = roVidParam.GetVerticalActive();
             UInt32 uiVRateHz = roVidParam.GetVerticalRateInHz();
 
-            // poVidParam stays null here and is passed by value, so the lookups cannot fill it;
-            // roVidParam == poVidParam is false for a non-null roVidParam and no branch below sets
-            // a family.
-            VidParamTiming? poVidParam = null;
+            // poVidParam is filled by each lookup below and then compared with roVidParam.
+            VidParamTiming? poVidParam = new VidParamTimingGeneric();
             bool bFoundIt = true;
 
             //DMT and DMT_RB
