@@ -182,12 +182,12 @@ namespace SV2.Device.Interface
                     var videoCapture = xmslPreviewData.VideoCaptures[i];
                     // Placement follows the capture's port index, not the loop position, so a port
                     // keeps its tile even if captures are listed out of order. The draw location
-                    // is still keyed by the loop index i.
+                    // is keyed by the same port index.
                     int row = (int)videoCapture.Parameters.m_uiPortIndex / localPreviewNumCol;
                     int col = (int)videoCapture.Parameters.m_uiPortIndex % localPreviewNumCol;
                     int compositorWidth = (int)xmslPreviewData.Compositor.Parameters.m_oFrameSize.m_uiWidth / localPreviewNumCol;
                     int compositorHeight = (int)xmslPreviewData.Compositor.Parameters.m_oFrameSize.m_uiHeight / localPreviewNumRow;
-                    drawLocationsByInputPortIndex[i] = new InputDrawLocation
+                    drawLocationsByInputPortIndex[(int)videoCapture.Parameters.m_uiPortIndex] = new InputDrawLocation
                     {
                         VideoBounds = new Rectangle
                         {
