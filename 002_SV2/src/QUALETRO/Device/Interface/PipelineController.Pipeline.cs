@@ -201,6 +201,11 @@ internal partial class PipelineController
                                 // only skips this pass and the loop continues.
                                 Log.Debug("[PipelineController/RecordingScheduler](EXCEPTION) Recorders collection changed.", e);
                             }
+                            catch (Exception e) when (!(e is OperationCanceledException))
+                            {
+                                // Any other failure during the pass is logged and the loop continues.
+                                Log.Debug("[PipelineController/SrtUnicast monitoring](EXCEPTION) Monitoring pass failed.", e);
+                            }
                         }
                     }
 
