@@ -767,7 +767,7 @@ namespace SV2.Device.Interface
                 MulticastTimeToLive = (int)other.m_uiMcastTTL,
                 NetworkInterface = nif,
                 PathSuffix = other.m_szLongPath,
-                Protocol = Types.StreamingProtocol.RTP,
+                Protocol = Types.StreamingProtocol.RTSP,
                 RTSPPort = (int)other.m_uiRtspPort,
                 UseAuthentication = other.m_bEnableAuthentication,
                 IsNetworkInterfaceIPv6 = other.m_bUseIPv6
