@@ -410,7 +410,9 @@ namespace SV2.Device.Interface
                         // When width and height match, the frame rates are compared by integer
                         // quotient, so 30000/1001 counts as 29 and 30/1 as 30. Rates that truncate
                         // to the same integer are neither less nor greater. A zero denominator
-                        // here makes the uint division throw DivideByZeroException.
+                        // here is ordered as the frame rate operators order it.
+                        if (value1.m_oFrameRate.m_uiDenominator == 0 || value2.m_oFrameRate.m_uiDenominator == 0)
+                            return value1.m_oFrameRate < value2.m_oFrameRate;
                         return (value1.m_oFrameRate.m_uiNumerator / value1.m_oFrameRate.m_uiDenominator) <
                             (value2.m_oFrameRate.m_uiNumerator / value2.m_oFrameRate.m_uiDenominator);
                     }
@@ -431,6 +433,8 @@ namespace SV2.Device.Interface
                 {
                     if (value1.m_oFrameSize.m_uiHeight == value2.m_oFrameSize.m_uiHeight)
                     {
+                        if (value1.m_oFrameRate.m_uiDenominator == 0 || value2.m_oFrameRate.m_uiDenominator == 0)
+                            return value1.m_oFrameRate > value2.m_oFrameRate;
                         return (value1.m_oFrameRate.m_uiNumerator / value1.m_oFrameRate.m_uiDenominator) >
                             (value2.m_oFrameRate.m_uiNumerator / value2.m_oFrameRate.m_uiDenominator);
                     }
