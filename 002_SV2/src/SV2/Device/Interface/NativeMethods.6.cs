@@ -863,8 +863,8 @@ namespace SV2.Device.Interface {
                 hashcode = ((hashcode << 2) | (hashcode >> (32 - 2))) + m_bIsReady.GetHashCode();
                 // These lines call GetHashCode on the URL and SDP strings, while Equals compares
                 // those strings by content.
-                hashcode = ((hashcode << 2) | (hashcode >> (32 - 2))) + m_szUrl.GetHashCode();
-                hashcode = ((hashcode << 2) | (hashcode >> (32 - 2))) + m_szSdp.GetHashCode();
+                hashcode = ((hashcode << 2) | (hashcode >> (32 - 2))) + (m_szUrl == null ? 0 : m_szUrl.GetHashCode());
+                hashcode = ((hashcode << 2) | (hashcode >> (32 - 2))) + (m_szSdp == null ? 0 : m_szSdp.GetHashCode());
 
                 return hashcode;
             }
