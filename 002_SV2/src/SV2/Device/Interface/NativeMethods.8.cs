@@ -392,6 +392,7 @@ namespace SV2.Device.Interface
                 return (m_uiMinVolume == audioVolumeInfo.m_uiMinVolume) &&
                        (m_uiMaxVolume == audioVolumeInfo.m_uiMaxVolume) &&
                        (m_uiCurVolume == audioVolumeInfo.m_uiCurVolume) &&
+                       (m_bMuted == audioVolumeInfo.m_bMuted) &&
                        (m_iMinVolumeGainDb == audioVolumeInfo.m_iMinVolumeGainDb) &&
                        (m_iMaxVolumeGainDb == audioVolumeInfo.m_iMaxVolumeGainDb) &&
                        (m_iCurVolumeGainDb == audioVolumeInfo.m_iCurVolumeGainDb);
