@@ -113,13 +113,13 @@ namespace SV2.Device.Interface
                                             // Without an audio signal, the stream still carries
                                             // audio only when the capture substitutes fail-safe
                                             // audio.
-                                            storedAudioExpectation = audioCapture.Settings.FailSafeAudioEnabled;
+                                            storedAudioExpectation = storedAudioExpectation || audioCapture.Settings.FailSafeAudioEnabled;
                                         }
-                                        // A microphone capture's fail-safe flag takes precedence
-                                        // if both casts ever succeed, since it is assigned last.
+                                        // A microphone capture's fail-safe flag also counts
+                                        // if both casts ever succeed.
                                         if (microphoneCapture != null)
                                         {
-                                            storedAudioExpectation = microphoneCapture.Settings.FailSafeMicInput;
+                                            storedAudioExpectation = storedAudioExpectation || microphoneCapture.Settings.FailSafeMicInput;
                                         }
                                         Log.Info($"AudioCapture fail safe provide audio = {storedAudioExpectation}");
                                     }
