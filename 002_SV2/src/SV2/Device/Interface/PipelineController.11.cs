@@ -272,8 +272,8 @@ internal partial class PipelineController
         {
             bool flag = false;
             // The index is searched again on every pass because RemoveAt shifts the list. On a
-            // failed disconnect the record is not removed, so the same index comes back on the
-            // next search and the loop does not end while the native call keeps failing.
+            // failed disconnect the record is removed as well, so each connection is handled once
+            // and the loop ends.
             for (int num = xmslConnections.FindIndex((XConnectionData c) => c.DestinationHandle == terminalXMSLModuleData.Handle); num != -1; num = xmslConnections.FindIndex((XConnectionData c) => c.DestinationHandle == terminalXMSLModuleData.Handle))
             {
                 flag = true;
@@ -293,6 +293,7 @@ internal partial class PipelineController
                 string text2 = $"Xmsl_DisconnectModule() of {((inModule is Recorder) ? "FileWriter" : "NetServer")} {xConnectionData.DestinationHandle} from upstream module {xConnectionData.SourceHandle} failed with return code {lowLevelReturnCode}";
                 Log.Error(text2);
                 result = new LowLevelResult(lowLevelReturnCode, "DisconnectStreamerOrRecorder", text2);
+                xmslConnections.RemoveAt(num);
             }
 
             // A known module with no connections is treated as stopped and reported as -1, not as
