@@ -582,6 +582,21 @@ namespace SV2.Device.Interface
                 }
                 else
                 {
+                    // A running preview audio capture on this port is stopped when the user action
+                    // is Stop, since no module is created for the input here.
+                    if (savedInputUserAction == UserAction.Stop &&
+                        xmslPreviewData?.AudioCapture?.Handle > 0 &&
+                        xmslPreviewData.AudioCapture.IsStarted &&
+                        (int)xmslPreviewData.AudioCapture.Parameters.m_uiPortIndex == portIndex)
+                    {
+                        var returnCode = NativeMethods.Xmsl_StopSource(xmslPreviewData.AudioCapture.Handle);
+                        xmslPreviewData.AudioCapture.IsStarted = false;
+                        if (returnCode != LowLevelReturnCode.Success)
+                        {
+                            Log.Error($"Xmsl_StopSource of audio capture {xmslPreviewData.AudioCapture.Handle}, " +
+                                $"not visible from the public pipeline, failed with return code {returnCode}");
+                        }
+                    }
                     xmslRetVal = LowLevelReturnCode.InvalidModuleState;
                 }
             }
