@@ -552,6 +552,11 @@ namespace SV2.Device.Interface
                     // this step instead of blocking pipeline construction.
                     if (!DriveUtils.GetDriveInfo(filePath, out DriveUtils.DriveInformation driveInfo, DriveUtils.GetDriveInfoDefaultTimeout))
                     {
+                        if (networkShareToken != int.MinValue)
+                        {
+                            this.recoderIdsNetworkShareToken.Remove(recorderModule.ModuleID);
+                            this.recorderNetworkShare.Unmount(networkShareToken);
+                        }
                         return new LowLevelResult(LowLevelReturnCode.ParameterError, nameof(CreateThisXMSLRecorderModule), "Unable to retrieve drive information from path " + filePath);
                     }
                     else // min amount of storage space to start recording
@@ -562,6 +567,11 @@ namespace SV2.Device.Interface
                         if (driveInfo.AvailableFreeSpace < 18750000L)
                         {
                             LCDController.ForceTextToLCD(this.lowLevelFrontEnd.SessionHandle, "Error on recorder", "Disk full");
+                            if (networkShareToken != int.MinValue)
+                            {
+                                this.recoderIdsNetworkShareToken.Remove(recorderModule.ModuleID);
+                                this.recorderNetworkShare.Unmount(networkShareToken);
+                            }
                             return new LowLevelResult(LowLevelReturnCode.NoMemory, nameof(CreateThisXMSLRecorderModule), $"Xmsl_CreateModule() not called because the storage does not have enough space to record.");
                         }
                     }
@@ -588,7 +598,7 @@ namespace SV2.Device.Interface
                     {
                         var msg = $"Xmsl_CreateModule() failed to create file writer module with return code {ret} using parameters [{fileWriter}]";
                         Log.Debug(msg, nameof(CreateThisXMSLRecorderModule));
-                        // The share mounted for this recorder is released only when native
+                        // The share mounted for this recorder is released here when native
                         // creation fails; on success the token stays in
                         // recoderIdsNetworkShareToken for later cleanup.
                         if (networkShareToken != int.MinValue)
