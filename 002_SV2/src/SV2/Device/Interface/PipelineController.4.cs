@@ -450,7 +450,7 @@ namespace SV2.Device.Interface
 							frameRate = avProcessorModule.Settings.FrameRate;
 							foundFrameRate = true;
 						}
-						else if (qualifyingProcessors == 1)
+						else if (qualifyingProcessors == 1 && avProcessorModule.Ins.Any(m => m is VideoProcessorSource))
 						{
 							var videoProcessorSource = avProcessorModule.Ins.Where(m => m is VideoProcessorSource).FirstOrDefault() as VideoProcessorSource;
 							if (videoProcessorSource.In != null)
