@@ -530,7 +530,7 @@ namespace SV2.Device.Interface
 									{
 										string ip = unitIPAddress.GetUnitAddress(hlsStreamer.Settings.NetworkInterface, hlsStreamer.Settings.IsNetworkInterfaceIPv6);
 										TryResolveStreamSourceHostname(encoderOut, ref ip);
-										inputInfo.StreamDescriptions.Add("http://" + ip + ":live/" + hlsStreamer.Settings.HlsMaster + ".html");
+										inputInfo.StreamDescriptions.Add("http://" + ip + "/live/" + hlsStreamer.Settings.HlsMaster + ".html");
 									}
 								}
 								else if (encoderOut is Streamer<RTSPSettings> rtspStreamer && rtspStreamer.Settings.UserAction == UserAction.Start)
