@@ -458,6 +458,7 @@ namespace SV2.Device.Interface
                catch (Exception ex)
                {
                   Console.WriteLine(ex.ToString());
+                  cancelToken.WaitHandle.WaitOne(100);
                }
             }
          });
