@@ -10,7 +10,7 @@ namespace SV2.Device.Interface
     {
         /// <summary>
         /// Stops fail-safe drawing for each fail-safe-enabled AVProcessor in the current pipeline
-        /// unless a downstream streamer or recorder is still active.
+        /// that has an active upstream capture, unless a downstream streamer or recorder is still active.
         /// </summary>
         private void StopAVProcessorFailsafeWhenCaptureAvailable(Pipeline currentFunctionalPipeline)
         {
@@ -29,6 +29,10 @@ namespace SV2.Device.Interface
                     var upstreamEnabledModules = new List<IModule>();
                     var upStreamEnabledCaptures = new List<VideoCapture>();
                     GetUpstreamEnabledCaptures(processor, upstreamEnabledModules, upStreamEnabledCaptures);
+
+                    // drawing continues while no upstream capture is active
+                    if (upStreamActiveCaptures.Count == 0)
+                        continue;
 
                     // drawing continues while a downstream streamer or recorder is active
                     if (IsDownstreamAnyStreamerOrRecorderActive(processor))
