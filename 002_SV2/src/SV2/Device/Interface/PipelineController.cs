@@ -177,7 +177,7 @@ namespace SV2.Device.Interface
                                 Log.Info(errMsg);
                                 listOfResults.Add(Result.Success(nameof(ConnectPipelineFollowingReference), errMsg));
                             }
-                            else if (!Pipeline.IsAStreamerModule(referenceOutModule))
+                            else if (!Pipeline.IsAStreamerModule(referenceOutModule.Out))
                             {
                                 string errMsg = $"{referenceOutModule.Out.GetType().Name} #{referenceOutModule.Out.ModuleID} is not present in the pipeline to modify but present at output of referenced module {referenceOutModule.ModuleID} - unable to edit connections!";
                                 Log.Error(errMsg);
@@ -206,7 +206,7 @@ namespace SV2.Device.Interface
                                         // A missing streamer output is tolerated, except that a
                                         // missing Recorder is still reported as an error unless
                                         // recording is disabled.
-                                        bool isStreamerException = Pipeline.IsAStreamerModule(referenceOut) && (!(referenceOut is Recorder) || !disableRecording);
+                                        bool isStreamerException = Pipeline.IsAStreamerModule(referenceOut) || (referenceOut is Recorder && disableRecording);
                                         // A missing AudioCapture output is tolerated only while
                                         // audio is disabled on the device.
                                         bool isAudioException = (referenceOut is AudioCapture && !isAudioEnabledOnDevice);//we are not going to throw error when we try to connect a non-existent audio in solo Mode
@@ -233,7 +233,7 @@ namespace SV2.Device.Interface
                     // Same tolerance rule as for missing outputs: absent streamers (other than a
                     // Recorder while recording is enabled) and absent audio captures while audio
                     // is disabled produce no result entry.
-                    bool isStreamerException = Pipeline.IsAStreamerModule(referenceModule) && (!(referenceModule is Recorder) || !disableRecording);
+                    bool isStreamerException = Pipeline.IsAStreamerModule(referenceModule) || (referenceModule is Recorder && disableRecording);
                     bool isAudioException = (referenceModule is AudioCapture && !isAudioEnabledOnDevice);//we are not going to throw error when we try to connect a non-existent audio in solo Mode
 
                     if (!(isStreamerException || isAudioException))
