@@ -140,9 +140,6 @@ internal partial class PipelineController
 			string description;
 			if (returnCode == LowLevelReturnCode.XmslRc_Success)
 			{
-				// This link also sets the compositor's XWindow flag, even though it is the
-				// capture-to-compositor link.
-				xmslPreviewData.Compositor.IsConnectedToXWindow = true;
 				videoCaptureData.IsConnectedToCompositor = true;
 
 				description = $"Xmsl_ConnectModule of Local Preview video capture {videoCaptureData.Handle} port index {videoCaptureData.Parameters.m_uiPortIndex} " +
