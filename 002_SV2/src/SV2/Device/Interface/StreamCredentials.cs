@@ -10,7 +10,8 @@ namespace SV2.Device.Interface
 {
     /// <summary>
     /// Keeps one set of credentials per streaming destination key and persists the whole map to
-    /// CredentialsFile. UpdateCredentials, RetrieveCredentials, Remove and Save take syncLock.
+    /// CredentialsFile. UpdateCredentials, RetrieveCredentials, Remove, Cleanup and Save take
+    /// syncLock.
     /// </summary>
     public class StreamCredentials
     {
@@ -98,76 +99,79 @@ namespace SV2.Device.Interface
 
         public void Cleanup(List<IModule> activestreamerModules)
         {
-            // A null or empty module list means no destination is in use, so every stored
-            // credential is dropped.
-            if (activestreamerModules == null || activestreamerModules.Count == 0)
+            lock (syncLock)
             {
-                credentialsByServerLocation.Clear();   // None used - clear all
-                Save();
-            }
-            else
-            {
-                // Keys are collected first and removed after the loop, because removing from a
-                // Dictionary while enumerating it throws InvalidOperationException.
-                var forDeletion = new List<string>();
-                foreach (var credentialByServerLocation in credentialsByServerLocation)
+                // A null or empty module list means no destination is in use, so every stored
+                // credential is dropped.
+                if (activestreamerModules == null || activestreamerModules.Count == 0)
                 {
-                    var inUse = false;
-
-                    foreach (var module in activestreamerModules)
-                    {
-
-                        // What the key means depends on the protocol: the RTMP push location, the
-                        // RTSP path suffix, or the SRT base port as decimal text (port 9000
-                        // matches key "9000"). Modules of any other type never keep an entry
-                        // alive.
-                        if (module is Streamer<RTMPSettings>)
-                        {
-                            var rtmpDest = module as Streamer<RTMPSettings>;
-                            if (rtmpDest.Settings.PushLocation == credentialByServerLocation.Key)
-                            {
-                                inUse = true;
-                                break;
-                            }
-                        }
-                        else if (module is Streamer<RTSPSettings>)
-                        {
-                            var rtspDest = module as Streamer<RTSPSettings>;
-                            if (rtspDest.Settings.PathSuffix == credentialByServerLocation.Key)
-                            {
-                                inUse = true;
-                                break;
-                            }
-                        }
-                        else if (module is Streamer<SRTSettings>)
-                        {
-                            var srtDest = module as Streamer<SRTSettings>;
-                            if (srtDest.Settings.BasePort.ToString() == credentialByServerLocation.Key)
-                            {
-                                inUse = true;
-                                break;
-                            }
-                        }
-                    }
-
-                    if (!inUse)
-                    {
-                        forDeletion.Add(credentialByServerLocation.Key);
-                    }
-                }
-
-
-                foreach (var key in forDeletion)
-                {
-                    credentialsByServerLocation.Remove(key);
-                }
-
-                if (forDeletion.Count > 0)
-                {
-
+                    credentialsByServerLocation.Clear();   // None used - clear all
                     Save();
                 }
+                else
+                {
+                    // Keys are collected first and removed after the loop, because removing from a
+                    // Dictionary while enumerating it throws InvalidOperationException.
+                    var forDeletion = new List<string>();
+                    foreach (var credentialByServerLocation in credentialsByServerLocation)
+                    {
+                        var inUse = false;
 
+                        foreach (var module in activestreamerModules)
+                        {
+
+                            // What the key means depends on the protocol: the RTMP push location, the
+                            // RTSP path suffix, or the SRT base port as decimal text (port 9000
+                            // matches key "9000"). Modules of any other type never keep an entry
+                            // alive.
+                            if (module is Streamer<RTMPSettings>)
+                            {
+                                var rtmpDest = module as Streamer<RTMPSettings>;
+                                if (rtmpDest.Settings.PushLocation == credentialByServerLocation.Key)
+                                {
+                                    inUse = true;
+                                    break;
+                                }
+                            }
+                            else if (module is Streamer<RTSPSettings>)
+                            {
+                                var rtspDest = module as Streamer<RTSPSettings>;
+                                if (rtspDest.Settings.PathSuffix == credentialByServerLocation.Key)
+                                {
+                                    inUse = true;
+                                    break;
+                                }
+                            }
+                            else if (module is Streamer<SRTSettings>)
+                            {
+                                var srtDest = module as Streamer<SRTSettings>;
+                                if (srtDest.Settings.BasePort.ToString() == credentialByServerLocation.Key)
+                                {
+                                    inUse = true;
+                                    break;
+                                }
+                            }
+                        }
+
+                        if (!inUse)
+                        {
+                            forDeletion.Add(credentialByServerLocation.Key);
+                        }
+                    }
+
+
+                    foreach (var key in forDeletion)
+                    {
+                        credentialsByServerLocation.Remove(key);
+                    }
+
+                    if (forDeletion.Count > 0)
+                    {
+
+                        Save();
+                    }
+
+                }
             }
 
         }
