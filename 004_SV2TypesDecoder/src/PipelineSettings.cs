@@ -137,9 +137,9 @@ namespace SV2.Types.Decoder
                 builder.Add(DisplayMediaNamesOnScreen);
                 builder.Add(DisplayAudioIconOnScreen);
                 builder.Add(BackgroundColor);
-                // The whole Failsafe object is hashed, while Equals compares only its Uri. Keep
+                // Only the Failsafe Uri is hashed, matching what Equals compares. Keep
                 // these two in step if either one changes.
-                builder.Add(Failsafe);
+                builder.Add(Failsafe?.Uri);
                 return builder;
             }
             #endregion
