@@ -90,9 +90,7 @@ namespace SV2.Types.Decoder
             if (GetType() != other.GetType())
                 return false;
 
-            // Any two instances of the same exact type are equal, yet each has its own hash. This
-            // breaks the rule that equal objects hash alike, so instances used as dictionary or
-            // set keys will not match each other.
+            // Any two instances of the same exact type are equal, and they share the hash of that type.
             return true;
         }
 
@@ -101,9 +99,8 @@ namespace SV2.Types.Decoder
         /// </summary>
         public override int GetHashCode()
         {
-            // The value is fixed at construction and is not copied by DeepClone, so a clone gets a
-            // different hash.
-            return this.hash;
+            // Equal instances are those of the same exact type, so the hash follows the type.
+            return GetType().GetHashCode();
         }
         #endregion
 
