@@ -89,8 +89,8 @@ namespace SV2.Types.Decoder
             if (GetType() != other.GetType())
                 return false;
 
-            // Every instance of the exact same type is equal, but GetHashCode returns a different
-            // value per instance, so hashed lookups will not find an equal instance.
+            // Every instance of the exact same type is equal, and GetHashCode is derived from
+            // the type, so equal instances share a hash code.
             return true;
         }
 
@@ -99,7 +99,7 @@ namespace SV2.Types.Decoder
         /// </summary>
         public override int GetHashCode()
         {
-            return this.hash;
+            return GetType().GetHashCode();
         }
         #endregion
 
