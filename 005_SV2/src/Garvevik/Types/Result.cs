@@ -114,7 +114,7 @@ namespace Garvevik.Types
 
     public virtual object DeepClone()
     {
-      // InnerResult is not copied, so the clone has no cause chain.
+      // InnerResult is cloned as well, so the clone keeps the cause chain.
       return DeepClone(new Result(Value, Source));
     }
 
@@ -128,6 +128,7 @@ namespace Garvevik.Types
       obj.Value = Value;
       obj.Details = Details;
       obj.Source = Source;
+      obj.InnerResult = (Result)InnerResult?.DeepClone();
       return obj;
     }
 
