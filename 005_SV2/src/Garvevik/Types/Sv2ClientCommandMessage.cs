@@ -278,7 +278,11 @@ namespace Garvevik.Types
 
             if (InfoByStreamId != null)
             {
-               hash = hash * 23 + InfoByStreamId.GetHashCode();
+               foreach (var d in InfoByStreamId)
+               {
+                  hash = hash * 23 + EqualityComparer<DecodeStreamId>.Default.GetHashCode(d.Key);
+                  hash = hash * 23 + EqualityComparer<DecodeStreamInfoPair>.Default.GetHashCode(d.Value);
+               }
             }
 
             return hash;
@@ -477,8 +481,16 @@ namespace Garvevik.Types
             {
                hash = hash * 23 + DecoderVideoOut.GetHashCode();
             }
-            hash = hash * 23 + StreamDataByStreamId.GetHashCode();
-            hash = hash * 23 + ActionByStreamId.GetHashCode();
+            foreach (var d in StreamDataByStreamId)
+            {
+               hash = hash * 23 + EqualityComparer<DecodeStreamId>.Default.GetHashCode(d.Key);
+               hash = hash * 23 + EqualityComparer<DecodeStreamData>.Default.GetHashCode(d.Value);
+            }
+            foreach (var d in ActionByStreamId)
+            {
+               hash = hash * 23 + EqualityComparer<DecodeStreamId>.Default.GetHashCode(d.Key);
+               hash = hash * 23 + EqualityComparer<StreamAction>.Default.GetHashCode(d.Value);
+            }
             hash = hash * 23 + EnableFailsafe.GetHashCode();
             // This mirrors Equals: the delay is hashed only when fail-safe is on, so objects that
             // differ only in an unused delay still hash alike.
@@ -663,7 +675,12 @@ namespace Garvevik.Types
          unchecked
          {
             int hash = base.GetHashCode();
-            return (hash * 23) + StatisticsByStreamId.GetHashCode();
+            foreach (var d in StatisticsByStreamId)
+            {
+               hash = hash * 23 + EqualityComparer<DecodeStreamId>.Default.GetHashCode(d.Key);
+               hash = hash * 23 + EqualityComparer<DecodingStreamStatistics>.Default.GetHashCode(d.Value);
+            }
+            return hash;
          }
       }
 
