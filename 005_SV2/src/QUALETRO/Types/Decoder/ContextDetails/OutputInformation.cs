@@ -182,7 +182,7 @@ namespace SV2.Types.Decoder.ContextDetails
             {
                 isEqual = HdmiRevision == other.HdmiRevision &&
                           VideoMode == other.VideoMode &&
-                          (SupportedVideoParameters == null ? other.SupportedVideoParameters == null : SupportedVideoParameters.SequenceEqual(other.SupportedVideoParameters));
+                          (SupportedVideoParameters == null ? other.SupportedVideoParameters == null : other.SupportedVideoParameters != null && SupportedVideoParameters.SequenceEqual(other.SupportedVideoParameters));
             }
 
             return isEqual;
@@ -256,9 +256,9 @@ namespace SV2.Types.Decoder.ContextDetails
             // on the copy leaves this instance untouched. Strings, enums and numbers are copied by
             // value.
             obj.VideoMode = VideoMode?.DeepCloneInferred();
-            // Select builds a lazy sequence. The entries are cloned when the copy's sequence is
-            // enumerated, not when this line runs.
-            obj.SupportedVideoParameters = SupportedVideoParameters?.Select(p => p.DeepCloneInferred());
+            // ToList materialises the sequence. The entries are cloned once, when this line runs,
+            // not each time the copy's sequence is enumerated.
+            obj.SupportedVideoParameters = SupportedVideoParameters?.Select(p => p.DeepCloneInferred()).ToList();
             obj.AudioMuted = AudioMuted;
             obj.AudioVolumeLevel = AudioVolumeLevel;
             obj.LatencyMode = LatencyMode;
