@@ -171,9 +171,9 @@ namespace SV2.Types.Decoder.Extensions
             {
                 foreach (var inModule in module.Ins())
                 {
-                    // This lambda has no null guard on p. It relies on the earlier null check
-                    // being reported, but that check does not stop validation from continuing.
-                    if (!pipeline.Modules.Any(p => p.ModuleID == inModule.ModuleID))
+                    // Null entries in Modules are skipped here; they are reported by the earlier
+                    // null check, which does not stop validation from continuing.
+                    if (!pipeline.Modules.Any(p => p != null && p.ModuleID == inModule.ModuleID))
                     {
                         AddViolation(inModule, module);
                     }
@@ -181,7 +181,7 @@ namespace SV2.Types.Decoder.Extensions
 
                 foreach (var outModule in module.Outs())
                 {
-                    if (!pipeline.Modules.Any(p => p.ModuleID == outModule.ModuleID))
+                    if (!pipeline.Modules.Any(p => p != null && p.ModuleID == outModule.ModuleID))
                     {
                         AddViolation(outModule, module);
                     }
