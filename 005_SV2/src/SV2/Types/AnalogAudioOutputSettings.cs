@@ -45,9 +45,9 @@ namespace SV2.Types
         }
 
         /// <summary>
-        /// The number is fixed at construction, so it stays the same for the object's lifetime.
+        /// The number depends only on the runtime type, so it stays the same for the object's lifetime.
         /// </summary>
-        public override int GetHashCode() => hash;
+        public override int GetHashCode() => GetType().GetHashCode();
 
         #endregion
 
