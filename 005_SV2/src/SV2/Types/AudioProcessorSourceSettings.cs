@@ -72,7 +72,7 @@ namespace SV2.Types
 
         public override int GetHashCode()
         {
-            return hash;
+            return GetType().GetHashCode();
         }
 
         #endregion
