@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Runtime.Serialization;
 
 namespace SV2.Types
@@ -102,8 +103,8 @@ namespace SV2.Types
                    this.Info == other.Info &&
                    this.Settings == other.Settings &&
                    this.DynamicSettings == other.DynamicSettings &&
-                   this.Statistics == other.Statistics &&
-                   this.Log == other.Log;
+                   StructuralComparisons.StructuralEqualityComparer.Equals(this.Statistics, other.Statistics) &&
+                   StructuralComparisons.StructuralEqualityComparer.Equals(this.Log, other.Log);
         }
 
         /// <summary>
@@ -116,8 +117,8 @@ namespace SV2.Types
             hash = ((hash << 2) | (hash >> 30)) + (this.Info?.GetHashCode() ?? 0);
             hash = ((hash << 2) | (hash >> 30)) + (this.Settings?.GetHashCode() ?? 0);
             hash = ((hash << 2) | (hash >> 30)) + (this.DynamicSettings?.GetHashCode() ?? 0);
-            hash = ((hash << 2) | (hash >> 30)) + (this.Statistics?.GetHashCode() ?? 0);
-            hash = ((hash << 2) | (hash >> 30)) + (this.Log?.GetHashCode() ?? 0);
+            hash = ((hash << 2) | (hash >> 30)) + StructuralComparisons.StructuralEqualityComparer.GetHashCode(this.Statistics);
+            hash = ((hash << 2) | (hash >> 30)) + StructuralComparisons.StructuralEqualityComparer.GetHashCode(this.Log);
 
             return hash;
         }
