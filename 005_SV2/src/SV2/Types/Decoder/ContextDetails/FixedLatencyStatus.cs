@@ -65,8 +65,8 @@ namespace SV2.Types.Decoder.ContextDetails
 
         /// <summary>
         /// A null argument throws NullReferenceException here, unlike the null checks in the
-        /// sibling types. Equals(object) and GetHashCode are not overridden, so hashed collections
-        /// still use reference identity.
+        /// sibling types. Equals(object) and GetHashCode are overridden to match, so hashed
+        /// collections compare by value.
         /// </summary>
         public bool Equals(FixedLatencyStatus other)
         {
@@ -74,6 +74,24 @@ namespace SV2.Types.Decoder.ContextDetails
                 && FixedLatencyUsec.Equals(other.FixedLatencyUsec) 
                 && MinLatencyUsec.Equals(other.MinLatencyUsec) 
                 && MaxLatencyUsec.Equals(other.MaxLatencyUsec);
+        }
+
+        public override bool Equals(object obj)
+        {
+            var other = obj as FixedLatencyStatus;
+            return other != null && Equals(other);
+        }
+
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                int hash = StatusType.GetHashCode();
+                hash = (hash * 397) ^ FixedLatencyUsec.GetHashCode();
+                hash = (hash * 397) ^ MinLatencyUsec.GetHashCode();
+                hash = (hash * 397) ^ MaxLatencyUsec.GetHashCode();
+                return hash;
+            }
         }
     }
 }
