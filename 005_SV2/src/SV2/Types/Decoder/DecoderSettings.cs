@@ -82,7 +82,7 @@ namespace SV2.Types.Decoder
 
         public override int GetHashCode()
         {
-            return hash;
+            return this.GetType().GetHashCode();
         }
 
         public override string ToString()
