@@ -225,8 +225,9 @@ namespace SV2.Types.Decoder.Extensions
                     // then the 5 new ones.
                     var dstLen = Math.Min(cacheLen + cnt, MaxDevCacheLogLines);
                     var dstLog = new LogMessage[dstLen];
+                    cnt = Math.Min(cnt, dstLen);
 
-                    // Can be negative when more new lines arrive than fit; then no cached line is
+                    // Zero when more new lines arrive than fit; then no cached line is
                     // kept.
                     var grabLen = dstLen - cnt;
 
