@@ -10,7 +10,7 @@ namespace SV2.Types.Decoder.Extensions
         /// </summary>
         public static string GetFileName(this Uri uri)
         {
-            var leftPart = uri.GetLeftPart(UriPartial.Path);
+            var leftPart = Uri.UnescapeDataString(uri.GetLeftPart(UriPartial.Path));
             var fileInfo = new FileInfo(leftPart);
             return fileInfo.Name;
         }
@@ -20,7 +20,7 @@ namespace SV2.Types.Decoder.Extensions
         /// </summary>
         public static string GetFriendlyName(this Uri uri)
         {
-            var leftPart = uri.GetLeftPart(UriPartial.Path);
+            var leftPart = Uri.UnescapeDataString(uri.GetLeftPart(UriPartial.Path));
             var fileInfo = new FileInfo(leftPart);
             return Path.GetFileNameWithoutExtension(fileInfo.Name);
         }
