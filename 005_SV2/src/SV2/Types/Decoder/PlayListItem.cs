@@ -113,10 +113,10 @@ namespace SV2.Types.Decoder
             if (GetType() != other.GetType())
                 return false;
 
-            // StreamContent is compared by reference, not through its own Equals. Two items
-            // holding separate but equal content objects are unequal, and two items that both have
-            // null content match on this term.
-            return ReferenceEquals(StreamContent, other.StreamContent)
+            // StreamContent is compared through its own Equals. Two items holding separate but
+            // equal content objects are equal, and two items that both have null content match on
+            // this term.
+            return object.Equals(StreamContent, other.StreamContent)
                 && Duration == other.Duration;
         }
 
@@ -126,7 +126,7 @@ namespace SV2.Types.Decoder
         /// <returns>Hash of instance.</returns>
         public override int GetHashCode()
         {
-            // Null content counts as 0. Reference-equal content always has the same hash, so items
+            // Null content counts as 0. Equal content is expected to have the same hash, so items
             // that are equal here hash alike.
             int hash = StreamContent?.GetHashCode() ?? 0;
             // The running value is shifted before Duration is added, so the two terms are not
