@@ -114,9 +114,8 @@ namespace SV2.Types.Decoder
         /// <returns>Returns the hash code.</returns>
         public override int GetHashCode()
         {
-            // Returns the value assigned at construction. It does not depend on content and
-            // differs from one instance to the next.
-            return hash;
+            // Depends only on the run-time type, as Equals does, so equal instances share it.
+            return GetType().GetHashCode();
         }
         #endregion
 
@@ -144,8 +143,8 @@ namespace SV2.Types.Decoder
         /// </returns>
         public virtual object DeepClone()
         {
-            // The new instance's constructor draws its own counter value, so the clone's hash
-            // differs from the source's.
+            // The new instance's constructor draws its own counter value; the clone's hash
+            // matches the source's, since it depends only on the type.
             return DeepClone(new PlayListSettings());
         }
 
