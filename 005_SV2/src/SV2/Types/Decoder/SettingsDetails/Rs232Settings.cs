@@ -73,9 +73,8 @@ namespace SV2.Types.Decoder.SettingsDetails
 
         public override int GetHashCode()
         {
-            // Seeded from the object hash, which is reference based for this class, so two equal
-            // instances can still hash differently.
-            var hash = new HashCodeBuilder(base.GetHashCode());
+            // Seeded from the runtime type, matching the exact type check in Equals.
+            var hash = new HashCodeBuilder(GetType().GetHashCode());
             hash.Add(Mode);
             hash.Add(BaudRate);
             hash.Add(Parity);
