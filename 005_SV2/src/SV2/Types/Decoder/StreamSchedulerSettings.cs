@@ -114,9 +114,8 @@ namespace SV2.Types.Decoder
         /// <returns>Returns the hash code.</returns>
         public override int GetHashCode()
         {
-            // Returns the value assigned at construction. It does not depend on content and
-            // differs from one instance to the next.
-            return hash;
+            // Equal instances share a run-time type, so the type's hash code is used.
+            return GetType().GetHashCode();
         }
         #endregion
 
@@ -144,8 +143,8 @@ namespace SV2.Types.Decoder
         /// </returns>
         public virtual object DeepClone()
         {
-            // The new instance's constructor draws its own counter value, so the clone's hash
-            // differs from the source's.
+            // The new instance's constructor draws its own counter value; the clone's hash
+            // still matches the source's, as it depends on the type only.
             return DeepClone(new StreamSchedulerSettings());
         }
 
