@@ -171,7 +171,7 @@ namespace SV2.Types
             }
             if (TitlePosition != TextPosition.Hidden)
             {
-                hashDontChange = ((hashDontChange << 2) | (hashDontChange >> 30)) + Title.GetHashCode();
+                hashDontChange = ((hashDontChange << 2) | (hashDontChange >> 30)) + (Title?.GetHashCode() ?? 0);
             }
             return hashDontChange;
         }
