@@ -8,7 +8,6 @@ namespace SV2.Types
 
     /// <summary>An exception thrown when an external process fails.</summary>
     [Serializable()]
-    [DataContract]
     public class ExternalProcessException : Exception
     {
         /// <summary>
@@ -21,8 +20,14 @@ namespace SV2.Types
         public ExternalProcessException(string message, string externalProcessCommandLine) : base(message)                 { this.ExternalProcessCommandLine = externalProcessCommandLine; }
         public ExternalProcessException(string message, string externalProcessCommandLine, string errorMessage) : base(message) { this.ExternalProcessCommandLine = externalProcessCommandLine; this.ErrorMessage = errorMessage; }
 
+        protected ExternalProcessException(SerializationInfo info, StreamingContext context) : base(info, context)
+        {
+            this.ExternalProcessCommandLine = info.GetString("ExternalProcessCommandLine");
+            this.ErrorMessage = info.GetString("ErrorMessage");
+        }
+
         /// <summary>
-        /// DataMember lets data-contract serializers carry both properties as well.
+        /// Data-contract serializers carry both properties through GetObjectData as well.
         /// </summary>
         [DataMember]
         public string ExternalProcessCommandLine  { get; set; }
