@@ -184,7 +184,7 @@ namespace SV2.Types {
 				result += ", AES = " + Encryption.ToString();
 				result += ", Latency = " + Latency.ToString();
 				if(Encryption != AES.Off) {
-					result += ", Passphrase = " + Passphrase;
+					result += ", Passphrase = " + (String.IsNullOrEmpty(Passphrase) ? "none" : "********");
 				}
 			}
 
