@@ -130,9 +130,7 @@ namespace SV2.Types
             {
                 hashDontChange = ((hashDontChange << 2) | (hashDontChange >> 30)) + MinVolume.GetHashCode();
                 hashDontChange = ((hashDontChange << 2) | (hashDontChange >> 30)) + MaxVolume.GetHashCode();
-                hashDontChange = ((hashDontChange << 2) | (hashDontChange >> 30)) + MinVolumeInDb.GetHashCode();
-                hashDontChange = ((hashDontChange << 2) | (hashDontChange >> 30)) + MaxVolumeInDb.GetHashCode();
-                hashDontChange = ((hashDontChange << 2) | (hashDontChange >> 30)) + CurrentVolumeInDb.GetHashCode();
+                // The dB values are compared within a tolerance in Equals, so they are not hashed.
             }
             if (AVSupport.HasFlag(AVCombination.Video))
             {
@@ -176,6 +174,7 @@ namespace SV2.Types
             obj.Manufacturer = this.Manufacturer;
             obj.Model = this.Model;
             obj.HdmiRevision = this.HdmiRevision;
+            obj.IsHDCPCapable = this.IsHDCPCapable;
             obj.VideoMode = this.VideoMode?.DeepClone() as VideoMode;
 
             return obj;
