@@ -82,8 +82,8 @@ namespace SV2.Types
             }
 
             // This is reached with isEqual true only if the earlier flags matched, so checking
-            // this side's flag alone is enough.
-            if (isEqual && MonitorIsPresent)
+            // this side's flags alone is enough.
+            if (isEqual && IsPassthroughCapable && MonitorIsPresent)
             {
                 isEqual = Manufacturer == other.Manufacturer
                     && Model == other.Model
