@@ -297,12 +297,12 @@ namespace SV2.Types
         }
 
         /// <summary>
-        /// Hashes the exact values, so two rectangles the rounding comparison treats as equal can
-        /// still hash differently and may be missed in hashed collections.
+        /// Hashes the exact values when rounding is disabled. With rounding, the tolerance comparison
+        /// admits no finer hash that agrees with it, so a constant hash is used.
         /// </summary>
         public int GetHashCode(RectangleDouble obj)
         {
-            return obj.GetHashCode();
+            return RoundingEnabled ? 0 : obj.GetHashCode();
         }
     }
 }
