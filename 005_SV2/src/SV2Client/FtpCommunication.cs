@@ -73,7 +73,7 @@ namespace SV2Client
         /// <param name="remoteDestinationFile">Destinanation file to recceive</param>
         public static async Task<bool> SendFileAsync(string localSourceFile, string remoteDestinationFile, IProgress<Double> progress)
         {
-            await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 Log.Debug("FtpCommunication.SendFile started with localSourceFile=" + localSourceFile +
                             " and remoteDestinationFile=" + remoteDestinationFile, "SendFileAsync");
@@ -95,16 +95,16 @@ namespace SV2Client
                     }
                     catch (System.IO.IOException)
                     {
-                        return;
+                        return false;
                     }
                     catch (System.Security.SecurityException)
                     {
-                        return;
+                        return false;
                     }
                 }
                 else
                 {
-                    return;
+                    return false;
                 }
 
                 // Define chunk size for transfer, min 4MB and max 64MB based on percentage size
@@ -242,16 +242,16 @@ namespace SV2Client
                         catch (Exception e)
                         {
                             Log.Error("FtpCommunication.SendFile cleanup threw exception", e, "SendFileAsync");
+                            return false;
                         }
-                        // Once the chunk loop has run, the upload counts as done even if cleanup
-                        // or the final response failed; those failures are only logged.
+                        // Once the chunk loop and cleanup have run, the upload counts as done; a
+                        // failed cleanup or final response ends the upload as failed.
                         sentSuccessfully = true;
                     }
                 }
                 Log.Debug("FtpCommunication.SendFile completed.", "SendFileAsync");
+                return sentSuccessfully;
             }).ConfigureAwait(false);
-            // The result is true in every case, including early returns and logged failures.
-            return true;
         }
         #endregion
 
