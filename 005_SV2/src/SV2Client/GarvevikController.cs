@@ -84,10 +84,9 @@ namespace SV2Client
         {
           using (var scope = IoCContainer.Instance.BeginLifetimeScope())
           {
-            // The check is on the stored Password, not on the password argument, so this overload
-            // returns null whenever no stored password is set, even if a non-empty password is
-            // passed in.
-            if (!this.IsPasswordSet)
+            // The check is on the password argument, so this overload returns null whenever the
+            // password passed in is null or whitespace.
+            if (string.IsNullOrWhiteSpace(password))
             {
               return null;
             }
