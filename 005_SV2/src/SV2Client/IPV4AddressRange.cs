@@ -242,8 +242,10 @@ namespace SV2Client
 				}
 
 				// skip network and broadcast addresses
-				if((localCurrent & hostMask) == 0 || (localCurrent & hostMask) == hostMask)
+				if((localCurrent & hostMask) == 0)
 					localCurrent++;
+				else if((localCurrent & hostMask) == hostMask)
+					localCurrent += 2;
 
 				// Checked again because skipping a network or broadcast address may step past the
 				// end.
