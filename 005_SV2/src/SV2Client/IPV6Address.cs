@@ -41,8 +41,13 @@ namespace SV2Client
 			{
 				throw new ArgumentException("Short array must be exactly 8 short long", "shorts");
 			}
-			// Groups are joined in array order as decimal numbers.
-			address = String.Join(":", shorts);
+			// Groups are joined from index 7 down to index 0 as hexadecimal numbers.
+			String[] groups = new String[8];
+			for (int i = 0; i < 8; i++)
+			{
+				groups[i] = shorts[7 - i].ToString("x");
+			}
+			address = String.Join(":", groups);
 			return address;
 		}
 
