@@ -58,6 +58,10 @@ namespace SV2Client.Internal
                                 }
 
                                 var bytesReadCount = await readResponseTask.ConfigureAwait(false);
+                                if (bytesReadCount == 0)
+                                {
+                                    return notFoundEntry;
+                                }
                                 totalBytesRead += bytesReadCount;
                             } while (totalBytesRead < messageSizeBuffer.Length);
 
@@ -75,6 +79,10 @@ namespace SV2Client.Internal
                                         return notFoundEntry;
                                     }
                                     var bytesReadCount = await readResponseTask.ConfigureAwait(false);
+                                    if (bytesReadCount == 0)
+                                    {
+                                        return notFoundEntry;
+                                    }
                                     totalBytesRead += bytesReadCount;
 
                                 } while (totalBytesRead < messageBuffer.Length);
