@@ -12,12 +12,12 @@ namespace SV2Client
     public static class UnitPhysicalAddress
     {
         /// <summary>
-        /// Linux and macOS share the /proc/net/arp reader; any other platform throws
+        /// Linux uses the /proc/net/arp reader and Windows its own; any other platform throws
         /// NotSupportedException.
         /// </summary>
         public static Task<string> GetMACAddressAsync(string ip, CancellationToken token)
         {
-            if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux) || RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+            if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
             {
                 return UnitPhysicalAddressLinux.GetMACAddressAsync(ip, token);
             }
