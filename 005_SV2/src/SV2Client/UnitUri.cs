@@ -199,6 +199,11 @@ namespace SV2Client
                 }               
             }
 
+            if (newUnitUri == null)
+            {
+                newUnitUri = new UnitUri();
+            }
+
             newUnitUri.PreferredHostNameType = this.PreferredHostNameType;
             return newUnitUri;
         }
