@@ -54,6 +54,10 @@ namespace SV2Client
                 {
                     foreach (UnicastIPAddressInformation unicastAddress in adapter.GetIPProperties().UnicastAddresses)
                     {
+                        if (unicastAddress.Address.AddressFamily != destinationAddress.AddressFamily)
+                        {
+                            continue;
+                        }
                         foreach (int port in wolPortList)
                         {
                             taskList.Add(Task.Run(async () =>
