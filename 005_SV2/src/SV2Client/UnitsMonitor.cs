@@ -698,10 +698,10 @@ namespace SV2Client
             if (!isSuspended || recordingReader != null)
                 return;
             Log.Debug("Resuming monitoring...");
-            Dictionary<string, EditableUnitSnapshot>.ValueCollection snapshots;
+            List<EditableUnitSnapshot> snapshots;
             lock (snapshotsByUuidSyncLock)
             {
-                snapshots = snapshotsByUuid.Values;
+                snapshots = new List<EditableUnitSnapshot>(snapshotsByUuid.Values);
             }
             List<Task> tasks = new List<Task>();
             foreach (EditableUnitSnapshot snapshot in snapshots)
@@ -1206,7 +1206,8 @@ namespace SV2Client
                                     snapshotContext.DynamicSettings = sv2Context.DynamicSettings;
                                 if ((bootMarkChanged || statisticsMarkChanged) && sv2Context.Statistics != null)
                                     snapshotContext.Statistics = sv2Context.Statistics;
-                                UpdateSnapshotUri(snapshot, snapshotContext.Settings.EthernetInterface1, snapshotContext.Info.EthernetInterface1, snapshotContext.Settings.FriendlyName);
+                                if (snapshotContext.Settings != null && snapshotContext.Info != null)
+                                    UpdateSnapshotUri(snapshot, snapshotContext.Settings.EthernetInterface1, snapshotContext.Info.EthernetInterface1, snapshotContext.Settings.FriendlyName);
                                 updateUri = false;
                                 // Retry fetching privileges while the unit is reachable but has
                                 // none and credentials exist. Otherwise a fetch that failed once
@@ -1427,63 +1428,69 @@ namespace SV2Client
                         return;
                     }
                 }
-                if (urn == UnitURN.Garvevik1)
+                try
                 {
-                    GarvevikController controller = IoCContainer.Instance.Resolve<GarvevikController>();
-                    privileges = await controller.GetUserPrivilegesAsync(uuid, uri, CancellationToken.None).ConfigureAwait(false);
-                }
-                else if (urn == UnitURN.SV2)
-                {
-                    SV2Controller controller = IoCContainer.Instance.Resolve<SV2Controller>();
-                    privileges = await controller.GetUserPrivilegesAsync(uuid, uri, CancellationToken.None).ConfigureAwait(false);
-                }
-                else if (urn == UnitURN.SV2Dec)
-                {
-                    SV2DecController controller = IoCContainer.Instance.Resolve<SV2DecController>();
-                    privileges = await controller.GetUserPrivilegesAsync(uuid, uri, CancellationToken.None).ConfigureAwait(false);
-                }
-                else if (urn == UnitURN.ZenreRaEn)
-                {
-                    ZenreraController controller = IoCContainer.Instance.Resolve<ZenreraController>();
-                    privileges = await controller.GetUserPrivilegesAsync(uuid, uri, CancellationToken.None).ConfigureAwait(false);
-                }                
-                else
-                    Log.Error("Unknown URN: " + urn);
+                    if (urn == UnitURN.Garvevik1)
+                    {
+                        GarvevikController controller = IoCContainer.Instance.Resolve<GarvevikController>();
+                        privileges = await controller.GetUserPrivilegesAsync(uuid, uri, CancellationToken.None).ConfigureAwait(false);
+                    }
+                    else if (urn == UnitURN.SV2)
+                    {
+                        SV2Controller controller = IoCContainer.Instance.Resolve<SV2Controller>();
+                        privileges = await controller.GetUserPrivilegesAsync(uuid, uri, CancellationToken.None).ConfigureAwait(false);
+                    }
+                    else if (urn == UnitURN.SV2Dec)
+                    {
+                        SV2DecController controller = IoCContainer.Instance.Resolve<SV2DecController>();
+                        privileges = await controller.GetUserPrivilegesAsync(uuid, uri, CancellationToken.None).ConfigureAwait(false);
+                    }
+                    else if (urn == UnitURN.ZenreRaEn)
+                    {
+                        ZenreraController controller = IoCContainer.Instance.Resolve<ZenreraController>();
+                        privileges = await controller.GetUserPrivilegesAsync(uuid, uri, CancellationToken.None).ConfigureAwait(false);
+                    }
+                    else
+                        Log.Error("Unknown URN: " + urn);
 
-                // The unit may have been removed during the fetch. The result is applied only if a
-                // snapshot still exists.
-                EditableUnitSnapshot snapshot = null;
-                lock (snapshotsByUuidSyncLock)
-                {
-                    snapshotsByUuid.TryGetValue(uuid, out snapshot);
-                }
-                if (snapshot != null)
-                {
-                    bool hasChanged = false;
-                    await snapshot.LockAsync().ConfigureAwait(false);
-                    try
+                    // The unit may have been removed during the fetch. The result is applied only if a
+                    // snapshot still exists.
+                    EditableUnitSnapshot snapshot = null;
+                    lock (snapshotsByUuidSyncLock)
                     {
-                        // For an unknown URN, privileges stay null, so any stored privileges are
-                        // cleared.
-                        if (!object.Equals(snapshot.UserPrivileges, privileges))
+                        snapshotsByUuid.TryGetValue(uuid, out snapshot);
+                    }
+                    if (snapshot != null)
+                    {
+                        bool hasChanged = false;
+                        await snapshot.LockAsync().ConfigureAwait(false);
+                        try
                         {
-                            snapshot.UserPrivileges = privileges;
-                            hasChanged = true;
+                            // For an unknown URN, privileges stay null, so any stored privileges are
+                            // cleared.
+                            if (!object.Equals(snapshot.UserPrivileges, privileges))
+                            {
+                                snapshot.UserPrivileges = privileges;
+                                hasChanged = true;
+                            }
                         }
+                        finally
+                        {
+                            snapshot.Unlock();
+                        }
+                        // forceReport lets callers publish UnitUserTableChanged even when the fetched
+                        // privileges equal the stored ones.
+                        if (hasChanged || forceReport)
+                            await ReportProgressAsync(snapshot, UnitSnapshotProgressType.UnitUserTableChanged).ConfigureAwait(false);
                     }
-                    finally
-                    {
-                        snapshot.Unlock();
-                    }
+                }
+                finally
+                {
                     using (await uuidsPendingUserPrivilegesSyncLock.LockAsync().ConfigureAwait(false))
                     {
-                        uuidsPendingUserPrivileges.Remove(snapshot.Uuid);
-                        Log.Debug($"User privileges call for {snapshot.Uuid} at {snapshot.Uri?.Primary?.Host} is completed, pending call removed.");
+                        uuidsPendingUserPrivileges.Remove(uuid);
+                        Log.Debug($"User privileges call for {uuid} at {uri?.Primary?.Host} is completed, pending call removed.");
                     }
-                    // forceReport lets callers publish UnitUserTableChanged even when the fetched
-                    // privileges equal the stored ones.
-                    if (hasChanged || forceReport)
-                        await ReportProgressAsync(snapshot, UnitSnapshotProgressType.UnitUserTableChanged).ConfigureAwait(false);
                 }
             });
         }
