@@ -10,7 +10,7 @@ namespace SV2Client
         internal ZenreRaUserPrivileges()
         {
             // Set default privileges
-            this.IsAdmin = true;
+            this.IsAdmin = false;
             this.CanDoBasicEdit = false;
             this.CanReboot = false;
         }
