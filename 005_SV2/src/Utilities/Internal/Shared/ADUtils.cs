@@ -76,7 +76,7 @@ namespace Utilities.Internal.Shared
                 return domainName + "\\" + UserNameFragment(name);
             }
 
-            return domainName;
+            return string.IsNullOrEmpty(domainName) ? domainName : domainName + "\\" + UserNameFragment(name);
         }
 
         /// <summary>
