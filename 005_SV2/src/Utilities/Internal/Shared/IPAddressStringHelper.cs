@@ -307,12 +307,12 @@ namespace Utilities.Internal.Shared
 
         public static bool IsIPv6LinkLocalAddress(string address)
         {
-            // A null address throws, and one shorter than three characters throws from Substring.
+            // A null address throws, and one shorter than three characters returns false.
             // The compare is case-sensitive, so "FE80::1" returns false.
             address = address.TrimStart('[').TrimEnd(']');
 
             // All addresses starting with fe8, fe9, fea, feb are link local addresses
-            if (address.Substring(0, 3) == "fe8" || address.Substring(0, 3) == "fe9" || address.Substring(0, 3) == "fea" || address.Substring(0, 3) == "feb")
+            if (address.Length >= 3 && (address.Substring(0, 3) == "fe8" || address.Substring(0, 3) == "fe9" || address.Substring(0, 3) == "fea" || address.Substring(0, 3) == "feb"))
             {
                 return true;
             }
