@@ -153,6 +153,7 @@ namespace Utilities.Internal.Shared
                 }
                 catch (InvalidOperationException)
                 {
+                    throw;
                 }
                 finally
                 {
