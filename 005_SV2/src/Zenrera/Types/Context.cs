@@ -50,16 +50,16 @@ namespace Zenrera.Types {
             return hash;
         }
         /// <summary>
-        /// Throws on null, overwrites all three members of obj with this instance's values, and
-        /// returns obj.
+        /// Throws on null, overwrites all three members of obj with deep copies of this instance's
+        /// values, and returns obj.
         /// </summary>
         public Context DeepClone(Context obj) {
             if ((object) obj == null) {
                 throw new System.ArgumentNullException(nameof(obj));
             }
-            obj.deviceInfo = deviceInfo;
-            obj.streamActive = streamActive;
-            obj.ssdpInfo = ssdpInfo;
+            obj.deviceInfo = deviceInfo?.DeepClone() as DeviceInfo;
+            obj.streamActive = streamActive?.DeepClone() as SettingsStreamActive;
+            obj.ssdpInfo = ssdpInfo?.DeepClone() as SsdpInfo;
             return obj;
         }
 
