@@ -54,7 +54,7 @@ namespace Zenrera.Types
             return ((DeviceInfo == other.DeviceInfo) && (SsdpInfo == other.SsdpInfo) 
                 && (StreamStatus == other.StreamStatus) && RtspSettings ==other.RtspSettings &&
                 StreamActive == other.StreamActive && TsSettings == other.TsSettings && RtpSettings == other.RtpSettings 
-                && SrtSettings == other.SrtSettings && Uri == other.Uri);
+                && SrtSettings == other.SrtSettings && RtmpSettings == other.RtmpSettings && Uri == other.Uri);
            
         }
 
