@@ -49,7 +49,7 @@ namespace Zenrera.Types
             return (Status == other.Status );
         }
 
-        public override int GetHashCode()=>Status.GetHashCode();
+        public override int GetHashCode()=>Status?.GetHashCode() ?? 0;
         #endregion
 
         #region DeepClone
