@@ -153,7 +153,6 @@ namespace Matrox
             var certificate = new X509Certificate2(certificateFile);
 
             var chain = new X509Chain();
-            X509ChainElement chainItem = null;
 
             // The result of this build is ignored. The chain is only searched for the supplied CA.
             chain.Build(certificate);
@@ -172,7 +171,6 @@ namespace Matrox
             {
                 if (chainEl.Certificate.Thumbprint == correctCAThumpBrint)
                 {
-                    chainItem = chainEl;
                     foundCorrectCertificate = true;
                     break;
                 }
@@ -184,7 +182,6 @@ namespace Matrox
             if (!foundCorrectCertificate)
             {
                 var c = chain.ChainElements[0].Certificate;
-                chainItem = chain.ChainElements[0];
 
                 if (c.Issuer == CAcertificate.Subject)
                 {
@@ -211,8 +208,13 @@ namespace Matrox
                         X509VerificationFlags.IgnoreCtlSignerRevocationUnknown |
                         X509VerificationFlags.IgnoreCertificateAuthorityRevocationUnknown |
                         X509VerificationFlags.IgnoreRootRevocationUnknown;
+                    chainCA.ChainPolicy.ExtraStore.Add(CAcertificate);
 
-                    bool isValid = chainCA.Build(chainItem.Certificate);
+                    bool isValid = chainCA.Build(certificate);
+                    if (!chainCA.ChainElements.Any(el => el.Certificate.Thumbprint == correctCAThumpBrint))
+                    {
+                        return false;
+                    }
                     
                     // A failed build still passes when every reported status is a tolerated one.
                     // NotTimeValid is tolerated, so expired certificates are accepted.
