@@ -97,7 +97,7 @@ namespace SV2.Types.Decoder
                 hash.Add(DisplayMediaNamesOnScreen);
                 hash.Add(DisplayAudioIconOnScreen);
                 hash.Add(BackgroundColor);
-                hash.Add(Failsafe);
+                hash.Add(Failsafe?.Uri);
                 return hash;
             }
 
