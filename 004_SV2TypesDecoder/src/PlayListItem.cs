@@ -103,7 +103,7 @@ namespace SV2.Types.Decoder
                 return false;
 
             return
-                ReferenceEquals(StreamContent, other.StreamContent) &&
+                object.Equals(StreamContent, other.StreamContent) &&
                 Duration.Equals(other.Duration);
         }
 
