@@ -78,5 +78,9 @@ namespace SV2.Types.Decoder.ContextDetails
                    (MinLatencyUsec == other.MinLatencyUsec) &&
                    (MaxLatencyUsec == other.MaxLatencyUsec);
         }
+
+        public override bool Equals(object obj) => Equals(obj as FixedLatencyStatus);
+
+        public override int GetHashCode() => HashCode.Combine(StatusType, FixedLatencyUsec, MinLatencyUsec, MaxLatencyUsec);
     }
 }
