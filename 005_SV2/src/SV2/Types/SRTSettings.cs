@@ -162,7 +162,7 @@ namespace SV2.Types
             stringValue += ", Latency = " + this.Latency.ToString();
             if (this.Encryption != AES.Off)
             {
-                stringValue += ", Passphrase = " + Passphrase;
+                stringValue += ", Passphrase = " + (string.IsNullOrEmpty(Passphrase) ? "none" : "********");
             }
             stringValue += ", ConnectionMode = " + this.SrtConnectionMode.ToString();
             return stringValue;
