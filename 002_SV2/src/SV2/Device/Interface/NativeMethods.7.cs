@@ -45,11 +45,11 @@ namespace SV2.Device.Interface
                 hash = (hash << 2) | (hash >> 30);
                 hash += m_bIsReady.GetHashCode();
                 hash = (hash << 2) | (hash >> 30);
-                // Throws when the URL string is null, such as in a default struct; Equals
+                // A null URL or SDP string, such as in a default struct, adds 0; Equals
                 // tolerates null strings because string == accepts them.
-                hash += m_szUrl.GetHashCode();
+                hash += m_szUrl?.GetHashCode() ?? 0;
                 hash = (hash << 2) | (hash >> 30);
-                hash += m_szSdp.GetHashCode();
+                hash += m_szSdp?.GetHashCode() ?? 0;
 
                 return hash;
             }
@@ -114,9 +114,8 @@ namespace SV2.Device.Interface
             {
                 int hash = m_hWrFileModule.GetHashCode();
                 hash = (hash << 2) | (hash >> 30);
-                // Throws when the path string is null, unlike Equals, which compares null strings
-                // without error.
-                hash += m_szFilePath.GetHashCode();
+                // A null path string adds 0, as Equals compares null strings without error.
+                hash += m_szFilePath?.GetHashCode() ?? 0;
                 hash = (hash << 2) | (hash >> 30);
                 hash += m_uiFileDurationMsec.GetHashCode();
 
