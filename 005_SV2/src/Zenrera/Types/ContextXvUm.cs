@@ -78,21 +78,21 @@ namespace Zenrera.Types
 
         #region DeepClone
         /// <summary>
-        /// obj must be non-null. Each property is assigned as-is from this instance, and obj is
+        /// obj must be non-null. Each property is a deep copy of this instance's, and obj is
         /// returned for chaining.
         /// </summary>
         public ContextXvUm DeepClone(ContextXvUm obj)
         {
-            obj.DeviceInfo = DeviceInfo;
-            obj.StreamActive = StreamActive;
-            obj.SsdpInfo = SsdpInfo;
-            obj.StreamStatus = StreamStatus;
-            obj.RtspSettings = RtspSettings;
-            obj.TsSettings = TsSettings;
-            obj.RtpSettings = RtpSettings;
-            obj.RtmpSettings = RtmpSettings;
-            obj.SrtSettings = SrtSettings;
-            obj.Uri = Uri;
+            obj.DeviceInfo = DeviceInfo?.DeepClone() as DeviceInfo;
+            obj.StreamActive = StreamActive?.DeepClone() as SettingsStreamActive;
+            obj.SsdpInfo = SsdpInfo?.DeepClone() as SsdpInfo;
+            obj.StreamStatus = StreamStatus?.DeepClone() as StreamStatus;
+            obj.RtspSettings = RtspSettings?.DeepClone() as StreamSettingsRtsp;
+            obj.TsSettings = TsSettings?.DeepClone() as StreamSettingsTs;
+            obj.RtpSettings = RtpSettings?.DeepClone() as StreamSettingsRtp;
+            obj.RtmpSettings = RtmpSettings?.DeepClone() as StreamSettingsRtmp;
+            obj.SrtSettings = SrtSettings?.DeepClone() as StreamSettingsSrt;
+            obj.Uri = Uri?.DeepClone();
             return obj;
         }
 
