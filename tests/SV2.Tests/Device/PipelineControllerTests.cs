@@ -140,20 +140,37 @@ namespace SV2.Tests.Device
             Assert.Single((await controller.GetVideoInputInfo(1, CancellationToken.None)).StreamDescriptions);
         }
 
-        [Fact]
-        public async Task RecorderStaysStoppedByUserActionWhileRecordingIsUnsupported()
+        /// <summary>
+        /// Applies the running pipeline with a recorder added on the first encoder.
+        /// </summary>
+        private async Task<(Recorder, AggregateResult)> ApplyWithARecorderAsync(bool isRecordingSupported, bool disableRecording)
         {
             var withRecorder = (Pipeline)pipeline.DeepClone();
             var recorder = new Recorder();
             recorder.Settings.RecordingPath = "msd0";
             withRecorder.Modules.Add(recorder);
             withRecorder.Connect(withRecorder.Modules.OfType<Encoder>().First(), recorder);
-            await controller.ApplyChangesAsync(withRecorder, new EncoderLocalPreview(), new Dictionary<string, Credentials>(),
-                new Dictionary<string, Credentials>(), false, false, null, null, false);
+            var result = await controller.ApplyChangesAsync(withRecorder, new EncoderLocalPreview(), new Dictionary<string, Credentials>(),
+                new Dictionary<string, Credentials>(), isRecordingSupported, disableRecording, null, null, false);
+            return (recorder, result);
+        }
+
+        [Fact]
+        public async Task RecorderStaysStoppedByUserActionWhileRecordingIsUnsupported()
+        {
+            var (recorder, _) = await ApplyWithARecorderAsync(false, false);
 
             Assert.True(controller.SetUserAction(recorder.ModuleID, UserAction.Start).IsSuccess);
 
             Assert.Equal(UserAction.Stop, controller.GetUserAction(recorder.ModuleID).Item2);
+        }
+
+        [Fact]
+        public async Task RecorderLeftOutWhileRecordingIsDisabledIsNoConnectionFailure()
+        {
+            var (_, result) = await ApplyWithARecorderAsync(true, true);
+
+            Assert.DoesNotContain(result.Results, r => !r.IsSuccess && r.Source == "ConnectPipelineFollowingReference");
         }
 
         [Fact]

@@ -37,5 +37,18 @@ namespace SV2.Tests.Types
             Assert.Equal("rebooted", cache.Settings.FriendlyName);
             Assert.Equal(1ul, cache.GetMark("SettingsKey"));
         }
+
+        [Fact]
+        public void CacheKeepsTheNewestLogLinesWhenMoreArriveThanItHolds()
+        {
+            var unit = Unit(1, 5, "first");
+            unit.NewLogs = Enumerable.Range(0, ContextExtensions.MaxDevCacheLogLines + 5).Select(i => new SV2.Types.LogMessage { Message = i.ToString() }).ToArray();
+            unit.SetMark("NewLogsKey", (ulong)unit.NewLogs.Length);
+            var cache = new Context();
+
+            cache.UpdateFrom(unit);
+
+            Assert.Equal(unit.NewLogs.Skip(5), cache.NewLogs);
+        }
     }
 }

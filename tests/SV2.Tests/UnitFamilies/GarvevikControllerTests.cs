@@ -28,5 +28,29 @@ namespace SV2.Tests.UnitFamilies
             Assert.Equal(settings.FriendlyName, ((ContextData)snapshot.Context).Settings.FriendlyName);
             await UnitFamiliesFixture.SnapshotAsync(unit.Uuid, u => u.LastKnownFriendlyName == settings.FriendlyName);
         }
+
+        [Fact]
+        public async Task APasswordIsCheckedBeforeOneIsStored()
+        {
+            UnitAccess.Instance.GarvevikPassword = null;
+            try
+            {
+                var privileges = await UnitAccess.Instance.GarvevikController.GetUserPrivilegesAsync(units.Garvevik.Uuid, units.Garvevik.UnitUri, units.GarvevikPassword, CancellationToken.None);
+
+                Assert.True(privileges?.IsAdmin);
+            }
+            finally
+            {
+                units.SignIn();
+            }
+        }
+
+        [Fact]
+        public async Task UploadOfAMissingFileFails()
+        {
+            string missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
+
+            Assert.False(await FtpCommunication.SendFileAsync(missing, $"ftp://{units.Garvevik.UnitUri.Primary.Host}/failsafe.png", null));
+        }
     }
 }

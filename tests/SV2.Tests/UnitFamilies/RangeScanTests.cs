@@ -26,5 +26,13 @@ namespace SV2.Tests.UnitFamilies
             var expected = new[] { (UnitURN.SV2Dec, units.Decoder.Uuid), (UnitURN.Garvevik1, units.Garvevik.Uuid), (UnitURN.ZenreRaEn, units.Zenrera.Uuid) };
             Assert.Equal(expected.OrderBy(e => e.Item1), found.Items.Select(e => (e.UnitTypeUrn, e.Uuid)).OrderBy(e => e.Item1));
         }
+
+        [Fact]
+        public void ARangeOverTwoSubnetsSkipsTheirBroadcastAndNetworkAddresses()
+        {
+            IPV4AddressRange.TryParse("10.0.0.253-10.0.1.2/8", out var range);
+
+            Assert.Equal(new[] { "10.0.0.253", "10.0.0.254", "10.0.1.1", "10.0.1.2" }, range.Select(uri => uri.Primary.Host));
+        }
     }
 }
