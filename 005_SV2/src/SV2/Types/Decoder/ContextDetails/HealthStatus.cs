@@ -88,8 +88,8 @@ namespace SV2.Types.Decoder.ContextDetails
             var hashCodeBuilder = new HashCodeBuilder();
             hashCodeBuilder.Add(this.Name);
             hashCodeBuilder.Add(this.IsHealthy);
-            // Adds the sequence object itself, not its items, so the hash reflects the reference
-            // while Equals compares contents.
+            // The sequence overload adds each message in order, so the hash reflects the contents
+            // that Equals compares.
             hashCodeBuilder.Add(this.Messages);
             
             return hashCodeBuilder;
