@@ -24,7 +24,7 @@ internal partial class PipelineController
         if (processorSource == null)
         {
             Log.Error("processor source can't be null!");
-            return new AggregateResult((ResultValue)3, nameof(DisconnectProcessorSource));
+            return new AggregateResult(ResultValue.RequiredParameterMissingOrNull, nameof(DisconnectProcessorSource));
         }
 
         AudioProcessorSource aec = processorSource as AudioProcessorSource;
@@ -32,7 +32,7 @@ internal partial class PipelineController
         if (aec == null && videoProcessorSource == null)
         {
             Log.Error("Module " + processorSource.ModuleID + " is a " + processorSource.GetType().Name + ", not an AudioProcessorSource or VideoProcessorSource as expected!");
-            return new AggregateResult((ResultValue)3, nameof(DisconnectProcessorSource));
+            return new AggregateResult(ResultValue.RequiredParameterMissingOrNull, nameof(DisconnectProcessorSource));
         }
         // outModule and inModule are only dereferenced here, after the type checks, because
         // AudioProcessorSource and VideoProcessorSource are expected to implement both IOutModule
@@ -41,25 +41,25 @@ internal partial class PipelineController
         {
             string text = processorSource.GetType().Name + " #" + processorSource.ModuleID + " has no attached AVProcessor - was expecting a functional-only pipeline!";
             Log.Error(text);
-            return new AggregateResult((ResultValue)12, nameof(DisconnectProcessorSource), text);
+            return new AggregateResult(ResultValue.PIPELINE_ERROR, nameof(DisconnectProcessorSource), text);
         }
         if (outModule.Out is not AVProcessor avProcessor)
         {
             string text2 = $"{outModule.Out.GetType().Name} #{outModule.Out.ModuleID} found downstream of VideoProcessorSource #{processorSource.ModuleID} - was expecting an AVProcessor!";
             Log.Error(text2);
-            return new AggregateResult((ResultValue)12, nameof(DisconnectProcessorSource), text2);
+            return new AggregateResult(ResultValue.PIPELINE_ERROR, nameof(DisconnectProcessorSource), text2);
         }
         if (inModule.In == null)
         {
             string text3 = $"{processorSource.GetType().Name} #{processorSource.ModuleID} has no attached Capture module - was expecting a functional-only pipeline!";
             Log.Error(text3);
-            return new AggregateResult((ResultValue)12, nameof(DisconnectProcessorSource), text3);
+            return new AggregateResult(ResultValue.PIPELINE_ERROR, nameof(DisconnectProcessorSource), text3);
         }
         if (!Pipeline.IsACaptureModule(inModule.In))
         {
             string text4 = $"{inModule.In.GetType().Name} #{inModule.In.ModuleID} found upstream of {processorSource.GetType().Name} #{processorSource.ModuleID} - was expecting a Capture module!";
             Log.Error(text4);
-            return new AggregateResult((ResultValue)12, nameof(DisconnectProcessorSource), text4);
+            return new AggregateResult(ResultValue.PIPELINE_ERROR, nameof(DisconnectProcessorSource), text4);
         }
         List<Result> list = new List<Result>();
 
@@ -88,7 +88,7 @@ internal partial class PipelineController
                         xmslConnections.RemoveAt(num);
                         string text = $"Disconnected compositor {compositorData.Handle} input #{xConnectionData.DestinationInputIndex} from video capture {xConnectionData.SourceHandle}";
                         Log.Info(text);
-                        list.Add(new Result((ResultValue)0, "DisconnectProcessorSource", text));
+                        list.Add(new Result(ResultValue.Success, "DisconnectProcessorSource", text));
                     }
                     else if (lowLevelReturnCode == LowLevelReturnCode.XmslInvalidHandleParameter)
                     {
@@ -116,14 +116,14 @@ internal partial class PipelineController
                 {
                     string text5 = $"null module reference found at output of AVProcessor {avProcessor.ModuleID}";
                     Log.Error(text5);
-                    list.Add(new Result((ResultValue)12, "DisconnectProcessorSource", text5));
+                    list.Add(new Result(ResultValue.PIPELINE_ERROR, "DisconnectProcessorSource", text5));
                     continue;
                 }
                 if (output is not Encoder encoder)
                 {
                     string text4 = $"{output.GetType().Name} {output.ModuleID} found at output of AVProcessor {avProcessor.ModuleID} - only encoders allowed there!";
                     Log.Error(text4);
-                    list.Add(new Result((ResultValue)12, "DisconnectProcessorSource", text4));
+                    list.Add(new Result(ResultValue.PIPELINE_ERROR, "DisconnectProcessorSource", text4));
                     continue;
                 }
 
@@ -152,7 +152,7 @@ internal partial class PipelineController
                             {
                                 string text6 = $"Disconnected {((out2 is Recorder) ? "FileWriter" : "NetServer")} {xConnectionData2.DestinationHandle} from capture {xConnectionData2.SourceHandle}";
                                 Log.Info(text6);
-                                list.Add(new Result((ResultValue)0, "DisconnectProcessorSource", text6));
+                                list.Add(new Result(ResultValue.Success, "DisconnectProcessorSource", text6));
                             }
                             else if (lowLevelReturnCode2 == LowLevelReturnCode.XmslInvalidHandleParameter)
                             {
@@ -173,36 +173,36 @@ internal partial class PipelineController
                         }
                         continue;
                     }
-                    // A stopped streamer, or any recorder, with no XMSL instance is reported as -1
-                    // (nothing to do) rather than as an error.
+                    // A stopped streamer, or any recorder, with no XMSL instance is reported as
+                    // NoActionTaken rather than as an error.
                     if ((StreamerHelper.IsAStreamerModule(out2) && StreamerHelper.GetBaseSettings(out2).UserAction == UserAction.Stop) || out2 is Recorder)
                     {
                         string text9 = "Xmsl_DisconnectModule() of " + out2.GetType().Name + " " + out2.ModuleID + " unnecessary since it's not actually connected";
                         Log.Info(text9);
-                        list.Add(new Result(unchecked((ResultValue)(-1)), "DisconnectProcessorSource", text9));
+                        list.Add(new Result(ResultValue.NoActionTaken, "DisconnectProcessorSource", text9));
                     }
                     else if (StreamerHelper.IsAStreamerModule(out2) && IsStreamSourceAddressUnavailable(out2))
                     {
                         string text10 = "Xmsl_DisconnectModule() of " + out2.GetType().Name + " " + out2.ModuleID + " unnecessary since it's not actually connected";
                         Log.Info(text10);
-                        list.Add(new Result(unchecked((ResultValue)(-1)), "DisconnectProcessorSource", text10));
+                        list.Add(new Result(ResultValue.NoActionTaken, "DisconnectProcessorSource", text10));
                     }
                     else
                     {
                         string text11 = $"Xmsl_DisconnectModule() of {processorSource.GetType().Name} {processorSource.ModuleID} failed: unable to locate XMSL {((out2 is Recorder) ? "FileWriter" : "NetServer")} module matching {out2.GetType().Name} ID {out2.ModuleID}";
                         Log.Error(text11);
-                        list.Add(new Result((ResultValue)12, "DisconnectProcessorSource", text11));
+                        list.Add(new Result(ResultValue.PIPELINE_ERROR, "DisconnectProcessorSource", text11));
                     }
                 }
             }
         }
         else
         {
-            // A missing capture instance is logged as info and reported as -1, since no signal or
+            // A missing capture instance is logged as info and reported as NoActionTaken, since no signal or
             // disabled audio means the capture was never created natively.
             string text12 = $"Xmsl_DisconnectModule() of {processorSource.GetType().Name} {processorSource.ModuleID} failed because no capture module with ID {inModule.In.ModuleID} is found in the XMSL module list. Assuming no input signal or qaudio is disabled, thus no capture module instance";
             Log.Info(text12);
-            list.Add(new Result(unchecked((ResultValue)(-1)), "DisconnectProcessorSource", text12));
+            list.Add(new Result(ResultValue.NoActionTaken, "DisconnectProcessorSource", text12));
         }
 
         // The in-memory model is unlinked after the native work, even when native disconnects
@@ -210,7 +210,7 @@ internal partial class PipelineController
         DisconnectPipelineModule(processorSource);
         // When every result is a success, the per-step details are folded into one success result.
         // Otherwise the full list is returned so callers can see each failure.
-        return AggregateResult.AreAllSuccess(list) ? new AggregateResult((ResultValue)0, "DisconnectProcessorSource") : new AggregateResult(list);
+        return AggregateResult.AreAllSuccess(list) ? new AggregateResult(ResultValue.Success, "DisconnectProcessorSource") : new AggregateResult(list);
     }
 
     /// <summary>
@@ -227,7 +227,7 @@ internal partial class PipelineController
             list.Add(DisconnectStreamerOrRecorder(module));
         }
 
-        return AggregateResult.AreAllSuccess(list) ? new AggregateResult((ResultValue)0, nameof(DisconnectStreamersAndRecorders)) : new AggregateResult(list);
+        return AggregateResult.AreAllSuccess(list) ? new AggregateResult(ResultValue.Success, nameof(DisconnectStreamersAndRecorders)) : new AggregateResult(list);
     }
 
     /// <summary>
@@ -240,14 +240,14 @@ internal partial class PipelineController
         if (module == null)
         {
             Log.Error("Streamer/recorder can't be null!");
-            return new Result((ResultValue)3);
+            return new Result(ResultValue.RequiredParameterMissingOrNull);
         }
 
         if (module is not Recorder && !StreamerHelper.IsAStreamerModule(module))
         {
             string text = $"Passed-in module is {module.GetType().Name} - neither a streamer nor a recorder!";
             Log.Error(text);
-            return new Result((ResultValue)2, nameof(DisconnectStreamerOrRecorder), text);
+            return new Result(ResultValue.InvalidType, nameof(DisconnectStreamerOrRecorder), text);
         }
         
         IInModule inModule = module as IInModule;
@@ -257,14 +257,14 @@ internal partial class PipelineController
         {
             string text3 = $"{((module is Recorder) ? "Recorder" : inModule.GetType().ToString())} #{inModule.ModuleID} isn't connected at its input - was expecting a functional-only pipeline!";
             Log.Error(text3);
-            return new Result((ResultValue)12, nameof(DisconnectStreamerOrRecorder), text3);
+            return new Result(ResultValue.PIPELINE_ERROR, nameof(DisconnectStreamerOrRecorder), text3);
         }
 
         if (inModule.In is not Encoder)
         {
             string text4 = $"{inModule.In.GetType().Name} #{inModule.In.ModuleID} found upstream of {inModule.GetType().Name} #{inModule.ModuleID} - was expecting an Encoder!";
             Log.Error(text4);
-            return new Result((ResultValue)12, nameof(DisconnectStreamerOrRecorder), text4);
+            return new Result(ResultValue.PIPELINE_ERROR, nameof(DisconnectStreamerOrRecorder), text4);
         }
 
         Result result = null;
@@ -286,7 +286,7 @@ internal partial class PipelineController
                     Log.Info(text);
                     // result holds only the outcome of the last connection handled, so an earlier
                     // failure can be hidden by a later success.
-                    result = new Result((ResultValue)0, "DisconnectStreamerOrRecorder", text);
+                    result = new Result(ResultValue.Success, "DisconnectStreamerOrRecorder", text);
                     xmslConnections.RemoveAt(num);
                     continue;
                 }
@@ -296,13 +296,13 @@ internal partial class PipelineController
                 xmslConnections.RemoveAt(num);
             }
 
-            // A known module with no connections is treated as stopped and reported as -1, not as
-            // an error.
+            // A known module with no connections is treated as stopped and reported as NoActionTaken,
+            // not as an error.
             if (!flag)
             {
                 string text3 = $"Xmsl_DisconnectModule() of {inModule.GetType().Name} {inModule.ModuleID}: no connection data found - streamers might all be stopped (i.e. not connected).";
                 Log.Info(text3);
-                result = new Result(unchecked((ResultValue)(-1)), "DisconnectStreamerOrRecorder", text3);
+                result = new Result(ResultValue.NoActionTaken, "DisconnectStreamerOrRecorder", text3);
             }
         }
         else
@@ -324,19 +324,19 @@ internal partial class PipelineController
             {
                 string text4 = $"No XMSL module handle known for pipeline {inModule.GetType().Name} #{inModule.ModuleID} because the module is stopped - this is expected";
                 Log.Info(text4);
-                result = new Result(unchecked((ResultValue)(-1)), "DisconnectStreamerOrRecorder", text4);
+                result = new Result(ResultValue.NoActionTaken, "DisconnectStreamerOrRecorder", text4);
             }
             else if (recorder != null && !IsRecorderFedAtInput(recorder))
             {
                 string text5 = $"No XMSL module handle known for pipeline recorder #{recorder.ModuleID} because the module has no input feeding it - this is expected";
                 Log.Info(text5);
-                result = new Result(unchecked((ResultValue)(-1)), "DisconnectStreamerOrRecorder", text5);
+                result = new Result(ResultValue.NoActionTaken, "DisconnectStreamerOrRecorder", text5);
             }
             else
             {
                 string text6 = $"No XMSL module handle known for pipeline {inModule.GetType().Name} #{inModule.ModuleID}";
                 Log.Error(text6);
-                result = new Result((ResultValue)12, "DisconnectStreamerOrRecorder", text6);
+                result = new Result(ResultValue.PIPELINE_ERROR, "DisconnectStreamerOrRecorder", text6);
             }
         }
 
@@ -368,10 +368,10 @@ internal partial class PipelineController
             }
             string text = $"{module.GetType().Name} #{module.ModuleID} found in module list supposed to contain only Analog Audio Output modules!";
             Log.Error(text);
-            list.Add(new Result((ResultValue)12, nameof(DisconnectAnalogAudioOutputs), text));
+            list.Add(new Result(ResultValue.PIPELINE_ERROR, nameof(DisconnectAnalogAudioOutputs), text));
         }
 
-        return AggregateResult.AreAllSuccess(list) ? new AggregateResult((ResultValue)0, nameof(DisconnectAnalogAudioOutputs)) : new AggregateResult(list);
+        return AggregateResult.AreAllSuccess(list) ? new AggregateResult(ResultValue.Success, nameof(DisconnectAnalogAudioOutputs)) : new AggregateResult(list);
     }
 
     /// <summary>
@@ -383,19 +383,19 @@ internal partial class PipelineController
         if (outputModule == null)
         {
             Log.Error("AnalogAudioOutput can't be null!");
-            return new Result((ResultValue)3);
+            return new Result(ResultValue.RequiredParameterMissingOrNull);
         }
         if (outputModule.In == null)
         {
             string text = $"AnalogAudioOutput #{outputModule.ModuleID} isn't connected at its input - was expecting a functional-only pipeline!";
             Log.Error(text);
-            return new Result((ResultValue)12, nameof(DisconnectAnalogAudioOutput), text);
+            return new Result(ResultValue.PIPELINE_ERROR, nameof(DisconnectAnalogAudioOutput), text);
         }
         if (!Pipeline.IsAnAudioCaptureModule(outputModule.In))
         {
             string text2 = $"{outputModule.In.GetType().Name} #{outputModule.In.ModuleID} found upstream of AnalogAudioOutput #{outputModule.ModuleID} - was expecting an audio capture module!";
             Log.Error(text2);
-            return new Result((ResultValue)12, nameof(DisconnectAnalogAudioOutput), text2);
+            return new Result(ResultValue.PIPELINE_ERROR, nameof(DisconnectAnalogAudioOutput), text2);
         }
         Result result;
         if (xmslInstanceDataByModuleID.TryGetValue(outputModule.ModuleID, out XmslModuleData audioOutXMSLModuleData))
@@ -411,7 +411,7 @@ internal partial class PipelineController
                 {
                     string text3 = $"Disconnected AnalogAudioOutput {xConnectionData.DestinationHandle} #{outputModule.ModuleID} from upstream module {xConnectionData.SourceHandle}";
                     Log.Info(text3);
-                    result = new Result((ResultValue)0, "DisconnectAnalogAudioOutput", text3);
+                    result = new Result(ResultValue.Success, "DisconnectAnalogAudioOutput", text3);
                     xmslConnections.RemoveAt(num);
                 }
                 else
@@ -425,20 +425,20 @@ internal partial class PipelineController
             {
                 string text5 = $"No XMSL connection exists between pipeline AnalogAudioOutput #{outputModule.ModuleID} - likely caused by digital audio capture module not created because there is no signal.";
                 Log.Info(text5);
-                result = new Result(unchecked((ResultValue)(-1)), "DisconnectAnalogAudioOutput", text5);
+                result = new Result(ResultValue.NoActionTaken, "DisconnectAnalogAudioOutput", text5);
             }
         }
         else if (!isAudioEnabledOnDevice)
         {
             string text6 = $"No XMSL module handle known for pipeline AnalogAudioOutput #{outputModule.ModuleID} because all audio is disabled on the device";
             Log.Info(text6);
-            result = new Result(unchecked((ResultValue)(-1)), "DisconnectAnalogAudioOutput", text6);
+            result = new Result(ResultValue.NoActionTaken, "DisconnectAnalogAudioOutput", text6);
         }
         else
         {
             string text7 = $"No XMSL module handle known for pipeline AnalogAudioOutput #{outputModule.ModuleID}";
             Log.Error(text7);
-            result = new Result((ResultValue)12, "DisconnectAnalogAudioOutput", text7);
+            result = new Result(ResultValue.PIPELINE_ERROR, "DisconnectAnalogAudioOutput", text7);
         }
 
         DisconnectPipelineModule(outputModule);
