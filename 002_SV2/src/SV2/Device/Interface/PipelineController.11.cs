@@ -27,9 +27,9 @@ internal partial class PipelineController
             return new AggregateResult(ResultValue.RequiredParameterMissingOrNull, nameof(DisconnectProcessorSource));
         }
 
-        AudioProcessorSource aec = processorSource as AudioProcessorSource;
+        AudioProcessorSource audioProcessorSource = processorSource as AudioProcessorSource;
         VideoProcessorSource videoProcessorSource = processorSource as VideoProcessorSource;
-        if (aec == null && videoProcessorSource == null)
+        if (audioProcessorSource == null && videoProcessorSource == null)
         {
             Log.Error("Module " + processorSource.ModuleID + " is a " + processorSource.GetType().Name + ", not an AudioProcessorSource or VideoProcessorSource as expected!");
             return new AggregateResult(ResultValue.RequiredParameterMissingOrNull, nameof(DisconnectProcessorSource));
@@ -39,29 +39,29 @@ internal partial class PipelineController
         // and IInModule.
         if (outModule.Out == null)
         {
-            string text = processorSource.GetType().Name + " #" + processorSource.ModuleID + " has no attached AVProcessor - was expecting a functional-only pipeline!";
-            Log.Error(text);
-            return new AggregateResult(ResultValue.PIPELINE_ERROR, nameof(DisconnectProcessorSource), text);
+            string message = processorSource.GetType().Name + " #" + processorSource.ModuleID + " has no attached AVProcessor - was expecting a functional-only pipeline!";
+            Log.Error(message);
+            return new AggregateResult(ResultValue.PIPELINE_ERROR, nameof(DisconnectProcessorSource), message);
         }
         if (outModule.Out is not AVProcessor avProcessor)
         {
-            string text2 = $"{outModule.Out.GetType().Name} #{outModule.Out.ModuleID} found downstream of VideoProcessorSource #{processorSource.ModuleID} - was expecting an AVProcessor!";
-            Log.Error(text2);
-            return new AggregateResult(ResultValue.PIPELINE_ERROR, nameof(DisconnectProcessorSource), text2);
+            string message = $"{outModule.Out.GetType().Name} #{outModule.Out.ModuleID} found downstream of VideoProcessorSource #{processorSource.ModuleID} - was expecting an AVProcessor!";
+            Log.Error(message);
+            return new AggregateResult(ResultValue.PIPELINE_ERROR, nameof(DisconnectProcessorSource), message);
         }
         if (inModule.In == null)
         {
-            string text3 = $"{processorSource.GetType().Name} #{processorSource.ModuleID} has no attached Capture module - was expecting a functional-only pipeline!";
-            Log.Error(text3);
-            return new AggregateResult(ResultValue.PIPELINE_ERROR, nameof(DisconnectProcessorSource), text3);
+            string message = $"{processorSource.GetType().Name} #{processorSource.ModuleID} has no attached Capture module - was expecting a functional-only pipeline!";
+            Log.Error(message);
+            return new AggregateResult(ResultValue.PIPELINE_ERROR, nameof(DisconnectProcessorSource), message);
         }
         if (!Pipeline.IsACaptureModule(inModule.In))
         {
-            string text4 = $"{inModule.In.GetType().Name} #{inModule.In.ModuleID} found upstream of {processorSource.GetType().Name} #{processorSource.ModuleID} - was expecting a Capture module!";
-            Log.Error(text4);
-            return new AggregateResult(ResultValue.PIPELINE_ERROR, nameof(DisconnectProcessorSource), text4);
+            string message = $"{inModule.In.GetType().Name} #{inModule.In.ModuleID} found upstream of {processorSource.GetType().Name} #{processorSource.ModuleID} - was expecting a Capture module!";
+            Log.Error(message);
+            return new AggregateResult(ResultValue.PIPELINE_ERROR, nameof(DisconnectProcessorSource), message);
         }
-        List<Result> list = new List<Result>();
+        List<Result> results = new List<Result>();
 
         // A video source that has an XMSL compositor behind its AVProcessor only has one native
         // link to remove: video capture to compositor. Every other source, including a video
@@ -75,32 +75,32 @@ internal partial class PipelineController
                 // The match requires all three of pipeline module ID, source handle and
                 // destination handle. This keeps another processor source that shares the same
                 // compositor from having its link removed.
-                int num = xmslConnections.FindIndex((XConnectionData e) => e.SourcePipelineModuleID == videoProcessorSource.ModuleID && e.SourceHandle == videoCaptureXmslData.Handle && e.DestinationHandle == compositorData.Handle);
-                if (num != -1)
+                int connectionIndex = xmslConnections.FindIndex((XConnectionData e) => e.SourcePipelineModuleID == videoProcessorSource.ModuleID && e.SourceHandle == videoCaptureXmslData.Handle && e.DestinationHandle == compositorData.Handle);
+                if (connectionIndex != -1)
                 {
-                    XConnectionData xConnectionData = xmslConnections[num];
-                    LowLevelReturnCode lowLevelReturnCode = NativeMethods.Xmsl_DisconnectModule(xConnectionData.SourceHandle, xConnectionData.DestinationHandle, xConnectionData.DestinationInputIndex);
+                    XConnectionData connection = xmslConnections[connectionIndex];
+                    LowLevelReturnCode lowLevelReturnCode = NativeMethods.Xmsl_DisconnectModule(connection.SourceHandle, connection.DestinationHandle, connection.DestinationInputIndex);
                     if (lowLevelReturnCode == LowLevelReturnCode.XmslOk)
                     {
                         // The connection record is dropped only on success here. A failed native
                         // disconnect leaves it in xmslConnections so a later teardown can retry
                         // it.
-                        xmslConnections.RemoveAt(num);
-                        string text = $"Disconnected compositor {compositorData.Handle} input #{xConnectionData.DestinationInputIndex} from video capture {xConnectionData.SourceHandle}";
-                        Log.Info(text);
-                        list.Add(new Result(ResultValue.Success, "DisconnectProcessorSource", text));
+                        xmslConnections.RemoveAt(connectionIndex);
+                        string message = $"Disconnected compositor {compositorData.Handle} input #{connection.DestinationInputIndex} from video capture {connection.SourceHandle}";
+                        Log.Info(message);
+                        results.Add(new Result(ResultValue.Success, "DisconnectProcessorSource", message));
                     }
                     else if (lowLevelReturnCode == LowLevelReturnCode.XmslInvalidHandleParameter)
                     {
-                        string text2 = $"Xmsl_DisconnectModule() between video capture {xConnectionData.SourceHandle} and compositor {xConnectionData.DestinationHandle} failed because a module handle was invalid!";
-                        Log.Error(text2);
-                        list.Add(new LowLevelResult(lowLevelReturnCode, "DisconnectProcessorSource", text2));
+                        string message = $"Xmsl_DisconnectModule() between video capture {connection.SourceHandle} and compositor {connection.DestinationHandle} failed because a module handle was invalid!";
+                        Log.Error(message);
+                        results.Add(new LowLevelResult(lowLevelReturnCode, "DisconnectProcessorSource", message));
                     }
                     else
                     {
-                        string text3 = $"Xmsl_DisconnectModule() between video capture and compositor failed with return code {lowLevelReturnCode}";
-                        Log.Error(text3);
-                        list.Add(new LowLevelResult(lowLevelReturnCode, "DisconnectProcessorSource", text3));
+                        string message = $"Xmsl_DisconnectModule() between video capture and compositor failed with return code {lowLevelReturnCode}";
+                        Log.Error(message);
+                        results.Add(new LowLevelResult(lowLevelReturnCode, "DisconnectProcessorSource", message));
                     }
                 }
             }
@@ -114,16 +114,16 @@ internal partial class PipelineController
             {
                 if (output == null)
                 {
-                    string text5 = $"null module reference found at output of AVProcessor {avProcessor.ModuleID}";
-                    Log.Error(text5);
-                    list.Add(new Result(ResultValue.PIPELINE_ERROR, "DisconnectProcessorSource", text5));
+                    string message = $"null module reference found at output of AVProcessor {avProcessor.ModuleID}";
+                    Log.Error(message);
+                    results.Add(new Result(ResultValue.PIPELINE_ERROR, "DisconnectProcessorSource", message));
                     continue;
                 }
                 if (output is not Encoder encoder)
                 {
-                    string text4 = $"{output.GetType().Name} {output.ModuleID} found at output of AVProcessor {avProcessor.ModuleID} - only encoders allowed there!";
-                    Log.Error(text4);
-                    list.Add(new Result(ResultValue.PIPELINE_ERROR, "DisconnectProcessorSource", text4));
+                    string message = $"{output.GetType().Name} {output.ModuleID} found at output of AVProcessor {avProcessor.ModuleID} - only encoders allowed there!";
+                    Log.Error(message);
+                    results.Add(new Result(ResultValue.PIPELINE_ERROR, "DisconnectProcessorSource", message));
                     continue;
                 }
 
@@ -136,73 +136,73 @@ internal partial class PipelineController
                     IsAudioAACProfileOverridden = false
                 }));
 
-                foreach (IModule out2 in encoder.Outs)
+                foreach (IModule terminal in encoder.Outs)
                 {
-                    if (xmslInstanceDataByModuleID.TryGetValue(out2.ModuleID, out XmslModuleData streamerOrRecorderXMSLData))
+                    if (xmslInstanceDataByModuleID.TryGetValue(terminal.ModuleID, out XmslModuleData streamerOrRecorderXMSLData))
                     {
                         // The match uses only the capture and terminal handles, and only the first
                         // matching connection is removed. A terminal with separate audio and video
                         // links from the same capture keeps the rest.
-                        int num2 = xmslConnections.FindIndex((XConnectionData c) => c.SourceHandle == captureXMSLData.Handle && c.DestinationHandle == streamerOrRecorderXMSLData.Handle);
-                        if (num2 != -1)
+                        int connectionIndex = xmslConnections.FindIndex((XConnectionData c) => c.SourceHandle == captureXMSLData.Handle && c.DestinationHandle == streamerOrRecorderXMSLData.Handle);
+                        if (connectionIndex != -1)
                         {
-                            XConnectionData xConnectionData2 = xmslConnections[num2];
-                            LowLevelReturnCode lowLevelReturnCode2 = NativeMethods.Xmsl_DisconnectModule(xConnectionData2.SourceHandle, xConnectionData2.DestinationHandle, xConnectionData2.DestinationInputIndex);
-                            if (lowLevelReturnCode2 == LowLevelReturnCode.XmslOk)
+                            XConnectionData connection = xmslConnections[connectionIndex];
+                            LowLevelReturnCode lowLevelReturnCode = NativeMethods.Xmsl_DisconnectModule(connection.SourceHandle, connection.DestinationHandle, connection.DestinationInputIndex);
+                            if (lowLevelReturnCode == LowLevelReturnCode.XmslOk)
                             {
-                                string text6 = $"Disconnected {((out2 is Recorder) ? "FileWriter" : "NetServer")} {xConnectionData2.DestinationHandle} from capture {xConnectionData2.SourceHandle}";
-                                Log.Info(text6);
-                                list.Add(new Result(ResultValue.Success, "DisconnectProcessorSource", text6));
+                                string message = $"Disconnected {((terminal is Recorder) ? "FileWriter" : "NetServer")} {connection.DestinationHandle} from capture {connection.SourceHandle}";
+                                Log.Info(message);
+                                results.Add(new Result(ResultValue.Success, "DisconnectProcessorSource", message));
                             }
-                            else if (lowLevelReturnCode2 == LowLevelReturnCode.XmslInvalidHandleParameter)
+                            else if (lowLevelReturnCode == LowLevelReturnCode.XmslInvalidHandleParameter)
                             {
-                                string text7 = $"Xmsl_DisconnectModule() between capture {xConnectionData2.SourceHandle} and {((out2 is Recorder) ? "FileWriter" : "NetServer")} {xConnectionData2.DestinationHandle} failed because a module handle was invalid - assuming caused by loss of input signal at the capture end";
-                                Log.Error(text7);
-                                list.Add(new LowLevelResult(lowLevelReturnCode2, "DisconnectProcessorSource", text7));
+                                string message = $"Xmsl_DisconnectModule() between capture {connection.SourceHandle} and {((terminal is Recorder) ? "FileWriter" : "NetServer")} {connection.DestinationHandle} failed because a module handle was invalid - assuming caused by loss of input signal at the capture end";
+                                Log.Error(message);
+                                results.Add(new LowLevelResult(lowLevelReturnCode, "DisconnectProcessorSource", message));
                             }
                             else
                             {
-                                string text8 = $"Xmsl_DisconnectModule() of {((out2 is Recorder) ? "FileWriter" : "NetServer")} {xConnectionData2.DestinationHandle} from capture {xConnectionData2.SourceHandle} failed with return code {lowLevelReturnCode2}";
-                                Log.Error(text8);
-                                list.Add(new LowLevelResult(lowLevelReturnCode2, "DisconnectProcessorSource", text8));
+                                string message = $"Xmsl_DisconnectModule() of {((terminal is Recorder) ? "FileWriter" : "NetServer")} {connection.DestinationHandle} from capture {connection.SourceHandle} failed with return code {lowLevelReturnCode}";
+                                Log.Error(message);
+                                results.Add(new LowLevelResult(lowLevelReturnCode, "DisconnectProcessorSource", message));
                             }
                             // Unlike the compositor branch, the record is removed whatever the
                             // return code. An invalid handle is treated as a capture that is
                             // already gone, so keeping the record would leave a stale entry.
-                            xmslConnections.RemoveAt(num2);
+                            xmslConnections.RemoveAt(connectionIndex);
                         }
                         continue;
                     }
                     // A stopped streamer, or any recorder, with no XMSL instance is reported as
                     // NoActionTaken rather than as an error.
-                    if ((StreamerHelper.IsAStreamerModule(out2) && StreamerHelper.GetBaseSettings(out2).UserAction == UserAction.Stop) || out2 is Recorder)
+                    if ((StreamerHelper.IsAStreamerModule(terminal) && StreamerHelper.GetBaseSettings(terminal).UserAction == UserAction.Stop) || terminal is Recorder)
                     {
-                        string text9 = "Xmsl_DisconnectModule() of " + out2.GetType().Name + " " + out2.ModuleID + " unnecessary since it's not actually connected";
-                        Log.Info(text9);
-                        list.Add(new Result(ResultValue.NoActionTaken, "DisconnectProcessorSource", text9));
+                        string message = "Xmsl_DisconnectModule() of " + terminal.GetType().Name + " " + terminal.ModuleID + " unnecessary since it's not actually connected";
+                        Log.Info(message);
+                        results.Add(new Result(ResultValue.NoActionTaken, "DisconnectProcessorSource", message));
                     }
-                    else if (StreamerHelper.IsAStreamerModule(out2) && IsStreamSourceAddressUnavailable(out2))
+                    else if (StreamerHelper.IsAStreamerModule(terminal) && IsStreamSourceAddressUnavailable(terminal))
                     {
-                        string text10 = "Xmsl_DisconnectModule() of " + out2.GetType().Name + " " + out2.ModuleID + " unnecessary since it's not actually connected";
-                        Log.Info(text10);
-                        list.Add(new Result(ResultValue.NoActionTaken, "DisconnectProcessorSource", text10));
+                        string message = "Xmsl_DisconnectModule() of " + terminal.GetType().Name + " " + terminal.ModuleID + " unnecessary since it's not actually connected";
+                        Log.Info(message);
+                        results.Add(new Result(ResultValue.NoActionTaken, "DisconnectProcessorSource", message));
                     }
                     else
                     {
-                        string text11 = $"Xmsl_DisconnectModule() of {processorSource.GetType().Name} {processorSource.ModuleID} failed: unable to locate XMSL {((out2 is Recorder) ? "FileWriter" : "NetServer")} module matching {out2.GetType().Name} ID {out2.ModuleID}";
-                        Log.Error(text11);
-                        list.Add(new Result(ResultValue.PIPELINE_ERROR, "DisconnectProcessorSource", text11));
+                        string message = $"Xmsl_DisconnectModule() of {processorSource.GetType().Name} {processorSource.ModuleID} failed: unable to locate XMSL {((terminal is Recorder) ? "FileWriter" : "NetServer")} module matching {terminal.GetType().Name} ID {terminal.ModuleID}";
+                        Log.Error(message);
+                        results.Add(new Result(ResultValue.PIPELINE_ERROR, "DisconnectProcessorSource", message));
                     }
                 }
             }
         }
         else
         {
-            // A missing capture instance is logged as info and reported as NoActionTaken, since no signal or
-            // disabled audio means the capture was never created natively.
-            string text12 = $"Xmsl_DisconnectModule() of {processorSource.GetType().Name} {processorSource.ModuleID} failed because no capture module with ID {inModule.In.ModuleID} is found in the XMSL module list. Assuming no input signal or qaudio is disabled, thus no capture module instance";
-            Log.Info(text12);
-            list.Add(new Result(ResultValue.NoActionTaken, "DisconnectProcessorSource", text12));
+            // A missing capture instance is logged as info and reported as NoActionTaken, since no
+            // signal or disabled audio means the capture was never created natively.
+            string message = $"Xmsl_DisconnectModule() of {processorSource.GetType().Name} {processorSource.ModuleID} failed because no capture module with ID {inModule.In.ModuleID} is found in the XMSL module list. Assuming no input signal or qaudio is disabled, thus no capture module instance";
+            Log.Info(message);
+            results.Add(new Result(ResultValue.NoActionTaken, "DisconnectProcessorSource", message));
         }
 
         // The in-memory model is unlinked after the native work, even when native disconnects
@@ -210,7 +210,7 @@ internal partial class PipelineController
         DisconnectPipelineModule(processorSource);
         // When every result is a success, the per-step details are folded into one success result.
         // Otherwise the full list is returned so callers can see each failure.
-        return AggregateResult.AreAllSuccess(list) ? new AggregateResult(ResultValue.Success, "DisconnectProcessorSource") : new AggregateResult(list);
+        return AggregateResult.AreAllSuccess(results) ? new AggregateResult(ResultValue.Success, "DisconnectProcessorSource") : new AggregateResult(results);
     }
 
     /// <summary>
@@ -219,15 +219,15 @@ internal partial class PipelineController
     /// <param name="modules">Enumerable of modules for which to set input to null and to disconnect from all terminals</param>
     private AggregateResult DisconnectStreamersAndRecorders(IEnumerable<IModule> modules)
     {
-        List<Result> list = new List<Result>();
+        List<Result> results = new List<Result>();
         foreach (IModule module in modules)
         {
             // Each module is processed on its own and one failure does not stop the rest. This
             // call always modifies the object model, since xmslOnly keeps its default of false.
-            list.Add(DisconnectStreamerOrRecorder(module));
+            results.Add(DisconnectStreamerOrRecorder(module));
         }
 
-        return AggregateResult.AreAllSuccess(list) ? new AggregateResult(ResultValue.Success, nameof(DisconnectStreamersAndRecorders)) : new AggregateResult(list);
+        return AggregateResult.AreAllSuccess(results) ? new AggregateResult(ResultValue.Success, nameof(DisconnectStreamersAndRecorders)) : new AggregateResult(results);
     }
 
     /// <summary>
@@ -245,9 +245,9 @@ internal partial class PipelineController
 
         if (module is not Recorder && !StreamerHelper.IsAStreamerModule(module))
         {
-            string text = $"Passed-in module is {module.GetType().Name} - neither a streamer nor a recorder!";
-            Log.Error(text);
-            return new Result(ResultValue.InvalidType, nameof(DisconnectStreamerOrRecorder), text);
+            string message = $"Passed-in module is {module.GetType().Name} - neither a streamer nor a recorder!";
+            Log.Error(message);
+            return new Result(ResultValue.InvalidType, nameof(DisconnectStreamerOrRecorder), message);
         }
         
         IInModule inModule = module as IInModule;
@@ -255,88 +255,88 @@ internal partial class PipelineController
         // streamer modules, which are expected to implement IInModule.
         if (inModule.In == null)
         {
-            string text3 = $"{((module is Recorder) ? "Recorder" : inModule.GetType().ToString())} #{inModule.ModuleID} isn't connected at its input - was expecting a functional-only pipeline!";
-            Log.Error(text3);
-            return new Result(ResultValue.PIPELINE_ERROR, nameof(DisconnectStreamerOrRecorder), text3);
+            string message = $"{((module is Recorder) ? "Recorder" : inModule.GetType().ToString())} #{inModule.ModuleID} isn't connected at its input - was expecting a functional-only pipeline!";
+            Log.Error(message);
+            return new Result(ResultValue.PIPELINE_ERROR, nameof(DisconnectStreamerOrRecorder), message);
         }
 
         if (inModule.In is not Encoder)
         {
-            string text4 = $"{inModule.In.GetType().Name} #{inModule.In.ModuleID} found upstream of {inModule.GetType().Name} #{inModule.ModuleID} - was expecting an Encoder!";
-            Log.Error(text4);
-            return new Result(ResultValue.PIPELINE_ERROR, nameof(DisconnectStreamerOrRecorder), text4);
+            string message = $"{inModule.In.GetType().Name} #{inModule.In.ModuleID} found upstream of {inModule.GetType().Name} #{inModule.ModuleID} - was expecting an Encoder!";
+            Log.Error(message);
+            return new Result(ResultValue.PIPELINE_ERROR, nameof(DisconnectStreamerOrRecorder), message);
         }
 
         Result result = null;
         if (xmslInstanceDataByModuleID.TryGetValue(module.ModuleID, out XmslModuleData terminalXMSLModuleData))
         {
-            bool flag = false;
+            bool connectionFound = false;
             // The index is searched again on every pass because RemoveAt shifts the list. On a
             // failed disconnect the record is removed as well, so each connection is handled once
             // and the loop ends.
-            for (int num = xmslConnections.FindIndex((XConnectionData c) => c.DestinationHandle == terminalXMSLModuleData.Handle); num != -1; num = xmslConnections.FindIndex((XConnectionData c) => c.DestinationHandle == terminalXMSLModuleData.Handle))
+            for (int connectionIndex = xmslConnections.FindIndex((XConnectionData c) => c.DestinationHandle == terminalXMSLModuleData.Handle); connectionIndex != -1; connectionIndex = xmslConnections.FindIndex((XConnectionData c) => c.DestinationHandle == terminalXMSLModuleData.Handle))
             {
-                flag = true;
-                XConnectionData xConnectionData = xmslConnections[num];
-                LowLevelReturnCode lowLevelReturnCode = NativeMethods.Xmsl_DisconnectModule(xConnectionData.SourceHandle, xConnectionData.DestinationHandle, xConnectionData.DestinationInputIndex);
+                connectionFound = true;
+                XConnectionData connection = xmslConnections[connectionIndex];
+                LowLevelReturnCode lowLevelReturnCode = NativeMethods.Xmsl_DisconnectModule(connection.SourceHandle, connection.DestinationHandle, connection.DestinationInputIndex);
                 if (lowLevelReturnCode == LowLevelReturnCode.XmslOk)
                 {
                     // Input index 0 is logged as video and any other index as audio.
-                    string text = $"Disconnected {((inModule is Recorder) ? "FileWriter" : "NetServer")} {xConnectionData.DestinationHandle} {((xConnectionData.DestinationInputIndex == 0) ? "Video" : "Audio")} from upstream module {xConnectionData.SourceHandle}";
-                    Log.Info(text);
+                    string message = $"Disconnected {((inModule is Recorder) ? "FileWriter" : "NetServer")} {connection.DestinationHandle} {((connection.DestinationInputIndex == 0) ? "Video" : "Audio")} from upstream module {connection.SourceHandle}";
+                    Log.Info(message);
                     // result holds only the outcome of the last connection handled, so an earlier
                     // failure can be hidden by a later success.
-                    result = new Result(ResultValue.Success, "DisconnectStreamerOrRecorder", text);
-                    xmslConnections.RemoveAt(num);
+                    result = new Result(ResultValue.Success, "DisconnectStreamerOrRecorder", message);
+                    xmslConnections.RemoveAt(connectionIndex);
                     continue;
                 }
-                string text2 = $"Xmsl_DisconnectModule() of {((inModule is Recorder) ? "FileWriter" : "NetServer")} {xConnectionData.DestinationHandle} from upstream module {xConnectionData.SourceHandle} failed with return code {lowLevelReturnCode}";
-                Log.Error(text2);
-                result = new LowLevelResult(lowLevelReturnCode, "DisconnectStreamerOrRecorder", text2);
-                xmslConnections.RemoveAt(num);
+                string failureMessage = $"Xmsl_DisconnectModule() of {((inModule is Recorder) ? "FileWriter" : "NetServer")} {connection.DestinationHandle} from upstream module {connection.SourceHandle} failed with return code {lowLevelReturnCode}";
+                Log.Error(failureMessage);
+                result = new LowLevelResult(lowLevelReturnCode, "DisconnectStreamerOrRecorder", failureMessage);
+                xmslConnections.RemoveAt(connectionIndex);
             }
 
-            // A known module with no connections is treated as stopped and reported as NoActionTaken,
-            // not as an error.
-            if (!flag)
+            // A known module with no connections is treated as stopped and reported as
+            // NoActionTaken, not as an error.
+            if (!connectionFound)
             {
-                string text3 = $"Xmsl_DisconnectModule() of {inModule.GetType().Name} {inModule.ModuleID}: no connection data found - streamers might all be stopped (i.e. not connected).";
-                Log.Info(text3);
-                result = new Result(ResultValue.NoActionTaken, "DisconnectStreamerOrRecorder", text3);
+                string message = $"Xmsl_DisconnectModule() of {inModule.GetType().Name} {inModule.ModuleID}: no connection data found - streamers might all be stopped (i.e. not connected).";
+                Log.Info(message);
+                result = new Result(ResultValue.NoActionTaken, "DisconnectStreamerOrRecorder", message);
             }
         }
         else
         {
-            bool flag2 = false;
+            bool isStopped = false;
             Recorder recorder = module as Recorder;
             if (recorder != null)
             {
                 // A module with no native handle is expected when the user stopped it. A recorder
                 // with no feeding input is also expected; only other cases are reported as errors.
-                flag2 = recorder.Settings.UserAction == UserAction.Stop;
+                isStopped = recorder.Settings.UserAction == UserAction.Stop;
             }
             else
             {
-                flag2 = StreamerHelper.GetBaseSettings(module).UserAction == UserAction.Stop;
+                isStopped = StreamerHelper.GetBaseSettings(module).UserAction == UserAction.Stop;
             }
 
-            if (flag2)
+            if (isStopped)
             {
-                string text4 = $"No XMSL module handle known for pipeline {inModule.GetType().Name} #{inModule.ModuleID} because the module is stopped - this is expected";
-                Log.Info(text4);
-                result = new Result(ResultValue.NoActionTaken, "DisconnectStreamerOrRecorder", text4);
+                string message = $"No XMSL module handle known for pipeline {inModule.GetType().Name} #{inModule.ModuleID} because the module is stopped - this is expected";
+                Log.Info(message);
+                result = new Result(ResultValue.NoActionTaken, "DisconnectStreamerOrRecorder", message);
             }
             else if (recorder != null && !IsRecorderFedAtInput(recorder))
             {
-                string text5 = $"No XMSL module handle known for pipeline recorder #{recorder.ModuleID} because the module has no input feeding it - this is expected";
-                Log.Info(text5);
-                result = new Result(ResultValue.NoActionTaken, "DisconnectStreamerOrRecorder", text5);
+                string message = $"No XMSL module handle known for pipeline recorder #{recorder.ModuleID} because the module has no input feeding it - this is expected";
+                Log.Info(message);
+                result = new Result(ResultValue.NoActionTaken, "DisconnectStreamerOrRecorder", message);
             }
             else
             {
-                string text6 = $"No XMSL module handle known for pipeline {inModule.GetType().Name} #{inModule.ModuleID}";
-                Log.Error(text6);
-                result = new Result(ResultValue.PIPELINE_ERROR, "DisconnectStreamerOrRecorder", text6);
+                string message = $"No XMSL module handle known for pipeline {inModule.GetType().Name} #{inModule.ModuleID}";
+                Log.Error(message);
+                result = new Result(ResultValue.PIPELINE_ERROR, "DisconnectStreamerOrRecorder", message);
             }
         }
 
@@ -356,22 +356,22 @@ internal partial class PipelineController
     /// <param name="modules">Enumerable of modules for which to set input to null and to disconnect from all terminals</param>
     private AggregateResult DisconnectAnalogAudioOutputs(IEnumerable<IModule> modules)
     {
-        List<Result> list = new List<Result>();
+        List<Result> results = new List<Result>();
         foreach (IModule module in modules)
         {
             // Modules that are not AnalogAudioOutput are reported and skipped instead of stopping
             // the loop.
             if (module is AnalogAudioOutput audioOutput)
             {
-                list.Add(DisconnectAnalogAudioOutput(audioOutput));
+                results.Add(DisconnectAnalogAudioOutput(audioOutput));
                 continue;
             }
-            string text = $"{module.GetType().Name} #{module.ModuleID} found in module list supposed to contain only Analog Audio Output modules!";
-            Log.Error(text);
-            list.Add(new Result(ResultValue.PIPELINE_ERROR, nameof(DisconnectAnalogAudioOutputs), text));
+            string message = $"{module.GetType().Name} #{module.ModuleID} found in module list supposed to contain only Analog Audio Output modules!";
+            Log.Error(message);
+            results.Add(new Result(ResultValue.PIPELINE_ERROR, nameof(DisconnectAnalogAudioOutputs), message));
         }
 
-        return AggregateResult.AreAllSuccess(list) ? new AggregateResult(ResultValue.Success, nameof(DisconnectAnalogAudioOutputs)) : new AggregateResult(list);
+        return AggregateResult.AreAllSuccess(results) ? new AggregateResult(ResultValue.Success, nameof(DisconnectAnalogAudioOutputs)) : new AggregateResult(results);
     }
 
     /// <summary>
@@ -387,58 +387,58 @@ internal partial class PipelineController
         }
         if (outputModule.In == null)
         {
-            string text = $"AnalogAudioOutput #{outputModule.ModuleID} isn't connected at its input - was expecting a functional-only pipeline!";
-            Log.Error(text);
-            return new Result(ResultValue.PIPELINE_ERROR, nameof(DisconnectAnalogAudioOutput), text);
+            string message = $"AnalogAudioOutput #{outputModule.ModuleID} isn't connected at its input - was expecting a functional-only pipeline!";
+            Log.Error(message);
+            return new Result(ResultValue.PIPELINE_ERROR, nameof(DisconnectAnalogAudioOutput), message);
         }
         if (!Pipeline.IsAnAudioCaptureModule(outputModule.In))
         {
-            string text2 = $"{outputModule.In.GetType().Name} #{outputModule.In.ModuleID} found upstream of AnalogAudioOutput #{outputModule.ModuleID} - was expecting an audio capture module!";
-            Log.Error(text2);
-            return new Result(ResultValue.PIPELINE_ERROR, nameof(DisconnectAnalogAudioOutput), text2);
+            string message = $"{outputModule.In.GetType().Name} #{outputModule.In.ModuleID} found upstream of AnalogAudioOutput #{outputModule.ModuleID} - was expecting an audio capture module!";
+            Log.Error(message);
+            return new Result(ResultValue.PIPELINE_ERROR, nameof(DisconnectAnalogAudioOutput), message);
         }
         Result result;
         if (xmslInstanceDataByModuleID.TryGetValue(outputModule.ModuleID, out XmslModuleData audioOutXMSLModuleData))
         {
             // Only the first connection whose destination is this output is removed. The
             // destination input index is always passed as 0, whatever the recorded index is.
-            int num = xmslConnections.FindIndex((XConnectionData c) => c.DestinationHandle == audioOutXMSLModuleData.Handle);
-            if (num != -1)
+            int connectionIndex = xmslConnections.FindIndex((XConnectionData c) => c.DestinationHandle == audioOutXMSLModuleData.Handle);
+            if (connectionIndex != -1)
             {
-                XConnectionData xConnectionData = xmslConnections[num];
-                LowLevelReturnCode lowLevelReturnCode = NativeMethods.Xmsl_DisconnectModule(xConnectionData.SourceHandle, xConnectionData.DestinationHandle, 0u);
+                XConnectionData connection = xmslConnections[connectionIndex];
+                LowLevelReturnCode lowLevelReturnCode = NativeMethods.Xmsl_DisconnectModule(connection.SourceHandle, connection.DestinationHandle, 0u);
                 if (lowLevelReturnCode == LowLevelReturnCode.XmslOk)
                 {
-                    string text3 = $"Disconnected AnalogAudioOutput {xConnectionData.DestinationHandle} #{outputModule.ModuleID} from upstream module {xConnectionData.SourceHandle}";
-                    Log.Info(text3);
-                    result = new Result(ResultValue.Success, "DisconnectAnalogAudioOutput", text3);
-                    xmslConnections.RemoveAt(num);
+                    string message = $"Disconnected AnalogAudioOutput {connection.DestinationHandle} #{outputModule.ModuleID} from upstream module {connection.SourceHandle}";
+                    Log.Info(message);
+                    result = new Result(ResultValue.Success, "DisconnectAnalogAudioOutput", message);
+                    xmslConnections.RemoveAt(connectionIndex);
                 }
                 else
                 {
-                    string text4 = $"Xmsl_DisconnectModule() of AnalogAudioOutput {xConnectionData.DestinationHandle} #{outputModule.ModuleID} from upstream module {xConnectionData.SourceHandle} failed with return code {lowLevelReturnCode}";
-                    Log.Error(text4);
-                    result = new LowLevelResult(lowLevelReturnCode, "DisconnectAnalogAudioOutput", text4);
+                    string message = $"Xmsl_DisconnectModule() of AnalogAudioOutput {connection.DestinationHandle} #{outputModule.ModuleID} from upstream module {connection.SourceHandle} failed with return code {lowLevelReturnCode}";
+                    Log.Error(message);
+                    result = new LowLevelResult(lowLevelReturnCode, "DisconnectAnalogAudioOutput", message);
                 }
             }
             else
             {
-                string text5 = $"No XMSL connection exists between pipeline AnalogAudioOutput #{outputModule.ModuleID} - likely caused by digital audio capture module not created because there is no signal.";
-                Log.Info(text5);
-                result = new Result(ResultValue.NoActionTaken, "DisconnectAnalogAudioOutput", text5);
+                string message = $"No XMSL connection exists between pipeline AnalogAudioOutput #{outputModule.ModuleID} - likely caused by digital audio capture module not created because there is no signal.";
+                Log.Info(message);
+                result = new Result(ResultValue.NoActionTaken, "DisconnectAnalogAudioOutput", message);
             }
         }
         else if (!isAudioEnabledOnDevice)
         {
-            string text6 = $"No XMSL module handle known for pipeline AnalogAudioOutput #{outputModule.ModuleID} because all audio is disabled on the device";
-            Log.Info(text6);
-            result = new Result(ResultValue.NoActionTaken, "DisconnectAnalogAudioOutput", text6);
+            string message = $"No XMSL module handle known for pipeline AnalogAudioOutput #{outputModule.ModuleID} because all audio is disabled on the device";
+            Log.Info(message);
+            result = new Result(ResultValue.NoActionTaken, "DisconnectAnalogAudioOutput", message);
         }
         else
         {
-            string text7 = $"No XMSL module handle known for pipeline AnalogAudioOutput #{outputModule.ModuleID}";
-            Log.Error(text7);
-            result = new Result(ResultValue.PIPELINE_ERROR, "DisconnectAnalogAudioOutput", text7);
+            string message = $"No XMSL module handle known for pipeline AnalogAudioOutput #{outputModule.ModuleID}";
+            Log.Error(message);
+            result = new Result(ResultValue.PIPELINE_ERROR, "DisconnectAnalogAudioOutput", message);
         }
 
         DisconnectPipelineModule(outputModule);
@@ -508,9 +508,9 @@ internal partial class PipelineController
         }
         else if (module is IOutModules outAMod && outAMod.Outs.Count > 0)
         {
-            foreach (IModule item2 in outAMod.Outs)
+            foreach (IModule item in outAMod.Outs)
             {
-                DisconnectPModuleFromDownstream(outAMod, item2);
+                DisconnectPModuleFromDownstream(outAMod, item);
             }
 
             outAMod.Outs.Clear();
