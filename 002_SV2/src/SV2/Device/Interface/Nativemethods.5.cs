@@ -95,28 +95,28 @@ namespace SV2.Device.Interface
 					return false;
 				}
 				Xmsl_CompositorParamEx xmsl_CompositorParamEx = (Xmsl_CompositorParamEx)obj;
-				bool flag = m_uiActiveParams == xmsl_CompositorParamEx.m_uiActiveParams;
+				bool isEqual = m_uiActiveParams == xmsl_CompositorParamEx.m_uiActiveParams;
 				// The flag sets must match first. After that, the low-latency payload is compared
 				// only when it is enabled, so leftover data in a disabled field does not make two
 				// values unequal.
-				if (flag && m_uiActiveParams.HasFlag(CompositorExActiveParams.m_bLowLatency))
+				if (isEqual && m_uiActiveParams.HasFlag(CompositorExActiveParams.m_bLowLatency))
 				{
-					flag = m_oLowLatency == xmsl_CompositorParamEx.m_oLowLatency;
+					isEqual = m_oLowLatency == xmsl_CompositorParamEx.m_oLowLatency;
 				}
-				return flag;
+				return isEqual;
 			}
 
 			public override int GetHashCode()
 			{
-				int num = m_uiActiveParams.GetHashCode();
+				int hash = m_uiActiveParams.GetHashCode();
 				if (m_uiActiveParams.HasFlag(CompositorExActiveParams.m_bLowLatency))
 				{
 					// Low-latency settings join the hash only when their flag is set, matching
 					// Equals, so values that differ only in an ignored slice count still hash the
 					// same.
-					num = (num << 2 | num >> 30) + m_oLowLatency.GetHashCode();
+					hash = (hash << 2 | hash >> 30) + m_oLowLatency.GetHashCode();
 				}
-				return num;
+				return hash;
 			}
 
 			public override string ToString()
@@ -175,12 +175,12 @@ namespace SV2.Device.Interface
 
 			public override int GetHashCode()
 			{
-				int num = m_eType.GetHashCode();
+				int hash = m_eType.GetHashCode();
 				// Same combining step as elsewhere: shift the running hash left by two, OR in its
 				// top two bits moved down, then add the next field's hash. For example, with a
 				// type hash of 1 and a data hash of 5, the result is (1 << 2 | 1 >> 30) + 5 = 4 +
 				// 0 + 5 = 9.
-				return (num << 2 | num >> 30) + m_pvPrivateData.GetHashCode();
+				return (hash << 2 | hash >> 30) + m_pvPrivateData.GetHashCode();
 			}
 
 			public override string ToString()
@@ -228,8 +228,8 @@ namespace SV2.Device.Interface
 
 			public override int GetHashCode()
 			{
-				int num = m_uiIFrameInterval.GetHashCode();
-				return (num << 2 | num >> 30) + m_uiPFrameInterval.GetHashCode();
+				int hash = m_uiIFrameInterval.GetHashCode();
+				return (hash << 2 | hash >> 30) + m_uiPFrameInterval.GetHashCode();
 			}
 
 			public override string ToString()
@@ -281,12 +281,12 @@ namespace SV2.Device.Interface
 				// This overload compares the max bitrate every time, and compares max latency only
 				// in high-quality rate-control mode. GetHashCode() follows the same rule, so equal
 				// values give equal hashes.
-				bool flag = m_eMode == rateControl.m_eMode && m_uiQpMin == rateControl.m_uiQpMin && m_uiQpMax == rateControl.m_uiQpMax && m_bSkipFrame == rateControl.m_bSkipFrame && m_uiMaxBitRate == rateControl.m_uiMaxBitRate;
-				if (flag && m_eMode == Xmsl_EncodeMode.XmslEncMode_RateCtlHiQuality)
+				bool isEqual = m_eMode == rateControl.m_eMode && m_uiQpMin == rateControl.m_uiQpMin && m_uiQpMax == rateControl.m_uiQpMax && m_bSkipFrame == rateControl.m_bSkipFrame && m_uiMaxBitRate == rateControl.m_uiMaxBitRate;
+				if (isEqual && m_eMode == Xmsl_EncodeMode.XmslEncMode_RateCtlHiQuality)
 				{
-					flag = m_uiMaxLatency == rateControl.m_uiMaxLatency;
+					isEqual = m_uiMaxLatency == rateControl.m_uiMaxLatency;
 				}
-				return flag;
+				return isEqual;
 			}
 
 			/// <summary>
@@ -306,31 +306,31 @@ namespace SV2.Device.Interface
 					return false;
 				}
 				RateControl rateControl = (RateControl)obj;
-				bool flag = m_eMode == rateControl.m_eMode && m_uiQpMin == rateControl.m_uiQpMin && m_uiQpMax == rateControl.m_uiQpMax && m_bSkipFrame == rateControl.m_bSkipFrame;
+				bool isEqual = m_eMode == rateControl.m_eMode && m_uiQpMin == rateControl.m_uiQpMin && m_uiQpMax == rateControl.m_uiQpMax && m_bSkipFrame == rateControl.m_bSkipFrame;
 				// With CBR set, the max bitrate is ignored even when its own flag is on.
-				if (flag && encodingActiveParams.HasFlag(VideoEncodingActiveParams.m_bMaxBitRate) && !encodingActiveParams.HasFlag(VideoEncodingActiveParams.m_bCbr))
+				if (isEqual && encodingActiveParams.HasFlag(VideoEncodingActiveParams.m_bMaxBitRate) && !encodingActiveParams.HasFlag(VideoEncodingActiveParams.m_bCbr))
 				{
-					flag = m_uiMaxBitRate == rateControl.m_uiMaxBitRate;
+					isEqual = m_uiMaxBitRate == rateControl.m_uiMaxBitRate;
 				}
-				if (flag && m_eMode == Xmsl_EncodeMode.XmslEncMode_RateCtlHiQuality && encodingActiveParams.HasFlag(VideoEncodingActiveParams.m_bMaxLatency))
+				if (isEqual && m_eMode == Xmsl_EncodeMode.XmslEncMode_RateCtlHiQuality && encodingActiveParams.HasFlag(VideoEncodingActiveParams.m_bMaxLatency))
 				{
-					flag = m_uiMaxLatency == rateControl.m_uiMaxLatency;
+					isEqual = m_uiMaxLatency == rateControl.m_uiMaxLatency;
 				}
-				return flag;
+				return isEqual;
 			}
 
 			public override int GetHashCode()
 			{
-				int num = m_eMode.GetHashCode();
-				num = (num << 2 | num >> 30) + m_uiQpMin.GetHashCode();
-				num = (num << 2 | num >> 30) + m_uiQpMax.GetHashCode();
-				num = (num << 2 | num >> 30) + m_bSkipFrame.GetHashCode();
-				num = (num << 2 | num >> 30) + m_uiMaxBitRate.GetHashCode();
+				int hash = m_eMode.GetHashCode();
+				hash = (hash << 2 | hash >> 30) + m_uiQpMin.GetHashCode();
+				hash = (hash << 2 | hash >> 30) + m_uiQpMax.GetHashCode();
+				hash = (hash << 2 | hash >> 30) + m_bSkipFrame.GetHashCode();
+				hash = (hash << 2 | hash >> 30) + m_uiMaxBitRate.GetHashCode();
 				if (m_eMode == Xmsl_EncodeMode.XmslEncMode_RateCtlHiQuality)
 				{
-					num = (num << 2 | num >> 30) + m_uiMaxLatency.GetHashCode();
+					hash = (hash << 2 | hash >> 30) + m_uiMaxLatency.GetHashCode();
 				}
-				return num;
+				return hash;
 			}
 
 			/// <summary>
@@ -340,19 +340,19 @@ namespace SV2.Device.Interface
 			/// </summary>
 			public int GetHashCode(VideoEncodingActiveParams encodingActiveParams)
 			{
-				int num = m_eMode.GetHashCode();
-				num = (num << 2 | num >> 30) + m_uiQpMin.GetHashCode();
-				num = (num << 2 | num >> 30) + m_uiQpMax.GetHashCode();
-				num = (num << 2 | num >> 30) + m_bSkipFrame.GetHashCode();
+				int hash = m_eMode.GetHashCode();
+				hash = (hash << 2 | hash >> 30) + m_uiQpMin.GetHashCode();
+				hash = (hash << 2 | hash >> 30) + m_uiQpMax.GetHashCode();
+				hash = (hash << 2 | hash >> 30) + m_bSkipFrame.GetHashCode();
 				if (encodingActiveParams.HasFlag(VideoEncodingActiveParams.m_bMaxBitRate) && !encodingActiveParams.HasFlag(VideoEncodingActiveParams.m_bCbr))
 				{
-					num = (num << 2 | num >> 30) + m_uiMaxBitRate.GetHashCode();
+					hash = (hash << 2 | hash >> 30) + m_uiMaxBitRate.GetHashCode();
 				}
 				if (m_eMode == Xmsl_EncodeMode.XmslEncMode_RateCtlHiQuality && encodingActiveParams.HasFlag(VideoEncodingActiveParams.m_bMaxLatency))
 				{
-					num = (num << 2 | num >> 30) + m_uiMaxLatency.GetHashCode();
+					hash = (hash << 2 | hash >> 30) + m_uiMaxLatency.GetHashCode();
 				}
-				return num;
+				return hash;
 			}
 
 			public override string ToString()
@@ -419,8 +419,8 @@ namespace SV2.Device.Interface
 
 			public override int GetHashCode()
 			{
-				int num = m_eType.GetHashCode();
-				return (num << 2 | num >> 30) + m_oDisplayParamEx.GetHashCode();
+				int hash = m_eType.GetHashCode();
+				return (hash << 2 | hash >> 30) + m_oDisplayParamEx.GetHashCode();
 			}
 
 			public override string ToString()
@@ -469,8 +469,8 @@ namespace SV2.Device.Interface
 
 			public override int GetHashCode()
 			{
-				int num = m_eType.GetHashCode();
-				return (num << 2 | num >> 30) + m_oCompositorParamEx.GetHashCode();
+				int hash = m_eType.GetHashCode();
+				return (hash << 2 | hash >> 30) + m_oCompositorParamEx.GetHashCode();
 			}
 
 			public override string ToString()
@@ -519,8 +519,8 @@ namespace SV2.Device.Interface
 
 			public override int GetHashCode()
 			{
-				int num = m_eType.GetHashCode();
-				return (num << 2 | num >> 30) + m_oNetServerParamEx.GetHashCode();
+				int hash = m_eType.GetHashCode();
+				return (hash << 2 | hash >> 30) + m_oNetServerParamEx.GetHashCode();
 			}
 
 			public override string ToString()
@@ -569,8 +569,8 @@ namespace SV2.Device.Interface
 
 			public override int GetHashCode()
 			{
-				int num = m_eType.GetHashCode();
-				return (num << 2 | num >> 30) + m_oAudioCaptureParamEx.GetHashCode();
+				int hash = m_eType.GetHashCode();
+				return (hash << 2 | hash >> 30) + m_oAudioCaptureParamEx.GetHashCode();
 			}
 
 			public override string ToString()
@@ -622,66 +622,66 @@ namespace SV2.Device.Interface
 				Xmsl_EncodingParam xmsl_EncodingParam = (Xmsl_EncodingParam)obj;
 				// The flag sets must match exactly before any member is looked at. Once they
 				// match, one set of flags decides which fields both sides compare.
-				bool flag = m_uiActiveParams == xmsl_EncodingParam.m_uiActiveParams;
-				if (flag && m_uiActiveParams.HasFlag(VideoEncodingActiveParams.m_bRateCtl))
+				bool isEqual = m_uiActiveParams == xmsl_EncodingParam.m_uiActiveParams;
+				if (isEqual && m_uiActiveParams.HasFlag(VideoEncodingActiveParams.m_bRateCtl))
 				{
 					// The rate-control comparison receives the active flags so that it can skip
 					// the max bitrate and max latency when they are disabled.
-					flag = m_oRateCtl.Equals(xmsl_EncodingParam.m_oRateCtl, m_uiActiveParams);
+					isEqual = m_oRateCtl.Equals(xmsl_EncodingParam.m_oRateCtl, m_uiActiveParams);
 				}
-				if (flag && m_uiActiveParams.HasFlag(VideoEncodingActiveParams.m_bTargetBitRate))
+				if (isEqual && m_uiActiveParams.HasFlag(VideoEncodingActiveParams.m_bTargetBitRate))
 				{
-					flag = m_uiTargetBitRate == xmsl_EncodingParam.m_uiTargetBitRate;
+					isEqual = m_uiTargetBitRate == xmsl_EncodingParam.m_uiTargetBitRate;
 				}
-				if (flag && m_uiActiveParams.HasFlag(VideoEncodingActiveParams.m_bProfile))
+				if (isEqual && m_uiActiveParams.HasFlag(VideoEncodingActiveParams.m_bProfile))
 				{
-					flag = m_eProfile == xmsl_EncodingParam.m_eProfile;
+					isEqual = m_eProfile == xmsl_EncodingParam.m_eProfile;
 				}
-				if (flag && m_uiActiveParams.HasFlag(VideoEncodingActiveParams.m_bGop))
+				if (isEqual && m_uiActiveParams.HasFlag(VideoEncodingActiveParams.m_bGop))
 				{
-					flag = m_oGop == xmsl_EncodingParam.m_oGop;
+					isEqual = m_oGop == xmsl_EncodingParam.m_oGop;
 				}
-				if (flag && m_uiActiveParams.HasFlag(VideoEncodingActiveParams.m_bMinimumLevel))
+				if (isEqual && m_uiActiveParams.HasFlag(VideoEncodingActiveParams.m_bMinimumLevel))
 				{
-					flag = m_eMinimumLevel == xmsl_EncodingParam.m_eMinimumLevel;
+					isEqual = m_eMinimumLevel == xmsl_EncodingParam.m_eMinimumLevel;
 				}
-				if (flag && m_uiActiveParams.HasFlag(VideoEncodingActiveParams.m_bNetRateMultiplier))
+				if (isEqual && m_uiActiveParams.HasFlag(VideoEncodingActiveParams.m_bNetRateMultiplier))
 				{
-					flag = m_uiNetRateMultiplier == xmsl_EncodingParam.m_uiNetRateMultiplier;
+					isEqual = m_uiNetRateMultiplier == xmsl_EncodingParam.m_uiNetRateMultiplier;
 				}
-				return flag;
+				return isEqual;
 			}
 
 			public override int GetHashCode()
 			{
-				int num = m_uiActiveParams.GetHashCode();
+				int hash = m_uiActiveParams.GetHashCode();
 				if (m_uiActiveParams.HasFlag(VideoEncodingActiveParams.m_bRateCtl))
 				{
 					// The hash uses the flag-aware rate-control overload so that it stays
 					// consistent with the comparison above.
-					num = (num << 2 | num >> 30) + m_oRateCtl.GetHashCode(m_uiActiveParams);
+					hash = (hash << 2 | hash >> 30) + m_oRateCtl.GetHashCode(m_uiActiveParams);
 				}
 				if (m_uiActiveParams.HasFlag(VideoEncodingActiveParams.m_bTargetBitRate))
 				{
-					num = (num << 2 | num >> 30) + m_uiTargetBitRate.GetHashCode();
+					hash = (hash << 2 | hash >> 30) + m_uiTargetBitRate.GetHashCode();
 				}
 				if (m_uiActiveParams.HasFlag(VideoEncodingActiveParams.m_bGop))
 				{
-					num = (num << 2 | num >> 30) + m_oGop.GetHashCode();
+					hash = (hash << 2 | hash >> 30) + m_oGop.GetHashCode();
 				}
 				if (m_uiActiveParams.HasFlag(VideoEncodingActiveParams.m_bProfile))
 				{
-					num = (num << 2 | num >> 30) + m_eProfile.GetHashCode();
+					hash = (hash << 2 | hash >> 30) + m_eProfile.GetHashCode();
 				}
 				if (m_uiActiveParams.HasFlag(VideoEncodingActiveParams.m_bMinimumLevel))
 				{
-					num = (num << 2 | num >> 30) + m_eMinimumLevel.GetHashCode();
+					hash = (hash << 2 | hash >> 30) + m_eMinimumLevel.GetHashCode();
 				}
 				if (m_uiActiveParams.HasFlag(VideoEncodingActiveParams.m_bNetRateMultiplier))
 				{
-					num = (num << 2 | num >> 30) + m_uiNetRateMultiplier.GetHashCode();
+					hash = (hash << 2 | hash >> 30) + m_uiNetRateMultiplier.GetHashCode();
 				}
-				return num;
+				return hash;
 			}
 
 			public override string ToString()
@@ -715,8 +715,7 @@ namespace SV2.Device.Interface
 					{
 						text += ", ";
 					}
-					string text2 = text;
-					text = text2 + "GOP = [" + m_oGop.ToString() + "]";
+					text = text + "GOP = [" + m_oGop.ToString() + "]";
 				}
 				// The CAVLC state is printed whether or not its flag is set, as True or False, so
 				// the result is never empty.
@@ -776,30 +775,30 @@ namespace SV2.Device.Interface
 					return false;
 				}
 				Xmsl_DynEncodingParam xmsl_DynEncodingParam = (Xmsl_DynEncodingParam)obj;
-				bool flag = m_uiActiveParams == xmsl_DynEncodingParam.m_uiActiveParams;
-				if (flag && m_uiActiveParams.HasFlag(DynEncodingActiveParams.m_bGop))
+				bool isEqual = m_uiActiveParams == xmsl_DynEncodingParam.m_uiActiveParams;
+				if (isEqual && m_uiActiveParams.HasFlag(DynEncodingActiveParams.m_bGop))
 				{
-					flag = m_oGop == xmsl_DynEncodingParam.m_oGop;
+					isEqual = m_oGop == xmsl_DynEncodingParam.m_oGop;
 				}
-				if (flag && m_uiActiveParams.HasFlag(DynEncodingActiveParams.m_bRateCtl))
+				if (isEqual && m_uiActiveParams.HasFlag(DynEncodingActiveParams.m_bRateCtl))
 				{
-					flag = m_oRateCtl == xmsl_DynEncodingParam.m_oRateCtl;
+					isEqual = m_oRateCtl == xmsl_DynEncodingParam.m_oRateCtl;
 				}
-				if (flag && m_uiActiveParams.HasFlag(DynEncodingActiveParams.m_bTargetBitRate))
+				if (isEqual && m_uiActiveParams.HasFlag(DynEncodingActiveParams.m_bTargetBitRate))
 				{
-					flag = m_uiTargetBitRate == xmsl_DynEncodingParam.m_uiTargetBitRate;
+					isEqual = m_uiTargetBitRate == xmsl_DynEncodingParam.m_uiTargetBitRate;
 				}
-				return flag;
+				return isEqual;
 			}
 
 			public override int GetHashCode()
 			{
-				int num = m_uiActiveParams.GetHashCode();
+				int hash = m_uiActiveParams.GetHashCode();
 				// A disabled member adds 0 instead of being skipped. Every member therefore always
 				// occupies the same step of the combining chain.
-				num = (num << 2 | num >> 30) + (m_uiActiveParams.HasFlag(DynEncodingActiveParams.m_bGop) ? m_oGop.GetHashCode() : 0);
-				num = (num << 2 | num >> 30) + (m_uiActiveParams.HasFlag(DynEncodingActiveParams.m_bRateCtl) ? m_oRateCtl.GetHashCode() : 0);
-				return (num << 2 | num >> 30) + (m_uiActiveParams.HasFlag(DynEncodingActiveParams.m_bTargetBitRate) ? m_uiTargetBitRate.GetHashCode() : 0);
+				hash = (hash << 2 | hash >> 30) + (m_uiActiveParams.HasFlag(DynEncodingActiveParams.m_bGop) ? m_oGop.GetHashCode() : 0);
+				hash = (hash << 2 | hash >> 30) + (m_uiActiveParams.HasFlag(DynEncodingActiveParams.m_bRateCtl) ? m_oRateCtl.GetHashCode() : 0);
+				return (hash << 2 | hash >> 30) + (m_uiActiveParams.HasFlag(DynEncodingActiveParams.m_bTargetBitRate) ? m_uiTargetBitRate.GetHashCode() : 0);
 			}
 
 			public override string ToString()
@@ -809,13 +808,11 @@ namespace SV2.Device.Interface
 				string text = string.Format(CultureInfo.InvariantCulture, "Enabled flags = {0}", m_uiActiveParams);
 				if (m_uiActiveParams.HasFlag(DynEncodingActiveParams.m_bGop))
 				{
-					string text2 = text;
-					text = text2 + ", GOP = [" + m_oGop.ToString() + "]";
+					text = text + ", GOP = [" + m_oGop.ToString() + "]";
 				}
 				if (m_uiActiveParams.HasFlag(DynEncodingActiveParams.m_bRateCtl))
 				{
-					string text2 = text;
-					text = text2 + ", Rate control = [" + m_oRateCtl.ToString() + "]";
+					text = text + ", Rate control = [" + m_oRateCtl.ToString() + "]";
 				}
 				if (m_uiActiveParams.HasFlag(DynEncodingActiveParams.m_bTargetBitRate))
 				{
@@ -867,8 +864,8 @@ namespace SV2.Device.Interface
 
 			public override int GetHashCode()
 			{
-				int num = m_uiQpMin.GetHashCode();
-				return (num << 2 | num >> 30) + m_uiQpMax.GetHashCode();
+				int hash = m_uiQpMin.GetHashCode();
+				return (hash << 2 | hash >> 30) + m_uiQpMax.GetHashCode();
 			}
 
 			public override string ToString()
@@ -923,10 +920,10 @@ namespace SV2.Device.Interface
 
 			public override int GetHashCode()
 			{
-				int num = m_uiHue.GetHashCode();
-				num = (num << 2 | num >> 30) + m_uiBrightness.GetHashCode();
-				num = (num << 2 | num >> 30) + m_uiContrast.GetHashCode();
-				return (num << 2 | num >> 30) + m_uiSaturation.GetHashCode();
+				int hash = m_uiHue.GetHashCode();
+				hash = (hash << 2 | hash >> 30) + m_uiBrightness.GetHashCode();
+				hash = (hash << 2 | hash >> 30) + m_uiContrast.GetHashCode();
+				return (hash << 2 | hash >> 30) + m_uiSaturation.GetHashCode();
 			}
 
 			/// <summary>
