@@ -55,30 +55,30 @@ namespace SV2.Types
 
         public bool Equals(DynamicSettings other)
         {
-            if (object.ReferenceEquals((object)other, (object)null))
+            if (object.ReferenceEquals(other, null))
                 return false;
-            if (object.ReferenceEquals((object)this, (object)other))
+            if (object.ReferenceEquals(this, other))
                 return true;
             if ((this.GetType() != other.GetType()))
                 return false;
-            bool flag = true;
-            if (flag)
+            bool isEqual = true;
+            if (isEqual)
             {
                 // A null array never equals an empty one, even though neither adds anything to the
                 // hash code.
                 if ((this.InputsSettings == null) != (other.InputsSettings == null))
-                    flag = false;
+                    isEqual = false;
                 else if (this.InputsSettings != null)
-                    flag = System.Linq.Enumerable.SequenceEqual<InputDynamicSettings>((IEnumerable<InputDynamicSettings>)this.InputsSettings, (IEnumerable<InputDynamicSettings>)other.InputsSettings);
+                    isEqual = this.InputsSettings.SequenceEqual(other.InputsSettings);
             }
-            if (flag)
+            if (isEqual)
             {
                 if ((this.OutputsSettings == null) != (other.OutputsSettings == null))
-                    flag = false;
+                    isEqual = false;
                 else if (this.OutputsSettings != null)
-                    flag = System.Linq.Enumerable.SequenceEqual<OutputDynamicSettings>((IEnumerable<OutputDynamicSettings>)this.OutputsSettings, (IEnumerable<OutputDynamicSettings>)other.OutputsSettings);
+                    isEqual = this.OutputsSettings.SequenceEqual(other.OutputsSettings);
             }
-            return flag;
+            return isEqual;
         }
 
         public override int GetHashCode()

@@ -46,9 +46,9 @@ namespace SV2.Types
 
         public bool Equals(InputDynamicSettings other)
         {
-            if (object.ReferenceEquals((object)other, (object)null))
+            if (object.ReferenceEquals(other, null))
                 return false;
-            if (object.ReferenceEquals((object)this, (object)other))
+            if (object.ReferenceEquals(this, other))
                 return true;
             // The GetType check keeps a derived instance from equalling a base one, which keeps
             // the comparison symmetric.

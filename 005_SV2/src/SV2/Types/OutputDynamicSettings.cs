@@ -49,9 +49,9 @@ namespace SV2.Types
 
         public bool Equals(OutputDynamicSettings other)
         {
-            if (object.ReferenceEquals((object)other, (object)null))
+            if (object.ReferenceEquals(other, null))
                 return false;
-            if (object.ReferenceEquals((object)this, (object)other))
+            if (object.ReferenceEquals(this, other))
                 return true;
             return (this.GetType() == other.GetType()) && ((this.PortIndex == other.PortIndex
                 && this.Mute == other.Mute && this.Volume == other.Volume));
