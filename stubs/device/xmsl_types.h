@@ -1,6 +1,6 @@
 /*
  * Stand-in for the media device's native library (libxmsl) and board library (libLiberatus):
- * the types that the managed declarations in 002_SV2/src/SV2/Device/Interface/NativeMethods*.cs
+ * the types that the managed declarations in src/SV2/Device/Interface/NativeMethods*.cs
  * marshal, laid out as those declarations are (natural alignment, 4-byte BOOL, inline char
  * arrays). No media work is done; see README.md ("Stand-ins").
  */

@@ -1,5 +1,5 @@
 // The models import the namespaces that IDeepCloneable once lived in. The global alias in
-// 005_SV2/src/SV2/Types/IDeepCloneable.cs resolves the name; these declarations keep the imports
+// src/SV2/Types/IDeepCloneable.cs resolves the name; these declarations keep the imports
 // valid (SV2.Types.Utilities also comes with the shared model's Utilities folder).
 namespace Garvevik.SV2Client.Lib
 {
