@@ -144,8 +144,8 @@ namespace EdidParser
 
         /// <summary>
         /// Decoded descriptor with every field widened to 32 bits. outerUnion holds analog flags
-        /// (s1) or digital-separate polarities (s2) in the same memory, chosen by
-        /// uiSyncSignalScheme.
+        /// (analogSync) or digital-separate polarities (digitalSeparateSync) in the same memory,
+        /// chosen by uiSyncSignalScheme.
         /// </summary>
         private struct SDetailed
         {
@@ -168,11 +168,11 @@ namespace EdidParser
             public struct OuterUnion
             {
                 [FieldOffset(0)]
-                public S1 s1;
+                public AnalogSync analogSync;
                 [FieldOffset(0)]
-                public S2 s2;
+                public DigitalSeparateSync digitalSeparateSync;
 
-                public struct S1
+                public struct AnalogSync
                 {
                     [StructLayout(LayoutKind.Explicit)]
                     public struct InnerUnion
@@ -185,7 +185,7 @@ namespace EdidParser
                     public bool bSerration;                           // Serration on Analog Schemes
                     public InnerUnion innerUnion;
                 };
-                public struct S2
+                public struct DigitalSeparateSync
                 {
                     public UInt32 uiHSyncPolarity;                    // H and VSync polarities
                     public UInt32 uiVSyncPolarity;                    // H and VSync polarities
@@ -272,29 +272,29 @@ namespace EdidParser
             // value does not line up with the EDetailedTiming stereo values.
             oData.uiStereoMode = (uint)((roRawData.UiStereoModeLow & 0xff) | ((uint)roRawData.UiStereoModeHigh << 8)); // Stereo Mode
             oData.bInterlaced = Convert.ToBoolean(roRawData.UiInterlaced);                                                                // Interlaced boolean
-            // Cleared first because s1 and s2 share memory. Any scheme that is not digital
-            // separate writes only part of it.
-            oData.outerUnion.s2.uiHSyncPolarity = 0;
-            oData.outerUnion.s2.uiVSyncPolarity = 0;
+            // Cleared first because analogSync and digitalSeparateSync share memory. Any scheme that
+            // is not digital separate writes only part of it.
+            oData.outerUnion.digitalSeparateSync.uiHSyncPolarity = 0;
+            oData.outerUnion.digitalSeparateSync.uiVSyncPolarity = 0;
             oData.uiSyncSignalScheme = roRawData.UiSyncSignalScheme;                                                                    // Synchronization signal scheme
             // Only the digital separate scheme stores real H/V polarities. The other schemes reuse
             // the same two bits as serration and sync-on-green or composite polarity flags.
             if (oData.uiSyncSignalScheme != (uint)EDetailedTiming.DETAILED_SYNC_SIGNAL_SCHEME_DIGITAL_SEPARATE)
             {
-                oData.outerUnion.s1.bSerration = Convert.ToBoolean(roRawData.UiSyncSignalSerrateOrVSyncPol);              // Serration (not used: the detailed mode indicates whether monitor uses serrated sync or not) 
+                oData.outerUnion.analogSync.bSerration = Convert.ToBoolean(roRawData.UiSyncSignalSerrateOrVSyncPol);              // Serration (not used: the detailed mode indicates whether monitor uses serrated sync or not) 
                 if (oData.uiSyncSignalScheme != (uint)EDetailedTiming.DETAILED_SYNC_SIGNAL_SCHEME_DIGITAL_COMPOSITE)
                 {
-                    oData.outerUnion.s1.innerUnion.uiCompositePolarity = roRawData.UiSyncSignalSyncOnGreenOrHSyncPol;   // Bipolar Analog composite polarity 
+                    oData.outerUnion.analogSync.innerUnion.uiCompositePolarity = roRawData.UiSyncSignalSyncOnGreenOrHSyncPol;   // Bipolar Analog composite polarity 
                 }
                 else
                 {
-                    oData.outerUnion.s1.innerUnion.bSyncOnGreen = Convert.ToBoolean(roRawData.UiSyncSignalSyncOnGreenOrHSyncPol);
+                    oData.outerUnion.analogSync.innerUnion.bSyncOnGreen = Convert.ToBoolean(roRawData.UiSyncSignalSyncOnGreenOrHSyncPol);
                 }
             }
             else
             {
-                oData.outerUnion.s2.uiHSyncPolarity = roRawData.UiSyncSignalSyncOnGreenOrHSyncPol;                       // Hsync Polarity for Digital Separate Scheme 
-                oData.outerUnion.s2.uiVSyncPolarity = roRawData.UiSyncSignalSerrateOrVSyncPol;                           // Vsync Polarity for Digital Separate Scheme 
+                oData.outerUnion.digitalSeparateSync.uiHSyncPolarity = roRawData.UiSyncSignalSyncOnGreenOrHSyncPol;                       // Hsync Polarity for Digital Separate Scheme 
+                oData.outerUnion.digitalSeparateSync.uiVSyncPolarity = roRawData.UiSyncSignalSerrateOrVSyncPol;                           // Vsync Polarity for Digital Separate Scheme 
             }
 
             if (oData.bInterlaced)
@@ -322,7 +322,7 @@ namespace EdidParser
                     // leaves is kept.
                     if (oData.uiSyncSignalScheme == (uint)EDetailedTiming.DETAILED_SYNC_SIGNAL_SCHEME_DIGITAL_SEPARATE)
                     {
-                        poVidParam.SetHorizontalPolarityPositive(Convert.ToBoolean(oData.outerUnion.s2.uiHSyncPolarity));
+                        poVidParam.SetHorizontalPolarityPositive(Convert.ToBoolean(oData.outerUnion.digitalSeparateSync.uiHSyncPolarity));
                     }                    
                     poVidParam.SetVerticalActive(oData.uiVActive);
                     poVidParam.SetVerticalFrontPorch(oData.uiVSyncOffset);
@@ -330,7 +330,7 @@ namespace EdidParser
                     poVidParam.SetVerticalBackPorch(oData.uiVBlanking - poVidParam.GetVerticalSync() - poVidParam.GetVerticalFrontPorch());
                     if (oData.uiSyncSignalScheme == (uint)EDetailedTiming.DETAILED_SYNC_SIGNAL_SCHEME_DIGITAL_SEPARATE)
                     {
-                        poVidParam.SetVerticalPolarityPositive(Convert.ToBoolean(oData.outerUnion.s2.uiVSyncPolarity));
+                        poVidParam.SetVerticalPolarityPositive(Convert.ToBoolean(oData.outerUnion.digitalSeparateSync.uiVSyncPolarity));
                     }
                     // The rates are computed after every timing field is set, since they come from
                     // the values stored in poVidParam.
