@@ -692,7 +692,7 @@ namespace SV2.Device.Interface
             // 8100 and 8101 are in use, indexes 0 and 1 are set and 8102 is returned. The ports
             // are read from the current pipeline's modules rather than from a separate record, so
             // a port is free again as soon as its streamer leaves the pipeline.
-            return allocatedPortIndexes.OfType<Boolean>().Select((v, i) => new { v, i }).Where(a => a.v == false).Select(a => a.i).Select(i => (UInt16)(i + 8100)).FirstOrDefault();
+            return allocatedPortIndexes.OfType<Boolean>().Select((v, i) => new { v, i }).Where(a => a.v == false).Select(a => a.i).Select(i => (UInt16)(i + BasePerStreamNetChannelPort)).FirstOrDefault();
         }
 
         private UInt16 GetNetChannelPort(IModule module)
