@@ -491,6 +491,16 @@ namespace SV2.Device.Interface
                     // report failure, and the cleanup on a failed create checks it before
                     // unmounting.
                     int networkShareToken = int.MinValue;
+                    // Releases the share mounted for this recorder, when one was, on the paths that
+                    // create no native module.
+                    void ReleaseNetworkShare()
+                    {
+                        if (networkShareToken != int.MinValue)
+                        {
+                            this.recoderIdsNetworkShareToken.Remove(recorderModule.ModuleID);
+                            this.recorderNetworkShare.Unmount(networkShareToken);
+                        }
+                    }
                     if (RecorderNetworkShare.IsNetworkRecordingPath(recorderModule.Settings.RecordingPath))
                     {
                         var paramReturn = recorderNetworkShare.Mount(recorderModule.Settings.RecordingPath, recorderModule.Settings.Domain);
@@ -552,11 +562,7 @@ namespace SV2.Device.Interface
                     // this step instead of blocking pipeline construction.
                     if (!DriveUtils.GetDriveInfo(filePath, out DriveUtils.DriveInformation driveInfo, DriveUtils.GetDriveInfoDefaultTimeout))
                     {
-                        if (networkShareToken != int.MinValue)
-                        {
-                            this.recoderIdsNetworkShareToken.Remove(recorderModule.ModuleID);
-                            this.recorderNetworkShare.Unmount(networkShareToken);
-                        }
+                        ReleaseNetworkShare();
                         return new LowLevelResult(LowLevelReturnCode.ParameterError, nameof(CreateThisXMSLRecorderModule), "Unable to retrieve drive information from path " + filePath);
                     }
                     else // min amount of storage space to start recording
@@ -567,11 +573,7 @@ namespace SV2.Device.Interface
                         if (driveInfo.AvailableFreeSpace < 18750000L)
                         {
                             LCDController.ForceTextToLCD(this.lowLevelFrontEnd.SessionHandle, "Error on recorder", "Disk full");
-                            if (networkShareToken != int.MinValue)
-                            {
-                                this.recoderIdsNetworkShareToken.Remove(recorderModule.ModuleID);
-                                this.recorderNetworkShare.Unmount(networkShareToken);
-                            }
+                            ReleaseNetworkShare();
                             return new LowLevelResult(LowLevelReturnCode.NoMemory, nameof(CreateThisXMSLRecorderModule), $"Xmsl_CreateModule() not called because the storage does not have enough space to record.");
                         }
                     }
@@ -601,11 +603,7 @@ namespace SV2.Device.Interface
                         // The share mounted for this recorder is released here when native
                         // creation fails; on success the token stays in
                         // recoderIdsNetworkShareToken for later cleanup.
-                        if (networkShareToken != int.MinValue)
-                        {
-                            this.recoderIdsNetworkShareToken.Remove(recorderModule.ModuleID);
-                            this.recorderNetworkShare.Unmount(networkShareToken);
-                        }
+                        ReleaseNetworkShare();
                         Log.Error(msg, nameof(CreateThisXMSLRecorderModule));
                         result = new LowLevelResult(ret, nameof(CreateThisXMSLRecorderModule), msg);
                     }
