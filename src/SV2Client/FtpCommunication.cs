@@ -85,6 +85,8 @@ namespace SV2Client
                 long fileLength = 0;
                 Stream requestStream = null;
                 bool prepareToSend = false;
+                // Attempts in a row that could not reach the server; a paced few, then the upload fails.
+                int failedAttempts = 0;
 
                 // Open a File Stream to Read the File for Upload
                 if (System.IO.File.Exists(localSourceFile))
@@ -128,10 +130,16 @@ namespace SV2Client
                         request.ContentLength = fileLength;
                         requestStream = request.GetRequestStream();
                         prepareToSend = true;
+                        failedAttempts = 0;
                     }
                     catch (Exception e)
                     {
                         Log.Error("FtpCommunication.SendFile request.GetRequestStream() threw exception", e, "SendFileAsync");
+                        if (!WaitBeforeNextAttempt(ref failedAttempts))
+                        {
+                            fileStream.Close();
+                            return false;
+                        }
                     }
 
                     // Prepare for send
@@ -141,7 +149,7 @@ namespace SV2Client
                         long overallReceivedBytes = 0; // total number of bytes received
 
                         // Each pass reads one chunk and does not move on until the whole chunk has
-                        // been written, resuming as often as needed.
+                        // been written, resuming as long as the server can be reached again.
                         while (streamPosition < fileLength)
                         {
                             long bytesToRead = Math.Min(fileLength - streamPosition, chunkSize);
@@ -216,10 +224,16 @@ namespace SV2Client
                                         request.ContentLength = fileLength - receivedBytes;
                                         requestStream = request.GetRequestStream();
                                         prepareToSend = true;
+                                        failedAttempts = 0;
                                     }
                                     catch (Exception e)
                                     {
                                         Log.Error("FtpCommunication.SendFile access retry threw exception", e, "SendFileAsync");
+                                        if (!WaitBeforeNextAttempt(ref failedAttempts))
+                                        {
+                                            fileStream.Close();
+                                            return false;
+                                        }
                                     }
                                 }
                             }
@@ -255,5 +269,22 @@ namespace SV2Client
         }
         #endregion
 
+        /// <summary>
+        /// Counts a failed attempt to reach the server and pauses before the next one; false once
+        /// <see cref="MaxFailedAttempts"/> have failed in a row.
+        /// </summary>
+        private static bool WaitBeforeNextAttempt(ref int failedAttempts)
+        {
+            if (++failedAttempts >= MaxFailedAttempts)
+            {
+                return false;
+            }
+
+            System.Threading.Thread.Sleep(FailedAttemptPause);
+            return true;
+        }
+
+        private const int MaxFailedAttempts = 3;
+        private static readonly TimeSpan FailedAttemptPause = TimeSpan.FromSeconds(1);
     }
 }

@@ -52,5 +52,22 @@ namespace SV2.Tests.UnitFamilies
 
             Assert.False(await FtpCommunication.SendFileAsync(missing, $"ftp://{units.Garvevik.UnitUri.Primary.Host}/failsafe.png", null));
         }
+
+        [Fact]
+        public async Task UploadToAPortNoServerListensOnFailsAfterAFewAttempts()
+        {
+            string local = Path.GetTempFileName();
+            try
+            {
+                var upload = FtpCommunication.SendFileAsync(local, $"ftp://{units.Garvevik.UnitUri.Primary.Host}:1/failsafe.png", null);
+
+                Assert.Same(upload, await Task.WhenAny(upload, Task.Delay(TimeSpan.FromSeconds(30))));
+                Assert.False(await upload);
+            }
+            finally
+            {
+                File.Delete(local);
+            }
+        }
     }
 }
