@@ -110,6 +110,11 @@ namespace SV2.Tests.Device
             using var second = new LowLevelFrontEnd(0);
             second.StartSession();
             Assert.NotEqual(IntPtr.Zero, second.SessionHandle);
+
+            // A second start on the open session keeps it and its port data.
+            var handle = second.SessionHandle;
+            second.StartSession();
+            Assert.Equal(handle, second.SessionHandle);
         }
 
         [Fact]

@@ -503,7 +503,7 @@ namespace SV2.Device.Interface
             LowLevelReturnCode result;
             IntPtr sessionHandle = IntPtr.Zero;
             // A native session is only created while SessionHandle is zero. A later call with a
-            // session already open skips creation but still runs InitSessionData again.
+            // session already open skips creation and InitSessionData both.
             if (SessionHandle == IntPtr.Zero)
             {
                 // The delegate must be stored in a field, not a local. The native side keeps
@@ -524,10 +524,10 @@ namespace SV2.Device.Interface
                     // SessionHandle is only set on success. After a failure it stays zero, and
                     // every property guarded by ThrowIfNoSessioninProgress keeps throwing.
                     SessionHandle = sessionHandle;
+                    // InitSessionData needs SessionHandle, so it has to run after the handle is
+                    // stored.
+                    InitSessionData();
                 }
-                // InitSessionData needs SessionHandle, so it has to run after the handle is
-                // stored.
-                InitSessionData();
             }
             else
             {
