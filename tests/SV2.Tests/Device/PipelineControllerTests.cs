@@ -252,5 +252,21 @@ namespace SV2.Tests.Device
             Assert.False(result.IsSuccess);
             Assert.Equal(2, (await controller.GetStreamPrivateInformationListAsync()).StreamsPrivateInformation.Count());
         }
+
+        [Fact]
+        public async Task AnInterfaceChangeSeenByARefusedApplyRecreatesTheStreamsOnTheNext()
+        {
+            ulong streamerHandle = NativeHandleOf(StreamerOf(0).ModuleID);
+            var moved = new EthernetInterfaceInformation { Ipv4Address = "127.0.0.9" };
+            var invalid = (Pipeline)pipeline.DeepClone();
+            invalid.Modules.Add(new VideoCapture { PortIndex = 0 });
+
+            Assert.False((await controller.ApplyChangesAsync(invalid, new EncoderLocalPreview(), new Dictionary<string, Credentials>(),
+                new Dictionary<string, Credentials>(), true, false, moved, null, false)).IsSuccess);
+            await controller.ApplyChangesAsync((Pipeline)pipeline.DeepClone(), new EncoderLocalPreview(), new Dictionary<string, Credentials>(),
+                new Dictionary<string, Credentials>(), true, false, moved, null, false);
+
+            Assert.NotEqual(streamerHandle, NativeHandleOf(StreamerOf(0).ModuleID));
+        }
     }
 }

@@ -51,11 +51,6 @@ namespace SV2.Device.Interface
                 ethernetInterfaceChanged = true;
             }
 
-            // The snapshots are cloned and stored before the null-pipeline check, so the next call
-            // compares against these interfaces even when this call returns an error.
-            this.ethernetInterface1 = ethernetInterface1?.DeepClone() as EthernetInterfaceInformation;
-            this.ethernetInterface2 = ethernetInterface2?.DeepClone() as EthernetInterfaceInformation;
-
             if (pipeline == null)
             {
                 return new AggregateResult(ResultValue.Failure, operationDescription);
@@ -138,8 +133,7 @@ namespace SV2.Device.Interface
                             if (!IPAddressStringHelper.IsIPv6UnicastAddress(ipv6UnicastAddress) && !DnsHostLookupHelper.TryGetHostAddressesIPv6(ipv6UnicastAddress, out addresses))
                             {
                                 // Returning here leaves the running pipeline untouched, since
-                                // nothing has been destroyed yet; only the interface snapshots
-                                // above have been updated.
+                                // nothing has been destroyed yet.
                                 return new AggregateResult(ResultValue.Lost_Input, "ApplyChangesInternal", "DNS lookup failed for " + ipv6UnicastAddress);
                             }
                         }
@@ -164,6 +158,11 @@ namespace SV2.Device.Interface
             {
                 return new AggregateResult(new PipelineViolationsResult(violations, "ApplyChangesInternal"));
             }
+
+            // The snapshots are stored only once the change analysis below will see the change, so
+            // an apply that returned an error above leaves it for the next one.
+            this.ethernetInterface1 = ethernetInterface1?.DeepClone() as EthernetInterfaceInformation;
+            this.ethernetInterface2 = ethernetInterface2?.DeepClone() as EthernetInterfaceInformation;
 
             var processedModuleForwardReferenceMapping = new Dictionary<Guid, IModule>();
 
