@@ -161,16 +161,22 @@ namespace SV2.Device.Interface
                             var knownId = uuidToId[uuid];
 
                             // An id present in the previous cache is reused only if it still
-                            // points at the same uuid, so the existing symlink is kept and its
-                            // cached paths are copied forward without touching the file system.
+                            // points at the same uuid, so the existing symlink is kept, unless
+                            // the drive came back under another device node and mount folder.
                             if (cachedIdToUuid.ContainsKey(knownId))
                             {
                                 // Is it a known partition ?
                                 if (cachedIdToUuid[knownId] == uuid)
                                 {
+                                    if (cachedIdToMediaDevPath[knownId] != directory)
+                                    {
+                                        Syscall.unlink(cachedIdToMediaStoragePath[knownId]);
+                                        Syscall.symlink(directory, cachedIdToMediaStoragePath[knownId]);
+                                    }
+
                                     // Add known paritition to cache
-                                    idToDevPath.Add(knownId, cachedIdToDevPath[knownId]);
-                                    idToMediaDevPath.Add(knownId, cachedIdToMediaDevPath[knownId]);
+                                    idToDevPath.Add(knownId, devPath);
+                                    idToMediaDevPath.Add(knownId, directory);
                                     idToMediaStoragePath.Add(knownId, cachedIdToMediaStoragePath[knownId]);
                                     idToUuid.Add(knownId, uuid);
                                     
@@ -212,10 +218,15 @@ namespace SV2.Device.Interface
                                     var mediaStoragePath = Path.Combine("/media/storage", knownId);
                                     // A leftover entry under /media/storage would make symlink
                                     // fail; removal only happens for this id, so other partitions'
-                                    // links are untouched.
+                                    // links are untouched. A link whose mount folder is gone is
+                                    // no folder, and is removed as a file.
                                     if (Directory.Exists(mediaStoragePath))
                                     {
                                         Directory.Delete(mediaStoragePath);
+                                    }
+                                    else if (File.Exists(mediaStoragePath))
+                                    {
+                                        File.Delete(mediaStoragePath);
                                     }
 
                                     // If the link cannot be created the partition is left out of
@@ -286,6 +297,10 @@ namespace SV2.Device.Interface
                 if (Directory.Exists(mediaStoragePath))
                 {
                     Directory.Delete(mediaStoragePath);
+                }
+                else if (File.Exists(mediaStoragePath))
+                {
+                    File.Delete(mediaStoragePath);
                 }
 
                 // MediaDevPath is dynamic here, so the symlink call is bound at run time.
