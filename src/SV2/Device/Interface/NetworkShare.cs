@@ -423,9 +423,9 @@ namespace SV2.Device.Interface
 				return new Result(ResultValue.NETWORK_ERROR, operation, processStdOut);
 			}
 
-			// the first part of the nmblookup output is the IP address of the server followed by a space;  that would be the alternate network
+			// the last line of the nmblookup output (after its "querying" line) starts with the IP address of the server followed by a space;  that would be the alternate network
 			// path to use.  go ahead and pull that off using the split method.  there are more variables and values in the nmblookup but those are not interesting to us.
-			string[] lookUpResults = processStdOut.Split(' ');
+			string[] lookUpResults = processStdOut.Trim().Split('\n').Last().Split(' ');
 			if (lookUpResults.Length > 1)
 			{
 				alternativeNetworkPath = linuxNetworkPath = linuxNetworkPath.Replace(remoteHost, lookUpResults[0]);
