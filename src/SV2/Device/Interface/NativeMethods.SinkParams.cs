@@ -249,7 +249,7 @@ namespace SV2.Device.Interface
                             firstTest = m_szSrtPassphrase == obj1.m_szSrtPassphrase;
                         }
 
-                        if (firstTest && m_eSrtMode != Xmsl_SrtMode.XmslSrtMode_None)
+                        if (firstTest)
                         {
                             firstTest = m_eSrtMode == obj1.m_eSrtMode;
                         }

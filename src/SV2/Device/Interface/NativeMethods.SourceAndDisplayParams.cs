@@ -634,8 +634,8 @@ namespace SV2.Device.Interface
                             isEqual = this.m_szSrtPassphrase == other.m_szSrtPassphrase;
                         }
 
-                       // The SRT mode is compared only when this instance has a defined mode.
-                       if (isEqual && this.m_eSrtMode != Xmsl_SrtMode.XmslSrtMode_None)
+                       // The SRT mode is compared on both sides alike, as the hash mixes it in.
+                       if (isEqual)
                        {
                             isEqual = this.m_eSrtMode == other.m_eSrtMode;
                        }
@@ -1076,11 +1076,14 @@ namespace SV2.Device.Interface
 
                 Xmsl_DisplayParam other = (Xmsl_DisplayParam)obj;
 
-                // The pixel formats and m_bFullRgbYuvBt709 are not compared and are not part of
-                // the hash, so changing only those leaves the value equal.
+                // The pixel formats and m_bFullRgbYuvBt709 are compared but are not part of the
+                // hash.
                 bool isEqual = this.m_oParamHdr == other.m_oParamHdr &&
                                this.m_bForceVideoParams == other.m_bForceVideoParams &&
-                               this.m_uiPortIndex == other.m_uiPortIndex;
+                               this.m_uiPortIndex == other.m_uiPortIndex &&
+                               this.m_eInPixelFormat == other.m_eInPixelFormat &&
+                               this.m_eOutPixelFormat == other.m_eOutPixelFormat &&
+                               this.m_bFullRgbYuvBt709 == other.m_bFullRgbYuvBt709;
 
                 if (isEqual)
                 {
