@@ -24,7 +24,7 @@ namespace SV2.Types
 
             presetEncodingLevels.Add(Tuple.Create(AspectRatio.Aspect4by3, 3200, 2400));
             presetEncodingLevels.Add(Tuple.Create(AspectRatio.Aspect4by3, 1600, 1200));
-            presetEncodingLevels.Add(Tuple.Create(AspectRatio.Aspect4by3, 1280, 1024));
+            presetEncodingLevels.Add(Tuple.Create(AspectRatio.Aspect4by3, 1280, 960));
             presetEncodingLevels.Add(Tuple.Create(AspectRatio.Aspect4by3, 640, 480));
             presetEncodingLevels.Add(Tuple.Create(AspectRatio.Aspect4by3, 320, 240));
             presetEncodingLevels.Add(Tuple.Create(AspectRatio.Aspect4by3, 240, 180));

@@ -9,6 +9,7 @@ namespace SV2.Tests.Types
         [Theory]
         [InlineData(1920, 1080, 16, 9)]
         [InlineData(1920, 1200, 16, 10)]
+        [InlineData(1600, 1200, 4, 3)]
         public void HlsLadderStartsAtTheSourceAndKeepsItsAspectRatio(int width, int height, int ratioW, int ratioH)
         {
             var source = new Size { Width = width, Height = height };
