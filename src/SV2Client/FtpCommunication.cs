@@ -18,6 +18,12 @@ namespace SV2Client
         /// Common static logger.  Each logger is bound to a requesting class
         /// </summary>
         private static readonly ILogger Log = LoggerManager.GetLogger(typeof(FtpCommunication));
+
+        /// <summary>
+        /// Attempts in a row to reach the server before an upload fails, and the pause between them.
+        /// </summary>
+        private const int MaxFailedAttempts = 3;
+        private static readonly TimeSpan FailedAttemptPause = TimeSpan.FromSeconds(1);
         #endregion
         #region Public Methods
         /// <summary>
@@ -269,6 +275,7 @@ namespace SV2Client
         }
         #endregion
 
+        #region Private Methods
         /// <summary>
         /// Counts a failed attempt to reach the server and pauses before the next one; false once
         /// <see cref="MaxFailedAttempts"/> have failed in a row.
@@ -283,8 +290,7 @@ namespace SV2Client
             System.Threading.Thread.Sleep(FailedAttemptPause);
             return true;
         }
+        #endregion
 
-        private const int MaxFailedAttempts = 3;
-        private static readonly TimeSpan FailedAttemptPause = TimeSpan.FromSeconds(1);
     }
 }
