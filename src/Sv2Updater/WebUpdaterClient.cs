@@ -1778,7 +1778,7 @@ namespace Sv2Updater
                             try
                             {
                                 string serviceResponseString = WebServiceGet("https://" + Address + "/api/updater/fileSize/" + file.Name);
-                                long size = int.Parse(serviceResponseString);
+                                long size = long.Parse(serviceResponseString);
                                 if (size == totalFileBytes)
                                 {
                                     attempToGetResponse = true;
@@ -1787,7 +1787,8 @@ namespace Sv2Updater
                             catch (Exception eSizeCheck)
                             {
                                 Log.Error("SendFileHttpChunks  WebServiceGet(fileSize) threw exception", eSizeCheck);
-                                break;
+                                sourceStream.Close();
+                                return false;
                             }
                         }
                     }
@@ -1809,7 +1810,7 @@ namespace Sv2Updater
 
             Log.Debug($"SendFileHttpChunks completed.");
 
-            return true;
+            return bCopied;
         }
 
         public bool SendFileHttpsChunksFast(string localSourceFile, out long bytesCopied)
@@ -1951,7 +1952,7 @@ namespace Sv2Updater
                             try
                             {
                                 string serviceResponseString = WebServiceGet("https://" + Address + "/api/updater/fileSize/" + file.Name);
-                                long size = int.Parse(serviceResponseString);
+                                long size = long.Parse(serviceResponseString);
                                 if (size == totalFileBytes)
                                 {
                                     attempToGetResponse = true;
@@ -1960,7 +1961,8 @@ namespace Sv2Updater
                             catch (Exception eSizeCheck)
                             {
                                 Log.Error("SendFileHttpChunks  WebServiceGet(fileSize) threw exception", eSizeCheck);
-                                break;
+                                sourceStream.Close();
+                                return false;
                             }
                         }
                     }
@@ -1982,7 +1984,7 @@ namespace Sv2Updater
 
             Log.Debug($"SendFileHttpChunks completed.");
 
-            return true;
+            return bCopied;
         }
 
         private static string WebServiceGet(string uri, string userName = null, string password = null, bool isDomain = false, string token = null, int timeoutMS = 100000, string port = "")
